@@ -1,0 +1,6 @@
+namespace API.Model
+{
+public static partial class IntegracaoFenvaVex
+        {
+        }
+}

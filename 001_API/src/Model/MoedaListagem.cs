@@ -1,0 +1,14 @@
+namespace API.Model
+{
+/// <summary>
+/// Same shape as MoedaNet and MoedaFechamento, but the types cannot be assigned to one another.
+/// </summary>
+public class MoedaListagem
+    {
+        public string Nome { get; set; }
+        public string Simbolo { get; set; }
+        public string Sigla { get; set; }
+        public int Id { get; set; }
+        public System.Collections.Generic.List<object> Erros { get; set; }
+    }
+}
