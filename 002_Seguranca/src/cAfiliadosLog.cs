@@ -1,4 +1,3 @@
-using Gestor;
 using System;
 using System.Data.SqlClient;
 

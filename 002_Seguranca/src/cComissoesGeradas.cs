@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Globalization;
 using System.Linq;
-using CheckPDV;
 using System.Data.SqlClient;
 
 namespace Seguranca

@@ -6,7 +6,7 @@ using System.Web;
 
 namespace Seguranca
 {
-    public class cContas: cGeradorSql
+    public partial class cContas: cGeradorSql
     {
         public List<Dictionary<string, Object>> BuscarListaDistribuida(int escala)
         {

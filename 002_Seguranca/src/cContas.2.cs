@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Seguranca
 {
-    public class cContas : cGeradorSql
+    public partial class cContas : cGeradorSql
     {
         private static string escapaSql(string valor)
         {

@@ -1,4 +1,3 @@
-using CrmLoja;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,4 +1,3 @@
-using Core;
 using System;
 using System.Data;
 using System.Data.SqlClient;

@@ -1,4 +1,3 @@
-using Ipify;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -7,7 +6,7 @@ using System.Linq;
 
 namespace Seguranca
 {
-    public class cContas : cGeradorSql
+    public partial class cContas : cGeradorSql
     {
         public cContas()
            : base("contas", null, "")

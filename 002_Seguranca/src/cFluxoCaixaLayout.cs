@@ -1,4 +1,3 @@
-using Gestor;
 using Seguranca;
 using System;
 using System.Collections.Generic;

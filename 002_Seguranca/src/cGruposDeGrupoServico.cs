@@ -1,4 +1,3 @@
-using Gestor;
 using System.Collections.Generic;
 
 namespace Seguranca

@@ -1,5 +1,3 @@
-using Seguranca.geradorSql;
-using Seguranca.nkdatabaseClass;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

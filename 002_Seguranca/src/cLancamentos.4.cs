@@ -4,7 +4,6 @@ using System.Data;
 using System.Web;
 using System.Linq;
 using System.Web.UI;
-using Banco;
 using Newtonsoft;
 
 namespace Seguranca

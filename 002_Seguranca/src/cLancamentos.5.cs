@@ -7,37 +7,9 @@ using System.Text;
 
 namespace Seguranca
 {
-    public class cLancamentos : cGeradorSql
+    public partial class cLancamentos : cGeradorSql
     {
-        public int idlancamento { get; set; }
-        public int idcentrocusto { get; set; }
-        public String idcontacontabil { get; set; }
-        public int idempresa { get; set; }
-        public int idescala { get; set; }
-        public int idexterno { get; set; }
-        public int idexternocpartida { get; set; }
-        public int idmoeda { get; set; }
 
-        public int idpacote { get; set; }
-        public int idpagamento { get; set; }
-        public int idreduzido { get; set; }
-        public int idreduzidocpartida { get; set; }
-        public int idservico { get; set; }
-        public int idunidade { get; set; }
-        public int idusuario { get; set; }
-        public int idvenda { get; set; }
-        public String dscomplemento { get; set; }
-        public String dscomplementoII { get; set; }
-        public String dsoperacao { get; set; }
-        public String dsoperacaocontas { get; set; }
-        public String dssistemagerou { get; set; }
-        public DateTime dtCompetencia { get; set; }
-        public DateTime dtmovimento { get; set; }
-        public DateTime dtvencimento { get; set; }
-        public int flstatusconfirmacao { get; set; }
-        public decimal vlcambio { get; set; }
-        public decimal vlvalor { get; set; }
-        public decimal vlvalormo { get; set; }
 
 
         public StringBuilder ContabilizaPax_pi(cLancamentos lancamento, DataRow dtr, DateTime dtpagametno, decimal ValorNetReais, int idFatAgrupada, decimal ValorNetCambeado, cParametrosContabeis param, cPlanoContabil contabil, Int32 idusuario, String textofaturaconfere, int idPagamento, int idcontrapartida )

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Seguranca
 {
-    public class cLancamentos : cGeradorSql
+    public partial class cLancamentos : cGeradorSql
     {
         [Atributo(IsPk = true)]
         public int idlancamento { get; set; }

@@ -1,6 +1,5 @@
 namespace Seguranca
 {
-    using Integracao;
     using Newtonsoft.Json;
     using RestSharp;
     using System;

@@ -8,7 +8,7 @@ namespace Seguranca
     /// <summary>
     /// Declares no members of its own, so every behaviour comes from cGeradorSql.
     /// </summary>
-    public class cVendaItensReceptivo : cGeradorSql
+    public partial class cVendaItensReceptivo : cGeradorSql
     {
     }
 }

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Seguranca
 {
-public class cVendaItensReceptivo : cGeradorSql
+public partial class cVendaItensReceptivo : cGeradorSql
 {
     /**********************************************************************************
     * QuantidadeDePaxPorTipo

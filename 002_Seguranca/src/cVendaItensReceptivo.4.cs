@@ -1,71 +1,22 @@
-using Seguranca.Metodos;
-using Seguranca.Metodos.ClasseGenerica;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Web.Http;
-using static Seguranca.Metodos.ClasseGenerica.MakeBoleto;
 
 namespace Seguranca
 {
-    public class cVendaItensReceptivo: cGeradorSql
+    public partial class cVendaItensReceptivo: cGeradorSql
     {
-        public Int32    IDITEM              { get; set; }
-        public Int32?   IDESCALA            { get; set; }
-        public Int32?   IDGUIA              { get; set; }
-        public Int32?   idMotorista         { get; set; }
-
-
-        public Int32    IDSEQITENS          { get; set; }
-        public Int32    IDSERVICO           { get; set; }
-        public Int32?   IDSTATUSSERVICO     { get; set; }
-        public Int32?   idTipoTransfer      { get; set; }
-        public Int32?   IDVEICULO           { get; set; }
-        public Int32    IDVENDA             { get; set; }
-        public DateTime? DATAAPRESENTACAO    { get; set; }
-        public DateTime DDATARESERVA        { get; set; }
-
-
-        public String    DSDESTINOHOTEL      { get; set; }
-        public String    DSDESTINOS          { get; set; }
-        public String    dsTransporteChegada { get; set; }
-        public String    dsTransporteSaida   { get; set; }
-        public String    guid                { get; set; }
-        public String    HORAAPRESENTACAO    { get; set; }
 
 
 
-        public Decimal  NADICBONUS          { get; set; }
-        public Decimal  NADICBRINDES        { get; set; }
-        public Decimal  NADICDESPESA        { get; set; }
-        public Int32    RED                 { get; set; }
-        public Decimal  NCOMISSAOCOMERCIAL  { get; set; }
-        public Decimal  NCOMISSAOEMISSOR    { get; set; }
-        public Decimal  NCOMISSAOPROMOTOR   { get; set; }
-        public Int32    NFORMAPAGAMENTO     { get; set; }
-        public Decimal  NLUCROVENDA         { get; set; }
-        public Decimal  NPAGOCCCREDITO      { get; set; }
-        public Decimal  NPAGODIRETO         { get; set; }
-        public Decimal  NPAGODIRETOMO       { get; set; }
-        public Int32    NQUANTIDADE         { get; set; }
-        public Decimal  NTAXAANTECCCEMPRESA { get; set; }
-        public Decimal  NTAXACCEMPRESA      { get; set; }
-        public Decimal  NTOTALITEM          { get; set; }
-        public Decimal  NTOTALNET           { get; set; }
-        public Decimal  NTOTALREPASSE       { get; set; }
-        public Decimal  NVALORIRRF          { get; set; }
-        public String   qrCode              { get; set; }
-        public String   TIPOVENDA           { get; set; }
-        public Decimal  VLESTACIONAMENTO    { get; set; }
-        public Decimal  VLGUIA              { get; set; }
-        public Int32    voucherValidado     { get; set; }
 
-        public Decimal NTAXAPROVISAO { get; set; }
-        public String NIMPORTADORVENDA { get; set; }
-        public Decimal VLPARADA { get; set; }
 
-        public Decimal VLRESGATE { get; set; }
+
+
+
+
 
         private static String EscaparAspas(String valor)
         {

@@ -2,23 +2,8 @@ using System.Linq;
 
 namespace Seguranca
 {
-    public class cVendaItensReceptivo : cGeradorSql
+    public partial class cVendaItensReceptivo : cGeradorSql
     {
-        public int      IDITEM { get; set; }
-        public int      NADT { get; set; }
-        public int      NCHD { get; set; }
-        public int      NCOLO { get; set; }
-        public int      RED { get; set; }
-        public int      NMIDADE { get; set; }
-        public int      NNOITES { get; set; }
-        public decimal  NTARIFAADT { get; set; }
-        public decimal  NTARIFACHD { get; set; }
-        public decimal  NTARIFACOLO { get; set; }
-        public decimal  NTARIFAMIDADE { get; set; }
-        public decimal  NTARIFARED { get; set; }
-        public decimal  NTOTALDESCONTO { get; set; }
-        public decimal  NTOTALITEM { get; set; }
-        public decimal  NTOTALITEMMO { get; set; }
 
         public (int,decimal,decimal) BuscarTotalDescontoItem(int venda, int item, bool fechaConexao = true)
         {

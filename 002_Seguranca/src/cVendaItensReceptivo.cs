@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
-using Ipify;
 
 namespace Seguranca
 {
@@ -12,7 +11,7 @@ namespace Seguranca
     /// cVendaItensEmissivo built with this object's transaction, so both classes run that work
     /// against the same table in the same transaction.
     /// </summary>
-    public class cVendaItensReceptivo:cGeradorSql
+    public partial class cVendaItensReceptivo:cGeradorSql
     {
         /// <summary>
         /// IDITEM is the only member marked as key. CarregarItens filters on "iditem" to fetch a

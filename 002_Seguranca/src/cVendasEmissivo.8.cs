@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using Newtonsoft.Json;
 using RestSharp;
 using System.Net.Http;
-using Ipify;
 using System.ServiceModel.Channels;
 using Newtonsoft.Json.Linq;
 using System.ServiceModel;
@@ -13,22 +12,10 @@ using Microsoft.CSharp;
 
 namespace Seguranca
 {
-    public class cVendasEmissivo : cGeradorSql
+    public partial class cVendasEmissivo : cGeradorSql
     {
 
-        public int idVenda { get; set; }
-        public int idEmissor { get; set; }
-        public int idEmpresa { get; set; }
-        public DateTime dDataEmissao { get; set; }
-        public int RED { get; set; }
-        public int NIMPORTADORVENDA { get; set; }
-        public int nProcessaPrejuizo { get; set; }
-        public int nSistema { get; set; }
-        public decimal nTotalAntecCCEmpresa { get; set; }
-        public decimal nTotalTaxasCCEmpresa { get; set; }
-        public int FREE { get; set; }
 
-        public string dsOpcaoPacote { get; set; }
 
         /// <summary>
         /// Recalculates and saves every non-refund item of the sale in idVenda: card and prepayment

@@ -6,7 +6,7 @@ using System;
 
 namespace Seguranca
 {
-    public class cVendasEmissivo : cGeradorSql
+    public partial class cVendasEmissivo : cGeradorSql
     {
 
         [Atributo(IsPk = true)]

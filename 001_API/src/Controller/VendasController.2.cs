@@ -9,8 +9,7 @@ using System.Web.Http;
 
 namespace API.Controller
 {
-    [RoutePrefix("Vendas")]
-    public class VendasController : ApiController
+    public partial class VendasController : ApiController
     {
 
         [Authorize]

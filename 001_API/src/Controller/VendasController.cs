@@ -8,7 +8,7 @@ using Seguranca;
 namespace API.Controller
 {
     [RoutePrefix("Vendas")]
-    public class VendasController : ApiController
+    public partial class VendasController : ApiController
     {
         /// <summary>
         /// Requires an authenticated caller.

@@ -1,4 +1,3 @@
-using API.util;
 using Newtonsoft.Json;
 using RestSharp;
 using Seguranca;

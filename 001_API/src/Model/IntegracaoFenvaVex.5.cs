@@ -8,7 +8,7 @@ using System.Web;
 
 namespace API.Model
 {
-    public static class IntegracaoFenvaVex
+    public static partial class IntegracaoFenvaVex
     {
         public static HttpStatusCode StatusCode { get; set; }
 

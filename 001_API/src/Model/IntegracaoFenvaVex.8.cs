@@ -1,19 +1,10 @@
 namespace API.Model
 {
-    using API.Data.Model;
     using Microsoft.CSharp.RuntimeBinder;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using RestSharp;
     using Seguranca;
-    using Seguranca.Aereo.Amadeus;
-    using Seguranca.Aereo.Galileu;
-    using Seguranca.DADOS;
-    using Seguranca.HotelBeds.Configuration;
-    using Seguranca.HotelBeds.Message;
-    using Seguranca.SEGBOT;
-    using Seguranca.Taxas;
-    using Seguranca.Tools;
     using System;
     using System.Collections.Generic;
     using System.Data.SqlClient;

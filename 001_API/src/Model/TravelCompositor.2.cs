@@ -22,7 +22,7 @@ namespace API.Model
         /// a missing flag as false, so a zero deferredAmount cannot be told apart from an absent
         /// one.
         /// </summary>
-        public class Payment
+        public partial class Payment
         {
             public double amount { get; set; }
             public string currency { get; set; }

@@ -1,0 +1,9 @@
+namespace Seguranca
+{
+    /// <summary>
+    /// Base of the API's import jobs.
+    /// </summary>
+    public class cSessionControl
+    {
+    }
+}

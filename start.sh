@@ -1,0 +1,58 @@
+#!/bin/bash
+# Starts the program on loopback: PostgreSQL and the SQL Server stand-in with the schema loaded,
+# the ASP.NET host (fastcgi-mono-server4) with 001_API, and nginx in front of it. Prints the base
+# URL and stops everything on Ctrl-C. Build first: dotnet build API.sln
+set -e
+cd "$(dirname "$0")"
+ROOT=$(pwd)
+STATE=${STATE:-/tmp/api-run}
+HTTP_PORT=${HTTP_PORT:-8080}
+rm -rf "$STATE"; mkdir -p "$STATE"
+[ -f 001_API/bin/API.dll ] || dotnet build API.sln -v q -nologo
+
+stop() {
+  kill $(cat "$STATE/web.pids" 2>/dev/null) 2>/dev/null || true
+  bash stubs/SqlServer/down.sh "$STATE"
+}
+trap stop EXIT
+trap 'exit 0' INT TERM
+
+bash stubs/SqlServer/up.sh "$STATE" 14330 54330
+
+MONO_IOMAP=all fastcgi-mono-server4 --applications=/:"$ROOT/001_API" --socket=tcp:127.0.0.1:9000 \
+  --logfile="$STATE/fastcgi.log" --loglevels=Standard > "$STATE/fastcgi.out" 2>&1 &
+echo $! >> "$STATE/web.pids"
+
+cat > "$STATE/nginx.conf" <<CONF
+daemon off;
+pid $STATE/nginx.pid;
+error_log $STATE/nginx-error.log;
+events {}
+http {
+  access_log $STATE/nginx-access.log;
+  client_body_temp_path $STATE/nginx-body;
+  fastcgi_temp_path $STATE/nginx-fastcgi;
+  proxy_temp_path $STATE/nginx-proxy;
+  uwsgi_temp_path $STATE/nginx-uwsgi;
+  scgi_temp_path $STATE/nginx-scgi;
+  server {
+    listen 127.0.0.1:$HTTP_PORT;
+    location / {
+      root $ROOT/001_API;
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_pass 127.0.0.1:9000;
+    }
+  }
+}
+CONF
+nginx -c "$STATE/nginx.conf" &
+echo $! >> "$STATE/web.pids"
+
+for i in $(seq 1 60); do
+  curl -s -o /dev/null "http://127.0.0.1:$HTTP_PORT/" && break
+  sleep 1
+done
+echo "API at http://127.0.0.1:$HTTP_PORT/ (Ctrl-C stops it)"
+wait
