@@ -1,14 +1,14 @@
 #!/bin/bash
 # Starts the program on loopback: PostgreSQL and the SQL Server stand-in with the schema loaded,
-# the ASP.NET host (fastcgi-mono-server4) with 001_API, and nginx in front of it. Prints the base
-# URL and stops everything on Ctrl-C. Build first: dotnet build API.sln
+# the stand-in for PagSeguro's public-key service, the ASP.NET host (fastcgi-mono-server4) with
+# 001_API, and nginx in front of it. Prints the base URL and stops everything on Ctrl-C.
 set -e
 cd "$(dirname "$0")"
 ROOT=$(pwd)
 STATE=${STATE:-/tmp/api-run}
 HTTP_PORT=${HTTP_PORT:-8080}
 rm -rf "$STATE"; mkdir -p "$STATE"
-[ -f 001_API/bin/API.dll ] || dotnet build API.sln -v q -nologo
+dotnet build API.sln -v q -nologo
 
 stop() {
   kill $(cat "$STATE/web.pids" 2>/dev/null) 2>/dev/null || true
@@ -18,6 +18,10 @@ trap stop EXIT
 trap 'exit 0' INT TERM
 
 bash stubs/SqlServer/up.sh "$STATE" 14330 54330
+
+[ -f stubs/PagSeguro/bin/PagSeguro.dll ] || dotnet build stubs/PagSeguro -c Release -o stubs/PagSeguro/bin -v q -nologo
+dotnet stubs/PagSeguro/bin/PagSeguro.dll --urls http://127.0.0.1:8091 --token token-pagseguro-local > "$STATE/pagseguro.log" 2>&1 &
+echo $! >> "$STATE/web.pids"
 
 MONO_IOMAP=all fastcgi-mono-server4 --applications=/:"$ROOT/001_API" --socket=tcp:127.0.0.1:9000 \
   --logfile="$STATE/fastcgi.log" --loglevels=Standard > "$STATE/fastcgi.out" 2>&1 &

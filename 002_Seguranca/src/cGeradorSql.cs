@@ -23,6 +23,7 @@ namespace Seguranca
         private readonly string stringConexao;
         private readonly List<KeyValuePair<string, object>> campos = new List<KeyValuePair<string, object>>();
         private readonly List<Tuple<string, object, string, string, string, string>> condicoes = new List<Tuple<string, object, string, string, string, string>>();
+        private readonly Dictionary<string, object> parametros = new Dictionary<string, object>();
         private SqlConnection conexaoPropria;
         private DataRow registro;
 
@@ -86,7 +87,21 @@ namespace Seguranca
             {
                 trasacao = conexao.BeginTransaction();
             }
-            return new SqlCommand(sql, conexao, trasacao) { CommandTimeout = 0 };
+            SqlCommand comando = new SqlCommand(sql, conexao, trasacao) { CommandTimeout = 0 };
+            foreach (var parametro in parametros)
+            {
+                comando.Parameters.AddWithValue(parametro.Key, parametro.Value ?? DBNull.Value);
+            }
+            parametros.Clear();
+            return comando;
+        }
+
+        /// <summary>
+        /// Gives a value to "@nome" in the SQL of the next executa* call.
+        /// </summary>
+        protected void addParametro(string nome, object valor)
+        {
+            parametros["@" + nome] = valor;
         }
 
         /// <summary>

@@ -127,10 +127,10 @@ namespace API.Controller
         public ChavePagSeguro chavePublica()
         {
 
-            var client = new RestClient("https://api.pagseguro.com/public-keys/card");
+            var client = new RestClient(ConfiguracaoPagSeguro.Url);
             var request = new RestRequest(Method.GET);
             request.AddHeader("accept", "application/json");
-            request.AddHeader("Authorization", "Bearer <PAGSEGURO_TOKEN>");
+            request.AddHeader("Authorization", "Bearer " + ConfiguracaoPagSeguro.Token);
 
             ChavePagSeguro b = JsonConvert.DeserializeObject<ChavePagSeguro>(client.Execute(request).Content);
             return b;

@@ -1,0 +1,14 @@
+namespace API.Model
+{
+    /// <summary>
+    /// A traveller of a sale item as the API sends it out.
+    /// </summary>
+    public class VendaPax
+    {
+        public int idSeqItens { get; set; }
+        public int idSeqPax { get; set; }
+        public string dsNome { get; set; }
+        public string dsSobrenome { get; set; }
+        public string dsBilheteLocInicial { get; set; }
+    }
+}

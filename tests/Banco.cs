@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using Seguranca;
+using Xunit;
+
+// All tests share one database, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// Puts the rows a test needs into the database through the library's own base class, each
+    /// call in its own committed transaction.
+    /// </summary>
+    public class Banco : cGeradorSql
+    {
+        public Banco(string tabela) : base(tabela, null, "")
+        {
+        }
+
+        /// <summary>
+        /// Inserts one row given as column, value, column, value… and returns its identity key.
+        /// </summary>
+        public static int Inserir(string tabela, params object[] colunasEValores)
+        {
+            using (Banco banco = new Banco(tabela))
+            {
+                for (int i = 0; i < colunasEValores.Length; i += 2)
+                {
+                    banco.addCampo((string)colunasEValores[i], colunasEValores[i + 1]);
+                }
+                banco.Insert(0);
+                banco.fechaTransacao();
+                return banco.chave;
+            }
+        }
+
+        public static List<Dictionary<string, object>> Consultar(string sql)
+        {
+            using (Banco banco = new Banco("vendames"))
+            {
+                return banco.executaQuerySqlListObj(sql);
+            }
+        }
+
+        public static void Executar(string sql)
+        {
+            using (Banco banco = new Banco("vendames"))
+            {
+                banco.executaNaoQuery(sql);
+            }
+        }
+    }
+}
