@@ -902,6 +902,7 @@ CREATE TABLE ostemplatesanexos (
 GO
 
 CREATE TABLE otabanners (
+    idbanner     int IDENTITY(1,1) PRIMARY KEY,
     dsbanner     varchar(255),
     dslink       varchar(255),
     dtperidode   datetime,
