@@ -657,6 +657,10 @@ CREATE TABLE integracao_trechos (
 GO
 
 CREATE TABLE integrador (
+    idintegrador        int IDENTITY(1,1) PRIMARY KEY,
+    dsintegrador        varchar(255),
+    onasys              int,
+    agrupamento         int,
     CodigoBriverixInter varchar(255),
     CodigonoIata        varchar(255)
 )

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -43,6 +44,23 @@ namespace Seguranca
             {
                 Content = new StringContent(JsonConvert.SerializeObject(corpo), Encoding.UTF8, "application/json")
             });
+        }
+
+        /// <summary>
+        /// The integration codes of a payment type (card brand or gateway): its operator in
+        /// "onasys" and its payment grouping in "agrupamento". A type with no row takes the row of
+        /// "fornecedordecartaonaolocalizado"; with neither the dictionary is empty.
+        /// </summary>
+        public static Dictionary<string, string> BuscarTipoPagamento(string tipoPagamento)
+        {
+            var integrador = new cIntegrador();
+            var dados = integrador.BuscarDadosIntegrador(tipoPagamento, emGeral: false);
+            if (dados.Count == 0)
+            {
+                dados = integrador.BuscarDadosIntegrador("fornecedordecartaonaolocalizado", emGeral: false);
+            }
+            integrador.fechaTransacao();
+            return dados.Count > 0 ? dados[0] : new Dictionary<string, string>();
         }
 
         public static string RemoverUltimosCaracteres(string texto, int quantidade)
