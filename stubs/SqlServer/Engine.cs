@@ -738,15 +738,7 @@ public class Engine
             Batch(text, new Frame { Depth = f.Depth, NoCount = f.NoCount, Capture = f.Capture });
             return;
         }
-        string name = null;
-        while (i < t.Count && (t[i].Kind is K.Word or K.Name))
-        {
-            name = t[i].Text;
-            i++;
-            if (i < t.Count && t[i].IsOp(".")) i++;
-            else break;
-        }
-        if (name == null) throw new TsqlException("Incorrect syntax near EXEC.", 102);
+        string name = ObjName(t, ref i);
         var positional = new List<object>();
         var named = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         var outputs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
