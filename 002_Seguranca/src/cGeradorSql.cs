@@ -90,7 +90,7 @@ namespace Seguranca
             SqlCommand comando = new SqlCommand(sql, conexao, trasacao) { CommandTimeout = 0 };
             foreach (var parametro in parametros)
             {
-                comando.Parameters.AddWithValue(parametro.Key, parametro.Value ?? DBNull.Value);
+                AdicionarParametro(comando, parametro.Key, parametro.Value);
             }
             parametros.Clear();
             return comando;
@@ -110,7 +110,7 @@ namespace Seguranca
         /// </summary>
         private void Concluir(bool fecharConexao)
         {
-            if (fecharConexao && conexaoPropria != null && conexao == conexaoPropria)
+            if (fecharConexao && ConexaoEhPropria)
             {
                 fechaTransacao();
             }
@@ -139,9 +139,14 @@ namespace Seguranca
             Concluir(true);
         }
 
+        private bool ConexaoEhPropria
+        {
+            get { return conexaoPropria != null && conexao == conexaoPropria; }
+        }
+
         private void FecharConexaoPropria()
         {
-            if (conexaoPropria != null && conexao == conexaoPropria)
+            if (ConexaoEhPropria)
             {
                 conexaoPropria.Close();
             }
@@ -230,12 +235,17 @@ namespace Seguranca
         private static string NovoParametro(SqlCommand comando, object valor)
         {
             string nome = "@p" + comando.Parameters.Count;
+            AdicionarParametro(comando, nome, valor);
+            return nome;
+        }
+
+        private static void AdicionarParametro(SqlCommand comando, string nome, object valor)
+        {
             if (valor is char || valor is Enum)
             {
                 valor = valor is char ? valor.ToString() : (object)Convert.ToInt32(valor);
             }
             comando.Parameters.AddWithValue(nome, valor ?? DBNull.Value);
-            return nome;
         }
 
         #endregion
@@ -262,10 +272,7 @@ namespace Seguranca
             }
             foreach (PropertyInfo propriedade in PropriedadesDaTabela())
             {
-                if (registro.Table.Columns.Contains(propriedade.Name))
-                {
-                    propriedade.SetValue(this, ConverterValor(registro[propriedade.Name], propriedade.PropertyType));
-                }
+                propriedade.SetValue(this, ConverterValor(registro[propriedade.Name], propriedade.PropertyType));
             }
         }
 
@@ -274,7 +281,7 @@ namespace Seguranca
             Type tipoBase = Nullable.GetUnderlyingType(tipo) ?? tipo;
             if (valor == null || valor is DBNull)
             {
-                return tipo.IsValueType && Nullable.GetUnderlyingType(tipo) == null ? Activator.CreateInstance(tipo) : null;
+                return tipo.IsValueType && tipoBase == tipo ? Activator.CreateInstance(tipo) : null;
             }
             if (tipoBase.IsInstanceOfType(valor))
             {
@@ -380,7 +387,7 @@ namespace Seguranca
         /// </summary>
         public void InsertObj(int? idUsuario = null, bool fechaConexao = false)
         {
-            InserirCampos(CamposDoObjeto(false));
+            InserirCampos(CamposDoObjeto());
             PropertyInfo pk = PropriedadesDaTabela().FirstOrDefault(p => Marcacao(p)?.IsPk == true);
             if (pk != null && chave != 0)
             {
@@ -400,7 +407,7 @@ namespace Seguranca
                 PropertyInfo pk = PropriedadesDaTabela().First(p => Marcacao(p)?.IsPk == true);
                 addWhere(pk.Name, pk.GetValue(this));
             }
-            AtualizarCampos(CamposDoObjeto(true));
+            AtualizarCampos(CamposDoObjeto());
             Concluir(fechaConexao);
         }
 
@@ -409,7 +416,7 @@ namespace Seguranca
             return propriedade.GetCustomAttribute<AtributoAttribute>();
         }
 
-        private List<KeyValuePair<string, object>> CamposDoObjeto(bool atualizacao)
+        private List<KeyValuePair<string, object>> CamposDoObjeto()
         {
             var lista = new List<KeyValuePair<string, object>>();
             foreach (PropertyInfo propriedade in PropriedadesDaTabela())

@@ -140,8 +140,7 @@ namespace Seguranca
         /// </summary>
         public int BuscarSequenciaDeItens(int idVenda)
         {
-            addParametro("idVenda", idVenda);
-            return Convert.ToInt32(executaEscalar("SELECT ISNULL(MAX(IDSEQITENS), 0) FROM VendaItens WHERE IDVENDA = @idVenda", false));
+            return MaiorSequencia(idVenda, false);
         }
 
         /// <summary>
@@ -149,8 +148,13 @@ namespace Seguranca
         /// </summary>
         public int geraSeqItem(string idvenda, bool fecharConexao)
         {
-            addParametro("idVenda", idvenda);
-            return Convert.ToInt32(executaEscalar("SELECT ISNULL(MAX(IDSEQITENS), 0) + 1 FROM VendaItens WHERE IDVENDA = @idVenda", fecharConexao));
+            return MaiorSequencia(idvenda, fecharConexao) + 1;
+        }
+
+        private int MaiorSequencia(object idVenda, bool fecharConexao)
+        {
+            addParametro("idVenda", idVenda);
+            return Convert.ToInt32(executaEscalar("SELECT ISNULL(MAX(IDSEQITENS), 0) FROM VendaItens WHERE IDVENDA = @idVenda", fecharConexao));
         }
 
         /// <summary>
