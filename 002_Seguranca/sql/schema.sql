@@ -58,6 +58,14 @@ CREATE TABLE bitrixlog (
 )
 GO
 
+CREATE TABLE cambios (
+    idcambio int IDENTITY(1,1) PRIMARY KEY,
+    dtcambio datetime,
+    idmoeda  int,
+    vlcambio decimal(18,6)
+)
+GO
+
 CREATE TABLE cartoesdavenda (
     IdLancamento             int IDENTITY(1,1) PRIMARY KEY,
     contrato                 varchar(255),
@@ -524,6 +532,15 @@ CREATE TABLE faturacliente (
     situacaoreceptivo  varchar(255),
     vltotaldevido      decimal(18,2),
     vltotaldevidomo    decimal(18,2)
+)
+GO
+
+CREATE TABLE fechamentocontabil (
+    idfechamentocontabil int IDENTITY(1,1) PRIMARY KEY,
+    dtfinal              datetime,
+    dtinicial            datetime,
+    idcontacontabil      int,
+    idunidade            int
 )
 GO
 
@@ -1102,6 +1119,13 @@ CREATE TABLE pagamentospax (
 )
 GO
 
+CREATE TABLE pagamentospixpagseguro (
+    idpagamentopix int IDENTITY(1,1) PRIMARY KEY,
+    idvenda        int,
+    vldesconto     decimal(18,2)
+)
+GO
+
 CREATE TABLE paises (
     idpais int IDENTITY(1,1) PRIMARY KEY,
     dspais varchar(255)
@@ -1258,6 +1282,7 @@ CREATE TABLE pessoas (
     dsTelefones                      varchar(255),
     flativo                          varchar(255),
     flcobraimposto                   int,
+    flcredenciadorede                int,
     flDesconsiderarRepasseAdicionais int,
     idagrupador                      int,
     idCategoria                      varchar(255),
@@ -1661,6 +1686,13 @@ CREATE TABLE tipotitulo (
 )
 GO
 
+CREATE TABLE tipotituloservico (
+    idtipotituloservico int IDENTITY(1,1) PRIMARY KEY,
+    idservico           int,
+    idtipotitulo        int
+)
+GO
+
 CREATE TABLE tipotransfer (
     idtipotransfer int IDENTITY(1,1) PRIMARY KEY,
     dsnome         varchar(255)
@@ -1701,6 +1733,7 @@ GO
 
 CREATE TABLE usuarios (
     idusuario                int IDENTITY(1,1) PRIMARY KEY,
+    dssenha                  varchar(255),
     idpessoa                 int,
     mnusuario                varchar(255),
     nmusuario                varchar(255),

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -25,7 +26,7 @@ namespace Seguranca
         /// The payments of one sale. The operator, dates and interest may be NULL; every other
         /// column comes as 0 or "" when unset.
         /// </summary>
-        public DataTable getDadosCartoesVenda(int idVenda, bool fechaConexao)
+        public DataTable getDadosCartoesVenda(int idVenda, bool fechaConexao = true)
         {
             string sql = @"
                 SELECT  ISNULL(cv.idAgrupamentoPagamento, 0) idAgrupamentoPagamento,
@@ -53,6 +54,36 @@ namespace Seguranca
                 ORDER BY cv.IdLancamento";
             addParametro("idVenda", idVenda);
             return executaQuerySql(sql, fechaConexao);
+        }
+
+        public string ListaPagamentoConferenciaAuto(int idVenda)
+        {
+            throw new NotImplementedException();
+        }
+
+        public string ListaPagamentoSemConferencia(int idVenda)
+        {
+            throw new NotImplementedException();
+        }
+
+        public decimal PagamentoAvista(int idVenda)
+        {
+            throw new NotImplementedException();
+        }
+
+        public decimal PagamentoParcelado(int idVenda)
+        {
+            throw new NotImplementedException();
+        }
+
+        public DataTable ValorTotalPgto(int idVenda)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void recalcularValores(int idVenda, int idMoedaCartao, decimal nCambioCartao, int idUsuarioSession)
+        {
+            throw new NotImplementedException();
         }
     }
 }

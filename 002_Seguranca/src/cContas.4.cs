@@ -160,7 +160,7 @@ namespace Seguranca {
            if (flrecptivo == true)
            {
                 nrParcela = gerarContasRepasse(venda, nrParcela, listaItens,
-                    idUsuarioSession, venda.nSistema,gcontasnamoeda,idseqitens);
+                    idUsuarioSession, venda.nSistema,gcontasnamoeda,idseqitens, "");
                 nrParcela = gerarContasItensReceptivoFornecedor(venda, nrParcela, listaItens,
                     idUsuarioSession, idseqitens);
                 nrParcela = gerarContasVendaItensFaturado(venda, nrParcela,listaItens,idUsuarioSession);

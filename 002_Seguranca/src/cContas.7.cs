@@ -876,5 +876,20 @@ namespace Seguranca
 
             return nrParcela;
         }
+
+        public int getPartidaContasPessoa(string idCategoria)
+        {
+            throw new NotImplementedException();
+        }
+
+        public int gerarContasReembolsoEmissivo(cVendaPax vendaPax, string tipo, string idpessoa, string nrParcela, string idEmpresa, string dsNomePax, int idVenda, string valor, string dtCancelamento, int p10, string nomepessoareembolso, int idReembolsoGerado, string dsSolicitante, int idContaCliente, int idusuarioSession, int partida)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void gerarReembolsoLanctoTX(cVendaPax vendaPax, int p2, string idpessoa, string idEmpresa, string dsNomePax, int idVenda, string valor, string dtCancelamento, string nomepessoareembolso, int idReembolsoGerado, string tipo, int idusuarioSession)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

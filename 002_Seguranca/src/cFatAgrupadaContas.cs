@@ -707,14 +707,14 @@ namespace Seguranca
             // closing entry.
             olancamentos.AllClean();
 
-            cTipoCategoria ocategoria = new cTipoCategoria();
-            ocategoria.WhereClean();
-            ocategoria.valoresClean();
-            ocategoria.camposClean();
-            ocategoria.addWhere("idtpcategoria", dtr["idcategoria"].ToString());
-            ocategoria.Carregar();
+            cTipoCategoria ocategoria2 = new cTipoCategoria();
+            ocategoria2.WhereClean();
+            ocategoria2.valoresClean();
+            ocategoria2.camposClean();
+            ocategoria2.addWhere("idtpcategoria", dtr["idcategoria"].ToString());
+            ocategoria2.Carregar();
 
-            olancamentos.addCampo("idreduzido", ocategoria.getValor("idcontacontabil").ToString(), true);
+            olancamentos.addCampo("idreduzido", ocategoria2.getValor("idcontacontabil").ToString(), true);
             olancamentos.addCampo("idexterno", dtr["idcreddev"], true);
             olancamentos.addCampo("idmoeda", dtr["idmoeda"], true);
 
@@ -722,7 +722,7 @@ namespace Seguranca
             ocp1.WhereClean();
             ocp1.valoresClean();
             ocp1.camposClean();
-            ocp1.addWhere("idcontacontabil", ocategoria.getValor("idcontacontabil").ToString());
+            ocp1.addWhere("idcontacontabil", ocategoria2.getValor("idcontacontabil").ToString());
             ocp1.Carregar();
 
             olancamentos.addCampo("idcontacontabil", ocp1.getValor("dscodcontabil").ToString(), true);

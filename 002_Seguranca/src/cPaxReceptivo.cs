@@ -52,5 +52,11 @@ namespace Seguranca
             addParametro("ultimoDia", ultimoDia);
             return executaQuerySqlListObj(sql, true);
         }
+
+        public int idVenda { get; set; }
+        public string nmPax { get; set; }
+        public string tpPax { get; set; }
+        public string flPrincipal { get; set; }
+        public string dsTelefone { get; set; }
     }
 }

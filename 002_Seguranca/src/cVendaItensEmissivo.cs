@@ -24,6 +24,111 @@ namespace Seguranca
             }
         }
 
+        public DateTime DATAAPRESENTACAO { get; set; }
+        public DateTime DDATAEMISSAOITEM { get; set; }
+        public DateTime? DDATAIN { get; set; }
+        public DateTime? DDATAOUT { get; set; }
+        public DateTime DDATARESERVA { get; set; }
+        public string DSLOCALIZADORHOTEL { get; set; }
+        public DateTime DVENCIMENTOFORNECEDOR { get; set; }
+        public int FREE { get; set; }
+        [Atributo(IsFk = true)]
+        public int IDCATEGORIACOMISSAO { get; set; }
+        [Atributo(IsFk = true)]
+        public int IDFATCOMISSAO { get; set; }
+        [Atributo(IsFk = true)]
+        public int IDFORNECEDOR { get; set; }
+        [Atributo(IsPk = true)]
+        public int IDITEM { get; set; }
+        [Atributo(IsFk = true)]
+        public int IDMOEDA { get; set; }
+        [Atributo(IsFk = true)]
+        public int IDSEQITENS { get; set; }
+        [Atributo(IsFk = true)]
+        public int IDSERVICO { get; set; }
+        [Atributo(IsFk = true)]
+        public int IDTARIFASERVICO { get; set; }
+        [Atributo(IsFk = true)]
+        public int IDVENDA { get; set; }
+        public decimal NADICEXTRASLUCROMO { get; set; }
+        public decimal NADICLUCROMO { get; set; }
+        public int NADT { get; set; }
+        public decimal NCAMBIOCLIENTE { get; set; }
+        public decimal NCAMBIOFORNECEDOR { get; set; }
+        public int NCHD { get; set; }
+        public int NCOLO { get; set; }
+        public decimal NCOMISSAOEMISSOR { get; set; }
+        public decimal NCOMISSAOEMISSORMO { get; set; }
+        public decimal NCOMISSAOEMPRESA { get; set; }
+        public decimal NCOMISSAOEMPRESAMO { get; set; }
+        public decimal NCOMISSAONORMAL { get; set; }
+        public decimal NCOMISSAONORMALMO { get; set; }
+        public decimal NCOMISSAONORMALREPASSEMO { get; set; }
+        public decimal NCOMISSAOOVER { get; set; }
+        public decimal NCOMISSAOOVERMO { get; set; }
+        public decimal NCOMISSAOOVERREPASSEMO { get; set; }
+        public decimal NCOMISSAOPROMOTOR { get; set; }
+        public decimal NCOMISSAOPROMOTORMO { get; set; }
+        public decimal NCOMISSAOREPASSE { get; set; }
+        public decimal NDIFERENCACAMBIOMO { get; set; }
+        public int NFORMALANCAMENTO { get; set; }
+        public string NIMPORTADORVENDA { get; set; }
+        public decimal NLUCROVENDA { get; set; }
+        public decimal NLUCROVENDAMO { get; set; }
+        public decimal NMARKUP { get; set; }
+        public int NMIDADE { get; set; }
+        public int NNOITES { get; set; }
+        public decimal NOUTRASTAXAS { get; set; }
+        public decimal NOUTRASTAXASMO { get; set; }
+        public decimal NPAGODIRETO { get; set; }
+        public decimal NPAGODIRETOMO { get; set; }
+        public decimal NPAGOOUTROS { get; set; }
+        public decimal NPAGOOUTROSMO { get; set; }
+        public int NPAX { get; set; }
+        public decimal NPEREMISSOR { get; set; }
+        public int NQUANTIDADE { get; set; }
+        public decimal NSEGUROS { get; set; }
+        public decimal NSEGUROSMO { get; set; }
+        public decimal NTARIFA { get; set; }
+        public decimal NTARIFAMO { get; set; }
+        public decimal NTARIFANET { get; set; }
+        public decimal NTARIFANETADTBASE { get; set; }
+        public decimal NTARIFANETCHDBASE { get; set; }
+        public decimal NTARIFANETCOLOBASE { get; set; }
+        public decimal NTARIFANETMIBASE { get; set; }
+        public decimal NTARIFANETMO { get; set; }
+        public decimal NTARIFANETREDBASE { get; set; }
+        public decimal NTAXAANTECCCEMPRESA { get; set; }
+        public decimal NTAXAANTECCCEMPRESAMO { get; set; }
+        public decimal NTAXACCCF { get; set; }
+        public decimal NTAXACCCFMO { get; set; }
+        public decimal NTAXACCEMPRESA { get; set; }
+        public decimal NTAXACCEMPRESAMO { get; set; }
+        public decimal NTAXADU { get; set; }
+        public decimal NTAXADUMO { get; set; }
+        public decimal NTAXAEMBARQUE { get; set; }
+        public decimal NTAXAEMBARQUEMO { get; set; }
+        public decimal NTAXAPROVISAO { get; set; }
+        public decimal NTAXAPROVISAOMO { get; set; }
+        public decimal NTOTALITEM { get; set; }
+        public decimal NTOTALITEMMO { get; set; }
+        public decimal NTOTALNET { get; set; }
+        public decimal NTOTALNETMO { get; set; }
+        public decimal NVALORDESCONTO { get; set; }
+        public decimal NVALORDESCONTOMO { get; set; }
+        public int RED { get; set; }
+        public string TIPOVENDA { get; set; }
+        public decimal VLESTACIONAMENTO { get; set; }
+        public decimal VLESTACIONAMENTOMO { get; set; }
+        public decimal VLGUIA { get; set; }
+        public decimal VLGUIAMO { get; set; }
+        public decimal VLPARADA { get; set; }
+        public decimal VLRESGATE { get; set; }
+        [Atributo(IsFk = true)]
+        public int idEmissorItem { get; set; }
+        public string ondegravouitem { get; set; }
+        public decimal NTAXACREDITOSMO { get; set; }
+
         /// <summary>
         /// The items of one sale, in sequence order, with NULLs as 0 or "" (dates stay NULL).
         /// </summary>
@@ -323,6 +428,32 @@ namespace Seguranca
                         LEFT JOIN servicos s ON s.IdServico = vi.IDSERVICO
                 WHERE   vi.IDVENDA = @idVenda AND (@ativos = 0 OR ISNULL(vi.flcancelado, 0) = 0)
                 ORDER BY vi.IDSEQITENS");
+        }
+
+        /// <summary>
+        /// The currency of the item (IDMOEDA), loaded.
+        /// </summary>
+        public cMoeda getMoedaItem()
+        {
+            cMoeda moeda = new cMoeda(trasacao);
+            moeda.addWhere("idmoeda", IDMOEDA);
+            moeda.CarregarObj();
+            return moeda;
+        }
+
+        public decimal CalculaLucroVendaItem(cVendaItensEmissivo item)
+        {
+            throw new NotImplementedException();
+        }
+
+        public decimal calcularReservaProvisaoEmissivo(decimal p1, decimal p2, DateTime dtEmissao, string p4)
+        {
+            throw new NotImplementedException();
+        }
+
+        public decimal calcularReservaProvisaoReceptivo(string nIMPORTADORVENDA, decimal p2, DateTime dDATARESERVA, decimal p4, decimal p5, string p6, decimal nTaxaProvisaoRecepTodas)
+        {
+            throw new NotImplementedException();
         }
     }
 }

@@ -153,5 +153,15 @@ namespace Seguranca
 
 
         }
+
+        private decimal calculaDescontoAutomatico(ref dynamic dados)
+        {
+            throw new NotImplementedException();
+        }
+
+        private void salvarVenda(SqlTransaction transacao, decimal desconto, Dictionary<string, dynamic> totalVenda, dynamic percentualDesconto, ref dynamic dados)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

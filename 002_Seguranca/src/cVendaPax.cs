@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using System.Data.SqlClient;
 
 namespace Seguranca
@@ -70,6 +71,17 @@ namespace Seguranca
             addParametro("periodoFinal", periodoFinal);
             addParametro("qualPeriodo", qualPeriodo);
             return executaQuerySqlListObj(sql, true);
+        }
+
+        /// <summary>
+        /// The supplier conference status of the travellers of one sale item (1 pending,
+        /// 2 confirmed), for the fare and for the commission.
+        /// </summary>
+        public DataTable verificaSituacaoFornecedor(int idVenda, int idSeqItens)
+        {
+            addParametro("idVenda", idVenda);
+            addParametro("idSeqItens", idSeqItens);
+            return executaQuerySql("SELECT idVendaPax, nStatusFornecedor, nStatusFornecedorComissao FROM vendapax WHERE idVenda = @idVenda AND idSeqItens = @idSeqItens", false);
         }
     }
 }

@@ -623,5 +623,10 @@ WHERE VendaMes.nSistema = 0 and ";
             return executaQuerySql(query, true);
         }
        
+
+        private void filtroSQL(ref string passageiro, ref string paxTrecho, ref string datasTrecho, ref string localizadorSabre, ref string fornecedor, ref string cliente, ref string dtContabil, ref string retornoPadrao, string tipoFiltro, ref string textoPesquisa, int localizadorPortais)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -488,12 +488,6 @@ namespace Seguranca
             cpgtos.PagamentoAvista(idVenda);
             cpgtos.PagamentoParcelado(idVenda);
 
-            string sTipoAvista = regras.dscontabilizapagovista;
-            string sTipoPrazoDireto = regras.dscontabilizapagoprazo;
-            string sTipoPrazoPgLoja = regras.dscontabilizapagocartaoloja;
-            string sTipoPrazoCCCF = regras.dscontabilizapagodireto;
-            string sTipoPgtoVenda = perm.contabilizavenda;
-
             if (string.IsNullOrEmpty(dDataContabil.ToString()))
                 dDataContabil = dDataEmissao;
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 
@@ -123,6 +124,15 @@ namespace Seguranca
                 WHERE   vm.idVenda = @idVenda";
             addParametro("idVenda", idVenda);
             return executaQuerySqlListDynamic(sql, fechaConexao);
+        }
+
+        public int idEmpresa { get; set; }
+        public int idCentroCusto { get; set; }
+        public int IdPacote { get; set; }
+
+        public Dictionary<string, dynamic> BuscarTotalVenda(int idVenda)
+        {
+            throw new NotImplementedException();
         }
     }
 }

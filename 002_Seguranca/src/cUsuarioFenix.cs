@@ -1,0 +1,12 @@
+namespace Seguranca
+{
+    /// <summary>
+    /// Users of the program (usuarios).
+    /// </summary>
+    public class cUsuarioFenix : cGeradorSql
+    {
+        public cUsuarioFenix() : base("usuarios", null, "")
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Seguranca
+{
+    /// <summary>
+    /// Due dates of the IATA settlement periods (vencimentosiatas).
+    /// </summary>
+    public class cVencimentosIatas : cGeradorSql
+    {
+        public cVencimentosIatas() : base("vencimentosiatas", null, "")
+        {
+        }
+    }
+}
