@@ -9,9 +9,6 @@ namespace Seguranca
 {
     public partial class cLancamentos : cGeradorSql
     {
-
-
-
         public StringBuilder ContabilizaPax_pi(cLancamentos lancamento, DataRow dtr, DateTime dtpagametno, decimal ValorNetReais, int idFatAgrupada, decimal ValorNetCambeado, cParametrosContabeis param, cPlanoContabil contabil, Int32 idusuario, String textofaturaconfere, int idPagamento, int idcontrapartida )
         {
 

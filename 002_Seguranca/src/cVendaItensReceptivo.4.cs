@@ -8,16 +8,6 @@ namespace Seguranca
 {
     public partial class cVendaItensReceptivo: cGeradorSql
     {
-
-
-
-
-
-
-
-
-
-
         private static String EscaparAspas(String valor)
         {
             return valor?.Replace("'", "''");

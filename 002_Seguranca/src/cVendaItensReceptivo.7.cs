@@ -4,7 +4,6 @@ namespace Seguranca
 {
     public partial class cVendaItensReceptivo : cGeradorSql
     {
-
         public (int,decimal,decimal) BuscarTotalDescontoItem(int venda, int item, bool fechaConexao = true)
         {
             // Nights of zero count as one, so 2 adults at 100 give 200 with 0 nights and 600 with

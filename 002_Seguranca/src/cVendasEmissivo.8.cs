@@ -14,9 +14,6 @@ namespace Seguranca
 {
     public partial class cVendasEmissivo : cGeradorSql
     {
-
-
-
         /// <summary>
         /// Recalculates and saves every non-refund item of the sale in idVenda: card and prepayment
         /// fees spread over fares, provision reserve, profit per unit, seller commission, missing
