@@ -877,9 +877,13 @@ namespace Seguranca
             return nrParcela;
         }
 
+        /// <summary>
+        /// The ledger account (partida) of a person's category; 0 when the category has none.
+        /// </summary>
         public int getPartidaContasPessoa(string idCategoria)
         {
-            throw new NotImplementedException();
+            addParametro("idCategoria", idCategoria);
+            return Convert.ToInt32(executaEscalar("SELECT ISNULL(MAX(idcontacontabil), 0) FROM tipocategoria WHERE CAST(idtpcategoria AS varchar(20)) = @idCategoria", false));
         }
 
         public int gerarContasReembolsoEmissivo(cVendaPax vendaPax, string tipo, string idpessoa, string nrParcela, string idEmpresa, string dsNomePax, int idVenda, string valor, string dtCancelamento, int p10, string nomepessoareembolso, int idReembolsoGerado, string dsSolicitante, int idContaCliente, int idusuarioSession, int partida)
