@@ -23,7 +23,8 @@ bash stubs/SqlServer/up.sh "$STATE" 14330 54330
 dotnet stubs/PagSeguro/bin/PagSeguro.dll --urls http://127.0.0.1:8091 --token token-pagseguro-local > "$STATE/pagseguro.log" 2>&1 &
 echo $! >> "$STATE/web.pids"
 
-MONO_IOMAP=all fastcgi-mono-server4 --applications=/:"$ROOT/001_API" --socket=tcp:127.0.0.1:9000 \
+# The program runs under the Brazilian culture (decimal comma, dd/MM/yyyy dates), as on its servers.
+LANG=pt_BR.UTF-8 MONO_IOMAP=all fastcgi-mono-server4 --applications=/:"$ROOT/001_API" --socket=tcp:127.0.0.1:9000 \
   --logfile="$STATE/fastcgi.log" --loglevels=Standard > "$STATE/fastcgi.out" 2>&1 &
 echo $! >> "$STATE/web.pids"
 

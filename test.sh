@@ -16,4 +16,5 @@ bash stubs/SqlServer/up.sh "$STATE" 14331 54331
 dotnet stubs/PagSeguro/bin/PagSeguro.dll --urls http://127.0.0.1:8092 --token token-pagseguro-teste > "$STATE/pagseguro.log" 2>&1 &
 echo $! > "$STATE/pagseguro.pid"
 
-dotnet test API.sln --no-build -v q -nologo
+# The program runs under the Brazilian culture (decimal comma, dd/MM/yyyy dates), as on its servers.
+LANG=pt_BR.UTF-8 dotnet test API.sln --no-build -v q -nologo
