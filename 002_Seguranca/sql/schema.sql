@@ -68,7 +68,6 @@ CREATE TABLE cartoesdavenda (
     dsAutorizacao            varchar(255),
     dscpfcnpj                varchar(255),
     dsemail                  varchar(255),
-    dsfatorconversaoinverso  varchar(255),
     dsnome                   varchar(255),
     dsRazao                  varchar(255),
     dstelefone               varchar(255),
