@@ -2163,6 +2163,7 @@ CREATE TABLE vendaitensleads (
     dtHoraImpressao    datetime,
     idEmissorItem      int,
     IDFORNECEDOR       int,
+    IDITEM             int,
     IDLEADSPDV         int,
     IDSEQITENS         int,
     IDSERVICO          int,
@@ -2180,7 +2181,15 @@ CREATE TABLE vendaitensleads (
     NTAXAEMBARQUEMO    decimal(18,2),
     NTOTALITEM         decimal(18,2),
     NTOTALNETMO        decimal(18,2),
-    ORIGEM             varchar(255)
+    ORIGEM             varchar(255),
+    QTDADTDESCONTO     int,
+    QTDCHDDESCONTO     int,
+    QTDCOLODESCONTO    int,
+    QTDMIDESCONTO      int,
+    VLADTDESCONTO      decimal(18,2),
+    VLCHDDESCONTO      decimal(18,2),
+    VLCOLODESCONTO     decimal(18,2),
+    VLMIDESCONTO       decimal(18,2)
 )
 GO
 
