@@ -92,6 +92,7 @@ public class Translator
         Pivot(o);
         var selects = new List<int>();
         for (int i = 0; i < o.Count; i++) if (o[i].Is("SELECT")) selects.Add(i);
+        if (selects.Count > 1) UnionEmptyStrings(o, selects);
         for (int k = selects.Count - 1; k >= 0; k--) Select(o, selects[k], top);
         return o;
     }
@@ -288,6 +289,57 @@ public class Translator
             if (k + 1 < o.Count && IsEmpty(o[k + 1]) && k > 0) o[k + 1] = ForKind(ColKind(o, k - 1), o[k + 1]);
             else if (k > 0 && IsEmpty(o[k - 1]) && k + 1 < o.Count) o[k - 1] = ForKind(ColKind(o, k + 1), o[k - 1]);
         }
+    }
+
+    // SELECT col … UNION SELECT '' …: SQL Server reads the '' as the other branch's numeric column type (0).
+    void UnionEmptyStrings(List<Tok> o, List<int> selects)
+    {
+        var branches = selects.Select(s => SelectItems(o, s)).ToList();
+        for (int i = 0; i < branches.Max(b => b.Count); i++)
+        {
+            string kind = branches.Where(b => i < b.Count).Select(b => ColumnRefKind(o, b[i])).FirstOrDefault(k => k != null);
+            if (kind == null) continue;
+            foreach (var b in branches)
+                if (i < b.Count && IsEmpty(o[b[i].Start]) && ItemExprEnd(o, b[i]) == b[i].Start + 1) o[b[i].Start] = ForKind(kind, o[b[i].Start]);
+        }
+    }
+
+    // The select-list items (token ranges) of the SELECT at s.
+    static List<(int Start, int End)> SelectItems(List<Tok> o, int s)
+    {
+        int p = s + 1;
+        if (p < o.Count && (o[p].Is("DISTINCT") || o[p].Is("ALL"))) p++;
+        if (p < o.Count && o[p].Is("TOP")) p += p + 2 < o.Count && o[p + 2].Is("PERCENT") ? 3 : 2;
+        var items = new List<(int, int)>();
+        int start = p;
+        for (; p <= o.Count; p++)
+        {
+            bool stop = p == o.Count || (o[p].Kind == K.Word && Clause.Contains(o[p].Text));
+            if (stop || o[p].IsOp(","))
+            {
+                if (p > start) items.Add((start, p));
+                start = p + 1;
+                if (stop) break;
+            }
+        }
+        return items;
+    }
+
+    // Where an item's expression ends, before a trailing [AS] alias.
+    static int ItemExprEnd(List<Tok> o, (int Start, int End) it)
+    {
+        int c = it.End - it.Start;
+        if (c >= 3 && o[it.End - 2].Is("AS")) return it.End - 2;
+        if (c >= 2 && (o[it.End - 1].IsIdent || o[it.End - 1].Kind == K.Str) && !o[it.End - 2].IsOp(".") && EndsExpr(o[it.End - 2])) return it.End - 1;
+        return it.End;
+    }
+
+    // The catalog kind of an item that is a plain column reference (col or t.col), else null.
+    string ColumnRefKind(List<Tok> o, (int Start, int End) it)
+    {
+        int e = ItemExprEnd(o, it), c = e - it.Start;
+        if (c == 1 || (c == 3 && o[it.Start + 1].IsOp(".") && o[it.Start].IsIdent)) return ColKind(o, e - 1);
+        return null;
     }
 
     static bool IsEmpty(Tok t) => t.Kind == K.Str && t.Text.Trim().Length == 0;
