@@ -76,7 +76,6 @@ CREATE TABLE cartoesdavenda (
     dsAutorizacao            varchar(255),
     dscpfcnpj                varchar(255),
     dsemail                  varchar(255),
-    dsfatorconversaoinverso  varchar(255),
     dsnome                   varchar(255),
     dsRazao                  varchar(255),
     dstelefone               varchar(255),
@@ -2197,6 +2196,7 @@ CREATE TABLE vendaitensleads (
     dtHoraImpressao    datetime,
     idEmissorItem      int,
     IDFORNECEDOR       int,
+    IDITEM             int,
     IDLEADSPDV         int,
     IDSEQITENS         int,
     IDSERVICO          int,
@@ -2214,7 +2214,15 @@ CREATE TABLE vendaitensleads (
     NTAXAEMBARQUEMO    decimal(18,2),
     NTOTALITEM         decimal(18,2),
     NTOTALNETMO        decimal(18,2),
-    ORIGEM             varchar(255)
+    ORIGEM             varchar(255),
+    QTDADTDESCONTO     int,
+    QTDCHDDESCONTO     int,
+    QTDCOLODESCONTO    int,
+    QTDMIDESCONTO      int,
+    VLADTDESCONTO      decimal(18,2),
+    VLCHDDESCONTO      decimal(18,2),
+    VLCOLODESCONTO     decimal(18,2),
+    VLMIDESCONTO       decimal(18,2)
 )
 GO
 
