@@ -327,6 +327,8 @@ public class Translator
         int listEnd = p;
         while (listEnd < end && !(o[listEnd].Kind == K.Word && Clause.Contains(o[listEnd].Text))) listEnd++;
         var items = Sql.SplitCommas(o.GetRange(p, listEnd - p));
+        // A unary plus opening a select item (SELECT TOP(1) + ' - ' + x) changes nothing in T-SQL, also on text.
+        foreach (var it in items) if (it.Count > 1 && it[0].IsOp("+")) it.RemoveAt(0);
         int forAt = -1;
         for (int i = listEnd; i < end; i++) if (o[i].Is("FOR") && i + 1 < end && o[i + 1].Is("XML")) { forAt = i; break; }
         if (forAt >= 0)
