@@ -89,11 +89,32 @@ public class Translator
         }
         Collate(o);
         EmptyStrings(o);
+        OrderNulls(o);
         Pivot(o);
         var selects = new List<int>();
         for (int i = 0; i < o.Count; i++) if (o[i].Is("SELECT")) selects.Add(i);
         for (int k = selects.Count - 1; k >= 0; k--) Select(o, selects[k], top);
         return o;
+    }
+
+    static readonly HashSet<string> OrderEnd = new(StringComparer.OrdinalIgnoreCase)
+        { "OFFSET", "FETCH", "FOR", "OPTION", "UNION", "EXCEPT", "INTERSECT" };
+
+    // ORDER BY x [ASC|DESC]: SQL Server sorts NULL as the lowest value, so NULLS FIRST ascending and NULLS LAST descending.
+    static void OrderNulls(List<Tok> o)
+    {
+        for (int k = 0; k + 1 < o.Count; k++)
+        {
+            if (!o[k].Is("ORDER") || !o[k + 1].Is("BY")) continue;
+            for (int i = k + 2; ; i++)
+            {
+                bool end = i == o.Count || (o[i].Kind == K.Word && OrderEnd.Contains(o[i].Text));
+                if (!end && !o[i].IsOp(",")) continue;
+                o.Insert(i, Tok.R(o[i - 1].Is("DESC") ? "NULLS LAST" : "NULLS FIRST"));
+                k = ++i;
+                if (end) break;
+            }
+        }
     }
 
     static bool IsHints(Tok g) => g.Kids.Count > 0 && g.Kids.All(k => k.IsOp(",") || (k.Kind == K.Word && Hints.Contains(k.Text)));
