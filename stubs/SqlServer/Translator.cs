@@ -89,12 +89,48 @@ public class Translator
         }
         Collate(o);
         EmptyStrings(o);
+        UnionOrder(o);
         OrderNulls(o);
         Pivot(o);
         var selects = new List<int>();
         for (int i = 0; i < o.Count; i++) if (o[i].Is("SELECT")) selects.Add(i);
         for (int k = selects.Count - 1; k >= 0; k--) Select(o, selects[k], top);
         return o;
+    }
+
+    // SELECT t.a x, … UNION SELECT … ORDER BY t.a: SQL Server finds t.a in the first select list; PostgreSQL needs its position.
+    static void UnionOrder(List<Tok> o)
+    {
+        int set = o.FindIndex(t => t.Kind == K.Word && SetOps.Contains(t.Text));
+        int ord = o.FindLastIndex(t => t.Is("ORDER"));
+        int sel = o.FindIndex(t => t.Is("SELECT"));
+        if (set < 0 || ord < set || sel < 0 || sel > set || ord + 1 >= o.Count || !o[ord + 1].Is("BY")) return;
+        int p = sel + 1, q = p;
+        while (q < set && !(o[q].Kind == K.Word && Clause.Contains(o[q].Text))) q++;
+        if (p < q && (o[p].Is("DISTINCT") || o[p].Is("ALL"))) p++;
+        if (p < q && o[p].Is("TOP")) { p += 2; if (p < q && o[p].Is("PERCENT")) p++; }
+        var exprs = Sql.SplitCommas(o.GetRange(p, q - p)).Select(it =>
+        {
+            int c = it.Count;
+            if (c >= 3 && it[1].IsOp("=") && it[0].IsIdent) return it.GetRange(2, c - 2);
+            if (c >= 3 && it[c - 2].Is("AS")) return it.GetRange(0, c - 2);
+            if (c >= 2 && it[c - 1].IsIdent && EndsExpr(it[c - 2])) return it.GetRange(0, c - 1);
+            return it;
+        }).Select(e => Sql.Emit(e)).ToList();
+        int end = ord + 2;
+        while (end < o.Count && !(o[end].Kind == K.Word && OrderEnd.Contains(o[end].Text))) end++;
+        var items = Sql.SplitCommas(o.GetRange(ord + 2, end - ord - 2));
+        foreach (var it in items)
+        {
+            int n = it.Count > 1 && (it[^1].Is("ASC") || it[^1].Is("DESC")) ? it.Count - 1 : it.Count;
+            if (!it.GetRange(0, n).Any(t => t.IsOp("."))) continue;
+            int k = exprs.FindIndex(e => e.Equals(Sql.Emit(it.GetRange(0, n)), StringComparison.OrdinalIgnoreCase));
+            if (k < 0) continue;
+            it.RemoveRange(0, n);
+            it.Insert(0, new Tok(K.Num, (k + 1).ToString(CultureInfo.InvariantCulture)));
+        }
+        o.RemoveRange(ord + 2, end - ord - 2);
+        o.InsertRange(ord + 2, Sql.JoinCommas(items));
     }
 
     static readonly HashSet<string> OrderEnd = new(StringComparer.OrdinalIgnoreCase)
