@@ -1725,7 +1725,7 @@ CREATE TABLE veiculos (
     idpessoa    int,
     marca       varchar(255),
     observacao  varchar(max),
-    passageiros varchar(255),
+    passageiros int,
     placa       varchar(255)
 )
 GO
@@ -2162,6 +2162,7 @@ CREATE TABLE vendaitensleads (
     DSLOCALIZADORHOTEL varchar(255),
     DSRESERVA          varchar(255),
     dtHoraImpressao    datetime,
+    FREE               int,
     idEmissorItem      int,
     IDFORNECEDOR       int,
     IDLEADSPDV         int,
@@ -2169,10 +2170,14 @@ CREATE TABLE vendaitensleads (
     IDSERVICO          int,
     idUsuarioImpressao int,
     idVenda            int,
+    NADT               int,
     NCAMBIOFORNECEDOR  decimal(18,6),
+    NCHD               int,
+    NCOLO              int,
     NCOMISSAOEMPRESAMO decimal(18,2),
     nImportadorTurpag  varchar(255),
     nimportadorvenda   varchar(255),
+    NMIDADE            int,
     NOUTRASTAXASMO     decimal(18,2),
     NSEGUROSMO         decimal(18,2),
     NTARIFA            decimal(18,2),
@@ -2181,7 +2186,11 @@ CREATE TABLE vendaitensleads (
     NTAXAEMBARQUEMO    decimal(18,2),
     NTOTALITEM         decimal(18,2),
     NTOTALNETMO        decimal(18,2),
-    ORIGEM             varchar(255)
+    ORIGEM             varchar(255),
+    QTDADTDESCONTO     int,
+    QTDCHDDESCONTO     int,
+    QTDCOLODESCONTO    int,
+    QTDMIDESCONTO      int
 )
 GO
 
