@@ -1757,7 +1757,7 @@ CREATE TABLE veiculos (
     idpessoa    int,
     marca       varchar(255),
     observacao  varchar(max),
-    passageiros varchar(255),
+    passageiros int,
     placa       varchar(255)
 )
 GO
@@ -2194,6 +2194,7 @@ CREATE TABLE vendaitensleads (
     DSLOCALIZADORHOTEL varchar(255),
     DSRESERVA          varchar(255),
     dtHoraImpressao    datetime,
+    FREE               int,
     idEmissorItem      int,
     IDFORNECEDOR       int,
     IDITEM             int,
@@ -2202,10 +2203,14 @@ CREATE TABLE vendaitensleads (
     IDSERVICO          int,
     idUsuarioImpressao int,
     idVenda            int,
+    NADT               int,
     NCAMBIOFORNECEDOR  decimal(18,6),
+    NCHD               int,
+    NCOLO              int,
     NCOMISSAOEMPRESAMO decimal(18,2),
     nImportadorTurpag  varchar(255),
     nimportadorvenda   varchar(255),
+    NMIDADE            int,
     NOUTRASTAXASMO     decimal(18,2),
     NSEGUROSMO         decimal(18,2),
     NTARIFA            decimal(18,2),
