@@ -2376,8 +2376,7 @@ CREATE TABLE vendapax (
     VLPAGOCOB                 decimal(18,2),
     VLPAGOCOMISSAOCOB         decimal(18,2),
     VLPARCIALCOB              decimal(18,2),
-    idusuariodesconferiu      int,
-    nvalor                    decimal(18,2)
+    idusuariodesconferiu      int
 )
 GO
 
@@ -2401,7 +2400,7 @@ CREATE VIEW vendapax_abertas AS
 SELECT idVendaPax, idVenda, idSeqItens, idSeqPax, IDITEM, dsNome, dsSobrenome, dsTipoPassagem, dsBilheteLocInicial,
        dsfaturaconferencia, dsFaturaFornecedor, dDataConferencia, dtPagamento, idusuarioconferiu, idusuariodesconferiu,
        ISNULL(nStatusFornecedor, 0) AS nStatusFornecedor, ISNULL(nStatusFornecedorComissao, 0) AS nStatusFornecedorComissao,
-       nvalor, VLPARCIALCOB, VLPAGOCOB, VLPAGOCOMISSAOCOB
+       CAST(NULL AS decimal(18,2)) AS nvalor, VLPARCIALCOB, VLPAGOCOB, VLPAGOCOMISSAOCOB
 FROM vendapax
 WHERE ISNULL(nStatusFornecedor, 0) = 0 AND ISNULL(nStatusFornecedorComissao, 0) = 0
 GO
