@@ -154,9 +154,10 @@ CREATE TABLE centrocusto (
 GO
 
 CREATE TABLE cepcidades (
-    idcepcidade int IDENTITY(1,1) PRIMARY KEY,
-    dscidade    varchar(255),
-    IdEstado    int
+    idcepcidade    int IDENTITY(1,1) PRIMARY KEY,
+    dscidade       varchar(255),
+    IdEstado       int,
+    idregiaoestado int
 )
 GO
 
@@ -201,7 +202,7 @@ CREATE TABLE comissoesgeradas (
 GO
 
 CREATE TABLE comissoesgeradas_vendas (
-    ComissaoEmissor varchar(255),
+    ComissaoEmissor decimal(18,2),
     ddatafinal      datetime,
     dDataInicial    datetime,
     idClassificacao int,
