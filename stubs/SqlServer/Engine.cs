@@ -640,7 +640,7 @@ public class Engine
     string Spelling(string pgName, Translator tr, bool star)
     {
         if (pgName == "?column?") return "";
-        if (star && Cat.Names.TryGetValue(pgName, out var s)) return s;
+        if (star && !tr.Aliases.Contains(pgName) && Cat.Names.TryGetValue(pgName, out var s)) return s;
         if (tr.Spell.TryGetValue(pgName, out s)) return s;
         if (Cat.Names.TryGetValue(pgName, out s)) return s;
         return pgName;

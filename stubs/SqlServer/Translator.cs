@@ -28,6 +28,8 @@ public class Translator
     readonly Func<string, List<string>> columnsOf;
     // Spellings of the result columns this statement names (aliases, written column names), lower → as written.
     public Dictionary<string, string> Spell = new();
+    // The lower-case names of Spell that are aliases (AS x, x = …): a star over a derived table keeps them as written.
+    public HashSet<string> Aliases = new();
     // Columns declared by CREATE TABLE statements translated here: (name, kind).
     public List<(string Name, string Kind)> Declared = new();
     // Names of the statement's result columns by position ("*" where a star stands, "" for an unnamed expression).
@@ -389,6 +391,7 @@ public class Translator
     {
         names.Add(alias);
         Remember(alias);
+        Aliases.Add(alias.ToLowerInvariant());
         return expr.Append(Tok.W("AS")).Append(new Tok(K.Name, alias)).ToList();
     }
 
