@@ -92,10 +92,24 @@ public class Translator
         Collate(o);
         EmptyStrings(o);
         Pivot(o);
+        SetOrderBy(o);
         var selects = new List<int>();
         for (int i = 0; i < o.Count; i++) if (o[i].Is("SELECT")) selects.Add(i);
         for (int k = selects.Count - 1; k >= 0; k--) Select(o, selects[k], top);
         return o;
+    }
+
+    // … UNION … ORDER BY c.x: SQL Server matches c.x with the first query's select list; PostgreSQL wants the output name x.
+    static void SetOrderBy(List<Tok> o)
+    {
+        int set = o.FindLastIndex(t => t.Kind == K.Word && SetOps.Contains(t.Text));
+        if (set < 0) return;
+        int ob = -1;
+        for (int i = set + 1; i + 1 < o.Count; i++) if (o[i].Is("ORDER") && o[i + 1].Is("BY")) { ob = i + 2; break; }
+        if (ob < 0) return;
+        for (int i = ob; i + 2 < o.Count; i++)
+            if (o[i].IsIdent && o[i + 1].IsOp(".") && o[i + 2].IsIdent && (i == ob || !o[i - 1].IsOp(".")))
+                o.RemoveRange(i, 2);
     }
 
     static bool IsHints(Tok g) => g.Kids.Count > 0 && g.Kids.All(k => k.IsOp(",") || (k.Kind == K.Word && Hints.Contains(k.Text)));
