@@ -1350,7 +1350,7 @@ GO
 
 CREATE TABLE reembolsosreceptivos (
     idreembolsosreceptivos   int IDENTITY(1,1) PRIMARY KEY,
-    dtDataReemboso           varchar(255),
+    dtDataReemboso           datetime,
     idusuariosolicitou       int,
     valortaxas               varchar(255),
     valorreembolsado         varchar(255),
@@ -1367,9 +1367,9 @@ CREATE TABLE reembolsosreceptivos (
     idvenda                  int,
     status                   int,
     idusuarioautorizou       int,
-    dthoradataautorizacao    varchar(255),
+    dthoradataautorizacao    datetime,
     idusuariodesautorizou    int,
-    dthoradatadesautorizacao varchar(255),
+    dthoradatadesautorizacao datetime,
     ADT_NEW                  int,
     CHD_NEW                  int,
     INF_NEW                  int,
