@@ -69,6 +69,7 @@ public class Translator
 
     public List<Tok> Rw(List<Tok> l, bool top = false)
     {
+        l = SetTypes(l);
         var o = new List<Tok>();
         for (int i = 0; i < l.Count; i++)
         {
@@ -97,6 +98,79 @@ public class Translator
         for (int i = 0; i < o.Count; i++) if (o[i].Is("SELECT")) selects.Add(i);
         for (int k = selects.Count - 1; k >= 0; k--) Select(o, selects[k], top);
         return o;
+    }
+
+    // SELECT CAST(x AS varchar) … UNION SELECT 0 / a decimal column …: SQL Server converts the string branch to the number
+    // (or date) by type precedence, PostgreSQL refuses; the string items of such a column are cast to numeric (timestamp).
+    List<Tok> SetTypes(List<Tok> l)
+    {
+        if (!l.Any(t => t.Kind == K.Word && SetOps.Contains(t.Text))) return l;
+        var lists = new List<(int At, int End, List<List<Tok>> Items)>();
+        for (int s = 0; s < l.Count; s++)
+        {
+            if (!l[s].Is("SELECT")) continue;
+            int p = s + 1;
+            if (p < l.Count && (l[p].Is("DISTINCT") || l[p].Is("ALL"))) p++;
+            if (p < l.Count && l[p].Is("TOP"))
+            {
+                p += 2;
+                if (p < l.Count && l[p].Is("PERCENT")) p++;
+                if (p + 1 < l.Count && l[p].Is("WITH") && l[p + 1].Is("TIES")) p += 2;
+            }
+            int e = p;
+            while (e < l.Count && !(l[e].Kind == K.Word && Clause.Contains(l[e].Text))) e++;
+            lists.Add((p, e, Sql.SplitCommas(l.GetRange(p, e - p))));
+        }
+        lists.RemoveAll(x => x.Items.Any(it => it.Count > 0 && it[^1].IsOp("*")));
+        if (lists.Count < 2 || lists.Any(x => x.Items.Count != lists[0].Items.Count)) return l;
+        int cols = lists[0].Items.Count;
+        var exprs = lists.Select(x => x.Items.Select(ItemExpr).ToList()).ToList();
+        for (int c = 0; c < cols; c++)
+        {
+            var kinds = lists.Select((x, b) => ExprKind(x.Items[c].GetRange(exprs[b][c].Item1, exprs[b][c].Item2))).ToList();
+            string to = kinds.Contains("num") ? "numeric" : kinds.Contains("date") ? "timestamp(3)" : null;
+            if (to == null || !kinds.Contains("text")) continue;
+            for (int b = 0; b < lists.Count; b++)
+            {
+                if (kinds[b] != "text") continue;
+                var (at, n) = exprs[b][c];
+                var item = lists[b].Items[c];
+                var wrapped = new List<Tok> { Tok.R("CAST"), Tok.G(item.GetRange(at, n).Append(Tok.W("AS")).Append(Tok.R(to)).ToList()) };
+                item.RemoveRange(at, n);
+                item.InsertRange(at, wrapped);
+            }
+        }
+        l = new List<Tok>(l);
+        for (int b = lists.Count - 1; b >= 0; b--)
+        {
+            l.RemoveRange(lists[b].At, lists[b].End - lists[b].At);
+            l.InsertRange(lists[b].At, Sql.JoinCommas(lists[b].Items));
+        }
+        return l;
+    }
+
+    // The expression of a select item without its alias: (start, count) in the item.
+    static (int, int) ItemExpr(List<Tok> it)
+    {
+        int c = it.Count;
+        if (c >= 3 && it[1].IsOp("=") && (it[0].IsIdent || it[0].Kind == K.Str)) return (2, c - 2);
+        if (c >= 3 && it[c - 2].Is("AS")) return (0, c - 2);
+        if (c >= 2 && (it[c - 1].IsIdent || it[c - 1].Kind == K.Str) && EndsExpr(it[c - 2])) return (0, c - 1);
+        return (0, c);
+    }
+
+    string ExprKind(List<Tok> x)
+    {
+        if (x.Count == 1 && x[0].Kind == K.Str) return "text";
+        if (x.Count == 1 && x[0].Kind == K.Num) return "num";
+        if (x.Count >= 1 && x[^1].IsIdent && (x.Count == 1 || (x.Count == 3 && x[1].IsOp(".")))) return cat.Kind(x[^1].Text);
+        if (x.Count != 2 || x[1].Kind != K.Group || x[0].Kind != K.Word) return null;
+        var kids = x[1].Kids;
+        List<Tok> type = null;
+        if (x[0].Is("CAST")) { int k = kids.FindLastIndex(t => t.Is("AS")); if (k >= 0) type = kids.GetRange(k + 1, kids.Count - k - 1); }
+        else if (x[0].Is("CONVERT")) type = Sql.SplitCommas(kids)[0];
+        else if (x[0].Is("ISNULL") || x[0].Is("COALESCE")) return ExprKind(Sql.SplitCommas(kids)[0]);
+        return type == null || type.Count == 0 ? null : KindOf(DataType(type, false));
     }
 
     // … UNION … ORDER BY c.x: SQL Server matches c.x with the first query's select list; PostgreSQL wants the output name x.
