@@ -161,9 +161,10 @@ CREATE TABLE centrocusto (
 GO
 
 CREATE TABLE cepcidades (
-    idcepcidade int IDENTITY(1,1) PRIMARY KEY,
-    dscidade    varchar(255),
-    IdEstado    int
+    idcepcidade    int IDENTITY(1,1) PRIMARY KEY,
+    dscidade       varchar(255),
+    IdEstado       int,
+    idregiaoestado int
 )
 GO
 
@@ -208,7 +209,7 @@ CREATE TABLE comissoesgeradas (
 GO
 
 CREATE TABLE comissoesgeradas_vendas (
-    ComissaoEmissor varchar(255),
+    ComissaoEmissor decimal(18,2),
     ddatafinal      datetime,
     dDataInicial    datetime,
     idClassificacao int,
@@ -1373,7 +1374,7 @@ GO
 
 CREATE TABLE reembolsosreceptivos (
     idreembolsosreceptivos   int IDENTITY(1,1) PRIMARY KEY,
-    dtDataReemboso           varchar(255),
+    dtDataReemboso           datetime,
     idusuariosolicitou       int,
     valortaxas               varchar(255),
     valorreembolsado         varchar(255),
@@ -1390,9 +1391,9 @@ CREATE TABLE reembolsosreceptivos (
     idvenda                  int,
     status                   int,
     idusuarioautorizou       int,
-    dthoradataautorizacao    varchar(255),
+    dthoradataautorizacao    datetime,
     idusuariodesautorizou    int,
-    dthoradatadesautorizacao varchar(255),
+    dthoradatadesautorizacao datetime,
     ADT_NEW                  int,
     CHD_NEW                  int,
     INF_NEW                  int,

@@ -28,6 +28,8 @@ public class Translator
     readonly Func<string, List<string>> columnsOf;
     // Spellings of the result columns this statement names (aliases, written column names), lower → as written.
     public Dictionary<string, string> Spell = new();
+    // The lower-case names of Spell that are aliases (AS x, x = …): a star over a derived table keeps them as written.
+    public HashSet<string> Aliases = new();
     // Columns declared by CREATE TABLE statements translated here: (name, kind).
     public List<(string Name, string Kind)> Declared = new();
     // Names of the statement's result columns by position ("*" where a star stands, "" for an unnamed expression).
@@ -67,6 +69,7 @@ public class Translator
 
     public List<Tok> Rw(List<Tok> l, bool top = false)
     {
+        l = SetTypes(l);
         var o = new List<Tok>();
         for (int i = 0; i < l.Count; i++)
         {
@@ -92,6 +95,7 @@ public class Translator
         UnionOrder(o);
         OrderNulls(o);
         Pivot(o);
+        SetOrderBy(o);
         var selects = new List<int>();
         for (int i = 0; i < o.Count; i++) if (o[i].Is("SELECT")) selects.Add(i);
         if (selects.Count > 1) UnionEmptyStrings(o, selects);
@@ -152,6 +156,92 @@ public class Translator
                 if (end) break;
             }
         }
+    }
+
+    // SELECT CAST(x AS varchar) … UNION SELECT 0 / a decimal column …: SQL Server converts the string branch to the number
+    // (or date) by type precedence, PostgreSQL refuses; the string items of such a column are cast to numeric (timestamp).
+    List<Tok> SetTypes(List<Tok> l)
+    {
+        if (!l.Any(t => t.Kind == K.Word && SetOps.Contains(t.Text))) return l;
+        var lists = new List<(int At, int End, List<List<Tok>> Items)>();
+        for (int s = 0; s < l.Count; s++)
+        {
+            if (!l[s].Is("SELECT")) continue;
+            int p = s + 1;
+            if (p < l.Count && (l[p].Is("DISTINCT") || l[p].Is("ALL"))) p++;
+            if (p < l.Count && l[p].Is("TOP"))
+            {
+                p += 2;
+                if (p < l.Count && l[p].Is("PERCENT")) p++;
+                if (p + 1 < l.Count && l[p].Is("WITH") && l[p + 1].Is("TIES")) p += 2;
+            }
+            int e = p;
+            while (e < l.Count && !(l[e].Kind == K.Word && Clause.Contains(l[e].Text))) e++;
+            lists.Add((p, e, Sql.SplitCommas(l.GetRange(p, e - p))));
+        }
+        lists.RemoveAll(x => x.Items.Any(it => it.Count > 0 && it[^1].IsOp("*")));
+        if (lists.Count < 2 || lists.Any(x => x.Items.Count != lists[0].Items.Count)) return l;
+        int cols = lists[0].Items.Count;
+        var exprs = lists.Select(x => x.Items.Select(ItemExpr).ToList()).ToList();
+        for (int c = 0; c < cols; c++)
+        {
+            var kinds = lists.Select((x, b) => ExprKind(x.Items[c].GetRange(exprs[b][c].Item1, exprs[b][c].Item2))).ToList();
+            string to = kinds.Contains("num") ? "numeric" : kinds.Contains("date") ? "timestamp(3)" : null;
+            if (to == null || !kinds.Contains("text")) continue;
+            for (int b = 0; b < lists.Count; b++)
+            {
+                if (kinds[b] != "text") continue;
+                var (at, n) = exprs[b][c];
+                var item = lists[b].Items[c];
+                var wrapped = new List<Tok> { Tok.R("CAST"), Tok.G(item.GetRange(at, n).Append(Tok.W("AS")).Append(Tok.R(to)).ToList()) };
+                item.RemoveRange(at, n);
+                item.InsertRange(at, wrapped);
+            }
+        }
+        l = new List<Tok>(l);
+        for (int b = lists.Count - 1; b >= 0; b--)
+        {
+            l.RemoveRange(lists[b].At, lists[b].End - lists[b].At);
+            l.InsertRange(lists[b].At, Sql.JoinCommas(lists[b].Items));
+        }
+        return l;
+    }
+
+    // The expression of a select item without its alias: (start, count) in the item.
+    static (int, int) ItemExpr(List<Tok> it)
+    {
+        int c = it.Count;
+        if (c >= 3 && it[1].IsOp("=") && (it[0].IsIdent || it[0].Kind == K.Str)) return (2, c - 2);
+        if (c >= 3 && it[c - 2].Is("AS")) return (0, c - 2);
+        if (c >= 2 && (it[c - 1].IsIdent || it[c - 1].Kind == K.Str) && EndsExpr(it[c - 2])) return (0, c - 1);
+        return (0, c);
+    }
+
+    string ExprKind(List<Tok> x)
+    {
+        if (x.Count == 1 && x[0].Kind == K.Str) return "text";
+        if (x.Count == 1 && x[0].Kind == K.Num) return "num";
+        if (x.Count >= 1 && x[^1].IsIdent && (x.Count == 1 || (x.Count == 3 && x[1].IsOp(".")))) return cat.Kind(x[^1].Text);
+        if (x.Count != 2 || x[1].Kind != K.Group || x[0].Kind != K.Word) return null;
+        var kids = x[1].Kids;
+        List<Tok> type = null;
+        if (x[0].Is("CAST")) { int k = kids.FindLastIndex(t => t.Is("AS")); if (k >= 0) type = kids.GetRange(k + 1, kids.Count - k - 1); }
+        else if (x[0].Is("CONVERT")) type = Sql.SplitCommas(kids)[0];
+        else if (x[0].Is("ISNULL") || x[0].Is("COALESCE")) return ExprKind(Sql.SplitCommas(kids)[0]);
+        return type == null || type.Count == 0 ? null : KindOf(DataType(type, false));
+    }
+
+    // … UNION … ORDER BY c.x: SQL Server matches c.x with the first query's select list; PostgreSQL wants the output name x.
+    static void SetOrderBy(List<Tok> o)
+    {
+        int set = o.FindLastIndex(t => t.Kind == K.Word && SetOps.Contains(t.Text));
+        if (set < 0) return;
+        int ob = -1;
+        for (int i = set + 1; i + 1 < o.Count; i++) if (o[i].Is("ORDER") && o[i + 1].Is("BY")) { ob = i + 2; break; }
+        if (ob < 0) return;
+        for (int i = ob; i + 2 < o.Count; i++)
+            if (o[i].IsIdent && o[i + 1].IsOp(".") && o[i + 2].IsIdent && (i == ob || !o[i - 1].IsOp(".")))
+                o.RemoveRange(i, 2);
     }
 
     static bool IsHints(Tok g) => g.Kids.Count > 0 && g.Kids.All(k => k.IsOp(",") || (k.Kind == K.Word && Hints.Contains(k.Text)));
@@ -500,6 +590,7 @@ public class Translator
     {
         names.Add(alias);
         Remember(alias);
+        Aliases.Add(alias.ToLowerInvariant());
         return expr.Append(Tok.W("AS")).Append(new Tok(K.Name, alias)).ToList();
     }
 
