@@ -193,6 +193,7 @@ public class Translator
                 if (kinds[b] != "text") continue;
                 var (at, n) = exprs[b][c];
                 var item = lists[b].Items[c];
+                if (n == 1 && IsEmpty(item[at])) { item[at] = ForKind(to == "numeric" ? "num" : "date", item[at]); continue; }
                 var wrapped = new List<Tok> { Tok.R("CAST"), Tok.G(item.GetRange(at, n).Append(Tok.W("AS")).Append(Tok.R(to)).ToList()) };
                 item.RemoveRange(at, n);
                 item.InsertRange(at, wrapped);
