@@ -154,14 +154,29 @@ namespace Seguranca
 
         }
 
+        /// <summary>
+        /// The automatic discount is the one the sale's payment links gave.
+        /// </summary>
         private decimal calculaDescontoAutomatico(ref dynamic dados)
         {
-            throw new NotImplementedException();
+            var ap = DadosAprovacao((ExpandoObject)dados);
+            return BuscarDescontoLinkPagamentos(ref ap);
         }
 
+        /// <summary>
+        /// Lets the discount be saved only when the user may give it: right password, percentage
+        /// within the user's maximum (not checked for an automatic one) and a justification.
+        /// </summary>
         private void salvarVenda(SqlTransaction transacao, decimal desconto, Dictionary<string, dynamic> totalVenda, dynamic percentualDesconto, ref dynamic dados)
         {
-            throw new NotImplementedException();
+            var ap = DadosAprovacao((ExpandoObject)dados);
+            ValidarPercentualDesconto(transacao, desconto, totalVenda, (decimal)percentualDesconto, ref ap);
+        }
+
+        private static (int usuario, string senha, bool automatico, decimal percentualDesconto, string justificativa, cVendaItensReceptivo Itens, int venda) DadosAprovacao(ExpandoObject venda)
+        {
+            dynamic dados = venda;
+            return (dados.usuario, dados.senha, dados.automatico, (decimal)dados.percentualDesconto, dados.justificativa, dados.asu, dados.venda);
         }
     }
 }

@@ -130,9 +130,22 @@ namespace Seguranca
         public int idCentroCusto { get; set; }
         public int IdPacote { get; set; }
 
+        /// <summary>
+        /// The sale's total of tariffs (TotalVenda), the sum of the item totals that
+        /// cVendaItensReceptivo.BuscarTotalPorItem gives (tariff times pax per type, times the
+        /// nights, 0 nights counting as one); 0 for a sale without items.
+        /// </summary>
         public Dictionary<string, dynamic> BuscarTotalVenda(int idVenda)
         {
-            throw new NotImplementedException();
+            string sql = @"
+                SELECT  ISNULL(SUM(
+                            ((NADT * NTARIFAADT) + (NCHD * NTARIFACHD) + (NCOLO * NTARIFACOLO) + (NMIDADE * NTARIFAMIDADE) + (RED * NTARIFARED))
+                            * CASE NNOITES WHEN 0 THEN 1 ELSE NNOITES END
+                        ), 0) TotalVenda
+                FROM    VendaItens
+                WHERE   IDVENDA = @idVenda";
+            addParametro("idVenda", idVenda);
+            return executaQuerySqlListDynamic(sql, false)[0];
         }
     }
 }
