@@ -503,7 +503,7 @@ LEFT OUTER JOIN PESSOAS hot on hot.idPessoa = vi.IDHOTELITEM
 				                
 					        UNION
 				                
-					        SELECT	TOP(1)
+					        SELECT * FROM (SELECT	TOP(1)
                                     0 TotalNet,
                                     0 TotalNetBase,
                                     '{listaItens}' TransporteItens,
@@ -521,7 +521,7 @@ LEFT OUTER JOIN PESSOAS hot on hot.idPessoa = vi.IDHOTELITEM
 							        JOIN    TarifarioGuia   tg ON tg.ididioma = vm.ididioma
 					        WHERE   vi.iditem in ({listaItens}) AND
                                     vi.IDGUIA IS NOT NULL
-                            ORDER BY tg.valor desc 
+                            ORDER BY tg.valor desc) g 
 				        ) total
                 GROUP BY TransporteItens, GuiaItens
 
