@@ -235,7 +235,7 @@ namespace Seguranca
             }
             else if (qualPeriodo == 4)
             {
-                filtroPeriodo = "  (i.ddataout is null and i.ddataout is null ";
+                filtroPeriodo = "  (i.ddataout is null and i.ddataout is null) ";
             }
 
             if (agrupar == "1")
@@ -257,9 +257,9 @@ namespace Seguranca
 
             if (agrupar == "9")
             {
-                sqlMesaMes = sqlMesaMes + "    \r\n                Cast(m.idCliente as varchar(80)) as Campo3, cast(c.dsRazao as varchar(80)) as Campo4,\r\n                cast(month(m.ddataemissao) as int ) as Mes, \r\n                cast(year(m.ddataemissao) as varchar(4)) as Ano, " + valorTotal + "  ";
-                sqlGroup = sqlGroup + " m.IdCliente, c.dsRazao, year(m.ddataEmissao),month(m.ddataemissao) ";
-                sqlOrderBy = sqlOrderBy + "  c.dsRazao, year(m.ddataEmissao),month(m.ddataemissao) ";
+                sqlMesaMes = sqlMesaMes + "    \r\n                Cast(m.idCliente as varchar(80)) as Campo3, cast(cli.dsRazao as varchar(80)) as Campo4,\r\n                cast(month(m.ddataemissao) as int ) as Mes, \r\n                cast(year(m.ddataemissao) as varchar(4)) as Ano, " + valorTotal + "  ";
+                sqlGroup = sqlGroup + " m.IdCliente, cli.dsRazao, year(m.ddataEmissao),month(m.ddataemissao) ";
+                sqlOrderBy = sqlOrderBy + "  cli.dsRazao, year(m.ddataEmissao),month(m.ddataemissao) ";
                 topIDS = "select top(" + Quantidade + ") m.idcliente ids, " + valorTotal + " from vendaitens i join vendames m on \r\n                    m.idvenda = i.idvenda and m.nsituacao <> 3 and m.nsituacaoprocessada = 0 \r\n                    where " + filtroPeriodo + " group by m.idcliente order by 2 desc ";
                 whereIn = " and m.idcliente in ";
             }
@@ -284,9 +284,9 @@ namespace Seguranca
 
             if (agrupar == "12")
             {
-                sqlMesaMes = sqlMesaMes + "  \r\n                Cast(m.idEmissor as varchar(80)) as Campo3, Cast(e.dsRazao as varchar(80)) as Campo4,\r\n                cast(month(m.ddataemissao) as int) as Mes, \r\n                cast(year(m.ddataemissao) as varchar(4)) as Ano, " + valorTotal + " ";
-                sqlGroup = sqlGroup + " m.idemissor, e.dsRazao, year(m.ddataemissao),month(m.ddataemissao) ";
-                sqlOrderBy = sqlOrderBy + "  e.dsRazao, year(m.ddataemissao),month(m.ddataemissao) ";
+                sqlMesaMes = sqlMesaMes + "  \r\n                Cast(m.idEmissor as varchar(80)) as Campo3, Cast(emi.dsRazao as varchar(80)) as Campo4,\r\n                cast(month(m.ddataemissao) as int) as Mes, \r\n                cast(year(m.ddataemissao) as varchar(4)) as Ano, " + valorTotal + " ";
+                sqlGroup = sqlGroup + " m.idemissor, emi.dsRazao, year(m.ddataemissao),month(m.ddataemissao) ";
+                sqlOrderBy = sqlOrderBy + "  emi.dsRazao, year(m.ddataemissao),month(m.ddataemissao) ";
                 topIDS = "select top(" + Quantidade + ") m.idemissor ids, " + valorTotal + " from vendaitens i join vendames m on \r\n                    m.idvenda = i.idvenda and m.nsituacao <> 3 and m.nsituacaoprocessada = 0 \r\n                    where " + filtroPeriodo + " group by m.idemissor order by 2 desc ";
                 whereIn = " and m.idemissor in ";
             }
@@ -379,7 +379,7 @@ left outer join servicos s on s.idservico = i.idservico ";
             }
             if (idCidade != "" && idCidade != "0")
             {
-                sqlMesaMes = sqlMesaMes + " and c.IdCidade = '" + EscaparAspas(idCidade) + "' ";
+                sqlMesaMes = sqlMesaMes + " and cli.IdCidade = '" + EscaparAspas(idCidade) + "' ";
             }
 
             if (cidadesDestinos != "" && cidadesDestinos != ",")
@@ -393,7 +393,7 @@ left outer join servicos s on s.idservico = i.idservico ";
             }
             if (regiaoBrasil != "" && regiaoBrasil != "0")
             {
-                sqlMesaMes = sqlMesaMes + " and uf.IdRegiaoBrasil = '" + EscaparAspas(regiaoBrasil) + "' ";
+                sqlMesaMes = sqlMesaMes + " and est.IdRegiaoBrasil = '" + EscaparAspas(regiaoBrasil) + "' ";
             }
             if (QualServico == "0")
             {
@@ -418,7 +418,7 @@ left outer join servicos s on s.idservico = i.idservico ";
 
             if (vendasPortal == "0")
             {
-                sqlMesaMes += "  and ((i.nImportadorVenda =0) or (i.nImportadorVenda is null))  ";
+                sqlMesaMes += "  and ((i.nImportadorVenda ='0') or (i.nImportadorVenda is null))  ";
             }
             if (vendasPortal == "1")
             {
