@@ -7,8 +7,10 @@ AS
 BEGIN
     SET NOCOUNT ON
 
-    SELECT ISNULL(SUM(l.vlvalor - ISNULL((SELECT SUM(ra.nvalor) FROM RecebimentoAntecipado ra WHERE ra.idLancamentoAntecipado = l.idlancamento), 0)), 0) AS saldo
+    SELECT ISNULL(SUM(l.vlvalor - ISNULL(ra.vlusado, 0)), 0) AS saldo
     FROM lancamentos l
+    LEFT JOIN (SELECT idLancamentoAntecipado, SUM(nvalor) AS vlusado FROM RecebimentoAntecipado GROUP BY idLancamentoAntecipado) AS ra
+           ON ra.idLancamentoAntecipado = l.idlancamento
     WHERE l.idexterno = @cliente
       AND l.dsoperacao = 'C'
       AND l.idreduzido = (SELECT TOP(1) pc.nClienteAntec FROM parametroscontabeis pc WHERE pc.IdUnidade = @filial)
