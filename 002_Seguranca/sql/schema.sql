@@ -1231,11 +1231,13 @@ CREATE TABLE parametroscontabeis_financeira (
 GO
 
 CREATE TABLE parcelasdavenda (
+    IdLancamento int IDENTITY(1,1) PRIMARY KEY,
     dvencimento datetime,
     idVenda     int,
     nDias       int,
     nValor      decimal(18,2),
-    nValorMoeda decimal(18,2)
+    nValorMoeda decimal(18,2),
+    VlPago      decimal(18,2)
 )
 GO
 
