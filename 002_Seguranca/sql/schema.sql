@@ -1163,6 +1163,7 @@ CREATE TABLE parametroscontabeis (
     nCartaoCC                       int,
     nCheques                        int,
     nCliente                        int,
+    nClienteAntec                   int,
     nComComercial                   int,
     nComEmissor                     int,
     nComEmissorExterno              int,
@@ -1192,6 +1193,7 @@ CREATE TABLE parametroscontabeis (
     nForBonus                       int,
     nForIRRF                        int,
     nFornece                        int,
+    nForneceAntec                   int,
     nForneceNaoDefinido             int,
     nJurosPag                       int,
     nJurosRec                       int,
@@ -1229,11 +1231,13 @@ CREATE TABLE parametroscontabeis_financeira (
 GO
 
 CREATE TABLE parcelasdavenda (
+    IdLancamento int IDENTITY(1,1) PRIMARY KEY,
     dvencimento datetime,
     idVenda     int,
     nDias       int,
     nValor      decimal(18,2),
-    nValorMoeda decimal(18,2)
+    nValorMoeda decimal(18,2),
+    VlPago      decimal(18,2)
 )
 GO
 
