@@ -79,8 +79,8 @@ namespace Seguranca
 
                  @"select	mc.dsFatorConversao,
 	                                pg.dDataPagamento,
-	                                nvalor ApagarOriginal, 
-	                                nvalormo Apagar,
+	                                pg.nvalor ApagarOriginal, 
+	                                pg.nvalormo Apagar,
 	                                p.idVenda,
 	                                p.idSeqItens, 
 	                                p.idSeqPax,
@@ -111,8 +111,8 @@ namespace Seguranca
 								 pg.idfatagrupada = {0} 
                                 group by mc.dsFatorConversao,
                                     pg.dDataPagamento,
-                                    nvalor , 
-                                    nvalormo ,
+                                    pg.nvalor , 
+                                    pg.nvalormo ,
                                     p.idVenda,
                                     p.idSeqItens, 
                                     p.idSeqPax,
