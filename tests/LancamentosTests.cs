@@ -1,0 +1,336 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Seguranca;
+using Xunit;
+
+namespace Tests
+{
+    public class LancamentosTests
+    {
+        /// <summary>
+        /// A unit with its chart of accounts and accounting parameters, a client, a supplier, a
+        /// card operator with its financial parameters and a service, all new for each test.
+        /// </summary>
+        private class Livro
+        {
+            public int unidade, cliente, fornecedor, operadora, emissor, usuario, servico;
+            public int cCliente, cFornecedor, cCaixa, cCartao, cReceita, cDesconto, cRepasse, cJurosDeb, cJurosCred, cProvDeb, cProvCred, cAntecDeb, cAntecCred;
+            public int grupoCartao, grupoDinheiro;
+
+            public Livro(int nSistema = 0)
+            {
+                unidade = Banco.Inserir("unidades", "nmunidade", "UNIDADE LIVRO");
+                cCliente = Conta("1120101", "CLIENTES", 1);
+                cFornecedor = Conta("2110101", "FORNECEDORES", 1);
+                cCaixa = Conta("1110101", "CAIXA", 0);
+                cCartao = Conta("1120201", "CARTOES A RECEBER", 1);
+                cReceita = Conta("3110101", "RECEITA DE COMISSOES", 0, "R");
+                cDesconto = Conta("4110101", "DESCONTOS CONCEDIDOS", 0, "R");
+                cRepasse = Conta("2110201", "REPASSES", 0);
+                cJurosDeb = Conta("4120101", "TAXAS DE CARTAO", 0, "R");
+                cJurosCred = Conta("2110301", "TAXAS DE CARTAO A PAGAR", 0);
+                cProvDeb = Conta("4120201", "ANTECIPACAO DE CARTAO", 0, "R");
+                cProvCred = Conta("2110401", "ANTECIPACAO A PAGAR", 0);
+                cAntecDeb = Conta("4120301", "ANTECIPACAO FATURADA", 0, "R");
+                cAntecCred = Conta("2110501", "ANTECIPACAO FATURADA A PAGAR", 0);
+                cliente = Banco.Inserir("pessoas", "dsrazao", "CLIENTE DO LIVRO", "tpimposto", "ISS", "idCategoria", "CLI");
+                fornecedor = Banco.Inserir("pessoas", "dsrazao", "HOTEL DO LIVRO", "idCategoria", "FOR");
+                operadora = Banco.Inserir("pessoas", "dsrazao", "OPERADORA DE CARTAO", "idCategoria", "CC");
+                emissor = Banco.Inserir("pessoas", "dsrazao", "EMISSOR DO LIVRO", "idCategoria", "USUVI");
+                usuario = Banco.Inserir("usuarios", "idpessoa", emissor, "nmusuario", "emissor");
+                servico = Banco.Inserir("servicos", "dsNome", "HOSPEDAGEM", "dsCateg", "H", "ncontacon", cReceita);
+                grupoCartao = Banco.Inserir("agrupamentopagamento", "dsAgrupamento", "CARTAO DE CREDITO", "tpCategoria", "CC" + unidade);
+                grupoDinheiro = Banco.Inserir("agrupamentopagamento", "dsAgrupamento", "DINHEIRO", "tpCategoria", null);
+                Banco.Inserir("tipocategoria", "siglatpcategoria", "CC" + unidade, "idcontacontabil", cCartao);
+                Banco.Inserir("parametroscontabeis_financeira", "idempresa", unidade, "idpessoa", operadora,
+                    "nContaDebitoJuros", cJurosDeb, "nContaCreditoJuros", cJurosCred, "nContaDebitoProvisao", cProvDeb, "nContaCreditoProvisao", cProvCred);
+                Banco.Inserir("parametroscontabeis", "IdUnidade", unidade, "idempresa", unidade, "nCliente", cCliente, "nFornece", cFornecedor,
+                    "nCaixa", cCaixa, "nCheques", 0, "nCartaoCC", cCartao, "nTaxasCC", cJurosDeb, "nDescConceVendas", cDesconto,
+                    "nContaJurosProvisao", cAntecDeb, "ncontaJurosProvisaoCredito", cAntecCred, "nComRepasse", cRepasse,
+                    "nBrindes", 0, "nPromotor", 0, "nComPromotor", 0, "nComComercial", 0, "nComEmissor", 0, "nComEmissorExterno", 0,
+                    "nBonus", 0, "nForBonus", 0, "nComissaoBonus", 0, "nAdicDespesaEmissor", 0, "dsGerarContasPagoDinheiro", 0, "nForIRRF", 0,
+                    "nContaCreditoProvisao", 0, "nContaDebitoProvisao", 0, "nDifeCambio", 0);
+            }
+
+            public int Conta(string codigo, string nome, int flexterno, string tipo = "A") =>
+                Banco.Inserir("contascontabeis", "dscodcontabil", codigo, "nmcontacontabil", nome, "flexterno", flexterno, "dstipo", tipo, "idunidade", unidade);
+
+            /// <summary>A sale of the unit's client issued on the date, with the given header columns.</summary>
+            public int Venda(DateTime emissao, int nSistema, params object[] colunas)
+            {
+                int cod = Inserir("vendames", colunas, "idVenda", 0, "idCliente", cliente, "idEmissor", emissor, "idEmpresa", unidade, "nSistema", nSistema,
+                    "dDataEmissao", emissao, "dDataContabil", emissao, "nNotaFiscal", 0, "idCentroCusto", 1, "nPagoCreditoLoja", 0m,
+                    "nValorRepasse", 0m, "nPerAntecVenda", 0m, "nPagoDinheiro", 0m, "nPagoChequesPre", 0m);
+                Banco.Executar("UPDATE vendames SET idVenda = codVenda + 800000 WHERE codVenda = " + cod);
+                return cod + 800000;
+            }
+
+            /// <summary>An item of the sale with every amount the posting reads at 0 unless given.</summary>
+            public int Item(int venda, int seq, params object[] colunas)
+            {
+                var padroes = new List<object> { "IDVENDA", venda, "IDSEQITENS", seq, "IDFORNECEDOR", fornecedor, "IDSERVICO", servico, "IDMOEDA", 1,
+                    "IDUNIDADE", unidade, "TIPOVENDA", "FATURADO", "NQUANTIDADE", 1, "DDATARESERVA", new DateTime(2026, 3, 2),
+                    "DATAAPRESENTACAO", new DateTime(2026, 3, 10), "idEmissorItem", emissor };
+                foreach (string c in new[] { "NVALORDESCONTO", "NPAGODIRETO", "NCOMISSAOEMPRESA", "NCOMISSAOREPASSE", "NRAV", "NDIFERENCACAMBIO",
+                    "NADICLUCRO", "NADICDESPESA", "NADICBRINDES", "NCOMISSAOPROMOTOR", "NCOMISSAOCOMERCIAL", "NADICBONUS", "NCOMISSAOEMISSOR",
+                    "NVALORIRRF", "NVALORIOF", "NADICEXTRASLUCRO", "NTOTALITEM", "NTOTALNET", "NTAXAANTECCCEMPRESA", "NTAXACCEMPRESA", "NCOMISSAOREPASSEMO" })
+                {
+                    padroes.Add(c);
+                    padroes.Add(0m);
+                }
+                return Inserir("vendaitens", colunas, padroes.ToArray());
+            }
+
+            /// <summary>A payment of the sale (cartoesdavenda).</summary>
+            public int Pagamento(int venda, DateTime emissao, int tpConta, decimal valor, params object[] colunas) =>
+                Inserir("cartoesdavenda", colunas, "IdVenda", venda, "dDataEmissao", emissao, "tpConta", tpConta, "nValorCartao", valor, "nValorCartaoMO", 0m,
+                    "nValorLiquido", valor, "nValorLiquidoMO", 0m, "nCambio", 1m, "juros", 0m, "nTaxaCC", 0m, "nTaxaAntecip", 0m, "idMoeda", 1,
+                    "dsnome", "PAGADOR", "dsautorizacao", "AUT1");
+        }
+
+        /// <summary>Inserts a row with the default columns, each replaced by the given column of the same name.</summary>
+        private static int Inserir(string tabela, object[] colunas, params object[] padroes)
+        {
+            var valores = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            foreach (var lista in new[] { padroes, colunas })
+            {
+                for (int i = 0; i < lista.Length; i += 2)
+                {
+                    valores[(string)lista[i]] = lista[i + 1];
+                }
+            }
+            return Banco.Inserir(tabela, valores.SelectMany(v => new[] { v.Key, v.Value }).ToArray());
+        }
+
+        /// <summary>Runs the posting of the sale in a transaction of its own and commits it.</summary>
+        private static void Contabilizar(int venda, int iditemalterado = 0)
+        {
+            using (var banco = new Banco("lancamentos"))
+            {
+                new cLancamentos(banco.trasacao).incluiLancamentosVendaMes(venda.ToString(), banco.trasacao, "1", iditemalterado);
+                banco.fechaTransacao();
+            }
+        }
+
+        private static List<Dictionary<string, object>> Lancamentos(int venda) =>
+            Banco.Consultar("SELECT * FROM lancamentos WHERE idlancamentodavenda = " + venda + " ORDER BY idlancamento");
+
+        private static decimal Soma(IEnumerable<Dictionary<string, object>> linhas, string operacao) =>
+            linhas.Where(l => (string)l["dsoperacao"] == operacao).Sum(l => (decimal)l["vlvalor"]);
+
+        /// <summary>The sum of the sale's entries on the account and side.</summary>
+        private static decimal Saldo(List<Dictionary<string, object>> linhas, int conta, string operacao) =>
+            linhas.Where(l => (int)l["idreduzido"] == conta && (string)l["dsoperacao"] == operacao).Sum(l => (decimal)l["vlvalor"]);
+
+        [Fact]
+        public void incluiLancamentosVendaMes_lanca_a_venda_em_partidas_dobradas_por_forma_de_pagamento_e_taxa_do_cartao()
+        {
+            var livro = new Livro();
+            var emissao = new DateTime(2026, 3, 2);
+            int venda = livro.Venda(emissao, 0);
+            livro.Item(venda, 1, "NTOTALITEM", 1000m, "NTOTALNET", 800m, "NCOMISSAOEMPRESA", 200m);
+            livro.Pagamento(venda, emissao, 1, 600m, "IdOperadora", livro.operadora, "idAgrupamentoPagamento", livro.grupoCartao, "nTaxaCC", 2.5m, "nTaxaAntecip", 2m);
+            livro.Pagamento(venda, emissao, 2, 100m, "IdOperadora", livro.operadora, "idAgrupamentoPagamento", livro.grupoCartao, "nTaxaCC", 2.5m, "nTaxaAntecip", 2m);
+            livro.Pagamento(venda, emissao, 1, 300m, "idContaContabil", livro.cCaixa, "idAgrupamentoPagamento", livro.grupoDinheiro);
+
+            Contabilizar(venda);
+
+            var linhas = Lancamentos(venda);
+            Assert.Equal(1131.5m, Soma(linhas, "D"));
+            Assert.Equal(Soma(linhas, "D"), Soma(linhas, "C"));
+            // The card group's account takes the card paid (debit) and the card returned (credit).
+            Assert.Equal(600m, Saldo(linhas, livro.cCartao, "D"));
+            Assert.Equal(100m, Saldo(linhas, livro.cCartao, "C"));
+            // Card rate (2.5% of the card) and advance (2% of the net), the returned card's rate on the other sides.
+            Assert.Equal(new[] { 15m, 2.5m }, new[] { Saldo(linhas, livro.cJurosDeb, "D"), Saldo(linhas, livro.cJurosDeb, "C") });
+            Assert.Equal(new[] { 15m, 2.5m }, new[] { Saldo(linhas, livro.cJurosCred, "C"), Saldo(linhas, livro.cJurosCred, "D") });
+            Assert.Equal(new[] { 14m, 14m }, new[] { Saldo(linhas, livro.cProvDeb, "D"), Saldo(linhas, livro.cProvCred, "C") });
+            Assert.Equal(300m, Saldo(linhas, livro.cCaixa, "D"));
+            // The supplier's net and the company's commission, and the customer owes what was not paid: 1000 - 600 + 100 - 300.
+            Assert.Equal(800m, Saldo(linhas, livro.cFornecedor, "C"));
+            Assert.Equal(200m, Saldo(linhas, livro.cReceita, "C"));
+            var receber = linhas.Single(l => (int)l["idreduzido"] == livro.cCliente);
+            Assert.Equal(new object[] { "D", 200m, livro.cliente, "RECEBERFATURADO" }, new[] { receber["dsoperacao"], receber["vlvalor"], receber["idexterno"], receber["dsoperacaocontas"] });
+        }
+
+        [Fact]
+        public void incluiLancamentosVendaMes_sem_parametros_financeiros_da_operadora_desiste_da_venda()
+        {
+            var livro = new Livro();
+            var emissao = new DateTime(2026, 3, 2);
+            int venda = livro.Venda(emissao, 0);
+            livro.Item(venda, 1, "NTOTALITEM", 500m, "NTOTALNET", 450m, "NCOMISSAOEMPRESA", 50m);
+            int outra = Banco.Inserir("pessoas", "dsrazao", "BANDEIRA SEM CADASTRO");
+            livro.Pagamento(venda, emissao, 1, 500m, "IdOperadora", outra, "idAgrupamentoPagamento", livro.grupoCartao, "nTaxaCC", 3m);
+
+            var erro = Assert.Throws<Exception>(() => Contabilizar(venda));
+
+            Assert.Equal("#Não tem cadastros contabeis financeiros para o pagamento BANDEIRA SEM CADASTRO.", erro.Message);
+            Assert.Empty(Lancamentos(venda));
+        }
+
+        [Fact]
+        public void Relancar_um_item_ou_a_venda_substitui_os_lancamentos_anteriores()
+        {
+            var livro = new Livro();
+            int venda = livro.Venda(new DateTime(2026, 3, 2), 1);
+            int item1 = livro.Item(venda, 1, "NTOTALITEM", 500m, "NTOTALNET", 400m, "NCOMISSAOEMPRESA", 100m);
+            int item2 = livro.Item(venda, 2, "NTOTALITEM", 300m, "NTOTALNET", 250m, "NCOMISSAOEMPRESA", 50m);
+            Contabilizar(venda);
+            var antes = Lancamentos(venda);
+            // Inbound (nSistema 1): per item the commission, the supplier's net and the customer's receivable, on the item's dates.
+            Assert.Equal(new[] { 3, 3 }, new[] { antes.Count(l => (int?)l["iditem"] == item1), antes.Count(l => (int?)l["iditem"] == item2) });
+            Assert.Equal(800m, Soma(antes, "D"));
+            Assert.Equal(Soma(antes, "D"), Soma(antes, "C"));
+            Assert.All(antes, l => Assert.Equal(new DateTime(2026, 3, 10), l["dtCompetencia"]));
+
+            Banco.Executar("UPDATE vendaitens SET NTOTALNET = 350, NCOMISSAOEMPRESA = 150 WHERE IDITEM = " + item1);
+            Contabilizar(venda, item1);
+
+            var depois = Lancamentos(venda);
+            var doItem2 = antes.Where(l => (int?)l["iditem"] == item2).Select(l => l["idlancamento"]);
+            Assert.Equal(doItem2, depois.Where(l => (int?)l["iditem"] == item2).Select(l => l["idlancamento"]));
+            var doItem1 = depois.Where(l => (int?)l["iditem"] == item1).ToList();
+            Assert.Equal(3, doItem1.Count);
+            Assert.Equal(new object[] { 150m, 350m }, new object[] { Saldo(doItem1, livro.cReceita, "C"), doItem1.Single(l => (string)l["dsoperacaocontas"] == "FATPAGARITEM")["vlvalor"] });
+            Assert.Equal(Soma(depois, "D"), Soma(depois, "C"));
+
+            // The whole sale is posted again after deletaLancamento, which keeps the entries of a settlement.
+            int baixa = Banco.Inserir("lancamentos", "idlancamentodavenda", venda, "dssistemagerou", "S", "idpagamento", 77, "dsoperacao", "D", "vlvalor", 800m);
+            using (var banco = new Banco("lancamentos"))
+            {
+                var lancamentos = new cLancamentos(banco.trasacao);
+                lancamentos.deletaLancamento(venda, false);
+                lancamentos.incluiLancamentosVendaMes(venda.ToString(), banco.trasacao, "1");
+                banco.fechaTransacao();
+            }
+            var refeitos = Lancamentos(venda);
+            Assert.Equal(7, refeitos.Count);
+            Assert.Contains(baixa, refeitos.Select(l => (int)l["idlancamento"]));
+            Assert.DoesNotContain(refeitos, l => depois.Any(d => d["idlancamento"].Equals(l["idlancamento"]) && (int)l["idlancamento"] != baixa));
+        }
+
+        private static Dictionary<string, object> Lancamento(int id) =>
+            Banco.Consultar("SELECT * FROM lancamentos WHERE idlancamento = " + id).Single();
+
+        [Fact]
+        public void LancamentoDebito_LancamentoCredito_e_LancamentoContraPartida_gravam_as_duas_partidas_ligadas()
+        {
+            var livro = new Livro();
+            int debito, credito, semPartida;
+            using (var banco = new Banco("lancamentos"))
+            {
+                var d = new cLancamentos(banco.trasacao);
+                var c = new cLancamentos(banco.trasacao);
+                var cp = new cLancamentos(banco.trasacao);
+                d.LancamentoDebito(d, livro.cCaixa, "1110101", livro.cCliente, livro.unidade, "1120101", livro.cliente, livro.unidade, "RECEBIMENTO", 150.75m, 1, idconta: 44, nrparcela: 2);
+                c.LancamentoCredito(c, livro.cCaixa, "1110101", livro.cCliente, livro.unidade, "1120101", livro.cliente, livro.unidade, "RECEBIMENTO", 150.75m, d.chave, 1, idconta: 44, nrparcela: 2);
+                cp.LancamentoContraPartida(cp, c.chave, d.chave, 1);
+                debito = d.chave;
+                credito = c.chave;
+                // Without the debit's id the credit is written with no counter-entry.
+                var s = new cLancamentos(banco.trasacao);
+                s.LancamentoCredito(s, livro.cCaixa, "1110101", livro.cCliente, livro.unidade, "1120101", livro.cliente, livro.unidade, "SEM PARTIDA", 10m, "", 1);
+                semPartida = s.chave;
+                banco.fechaTransacao();
+            }
+
+            var ld = Lancamento(debito);
+            var lc = Lancamento(credito);
+            Assert.Equal(new object[] { "D", 150.75m, livro.cCaixa, livro.cCliente, livro.cliente, credito, 44, 2 },
+                new[] { ld["dsoperacao"], ld["vlvalor"], ld["idreduzido"], ld["idreduzidocpartida"], ld["idexterno"], ld["idlancamentocpartida"], ld["idconta"], ld["nrparcela"] });
+            Assert.Equal(new object[] { "C", 150.75m, livro.cCliente, livro.cCaixa, livro.cliente, debito, "1120101" },
+                new[] { lc["dsoperacao"], lc["vlvalor"], lc["idreduzido"], lc["idreduzidocpartida"], lc["idexternocpartida"], lc["idlancamentocpartida"], lc["idcontacontabil"] });
+            Assert.Null(Lancamento(semPartida)["idlancamentocpartida"]);
+        }
+
+        [Fact]
+        public void LancamentosImpostos_e_LancamentosVeiculos_gravam_o_titulo_com_o_rateio()
+        {
+            var livro = new Livro();
+            int imposto, veiculo;
+            using (var banco = new Banco("lancamentos"))
+            {
+                var l = new cLancamentos(banco.trasacao);
+                l.LancamentosImpostos(l, livro.unidade, new DateTime(2026, 4, 5), "ISS TITULO 9", "", 37.5, "4110101", livro.cDesconto, 0, 0, 37.5, 1m, "D", 1, 9, 1, 12.5, livro.cCaixa.ToString());
+                imposto = l.chave;
+                l.AllClean();
+                l.LancamentosVeiculos(l, livro.unidade, new DateTime(2026, 4, 6), "IPVA", "", "1234,56", "4110101", livro.cDesconto, 0, 0, "1234,56", 1m, "C", 1, 10, 0, "0", livro.cCaixa.ToString());
+                veiculo = l.chave;
+                banco.fechaTransacao();
+            }
+
+            var li = Lancamento(imposto);
+            Assert.Equal(new object[] { "D", 37.5m, 9, 1, 12.5m, new DateTime(2026, 4, 5), livro.cCaixa },
+                new[] { li["dsoperacao"], li["vlvalor"], li["idtitulo"], li["flrateio"], li["vloutrosrateios"], li["dtCompetencia"], li["idreduzidocpartida"] });
+            var lv = Lancamento(veiculo);
+            Assert.Equal(new object[] { "C", 1234.56m, 1234.56m, 10 }, new[] { lv["dsoperacao"], lv["vlvalor"], lv["vlvalormo"], lv["idtitulo"] });
+        }
+
+        [Fact]
+        public void LancamentoPagamentoParcial_paga_o_fornecedor_pelo_net_cambiado_e_lanca_a_diferenca_de_cambio()
+        {
+            var livro = new Livro();
+            int cDifCambio = livro.Conta("4130101", "VARIACAO CAMBIAL", 0, "R");
+            Banco.Executar("UPDATE parametroscontabeis SET nDifeCambio = " + cDifCambio + " WHERE IdUnidade = " + livro.unidade);
+            int venda = livro.Venda(new DateTime(2026, 3, 2), 0, "IdPacote", 31);
+            int item = livro.Item(venda, 1, "NTOTALITEM", 600m, "NTOTALNET", 500m);
+            using (var banco = new Banco("lancamentos"))
+            {
+                var t = banco.trasacao;
+                cVendasMes VendaCarregada() { var v = new cVendasMes(t); v.addWhere("idVenda", venda); v.CarregarObj(); return v; }
+                cVendaItensEmissivo ItemCarregado() { var i = new cVendaItensEmissivo(t); i.addWhere("IDITEM", item); i.CarregarObj(); return i; }
+                cParametrosContabeis Parametros() { var p = new cParametrosContabeis(t); p.carregarParametros(livro.unidade); return p; }
+                var l = new cLancamentos(t);
+                // A rate of 0 is taken as 1.
+                l.LancamentoPagamentoParcial(t, VendaCarregada(), ItemCarregado(), Parametros(), 501, "PAGTO PARCIAL", "", new DateTime(2026, 4, 1), 500m, 500m, 0m, 1, livro.cCaixa, false, 0m, 0, 480m);
+                l.LancamentoPagamentoParcial(t, VendaCarregada(), ItemCarregado(), Parametros(), 501, "PAGTO PARCIAL", "", new DateTime(2026, 4, 1), 20m, 20m, 0m, 1, livro.cCaixa, true, 20m, livro.cCaixa, 0m);
+                banco.fechaTransacao();
+            }
+
+            var linhas = Banco.Consultar("SELECT * FROM lancamentos WHERE idpagamentopax = 501 AND idvenda = " + venda + " ORDER BY idlancamento");
+            Assert.Equal(new[] { "D", "C", "D" }, linhas.Select(l => (string)l["dsoperacao"]));
+            Assert.Equal(new[] { livro.cFornecedor, livro.cCaixa, cDifCambio }, linhas.Select(l => (int)l["idreduzido"]));
+            Assert.Equal(new[] { 480m, 500m, 20m }, linhas.Select(l => (decimal)l["vlvalor"]));
+            Assert.Equal(new object[] { livro.fornecedor, 1m, 31, linhas[1]["idlancamento"] },
+                new[] { linhas[0]["idexterno"], linhas[0]["vlcambio"], linhas[0]["idservico"], linhas[0]["idlancamentocpartida"] });
+            Assert.Equal(linhas[0]["idlancamento"], linhas[1]["idlancamentocpartida"]);
+        }
+
+        [Fact]
+        public void CancelaLancamentos_estorna_cada_lancamento_de_origem_pela_soma_das_suas_parcelas()
+        {
+            var livro = new Livro();
+            int cCancelamento = livro.Conta("4140101", "CANCELAMENTOS", 0, "R");
+            Banco.Executar("UPDATE parametroscontabeis SET idcancelamento = " + cCancelamento + " WHERE IdUnidade = " + livro.unidade);
+            int cBanco = livro.Conta("1110201", "BANCO DO LIVRO", 0);
+            int idbanco = Banco.Inserir("bancos", "dsbanco", "BANCO DO LIVRO", "idcontacontabil", cBanco, "idunidade", livro.unidade);
+            var parcelas = new System.Data.DataTable();
+            foreach (var (coluna, tipo) in new[] { ("idunidade", typeof(int)), ("idlancorigem", typeof(int)), ("vlparcela", typeof(decimal)), ("idbanco", typeof(int)), ("idpessoa", typeof(int)) })
+            {
+                parcelas.Columns.Add(coluna, tipo);
+            }
+            parcelas.Rows.Add(livro.unidade, 9802, 70m, idbanco, livro.cliente);
+            parcelas.Rows.Add(livro.unidade, 9801, 100m, idbanco, livro.cliente);
+            parcelas.Rows.Add(livro.unidade, DBNull.Value, 999m, idbanco, livro.cliente);
+            parcelas.Rows.Add(livro.unidade, 9801, 50m, idbanco, livro.cliente);
+            using (var banco = new Banco("lancamentos"))
+            {
+                var t = banco.trasacao;
+                new cLancamentos(t).CancelaLancamentos(new cLancamentos(t), new cLancamentos(t), new cLancamentos(t), parcelas, 1, livro.unidade);
+                banco.fechaTransacao();
+            }
+
+            // The debit carries the origin; the credit (LancamentoCredito leaves idlancorigem out) is its counter-entry.
+            var debitos = Banco.Consultar("SELECT * FROM lancamentos WHERE idlancorigem IN (9801, 9802) AND idunidade = " + livro.unidade + " ORDER BY idlancamento");
+            Assert.Equal(new[] { "D9801:150,00", "D9802:70,00" }, debitos.Select(l => l["dsoperacao"] + l["idlancorigem"].ToString() + ":" + ((decimal)l["vlvalor"]).ToString("0.00")));
+            Assert.All(debitos, d =>
+            {
+                var c = Lancamento((int)d["idlancamentocpartida"]);
+                Assert.Equal(new object[] { "C", d["vlvalor"], cBanco, cCancelamento, d["idlancamento"] }, new[] { c["dsoperacao"], c["vlvalor"], c["idreduzido"], c["idreduzidocpartida"], c["idlancamentocpartida"] });
+                Assert.Equal(cCancelamento, d["idreduzido"]);
+            });
+        }
+    }
+}
