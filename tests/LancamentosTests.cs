@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using Seguranca;
 using Xunit;
@@ -8,6 +9,8 @@ namespace Tests
 {
     public class LancamentosTests
     {
+        private static DataRow[] Linhas(DataTable dt) => dt.Rows.Cast<DataRow>().ToArray();
+
         /// <summary>
         /// A unit with its chart of accounts and accounting parameters, a client, a supplier, a
         /// card operator with its financial parameters and a service, all new for each test.
@@ -331,6 +334,123 @@ namespace Tests
                 Assert.Equal(new object[] { "C", d["vlvalor"], cBanco, cCancelamento, d["idlancamento"] }, new[] { c["dsoperacao"], c["vlvalor"], c["idreduzido"], c["idreduzidocpartida"], c["idlancamentocpartida"] });
                 Assert.Equal(cCancelamento, d["idreduzido"]);
             });
+        }
+
+        /// <summary>A manual entry (dssistemagerou N) of the unit.</summary>
+        private static int Manual(Livro livro, DateTime data, string operacao, int conta, decimal valor, string complemento, params object[] colunas) =>
+            Inserir("lancamentos", colunas, "idunidade", livro.unidade, "idempresa", livro.unidade, "dtmovimento", data, "dtCompetencia", data,
+                "dsoperacao", operacao, "idreduzido", conta, "idcontacontabil", "C" + conta, "vlvalor", valor, "vlvalormo", valor, "dscomplemento", complemento, "dssistemagerou", "N");
+
+        [Fact]
+        public void listaLancamentos_pesquisaLancamento_e_o_detalhe_mostram_os_lancamentos_manuais()
+        {
+            var livro = new Livro();
+            int moeda = Banco.Inserir("moedas", "dsSimbolo", "US$", "dssigla", "USD", "dsFatorConversao", "*");
+            Banco.Executar("UPDATE contascontabeis SET idmoeda = " + moeda + " WHERE idcontacontabil = " + livro.cCaixa);
+            int pacote = Banco.Inserir("pacotes", "DsNome", "PACOTE DO LIVRO");
+            string texto = "ALUGUEL D'OESTE " + livro.unidade;
+            int debito = Manual(livro, new DateTime(2026, 4, 2), "D", livro.cCaixa, 1500m, texto, "idexterno", livro.fornecedor, "idpacote", pacote, "vlcambio", 5.25m, "idreduzidocpartida", livro.cCliente);
+            int outro = Manual(livro, new DateTime(2026, 4, 1), "C", livro.cCaixa, 30m, "TARIFA " + livro.unidade);
+            Banco.Inserir("lancamentos", "idunidade", livro.unidade, "dtmovimento", new DateTime(2026, 4, 3), "idreduzido", livro.cCaixa, "vlvalor", 9m, "dscomplemento", "GERADO " + livro.unidade, "dssistemagerou", "S");
+            var l = new cLancamentos();
+
+            // A quote in the search text is doubled and found as typed.
+            Assert.Equal(new[] { debito }, Linhas(l.listaLancamentos(texto, 1, 50, "", "")).Select(r => (int)r["idlancamento"]));
+            Assert.Equal("US$", Linhas(new cLancamentos().listaLancamentos(texto, 1, 50, "", "")).Single()["moeda"]);
+            Assert.Equal(1, new cLancamentos().countLancamentos(texto, "", ""));
+            string daConta = " AND lancamentos.idreduzido = " + livro.cCaixa;
+            Assert.Equal(new[] { debito, outro }, Linhas(new cLancamentos().listaLancamentos("", 1, 50, "", daConta)).Select(r => (int)r["idlancamento"]).OrderBy(id => id));
+            Assert.Equal(2, new cLancamentos().countLancamentos("", "", daConta));
+            // The search takes the generated entries too, in date order.
+            Assert.Equal(3, Linhas(new cLancamentos().pesquisaLancamento("", 1, 50, daConta, "", "", "", "")).Length);
+            Assert.Equal(new[] { outro, debito }, Linhas(new cLancamentos().pesquisaLancamento(livro.unidade.ToString(), 1, 50, daConta, " AND dssistemagerou = 'N'", "", "", "")).Select(r => (int)r["idlancamento"]));
+            Assert.Equal(3, new cLancamentos().countPesquisaLancamento("", daConta, "", "", "", ""));
+
+            var detalhe = Linhas(new cLancamentos().getLancamento(debito)).Single();
+            Assert.Equal(new object[] { livro.cCaixa, "CAIXA (" + livro.cCaixa + ")", "US$", livro.cCliente, "HOTEL DO LIVRO -  ID:" + livro.fornecedor, "PACOTE DO LIVRO" },
+                new[] { detalhe["iddebito"], detalhe["dsdebito"], detalhe["dssimbolodebito"], detalhe["idcredito"], detalhe["dsdebitoexterno"], detalhe["dspacote"] });
+            Assert.Equal(5.25m, Linhas(new cLancamentos().getLancamentoCambio(debito)).Single()["vlcotacao"]);
+            var porId = Linhas(new cLancamentos().getLancamentoById(debito)).Single();
+            Assert.Equal(new object[] { "US$", moeda, "CAIXA", "CLIENTES", "PACOTE DO LIVRO" }, new[] { porId["Moeda"], porId["idmoeda"], porId["Conta"], porId["ContacPartida"], porId["pacote"] });
+            var real = Banco.Consultar("SELECT dsSimbolo, dsFatorConversao FROM moedas WHERE IdMoeda = 1").Single();
+            Assert.Equal(real["dsSimbolo"], Linhas(new cLancamentos().insereSimbolo()).Single()["simbolo"]);
+            Assert.Equal(real["dsFatorConversao"], Linhas(new cLancamentos().insereConversao()).Single()["conversao"]);
+            // An account without a currency is shown in reais.
+            int semMoeda = Manual(livro, new DateTime(2026, 4, 1), "C", livro.cReceita, 30m, "RECEITA " + livro.unidade);
+            Assert.Equal(new object[] { "R$", 1 }, new[] { Linhas(new cLancamentos().getLancamentoById(semMoeda)).Single()["Moeda"], Linhas(new cLancamentos().getLancamentoById(semMoeda)).Single()["idmoeda"] });
+        }
+
+        [Fact]
+        public void getHistorico_e_pesquisaLancamentoLog_mostram_o_historico_padrao_e_as_alteracoes()
+        {
+            var livro = new Livro();
+            int real = Banco.Inserir("moedas", "dsSimbolo", "R$", "dssigla", "BRL");
+            Banco.Executar("UPDATE contascontabeis SET idmoeda = " + real + " WHERE idunidade = " + livro.unidade);
+            int historico = Banco.Inserir("historicos", "contadebito", livro.cCaixa, "contacredito", livro.cCliente, "extcredito", livro.cliente);
+            var h = Linhas(new cLancamentos().getHistorico(historico)).Single();
+            Assert.Equal(new object[] { livro.cCaixa, "CAIXA (" + livro.cCaixa + ")", livro.cCliente, "CLIENTE DO LIVRO" },
+                new[] { h["idcontadebito"], h["dscontadebito"], h["idcontacredito"], h["dscreditoexterno"] });
+            Assert.Equal("BRL", h["dssigladebito"]);
+
+            int usuario = Banco.Inserir("usuarios", "nmusuario", "CONTADOR " + livro.unidade);
+            string conta = " AND l.idreduzido_ant = " + livro.cCaixa;
+            Banco.Inserir("lancamentohistorico", "idlancamento", 1, "operacao", "EXCLUSAO", "idreduzido_ant", livro.cCaixa, "vlvalor_ant", 80m, "vlvalor", 0m, "idusuario_ant", usuario, "dscomplemento_ant", "APAGADO D'AVILA {1}");
+            Banco.Inserir("lancamentohistorico", "idlancamento", 2, "operacao", "ALTERACAO", "idreduzido", livro.cCaixa, "idreduzido_ant", livro.cCaixa, "vlvalor_ant", 10m, "vlvalor", 12m, "idusuario", usuario, "dscomplemento", "ALTERADO");
+
+            var log = Linhas(new cLancamentos().pesquisaLancamentoLog("", 1, 50, conta, "", "", ""));
+            // An exclusion shows the values it had, an alteration the new ones.
+            Assert.Equal(new object[] { 80m, 12m }, log.Select(r => r["vlvalor"]));
+            Assert.Equal(new object[] { "CONTADOR " + livro.unidade, "CONTADOR " + livro.unidade }, log.Select(r => r["idusuario"]));
+            // Braces and quotes in the search text are taken as typed.
+            Assert.Equal(new object[] { "APAGADO D'AVILA {1}" }, Linhas(new cLancamentos().pesquisaLancamentoLog("D'AVILA {1", 1, 50, conta, "", "", "")).Select(r => r["dscomplemento"]));
+            Assert.Equal(2, new cLancamentos().countPesquisaLancamentoLog("", conta, "", "", ""));
+            Assert.Equal(1, new cLancamentos().countPesquisaLancamentoLog("'AVILA {1}", conta, "", "", ""));
+        }
+
+        [Fact]
+        public void getLancamentos_exportarLancamentos_e_o_saldo_em_moeda_listam_o_caixa_do_periodo()
+        {
+            var livro = new Livro();
+            Banco.Executar("UPDATE contascontabeis SET flcaixa = 1 WHERE idcontacontabil = " + livro.cCaixa);
+            int entrada = Manual(livro, new DateTime(2026, 5, 4), "D", livro.cCaixa, 1234.56m, "DEPOSITO " + livro.unidade, "vlcambio", 5m, "vlvalormo", 246.91m, "IdFatAgrupada", 61);
+            int saida = Manual(livro, new DateTime(2026, 5, 31), "C", livro.cCaixa, 40m, "TARIFA " + livro.unidade);
+            Manual(livro, new DateTime(2026, 6, 1), "D", livro.cCaixa, 7m, "FORA " + livro.unidade);
+            Manual(livro, new DateTime(2026, 5, 10), "D", livro.cCliente, 8m, "NAO CAIXA " + livro.unidade);
+
+            var caixa = Linhas(new cLancamentos().getLancamentos("2026-05-01", "2026-05-31")).Where(r => (int)r["idunidade"] == livro.unidade).ToArray();
+            Assert.Equal(new[] { entrada, saida }, caixa.Select(r => (int)r["idlancamento"]));
+            Assert.Equal(new[] { 1234.56m, 0m, 0m, 40m }, caixa.SelectMany(r => new[] { (decimal)r["entrada"], (decimal)r["saida"] }));
+
+            var exportados = Linhas(new cLancamentos().exportarLancamentos("2026-05-01", "2026-05-31", livro.cCaixa.ToString(), "", "1.234,56", "61"));
+            Assert.Equal(new[] { entrada }, exportados.Select(r => (int)r["idlancamento"]));
+            Assert.Equal(3, new cLancamentos().exportarLancamentos("", "", livro.cCaixa.ToString(), livro.unidade.ToString(), "", "0").Rows.Count);
+
+            // What was used of a foreign-currency deposit (PagamentosComMoeda) is taken from its balance.
+            Banco.Inserir("pagamentoscommoeda", "idlancamentocontabil", entrada, "vlvalorutilizado", 46.91m);
+            var saldo = Linhas(new cLancamentos().getLancamentosSaldoCambio(livro.cCaixa)).Single(r => (int)r["idlancamento"] == entrada);
+            Assert.Equal(new object[] { 246.91m, 200m, 46.91m }, new[] { saldo["vlValorMoeda"], saldo["vlSaldoMoeda"], saldo["vlvalorutilizado"] });
+            Assert.DoesNotContain(Linhas(new cLancamentos().getLancamentosSaldoCambio(livro.cCaixa)), r => (int)r["idlancamento"] == saida);
+        }
+
+        [Fact]
+        public void confereexisteciafatura_acha_o_fornecedor_da_fatura_de_conferencia_fora_das_vendas_canceladas()
+        {
+            var livro = new Livro();
+            string fatura = "CONF'" + livro.unidade;
+            int venda = livro.Venda(new DateTime(2026, 3, 2), 0, "nSituacao", 1);
+            livro.Item(venda, 1);
+            Banco.Inserir("vendapax", "idVenda", venda, "idSeqItens", 1, "idSeqPax", 1, "dsfaturaconferencia", fatura);
+            int cancelada = livro.Venda(new DateTime(2026, 3, 2), 0, "nSituacao", 3);
+            int outroFornecedor = Banco.Inserir("pessoas", "dsrazao", "OUTRO HOTEL");
+            livro.Item(cancelada, 1, "IDFORNECEDOR", outroFornecedor);
+            Banco.Inserir("vendapax", "idVenda", cancelada, "idSeqItens", 1, "idSeqPax", 1, "dsfaturaconferencia", fatura);
+
+            using (var banco = new Banco("lancamentos"))
+            {
+                var l = new cLancamentos(banco.trasacao);
+                Assert.Equal(livro.fornecedor, l.confereexisteciafatura(fatura, 0, livro.fornecedor, banco.trasacao));
+                Assert.Equal(0, l.confereexisteciafatura(fatura, outroFornecedor, 0, banco.trasacao));
+            }
         }
     }
 }
