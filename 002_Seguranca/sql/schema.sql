@@ -1319,7 +1319,11 @@ GO
 
 CREATE TABLE reembolsos (
     idreembolso   int IDENTITY(1,1) PRIMARY KEY,
-    idfatagrupada int
+    idfatagrupada int,
+    idcliente     int,
+    idempresa     int,
+    idvenda       int,
+    nvalor        decimal(18,2)
 )
 GO
 
