@@ -452,5 +452,138 @@ namespace Tests
                 Assert.Equal(0, l.confereexisteciafatura(fatura, outroFornecedor, 0, banco.trasacao));
             }
         }
+
+        /// <summary>A sale of the unit with one item of the supplier charged in dollars and its two travellers.</summary>
+        private static (int venda, int moeda, int cDifCambio) VendaEmDolar(Livro livro)
+        {
+            // Currency 1 is the real, the others foreign.
+            Banco.Executar("INSERT INTO moedas (dsSimbolo, dssigla) SELECT 'R$', 'BRL' WHERE NOT EXISTS (SELECT 1 FROM moedas)");
+            int moeda = Banco.Inserir("moedas", "dsSimbolo", "US$", "dssigla", "USD", "dsFatorConversao", "*");
+            int cDifCambio = livro.Conta("4130101", "VARIACAO CAMBIAL", 0, "R");
+            Banco.Executar("UPDATE parametroscontabeis SET nDifeCambio = " + cDifCambio + " WHERE IdUnidade = " + livro.unidade);
+            int pacote = Banco.Inserir("pacotes", "DsNome", "PACOTE EM DOLAR");
+            int venda = livro.Venda(new DateTime(2026, 3, 2), 0, "IdPacote", pacote);
+            livro.Item(venda, 1, "IDMOEDACOB", moeda, "IDMOEDA", moeda);
+            Banco.Inserir("vendapax", "idVenda", venda, "idSeqItens", 1, "idSeqPax", 1, "dsNome", "ANA", "dsSobrenome", "LIMA", "nCambioComprado", 5m);
+            Banco.Inserir("vendapax", "idVenda", venda, "idSeqItens", 1, "idSeqPax", 2, "dsNome", "RUI", "dsSobrenome", "LIMA", "nCambioComprado", 5m);
+            return (venda, moeda, cDifCambio);
+        }
+
+        [Fact]
+        public void contabilizabaixaagrupadaPax_baixa_os_passageiros_e_lanca_saldo_cambio_e_reembolsos_da_fatura_e_remover_desfaz()
+        {
+            var livro = new Livro();
+            var (venda, moeda, cDifCambio) = VendaEmDolar(livro);
+            int cTaxas = livro.Conta("4150101", "TAXAS BANCARIAS", 0, "R");
+            int fatura = Banco.Inserir("fatagrupadacontas", "IDPESSOA", livro.fornecedor, "CONTA1", livro.cCaixa.ToString(), "DSFATURACONFERENCIA", "CONF" + livro.unidade);
+            Banco.Inserir("fatagrupadas_rec", "idfatagrupada", fatura, "dadosinformados", "{}");
+            // Sold at 500 and 270 reais; paid 100 and 50 dollars at 5.20.
+            var pagamento = new DateTime(2026, 4, 10);
+            Banco.Inserir("pagamentospax", "idfatagrupada", fatura, "idvenda", venda, "idseqitens", 1, "idseqpax", 1, "dDataPagamento", pagamento, "nvalor", 500m, "nvalorMO", 100m, "ncambio", 5.2m);
+            Banco.Inserir("pagamentospax", "idfatagrupada", fatura, "idvenda", venda, "idseqitens", 1, "idseqpax", 2, "dDataPagamento", pagamento, "nvalor", 270m, "nvalorMO", 50m, "ncambio", 5.2m);
+            int reembolso = Banco.Inserir("reembolsos", "idfatagrupada", fatura, "idcliente", livro.cliente, "idempresa", livro.unidade, "idvenda", venda, "nvalor", 45m);
+            int outro = Banco.Inserir("reembolsos_outros", "idfatagrupada", fatura, "idempresa", livro.unidade, "idcontacontabil", cTaxas, "dsoperacao", "D", "nvalor", 30m, "nvalormo", 30m, "idmoedacob", 1);
+            int emDolar = Banco.Inserir("reembolsos_outros", "idfatagrupada", fatura, "idempresa", livro.unidade, "dsoperacao", "C", "nvalor", 0m, "nvalormo", 10m, "idmoedacob", moeda);
+
+            using (var banco = new Banco("lancamentos"))
+            {
+                new cLancamentos(banco.trasacao).contabilizabaixaagrupadaPax("FATURA", new cLancamentos(banco.trasacao), fatura, 0, "CONF" + livro.unidade, 0m, "CONF" + livro.unidade, livro.fornecedor.ToString(), 1);
+                banco.fechaTransacao();
+            }
+
+            var pax = Banco.Consultar("SELECT * FROM vendapax WHERE idVenda = " + venda + " ORDER BY idSeqPax");
+            Assert.Equal(new object[] { 100m, 50m }, pax.Select(p => p["VLPAGOCOB"]));
+            Assert.All(pax, p => Assert.Equal(new object[] { 1, 5.2m, fatura, pagamento }, new[] { p["nStatusFornecedor"], p["nCambioBaixado"], p["idFatAgrupada"], p["dtPagamento"] }));
+            var linhas = Banco.Consultar("SELECT * FROM lancamentos WHERE IdFatAgrupada = " + fatura + " ORDER BY CASE dsoperacaocontas WHEN 'BAIXAAGRUPADAPAXSALDO' THEN 1 WHEN 'BAIXAAGRUPADAPAXDIFCAMBIO' THEN 2 ELSE 3 END, " +
+                "CASE WHEN dsoperacaocontas = 'FATREEMBOLSOS' THEN idlancamento ELSE 0 END, dscomplemento");
+            // Each traveller: his net in reais to the supplier, and the difference at the payment's rate (520 - 500, 260 - 270).
+            Assert.Equal(new[] { "BAIXAAGRUPADAPAXSALDO D 500,00", "BAIXAAGRUPADAPAXSALDO D 270,00", "BAIXAAGRUPADAPAXDIFCAMBIO D 20,00", "BAIXAAGRUPADAPAXDIFCAMBIO C 10,00",
+                "FATREEMBOLSOS C 45,00", "FATREEMBOLSOS D 30,00", "FATREEMBOLSOS C 52,00" },
+                linhas.Select(l => l["dsoperacaocontas"] + " " + l["dsoperacao"] + " " + ((decimal)l["vlvalor"]).ToString("0.00")));
+            Assert.Equal(new[] { livro.cFornecedor, livro.cFornecedor, cDifCambio, cDifCambio }, linhas.Take(4).Select(l => (int)l["idreduzido"]));
+            Assert.Equal(new object[] { livro.fornecedor, venda, "PAGTO VENDA Nº " + venda + ".1.1/" + fatura + "/CONF" + livro.unidade + " ANA" },
+                new[] { linhas[0]["idexterno"], linhas[0]["idvenda"], linhas[0]["dscomplemento"] });
+            // The supplier's refund goes to the clients' account (of unit 1's parameters), the others to their own account or the supplier's.
+            var unidade1 = new cParametrosContabeis();
+            unidade1.carregarParametros(1);
+            Assert.Equal(new object[] { unidade1.nCliente, livro.cliente, "REEMBOLSO Nº " + reembolso + "/" + fatura + "/CONF" + livro.unidade },
+                new[] { linhas[4]["idreduzido"], linhas[4]["idexterno"], linhas[4]["dscomplemento"] });
+            Assert.Equal(new object[] { cTaxas, livro.cFornecedor, livro.fornecedor, 10m, 5.2m, moeda },
+                new[] { linhas[5]["idreduzido"], linhas[6]["idreduzido"], linhas[6]["idexterno"], linhas[6]["vlvalormo"], linhas[6]["vlcambio"], linhas[6]["idmoeda"] });
+            Assert.All(linhas.Skip(4), l => Assert.Equal(livro.cFornecedor, l["idreduzidocpartida"]));
+
+            var recontabilizar = Linhas(new cLancamentos().getRecontabilizacao()).Single(r => (int)r["idfatagrupada"] == fatura);
+            Assert.Equal(new object[] { pagamento, livro.fornecedor, livro.cCaixa.ToString(), "CONF" + livro.unidade },
+                new[] { recontabilizar["dDataPagamento"], recontabilizar["IDPESSOA"], recontabilizar["idcontrapartida"], recontabilizar["DSFATURACONFERENCIA"] });
+
+            using (var banco = new Banco("lancamentos"))
+            {
+                var l = new cLancamentos(banco.trasacao);
+                l.removerLancamentosContabilizacao(l, fatura, 1);
+                banco.fechaTransacao();
+            }
+            Assert.Empty(Banco.Consultar("SELECT * FROM lancamentos WHERE IdFatAgrupada = " + fatura));
+        }
+
+        [Fact]
+        public void ContabilizaPax_e_contabilizaReembolsoPagamentoFatura_lancam_o_pagamento_de_uma_fatura_fora_de_agrupamento()
+        {
+            var livro = new Livro();
+            var (venda, moeda, cDifCambio) = VendaEmDolar(livro);
+            var pax = new DataTable();
+            foreach (string coluna in new[] { "idempresa", "idVenda", "idSeqItens", "idSeqPax", "NomePax", "idCentroCusto", "dsPartida", "idcontacontabil", "idfornecedor", "idpacote", "MoedaCobranca" })
+            {
+                pax.Columns.Add(coluna);
+            }
+            pax.Rows.Add(livro.unidade, venda, 1, 2, "RUI", 1, "2110101", livro.cFornecedor, livro.fornecedor, 31, moeda);
+            int outro = Banco.Inserir("reembolsos_outros", "idempresa", livro.unidade, "dsoperacao", "C", "nvalor", 15m, "nvalormo", 15m, "idmoedacob", 1);
+            var data = new DateTime(2026, 4, 20);
+            using (var banco = new Banco("lancamentos"))
+            {
+                var t = banco.trasacao;
+                var l = new cLancamentos(t);
+                // Paid 290 for a net sold at 300: the difference is credited.
+                l.ContabilizaPax(l, pax.Rows[0], data, 300m, null, 290m, new cParametrosContabeis(t), new cPlanoContabil(t), 1, "/NF 88", 8801);
+                l.contabilizaReembolsoPagamentoFatura(t, outro.ToString(), "", "2026-04-20", "0", "/NF 88", 5.1m, livro.cFornecedor, livro.fornecedor.ToString(), 0, 1, 8801, "NF 88", "2110101", livro.cCaixa.ToString());
+                banco.fechaTransacao();
+            }
+
+            var linhas = Banco.Consultar("SELECT * FROM lancamentos WHERE idpagamento = 8801 AND idunidade = " + livro.unidade + " ORDER BY idlancamento");
+            Assert.Equal(new[] { "D 300,00", "C 10,00", "C 15,00" }, linhas.Select(l => l["dsoperacao"] + " " + ((decimal)l["vlvalor"]).ToString("0.00")));
+            Assert.Equal(new[] { livro.cFornecedor, cDifCambio, livro.cFornecedor }, linhas.Select(l => (int)l["idreduzido"]));
+            Assert.Equal(new object[] { "PAGTO VENDA Nº " + venda + ".1.2//NF 88 RUI", livro.fornecedor, moeda, 31 },
+                new[] { linhas[0]["dscomplemento"], linhas[0]["idexterno"], linhas[0]["idmoeda"], linhas[0]["idservico"] });
+            Assert.Equal(new object[] { "FATREEMBOLSOS", null, livro.cCaixa, "REEMBOLSO Nº " + outro + "//NF 88" },
+                new[] { linhas[2]["dsoperacaocontas"], linhas[2]["IdFatAgrupada"], linhas[2]["idreduzidocpartida"], linhas[2]["dscomplemento"] });
+        }
+
+        [Fact]
+        public void atualizaGridComissoesFaturas_desfaz_a_fatura_de_comissao()
+        {
+            var livro = new Livro();
+            int fatura = 7000 + livro.unidade;
+            int venda = livro.Venda(new DateTime(2026, 3, 2), 0, "dDataPagamentoEmissor", new DateTime(2026, 4, 1));
+            int item = livro.Item(venda, 1, "IDFATCOMISSAO", fatura, "NCOMISSAOEMISSOR", 40m, "NPEREMISSOR", 4m, "IDMETA", 3);
+            int cancelado = livro.Item(venda, 2, "IDFATCOMISSAOCANCELADA", fatura, "NCOMISSAOEMISSORCANCELADA", 12m, "IDFATCOMISSAOGERENTE", fatura, "NCOMISSAOGERENTE", 6m);
+            int outraVenda = livro.Venda(new DateTime(2026, 3, 2), 0, "dDataPagamentoEmissor", new DateTime(2026, 4, 1));
+            livro.Item(outraVenda, 1, "IDFATCOMISSAO", fatura + 1, "NCOMISSAOEMISSOR", 9m);
+            Banco.Inserir("comissoesgeradas", "idFatura", fatura, "vlComissao", 58m);
+            Banco.Inserir("comissoesgeradas_vendas", "idfatura", fatura, "idvenda", venda);
+            Banco.Inserir("contas", "idFatComissao", fatura, "idunidade", livro.unidade);
+
+            using (var banco = new Banco("lancamentos"))
+            {
+                new cLancamentos(banco.trasacao).atualizaGridComissoesFaturas(fatura);
+                banco.fechaTransacao();
+            }
+
+            Assert.Empty(Banco.Consultar("SELECT 1 FROM comissoesgeradas WHERE idFatura = " + fatura + " UNION ALL SELECT 1 FROM comissoesgeradas_vendas WHERE idfatura = " + fatura +
+                " UNION ALL SELECT 1 FROM contas WHERE idFatComissao = " + fatura));
+            var vendas = Banco.Consultar("SELECT idVenda, dDataPagamentoEmissor FROM vendames WHERE idVenda IN (" + venda + ", " + outraVenda + ") ORDER BY idVenda");
+            Assert.Equal(new object[] { null, new DateTime(2026, 4, 1) }, vendas.Select(v => v["dDataPagamentoEmissor"]));
+            var itens = Banco.Consultar("SELECT * FROM vendaitens WHERE IDITEM IN (" + item + ", " + cancelado + ") ORDER BY IDITEM");
+            Assert.Equal(new object[] { null, 0m, 0m, null }, new[] { itens[0]["IDFATCOMISSAO"], itens[0]["NCOMISSAOEMISSOR"], itens[0]["NPEREMISSOR"], itens[0]["IDMETA"] });
+            Assert.Equal(new object[] { null, 0m, null, 0m }, new[] { itens[1]["IDFATCOMISSAOCANCELADA"], itens[1]["NCOMISSAOEMISSORCANCELADA"], itens[1]["IDFATCOMISSAOGERENTE"], itens[1]["NCOMISSAOGERENTE"] });
+        }
     }
 }
