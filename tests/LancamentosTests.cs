@@ -585,5 +585,86 @@ namespace Tests
             Assert.Equal(new object[] { null, 0m, 0m, null }, new[] { itens[0]["IDFATCOMISSAO"], itens[0]["NCOMISSAOEMISSOR"], itens[0]["NPEREMISSOR"], itens[0]["IDMETA"] });
             Assert.Equal(new object[] { null, 0m, null, 0m }, new[] { itens[1]["IDFATCOMISSAOCANCELADA"], itens[1]["NCOMISSAOEMISSORCANCELADA"], itens[1]["IDFATCOMISSAOGERENTE"], itens[1]["NCOMISSAOGERENTE"] });
         }
+
+        [Fact]
+        public void CorrecaoLancamentosRateioContas_guarda_e_refaz_os_lancamentos_do_titulo_pelo_rateio()
+        {
+            var livro = new Livro();
+            int outraUnidade = Banco.Inserir("unidades", "nmunidade", "FILIAL DO LIVRO");
+            int titulo = 60000 + livro.unidade;
+            int conta = Banco.Inserir("contas", "idtitulo", titulo, "idparcela", 1, "tpconta", 2, "idunidade", livro.unidade, "idcontrapartida", livro.cDesconto,
+                "idpartida", livro.cFornecedor, "idcreddev", livro.fornecedor, "idmoeda", 1);
+            Banco.Inserir("rateioscontas", "idconta", conta, "idunidade", livro.unidade, "vlPercentual", 60m);
+            Banco.Inserir("rateioscontas", "idconta", conta, "idunidade", outraUnidade, "vlPercentual", 40m);
+            int pagamento = Banco.Inserir("pagamentos", "idconta", conta, "ddata", new DateTime(2026, 4, 15), "nvalor", 250m, "nvalormo", 250m, "nconta", livro.cCaixa);
+            // The payment's entries before the split: the bank's is kept, the others are redone.
+            int bancoPago = Manual(livro, new DateTime(2026, 4, 15), "C", livro.cCaixa, 250m, "PAGTO", "idtitulo", titulo, "idpagamento", pagamento, "dssistemagerou", "S");
+            Manual(livro, new DateTime(2026, 4, 15), "D", livro.cDesconto, 250m, "DESPESA", "idtitulo", titulo, "idpagamento", pagamento, "dssistemagerou", "S");
+            Manual(livro, new DateTime(2026, 4, 15), "D", livro.cFornecedor, 250m, "FORNECEDOR", "idtitulo", titulo, "idpagamento", pagamento, "dssistemagerou", "S");
+
+            using (var banco = new Banco("lancamentos"))
+            {
+                var l = new cLancamentos(banco.trasacao);
+                // Blank items and spaces in the list of titles are dropped.
+                l.CorrecaoLancamentosRateioContas(l, " " + titulo + " ,, ", 1);
+                banco.fechaTransacao();
+            }
+
+            Assert.Equal(3, Banco.Consultar("SELECT idlancamento FROM lancamentos_logRateio WHERE idtitulo = " + titulo).Count);
+            var linhas = Banco.Consultar("SELECT * FROM lancamentos WHERE idtitulo = " + titulo + " ORDER BY idlancamento");
+            Assert.Equal(bancoPago, linhas[0]["idlancamento"]);
+            Assert.Equal(new[] { "D 4110101 150,00 u1", "D 4110101 100,00 u2", "C 2110101 150,00 u1", "C 2110101 100,00 u2", "D 2110101 250,00 u1" },
+                linhas.Skip(1).Select(l => l["dsoperacao"] + " " + l["idcontacontabil"] + " " + ((decimal)l["vlvalor"]).ToString("0.00") + " u" + ((int)l["idunidade"] == livro.unidade ? 1 : 2)));
+            Assert.Equal(new object[] { livro.cDesconto, livro.cFornecedor, livro.fornecedor, livro.cCaixa, 1, 0 },
+                new[] { linhas[1]["idreduzido"], linhas[1]["idreduzidocpartida"], linhas[3]["idexterno"], linhas[5]["idreduzidocpartida"], linhas[1]["flrateio"], linhas[5]["flrateio"] });
+            Assert.StartsWith("TITULO Nº " + titulo + ".1 HOTEL DO LIVRO", (string)linhas[1]["dscomplemento"]);
+            Assert.Throws<FormatException>(() => new cLancamentos().CorrecaoLancamentosRateioContas(new cLancamentos(), titulo + ",x", 1));
+        }
+
+        [Fact]
+        public void Balancete_de_dois_meses_fecha_debitos_com_creditos_soma_as_contas_filhas_na_pai_e_separa_os_meses()
+        {
+            var livro = new Livro();
+            int ativo = livro.Conta("1", "ATIVO", 0);
+            Banco.Executar("UPDATE contascontabeis SET idcontacontabilpai = " + ativo + " WHERE idcontacontabil IN (" + livro.cCaixa + ", " + livro.cCliente + ")");
+            var marco = new DateTime(2026, 3, 15);
+            var abril = new DateTime(2026, 4, 20);
+            void Partida(DateTime data, int debito, int credito, decimal valor)
+            {
+                Manual(livro, data, "D", debito, valor, "BALANCETE", "dssistemagerou", "S");
+                Manual(livro, data, "C", credito, valor, "BALANCETE", "dssistemagerou", "S");
+            }
+            Partida(marco, livro.cCaixa, livro.cReceita, 1000m);
+            Partida(marco, livro.cCliente, livro.cReceita, 500m);
+            Partida(abril, livro.cCaixa, livro.cCliente, 300m);
+            Partida(abril, livro.cDesconto, livro.cCaixa, 200m);
+            Partida(new DateTime(2026, 5, 2), livro.cCaixa, livro.cReceita, 999m);
+            string unidade = livro.unidade.ToString();
+
+            // "null" goes to the procedure as NULL (every package); blanks around a number are taken.
+            var geral = new cLancamentos().treeView_Geral("", "", "2026-03-01", "2026-04-30", unidade, " 1 ", "0", "null");
+            object Coluna(List<Dictionary<string, object>> linhas, int conta, string coluna) => linhas.Single(l => (int)l["idcontacontabil"] == conta)[coluna];
+            var folhas = geral.Where(l => (int)l["idcontacontabil"] != ativo).ToList();
+            Assert.Equal(2000m, folhas.Sum(l => (decimal)l["debito"]));
+            Assert.Equal(2000m, folhas.Sum(l => (decimal)l["credito"]));
+            Assert.Equal(0m, folhas.Sum(l => (decimal)l["saldoatual"]));
+            Assert.Equal(new object[] { 1300m, 200m, 1100m }, new[] { Coluna(geral, livro.cCaixa, "debito"), Coluna(geral, livro.cCaixa, "credito"), Coluna(geral, livro.cCaixa, "saldoatual") });
+            Assert.Equal(new object[] { 1800m, 500m, 1300m }, new[] { Coluna(geral, ativo, "debito"), Coluna(geral, ativo, "credito"), Coluna(geral, ativo, "saldoatual") });
+            Assert.Equal(-1500m, Coluna(geral, livro.cReceita, "saldoatual"));
+
+            var mesames = new cLancamentos().treeView_MesMes("S", "", "", "2026-03-01", "2026-04-30", unidade, "1", "0", "0");
+            Assert.Equal(new object[] { null, 1000m, 100m, null, 1100m }, new[] { "FEV", "MAR", "ABR", "MAI", "TOTAL" }.Select(m => Coluna(mesames, livro.cCaixa, m)));
+            Assert.Equal(new object[] { 1500m, -200m }, new[] { "MAR", "ABR" }.Select(m => Coluna(mesames, ativo, m)));
+            Assert.Equal(0m, mesames.Where(l => (int)l["idcontacontabil"] != ativo).Sum(l => (decimal)l["TOTAL"]));
+
+            // The income statement takes the result accounts only, as credits less debits.
+            var dre = new cLancamentos().treeView_DR_MesMes("S", "", "", "2026-03-01", "2026-04-30", unidade, "1", "0", "0", "R");
+            Assert.Equal(new[] { livro.cReceita, livro.cDesconto }.OrderBy(c => c), dre.Select(l => (int)l["idcontacontabil"]).OrderBy(c => c));
+            Assert.Equal(new object[] { 1500m, 0m, 1500m }, new[] { "MAR", "ABR", "TOTAL" }.Select(m => Coluna(dre, livro.cReceita, m)));
+            Assert.Equal(new object[] { 0m, -200m }, new[] { "MAR", "ABR" }.Select(m => Coluna(dre, livro.cDesconto, m)));
+
+            // A number in another format is refused before the procedure runs.
+            Assert.Throws<FormatException>(() => new cLancamentos().treeView_Geral("", "", "2026-03-01", "2026-04-30", unidade, "1,5", "0", "0"));
+        }
     }
 }
