@@ -21,7 +21,7 @@ namespace Tests
             public int cCliente, cFornecedor, cCaixa, cCartao, cReceita, cDesconto, cRepasse, cJurosDeb, cJurosCred, cProvDeb, cProvCred, cAntecDeb, cAntecCred;
             public int grupoCartao, grupoDinheiro;
 
-            public Livro(int nSistema = 0)
+            public Livro()
             {
                 unidade = Banco.Inserir("unidades", "nmunidade", "UNIDADE LIVRO");
                 cCliente = Conta("1120101", "CLIENTES", 1);
@@ -665,6 +665,115 @@ namespace Tests
 
             // A number in another format is refused before the procedure runs.
             Assert.Throws<FormatException>(() => new cLancamentos().treeView_Geral("", "", "2026-03-01", "2026-04-30", unidade, "1,5", "0", "0"));
+        }
+
+        [Fact]
+        public void GerarLancamentosEscala_e_GerarComissaoEmpresaEscala_lancam_o_item_escalado_e_DeletarLancamentosMapa_os_tira()
+        {
+            var livro = new Livro();
+            int venda = livro.Venda(new DateTime(2026, 3, 2), 1);
+            int item = livro.Item(venda, 1);
+            int escala = 90000 + livro.unidade;
+            var dados = new Dictionary<string, dynamic> { ["Venda"] = venda, ["Sequencia"] = 1, ["Item"] = item, ["Unidade"] = livro.unidade,
+                ["DataReserva"] = new DateTime(2026, 3, 2), ["DataApresentacao"] = new DateTime(2026, 3, 12), ["Escala"] = escala };
+            var contas = new Dictionary<string, dynamic> { ["contaFornecedor"] = "2110101", ["idContaFornecedor"] = livro.cFornecedor,
+                ["receitaReceptivo"] = "3110101", ["idReceitaReceptivo"] = livro.cReceita };
+            int motorista = Banco.Inserir("pessoas", "dsrazao", "MOTORISTA DA ESCALA");
+            using (var banco = new Banco("lancamentos"))
+            {
+                var l = new cLancamentos(banco.trasacao);
+                l.GerarLancamentosEscala(l, dados, "TRANSFER", 150m, contas, livro.fornecedor, "FATPAGARITEM", 1);
+                l.GerarLancamentosEscala(l, dados, "GUIA", 60m, contas, motorista, "FATPAGARGUIA", 1);
+                // No value, no entry.
+                l.GerarLancamentosEscala(l, dados, "ESTACIONAMENTO", 0m, contas, motorista, "FATPAGARESTACIONAMENTO", 1);
+                // A negative commission is a debit of its value.
+                l.GerarComissaoEmpresaEscala(l, dados, "FATCOMISSAOITEM", -40m, contas, 1);
+                banco.fechaTransacao();
+            }
+
+            var linhas = Banco.Consultar("SELECT * FROM lancamentos WHERE iditem = " + item + " ORDER BY idlancamento");
+            Assert.Equal(new[] { "FATPAGARITEM C 150,00", "FATPAGARGUIA C 60,00", "FATCOMISSAOITEM D 40,00" },
+                linhas.Select(l => l["dsoperacaocontas"] + " " + l["dsoperacao"] + " " + ((decimal)l["vlvalor"]).ToString("0.00")));
+            Assert.Equal(new object[] { livro.cFornecedor, livro.fornecedor, escala, venda, new DateTime(2026, 3, 12), "VENDA Nº " + venda + " - 1, TRANSFER" },
+                new[] { linhas[0]["idreduzido"], linhas[0]["idexterno"], linhas[0]["idescala"], linhas[0]["idlancamentodavenda"], linhas[0]["dtCompetencia"], linhas[0]["dscomplemento"] });
+            Assert.Equal(new object[] { livro.cReceita, null, escala, "VENDA Nº " + venda + "-1-FATCOMISSAOITEM" },
+                new[] { linhas[2]["idreduzido"], linhas[2]["idexterno"], linhas[2]["idescala"], linhas[2]["dscomplemento"] });
+
+            // Taken off the schedule: the guide and the commission go, the supplier's cost stays without the schedule.
+            using (var banco = new Banco("lancamentos"))
+            {
+                new cLancamentos(banco.trasacao).DeletarLancamentosMapa(" " + item + " ,", livro.operadora, false, false);
+                banco.fechaTransacao();
+            }
+            var restantes = Banco.Consultar("SELECT * FROM lancamentos WHERE iditem = " + item);
+            Assert.Equal(new object[] { linhas[0]["idlancamento"], null, livro.operadora }, new[] { restantes.Single()["idlancamento"], restantes.Single()["idescala"], restantes.Single()["idexterno"] });
+
+            // Scheduled again, the supplier's cost goes too.
+            using (var banco = new Banco("lancamentos"))
+            {
+                new cLancamentos(banco.trasacao).DeletarLancamentosMapa(item.ToString(), livro.fornecedor, true, false);
+                banco.fechaTransacao();
+            }
+            Assert.Empty(Banco.Consultar("SELECT * FROM lancamentos WHERE iditem = " + item));
+        }
+
+        [Fact]
+        public void As_exportacoes_api_trazem_lancamentos_titulos_produtos_e_rentabilidade_do_periodo()
+        {
+            var livro = new Livro();
+            var junho = new DateTime(2027, 6, 3);
+            int ativo = Manual(livro, junho, "D", livro.cCaixa, 70m, "EXPORTA");
+            int resultado = Manual(livro, junho, "C", livro.cReceita, 70m, "EXPORTA", "idpacote", 41);
+            Manual(livro, new DateTime(2027, 7, 1), "C", livro.cReceita, 5m, "FORA DO PERIODO");
+            var l = new cLancamentos();
+            List<int> Ids(List<Dictionary<string, object>> linhas, string coluna, int[] meus) => linhas.Select(x => (int)x[coluna]).Where(meus.Contains).ToList();
+            var meus = new[] { ativo, resultado };
+            Assert.Equal(new[] { ativo }, Ids(l.apiLancamentosContabeis("2027-06-01", "2027-06-30"), "idlancamento", meus));
+            Assert.Equal(new[] { resultado }, Ids(l.apiLancamentosContabeisResultado("2027-06-01", "2027-06-30"), "idlancamento", meus));
+            Assert.Equal(meus, Ids(l.api_LancamentosContabeisTodos("2027-06-01", "2027-06-30", ""), "idlancamento", meus));
+            var receitas = l.buscaReceitasDespesas("2027-06-01", "2027-06-30", 41, livro.cReceita, livro.unidade).Single();
+            Assert.Equal(new object[] { 70m, 0m, 70m }, new[] { receitas["receita"], receitas["despesa"], receitas["saldo"] });
+
+            // A payable issued in June, due in July, with 100 of 300 paid.
+            int tipo = Banco.Inserir("tipotitulo", "dstipotitulo", "HOSPEDAGEM");
+            int conta = Banco.Inserir("contas", "idtitulo", 61000 + livro.unidade, "idparcela", 1, "tpconta", 2, "idcreddev", livro.fornecedor, "idtptitulo", tipo, "naberfech", 0,
+                "dtemissao", new DateTime(2027, 6, 5), "dtvencimento", new DateTime(2027, 7, 10), "vltitulomo", 300m, "idmoeda", 1, "idunidade", livro.unidade);
+            int pagamento = Banco.Inserir("pagamentos", "idconta", conta, "ddata", new DateTime(2027, 6, 20), "nvalor", 100m, "nvalormo", 100m, "nconta", livro.cCaixa, "idmoeda", 1);
+            var aberta = l.apiContasAbertas("2027-06-01", "2027-06-30", 0).Single(x => (int)x["idconta"] == conta);
+            Assert.Equal(new object[] { "PAGAR", "HOTEL DO LIVRO", "HOSPEDAGEM", 100m, 200m }, new[] { aberta["TC"], aberta["dsrazao"], aberta["dstipotitulo"], aberta["vlpago"], aberta["vlsaldo"] });
+            Assert.DoesNotContain(l.apiContasAbertas("2027-06-01", "2027-06-30", 1), x => (int)x["idconta"] == conta);
+            var baixada = l.apiContasBaixadas("2027-06-01", "2027-06-30").Single(x => (int)x["idpagamento"] == pagamento);
+            Assert.Equal(new object[] { conta, 100m, "CAIXA" }, new[] { baixada["idconta"], baixada["nvalormo"], baixada["nmcontacontabil"] });
+
+            // A product of two travellers: one still open (150 of its 200 less 50 paid in part), the other settled.
+            int venda = livro.Venda(junho, 0);
+            livro.Item(venda, 1, "NTOTALITEM", 500m, "NTOTALNET", 400m, "NLUCROVENDA", 100m, "NTOTALNETCOB", 400m, "NPAX", 2, "IDMOEDACOB", 1, "DDATAEMISSAOITEM", junho);
+            Banco.Inserir("vendapax", "idVenda", venda, "idSeqItens", 1, "idSeqPax", 1, "dsNome", "ANA", "dsSobrenome", "LIMA", "nStatusFornecedor", 0, "VLPARCIALCOB", 50m);
+            Banco.Inserir("vendapax", "idVenda", venda, "idSeqItens", 1, "idSeqPax", 2, "dsNome", "RUI", "nStatusFornecedor", 1, "dtPagamento", new DateTime(2027, 6, 25), "VLPAGOCOB", 200m);
+            var produto = l.api_ContasAbertas_Produtos("2027-06-01", "2027-06-30", 0).Single(x => (int)x["idvenda"] == venda);
+            Assert.Equal(new object[] { 1, "ANA LIMA", 150m }, new[] { produto["idseqpax"], produto["nomepax"], produto["vlsaldo"] });
+            var pago = l.api_ContasBaixadas_produtos("2027-06-01", "2027-06-30").Single(x => (int)x["idvenda"] == venda);
+            Assert.Equal(new object[] { 2, 200m }, new[] { pago["idseqpax"], pago["vlpago"] });
+            var rentabilidade = l.api_VendasRentabilidade_itens("2027-06-01", "2027-06-30", 0, 0).Single(x => (int)x["idvenda"] == venda);
+            Assert.Equal(new object[] { 500m, 400m, 100m, 20m }, new[] { rentabilidade["vlvenda"], rentabilidade["vlcusto"], rentabilidade["vllucro"], rentabilidade["margem"] });
+            Assert.DoesNotContain(l.api_VendasRentabilidade_itens("2027-06-01", "2027-06-30", 0, 1), x => (int)x["idvenda"] == venda);
+        }
+
+        [Fact]
+        public void getFechamentoContaContabil_avisa_a_primeira_conta_com_caixa_fechado_na_data()
+        {
+            var livro = new Livro();
+            Banco.Inserir("fechamentocontabil", "idcontacontabil", livro.cCliente, "dtinicial", new DateTime(2027, 6, 1), "dtfinal", new DateTime(2027, 6, 30));
+            Banco.Inserir("fechamentocontabil", "idcontacontabil", livro.cFornecedor, "dtinicial", new DateTime(2027, 6, 1), "dtfinal", new DateTime(2027, 6, 30));
+            using (var banco = new Banco("lancamentos"))
+            {
+                var l = new cLancamentos(banco.trasacao);
+                string caixa = livro.cCaixa.ToString();
+                // Blank accounts are taken as account 0, which is open.
+                Assert.Equal("Caixa da conta (" + livro.cCliente + ") não está aberto.", l.getFechamentoContaContabil(banco.trasacao, "15/06/2027", caixa, "", livro.cCliente.ToString(), null, livro.cFornecedor.ToString(), ""));
+                Assert.Equal("", l.getFechamentoContaContabil(banco.trasacao, "15/06/2027", caixa, "", "", "", "", ""));
+                Assert.Equal("", l.getFechamentoContaContabil(banco.trasacao, "01/07/2027", caixa, livro.cCliente.ToString(), "", "", "", ""));
+            }
         }
     }
 }
