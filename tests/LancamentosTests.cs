@@ -17,7 +17,7 @@ namespace Tests
         /// </summary>
         private class Livro
         {
-            public int unidade, cliente, fornecedor, operadora, emissor, usuario, servico;
+            public int unidade, cliente, fornecedor, operadora, emissor, servico;
             public int cCliente, cFornecedor, cCaixa, cCartao, cReceita, cDesconto, cRepasse, cJurosDeb, cJurosCred, cProvDeb, cProvCred, cAntecDeb, cAntecCred;
             public int grupoCartao, grupoDinheiro;
 
@@ -41,7 +41,7 @@ namespace Tests
                 fornecedor = Banco.Inserir("pessoas", "dsrazao", "HOTEL DO LIVRO", "idCategoria", "FOR");
                 operadora = Banco.Inserir("pessoas", "dsrazao", "OPERADORA DE CARTAO", "idCategoria", "CC");
                 emissor = Banco.Inserir("pessoas", "dsrazao", "EMISSOR DO LIVRO", "idCategoria", "USUVI");
-                usuario = Banco.Inserir("usuarios", "idpessoa", emissor, "nmusuario", "emissor");
+                Banco.Inserir("usuarios", "idpessoa", emissor, "nmusuario", "emissor");
                 servico = Banco.Inserir("servicos", "dsNome", "HOSPEDAGEM", "dsCateg", "H", "ncontacon", cReceita);
                 grupoCartao = Banco.Inserir("agrupamentopagamento", "dsAgrupamento", "CARTAO DE CREDITO", "tpCategoria", "CC" + unidade);
                 grupoDinheiro = Banco.Inserir("agrupamentopagamento", "dsAgrupamento", "DINHEIRO", "tpCategoria", null);
@@ -345,7 +345,7 @@ namespace Tests
         public void listaLancamentos_pesquisaLancamento_e_o_detalhe_mostram_os_lancamentos_manuais()
         {
             var livro = new Livro();
-            int moeda = Banco.Inserir("moedas", "dsSimbolo", "US$", "dssigla", "USD", "dsFatorConversao", "*");
+            int moeda = Dolar();
             Banco.Executar("UPDATE contascontabeis SET idmoeda = " + moeda + " WHERE idcontacontabil = " + livro.cCaixa);
             int pacote = Banco.Inserir("pacotes", "DsNome", "PACOTE DO LIVRO");
             string texto = "ALUGUEL D'OESTE " + livro.unidade;
@@ -373,8 +373,8 @@ namespace Tests
             var porId = Linhas(new cLancamentos().getLancamentoById(debito)).Single();
             Assert.Equal(new object[] { "US$", moeda, "CAIXA", "CLIENTES", "PACOTE DO LIVRO" }, new[] { porId["Moeda"], porId["idmoeda"], porId["Conta"], porId["ContacPartida"], porId["pacote"] });
             var real = Banco.Consultar("SELECT dsSimbolo, dsFatorConversao FROM moedas WHERE IdMoeda = 1").Single();
-            Assert.Equal(real["dsSimbolo"], Linhas(new cLancamentos().insereSimbolo()).Single()["simbolo"]);
-            Assert.Equal(real["dsFatorConversao"], Linhas(new cLancamentos().insereConversao()).Single()["conversao"]);
+            Assert.Equal(Convert.ToString(real["dsSimbolo"]), Convert.ToString(Linhas(new cLancamentos().insereSimbolo()).Single()["simbolo"]));
+            Assert.Equal(Convert.ToString(real["dsFatorConversao"]), Convert.ToString(Linhas(new cLancamentos().insereConversao()).Single()["conversao"]));
             // An account without a currency is shown in reais.
             int semMoeda = Manual(livro, new DateTime(2026, 4, 1), "C", livro.cReceita, 30m, "RECEITA " + livro.unidade);
             Assert.Equal(new object[] { "R$", 1 }, new[] { Linhas(new cLancamentos().getLancamentoById(semMoeda)).Single()["Moeda"], Linhas(new cLancamentos().getLancamentoById(semMoeda)).Single()["idmoeda"] });
@@ -453,12 +453,17 @@ namespace Tests
             }
         }
 
+        /// <summary>A new foreign currency (currency 1 is the real).</summary>
+        private static int Dolar()
+        {
+            Banco.Executar("INSERT INTO moedas (dsSimbolo, dssigla, dsFatorConversao) SELECT 'R$', 'BRL', '*' WHERE NOT EXISTS (SELECT 1 FROM moedas)");
+            return Banco.Inserir("moedas", "dsSimbolo", "US$", "dssigla", "USD", "dsFatorConversao", "*");
+        }
+
         /// <summary>A sale of the unit with one item of the supplier charged in dollars and its two travellers.</summary>
         private static (int venda, int moeda, int cDifCambio) VendaEmDolar(Livro livro)
         {
-            // Currency 1 is the real, the others foreign.
-            Banco.Executar("INSERT INTO moedas (dsSimbolo, dssigla) SELECT 'R$', 'BRL' WHERE NOT EXISTS (SELECT 1 FROM moedas)");
-            int moeda = Banco.Inserir("moedas", "dsSimbolo", "US$", "dssigla", "USD", "dsFatorConversao", "*");
+            int moeda = Dolar();
             int cDifCambio = livro.Conta("4130101", "VARIACAO CAMBIAL", 0, "R");
             Banco.Executar("UPDATE parametroscontabeis SET nDifeCambio = " + cDifCambio + " WHERE IdUnidade = " + livro.unidade);
             int pacote = Banco.Inserir("pacotes", "DsNome", "PACOTE EM DOLAR");
