@@ -52,6 +52,7 @@ namespace Seguranca
 			}
 			// Defaults to 1, which means person-level payable and receivable entries are posted.
 			int flcontabilibarpessoas = 1;
+			cparamtaed.AllClean();
 			cparamtaed.addWhere("nmparametro", "flcontabilibarpessoas");
 			cparamtaed.Carregar();
 			if (cparamtaed.temregistro)
