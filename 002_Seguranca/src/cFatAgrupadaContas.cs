@@ -473,7 +473,7 @@ namespace Seguranca
                 {
                     Query += "idPagamento)";
                 }
-                Query += string.Format("values({0},{1},'{2}','{3}','{4}',\r\n'{5}','{6}','{7}','{8}',\r\n{9},\r\n{10},\r\n'{11}','{12}','{13}',{14},{15},{16},\r\n'S','{17}',{18},{19},{20},", new object[]
+                Query += string.Format("values('{0}',{1},'{2}','{3}','{4}',\r\n'{5}','{6}','{7}','{8}',\r\n{9},\r\n{10},\r\n'{11}','{12}','{13}',{14},{15},{16},\r\n'S','{17}',{18},{19},{20},", new object[]
                 {
                     NumeroSql(idcontrapartida), NumeroSql(dtr["idpartida"]), EscapaSql(dtr["idvenda"]), EscapaSql(dtr["idempresa"]), EscapaSql(dtr["idempresa"]),
                     datMovimento, datMovimento, EscapaSql(dsComplemento), EscapaSql(dsComplementoII), valor.ToString().Replace(".", "").Replace(",", "."),
