@@ -237,5 +237,115 @@ namespace Tests
             Assert.Equal(new object[] { "BAIXAAGRUPADAPAXSALDO", "BAIXAAGRUPADAPAXDIFCAMBIO", "BAIXAAGRUPADAPAXSALDO" }, lancamentos.Select(l => l["dsoperacaocontas"]));
             Assert.All(lancamentos, l => Assert.Equal(11051, l["idpagamento"]));
         }
+        [Fact]
+        public void pesquisas_de_titulos_trazem_os_abertos_as_baixas_e_a_diferenca_de_cambio_do_periodo()
+        {
+            int escola = Banco.Inserir("pessoas", "dsrazao", "ESCOLA NORTE");
+            int parcial = Banco.Inserir("contas", "idtitulo", 11061, "idparcela", 1, "tpconta", 1, "idcreddev", escola, "idempresa", 1120,
+                "idmoeda", 1, "vltitulo", 300m, "vltitulomo", 300m, "idtptitulo", 1120, "dtemissao", "2026-06-01", "dtvencimento", "2026-06-30");
+            int dolar = Banco.Inserir("contas", "idtitulo", 11062, "idparcela", 1, "tpconta", 2, "idcreddev", escola, "idempresa", 1120,
+                "idmoeda", 11, "vltitulo", 520m, "vltitulomo", 100m, "idtptitulo", 1120, "dtemissao", "2026-06-01", "dtvencimento", "2026-06-20");
+            int quitado = Banco.Inserir("contas", "idtitulo", 11063, "idparcela", 1, "tpconta", 1, "idcreddev", escola, "idempresa", 1120,
+                "idmoeda", 1, "vltitulo", 50m, "vltitulomo", 50m, "idtptitulo", 1120, "dtemissao", "2026-06-01", "dtvencimento", "2026-06-10");
+            Banco.Inserir("pagamentos", "idconta", parcial, "ddata", "2026-06-10", "nvalor", 100m, "nvalormo", 100m, "dsbaixapartot", "P");
+            Banco.Inserir("pagamentos", "idconta", dolar, "ddata", "2026-06-15", "nvalor", 110m, "nvalormo", 20m, "ntaxacambio", 5.5m, "dsbaixapartot", "P");
+            Banco.Inserir("pagamentos", "idconta", quitado, "ddata", "2026-06-12", "nvalor", 50m, "nvalormo", 50m, "dsbaixapartot", "T");
+            var fat = new cFatAgrupadaContas();
+
+            // Open titles by due date, the foreign balance also valued at the last rate of its currency (5.5).
+            var abertos = fat.pesqAbertosResumidos("2026-06-01", "2026-06-30", escola, "", "", 1120, "", "", "", "", 1, 0, "", "", 1, "2026-06-30", "", "", "");
+            Assert.Equal(new[] { dolar, parcial }, Ids(abertos, "idconta"));
+            Assert.Equal(new object[] { 200m, 200m }, new[] { Linha(abertos, "idconta", parcial)["saldo"], Linha(abertos, "idconta", parcial)["saldoatualizado"] });
+            Assert.Equal(new object[] { 410m, 80m, 440m }, new[] { Linha(abertos, "idconta", dolar)["saldo"], Linha(abertos, "idconta", dolar)["saldomo"], Linha(abertos, "idconta", dolar)["saldoatualizado"] });
+
+            var baixas = fat.pesqContasBaixadas("2026-06-01", "2026-06-30", escola, "", "", 1120, "", "", "", 2, "", "", "", "", "");
+            Assert.Equal(new[] { parcial, quitado, dolar }, Ids(baixas, "idconta"));
+            var totais = fat.contasBaixadasExcel("2026-06-01", "2026-06-30", "", escola, "", "", "", 1120, "", "", "", "", 2, 1, "", "", "", "", "");
+            Assert.Equal(new[] { quitado }, Ids(totais, "idconta"));
+
+            Assert.Equal(new[] { dolar, parcial }, Ids(fat.SP_Contas_SaldoRetroativoPorTitulo("2026-06-30", "1120", 1), "idconta"));
+            Assert.Equal(new[] { quitado, dolar, parcial }, Ids(fat.SP_Contas_SaldoRetroativoPorTitulo("2026-06-11", "0, 1120", 0), "idconta"));
+
+            // 20 paid at 5.5 on a title booked at 5.2: 110 against 104.
+            var diferenca = Linhas(fat.DiferencaCambio("2026-06-01", "2026-06-30")).Single(d => (int)d["idconta"] == dolar);
+            Assert.Equal(new object[] { "TITULO", 104m, 110m, 6m }, new[] { diferenca["Origem"], diferenca["vlOrigem"], diferenca["vlPago"], diferenca["vlDiferenca"] });
+        }
+
+        [Fact]
+        public void saldo_em_aberto_numa_data_e_o_saldo_final_do_retroativo_que_termina_nela()
+        {
+            int partida = ContaContabil("1.1.21.01");
+            int consulado = Banco.Inserir("pessoas", "dsrazao", "CONSULADO SUL");
+            int receber = Banco.Inserir("contas", "idtitulo", 11071, "idparcela", 1, "tpconta", 1, "idcreddev", consulado, "idempresa", 1121,
+                "idpartida", partida, "idmoeda", 1, "vltitulo", 1000m, "vltitulomo", 1000m, "idvenda", 11071, "dtemissao", "2026-07-01");
+            int pagar = Banco.Inserir("contas", "idtitulo", 11072, "idparcela", 1, "tpconta", 2, "idcreddev", consulado, "idempresa", 1121,
+                "idpartida", partida, "idmoeda", 1, "vltitulo", 300m, "vltitulomo", 300m, "idvenda", 11071, "dtemissao", "2026-07-15");
+            Banco.Inserir("contas", "idtitulo", 11073, "idparcela", 1, "tpconta", 1, "idcreddev", consulado, "idempresa", 1121,
+                "idpartida", partida, "idmoeda", 1, "vltitulo", 200m, "vltitulomo", 200m, "idvenda", 11072, "dtemissao", "2026-08-02");
+            Banco.Inserir("pagamentos", "idconta", receber, "ddata", "2026-07-20", "nvalor", 400m, "nvalormo", 400m);
+            Banco.Inserir("pagamentos", "idconta", receber, "ddata", "2026-08-05", "nvalor", 600m, "nvalormo", 600m);
+            Banco.Inserir("pagamentos", "idconta", pagar, "ddata", "2026-08-10", "nvalor", 300m, "nvalormo", 300m);
+            var fat = new cFatAgrupadaContas();
+            object Saldo(DataTable dt) => Linhas(dt).Single(r => (int)r["idcreddev"] == consulado)["saldo"];
+            object[] Retroativo(DataTable dt) => Linhas(dt).Single().ItemArray.Skip(6).ToArray();
+
+            Assert.Equal(300m, Saldo(fat.abertosNadata("2026-07-31", "1121")));
+            Assert.Equal(new object[] { 0m, 700m, 400m, 300m }, Retroativo(fat.FechamentoPessoaNaData("2026-07-01", "2026-07-31", partida.ToString(), consulado)));
+            Assert.Equal(new object[] { 300m, 200m, 300m, 200m }, Retroativo(fat.FechamentoPessoaNaData("2026-08-01", "2026-08-31", partida.ToString(), consulado)));
+            Assert.Equal(200m, Saldo(fat.abertosNadata("2026-08-31", "1121")));
+            var porVenda = Linhas(fat.abertosNadataPorVenda("2026-07-31", consulado.ToString(), partida.ToString())).Single();
+            Assert.Equal(new object[] { 11071, 700m, 400m, 300m }, new[] { porVenda["idvenda"], porVenda["vltitulo"], porVenda["vlpago"], porVenda["saldo"] });
+
+            int receptivo = Banco.Inserir("pessoas", "dsrazao", "RECEPTIVO ILHA");
+            void Venda(int idVenda, string emissao, decimal net, int pax, int situacao = 2, string cancelamento = null)
+            {
+                Banco.Inserir("vendames", "idVenda", idVenda, "idEmpresa", 1122, "nSituacao", situacao, "dDataCancelamento", cancelamento);
+                Banco.Inserir("vendaitens", "IDVENDA", idVenda, "IDSEQITENS", 1, "IDFORNECEDOR", receptivo, "IDMOEDACOB", 1, "NTOTALNETCOB", net,
+                    "NPAX", pax, "DDATAEMISSAOITEM", emissao);
+                for (int i = 1; i <= pax; i++) Pax(idVenda, 1, i);
+            }
+            Venda(11073, "2026-07-10", 600m, 2);
+            Venda(11074, "2026-08-03", 150m, 1);
+            Venda(11075, "2026-07-12", 90m, 1, 3, "2026-08-20");
+            Banco.Inserir("pagamentospax", "idvenda", 11073, "idseqitens", 1, "idseqpax", 1, "nvalor", 300m, "dDataPagamento", "2026-07-25");
+            Banco.Inserir("pagamentospax", "idvenda", 11073, "idseqitens", 1, "idseqpax", 2, "nvalor", 300m, "dDataPagamento", "2026-08-15");
+            object[] Aberto(DataTable dt) { var r = Linhas(dt).Single(); return new[] { r["QtdePax"], r["ValorDevido"], r["vlPago"], r["Saldo"] }; }
+            object[] RetroativoFornecedor(DataTable dt) => Linhas(dt).Single().ItemArray.Skip(4).ToArray();
+
+            // The sale cancelled on 20/08 was still open on 31/07.
+            Assert.Equal(new object[] { 2, 390m, 0m, 390m }, Aberto(fat.FechamentoFonecedorAbertosNaData("2026-07-31", "1122")));
+            Assert.Equal(new object[] { 0m, 690m, 300m, 390m }, RetroativoFornecedor(fat.FechamentoFonecedorNaData("2026-07-01", "2026-07-31", receptivo)));
+            Assert.Equal(new object[] { 300m, 150m, 300m, 150m }, RetroativoFornecedor(fat.FechamentoFonecedorNaData("2026-08-01", "2026-08-31", receptivo)));
+            Assert.Equal(new object[] { 1, 150m, 0m, 150m }, Aberto(fat.FechamentoFonecedorAbertosNaData("2026-08-31", "1122")));
+            Assert.Equal(new[] { 11073, 11075 }, Ids(fat.FechamentoFonecedorAbertosNaDataPorVenda("2026-07-31", receptivo.ToString()), "idvenda"));
+            Assert.Equal(new[] { 11074 }, Ids(fat.FechamentoFornecedor_SaldoRetroativoPorVenda("2026-08-31", receptivo, 0, 0), "idvenda"));
+        }
+
+        [Fact]
+        public void consultas_da_tela_trazem_pacotes_ativos_bancos_e_o_fornecedor_e_a_pessoa_da_fatura()
+        {
+            int ativo = Banco.Inserir("pacotes", "DsNome", "PACOTE SERRA 11", "nativo", 1);
+            int inativo = Banco.Inserir("pacotes", "DsNome", "PACOTE PRAIA 11", "nativo", 0);
+            int banco = Banco.Inserir("bancos", "dsbanco", "BANCO DO PORTO");
+            int dolar = Banco.Inserir("moedas", "dsSimbolo", "US$", "dsFatorConversao", "*", "cultureinfo", "en-US");
+            int hotel = Banco.Inserir("pessoas", "dsrazao", "HOTEL CAIS", "nFormaRecComissao", 1);
+            Banco.Inserir("vendaitens", "IDVENDA", 11081, "IDSEQITENS", 1, "IDFORNECEDOR", hotel, "IDMOEDACOB", dolar);
+            Pax(11081, 1, 1, "dsfaturaconferencia", "11081");
+            int agencia = Banco.Inserir("pessoas", "dsrazao", "AGENCIA CAIS");
+            Banco.Inserir("contas", "nrfatura", 11082, "idcreddev", agencia, "idmoeda", dolar, "dtconferencia", "2026-06-30");
+            Banco.Inserir("faturacliente", "nrfatura", 11082, "dtinicial", "2026-06-01", "dtfinal", "2026-06-30", "vltotaldevido", 800m);
+            var fat = new cFatAgrupadaContas();
+
+            Assert.Contains(ativo, Ids(fat.carregaPacotes(), "IdPacote"));
+            Assert.DoesNotContain(inativo, Ids(new cFatAgrupadaContas().carregaPacotes(), "IdPacote"));
+            Assert.Equal("BANCO DO PORTO", Linha(new cFatAgrupadaContas().carregaBancos(), "idbanco", banco)["dsbanco"]);
+
+            var fornecedor = new cFatAgrupadaContas().SelecionaFornecedorFatura(11081).Single();
+            Assert.Equal(new[] { "11081", hotel.ToString(), "HOTEL CAIS", "1", dolar + "|US$|*|en-US" },
+                new[] { fornecedor["dsfaturaconferencia"], fornecedor["idfornecedor"], fornecedor["dsfornecedor"], fornecedor["ddlcomissaodepois"], fornecedor["idmoedacob"] });
+            var pessoa = new cFatAgrupadaContas().SelecionaPessoaFaturaContas(11082).Single();
+            Assert.Equal(new[] { agencia.ToString(), "AGENCIA CAIS", dolar + "|US$|*|en-US", "01/06/2026", "30/06/2026", "800,00" },
+                new[] { pessoa["idpessoa"], pessoa["dsnomepessoa"], pessoa["idmoeda"], pessoa["dtinicial"], pessoa["dtfinal"], pessoa["vltotaldevido"] });
+        }
     }
 }
