@@ -185,19 +185,19 @@ namespace Seguranca
             }
             else if (ordem == 2)
             {
-                campoOrdem = " dslocalizadorhotel  ";
+                campoOrdem = " Localizador  ";
             }
             else if (ordem == 3)
             {
-                campoOrdem = " dslocalizadorhotel desc";
+                campoOrdem = " Localizador desc";
             }
             else if (ordem == 4)
             {
-                campoOrdem = " dssobrenome,p.dsnome ";
+                campoOrdem = " NomePax ";
             }
             else if (ordem == 5)
             {
-                campoOrdem = " dssobrenome,p.dsnome desc ";
+                campoOrdem = " NomePax desc ";
             }
             else if (ordem == 6)
             {
@@ -402,7 +402,7 @@ where (m.nsistema <> 1 or s.dscateg = 'A' or s.dscateg ='H') ";
             }
             if ((TipoPassagem) != "T" & (aberFech == 0))
             {
-                where2 = where2 + " and (p.dsTipoPassagem = '''Cast(" + TipoPassagem + " as varchar(1)) + ''') ";
+                where2 = where2 + " and (p.dsTipoPassagem = Cast('" + TipoPassagem + "' as varchar(1))) ";
             }
             if (PagtoIVCC == 0)
             {
