@@ -46,6 +46,10 @@ namespace Tests
             Assert.All(lancamentos, l => Assert.Equal(new DateTime(2026, 3, 10), l["dtmovimento"]));
             Assert.All(lancamentos, l => Assert.Equal("DIARIAS", l["dscomplementoII"]));
             Assert.Equal(new object[] { 0, fornecedores }, new[] { lancamentos[1]["idreduzidocpartida"], lancamentos[1]["idreduzidocpartidaAuxiliar"] });
+
+            Banco.Inserir("pagamentospax", "IdFatAgrupada", fatura, "valorcambio", 5.2m);
+            var fatAgrupada = Linhas(new cFatAgrupadaContas().getFatAgrupadaContasPax(fatura.ToString())).Single();
+            Assert.Equal(new object[] { "11001", banco.ToString(), 5.2m }, new[] { fatAgrupada["DSFATURACONFERENCIA"], fatAgrupada["CONTA1"], fatAgrupada["VALORCAMBIO"] });
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace Tests
         }
 
         [Fact]
-        public void carregarFechamentosGetFaturaFornecedor_pesquisa_pelo_nome_do_passageiro_e_ignora_numero_de_venda_invalido()
+        public void carregarFechamentosGetFaturaFornecedor_pesquisa_pelo_passageiro_ou_pela_venda_e_carregarFechamentos_traz_os_abertos()
         {
             int fornecedor = Banco.Inserir("pessoas", "dsrazao", "OPERADORA NORTE");
             int[] pax = VendaDoFornecedor(11202, fornecedor);
@@ -61,6 +61,7 @@ namespace Tests
             Assert.Equal("Pago", porNome[0].dsStatusFornecedor);
             Assert.Equal(pax, fornecedores.carregarFechamentosGetFaturaFornecedor("2026-09-01", "2026-09-30", fornecedor, aberFech: 5, dsPesquisar: "11202", radioPesquisar: "idvenda").Select(f => f.idVendaPax));
             Assert.Empty(fornecedores.carregarFechamentosGetFaturaFornecedor("2026-09-01", "2026-09-30", fornecedor, aberFech: 5, dsPesquisar: "11202A", radioPesquisar: "idvenda"));
+            Assert.Equal(new[] { pax[0] }, fornecedores.carregarFechamentos("2026-09-01", "2026-09-30", fornecedor, "", 0).Select(f => f.idVendaPax));
         }
 
         [Fact]
