@@ -227,8 +227,8 @@ namespace Tests
                 var d = new cLancamentos(banco.trasacao);
                 var c = new cLancamentos(banco.trasacao);
                 var cp = new cLancamentos(banco.trasacao);
-                d.LancamentoDebito(d, livro.cCaixa, "1110101", livro.cCliente, livro.unidade, "1120101", livro.cliente, livro.unidade, "RECEBIMENTO", 150.75m, 1, idconta: 44, nrparcela: 2);
-                c.LancamentoCredito(c, livro.cCaixa, "1110101", livro.cCliente, livro.unidade, "1120101", livro.cliente, livro.unidade, "RECEBIMENTO", 150.75m, d.chave, 1, idconta: 44, nrparcela: 2);
+                d.LancamentoDebito(d, livro.cCaixa, "1110101", livro.cCliente, livro.unidade, "1120101", livro.cliente, livro.unidade, "RECEBIMENTO", 150.75m, 1, idconta: 990044, nrparcela: 2);
+                c.LancamentoCredito(c, livro.cCaixa, "1110101", livro.cCliente, livro.unidade, "1120101", livro.cliente, livro.unidade, "RECEBIMENTO", 150.75m, d.chave, 1, idconta: 990044, nrparcela: 2);
                 cp.LancamentoContraPartida(cp, c.chave, d.chave, 1);
                 debito = d.chave;
                 credito = c.chave;
@@ -241,7 +241,7 @@ namespace Tests
 
             var ld = Lancamento(debito);
             var lc = Lancamento(credito);
-            Assert.Equal(new object[] { "D", 150.75m, livro.cCaixa, livro.cCliente, livro.cliente, credito, 44, 2 },
+            Assert.Equal(new object[] { "D", 150.75m, livro.cCaixa, livro.cCliente, livro.cliente, credito, 990044, 2 },
                 new[] { ld["dsoperacao"], ld["vlvalor"], ld["idreduzido"], ld["idreduzidocpartida"], ld["idexterno"], ld["idlancamentocpartida"], ld["idconta"], ld["nrparcela"] });
             Assert.Equal(new object[] { "C", 150.75m, livro.cCliente, livro.cCaixa, livro.cliente, debito, "1120101" },
                 new[] { lc["dsoperacao"], lc["vlvalor"], lc["idreduzido"], lc["idreduzidocpartida"], lc["idexternocpartida"], lc["idlancamentocpartida"], lc["idcontacontabil"] });
@@ -436,7 +436,7 @@ namespace Tests
         public void confereexisteciafatura_acha_o_fornecedor_da_fatura_de_conferencia_fora_das_vendas_canceladas()
         {
             var livro = new Livro();
-            string fatura = "CONF'" + livro.unidade;
+            string fatura = (90000 + livro.unidade).ToString();
             int venda = livro.Venda(new DateTime(2026, 3, 2), 0, "nSituacao", 1);
             livro.Item(venda, 1);
             Banco.Inserir("vendapax", "idVenda", venda, "idSeqItens", 1, "idSeqPax", 1, "dsfaturaconferencia", fatura);
