@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -85,5 +86,45 @@ namespace Seguranca
         {
             throw new NotImplementedException();
         }
+
+        /// <summary>
+        /// The Turpag transactions of the batch that no payment of a sale holds yet. The batch
+        /// fills #temp_pagamentos (autorizacao, nsu); a transaction is taken as recorded when a
+        /// payment has its authorization and NSU. Each row gives autorizacao and nsu.
+        /// </summary>
+        public List<Dictionary<string, string>> SelecionaPagamentosTurpagNaoImportadas(string pagamentos, string tipoImportacao)
+        {
+            executaNaoQuery("CREATE TABLE #temp_pagamentos (autorizacao varchar(255), nsu varchar(255))", false);
+            executaNaoQuery(pagamentos, false);
+            var lista = executaQuerySqlList(@"
+                SELECT  t.autorizacao, t.nsu
+                FROM    #temp_pagamentos t
+                WHERE   NOT EXISTS (SELECT 1 FROM cartoesdavenda cv WHERE cv.dsAutorizacao = t.autorizacao AND cv.nsu = t.nsu)
+                GROUP BY t.autorizacao, t.nsu
+                ORDER BY t.autorizacao", false);
+            executaNaoQuery("DROP TABLE #temp_pagamentos", true);
+            return lista;
+        }
+
+        public int idAgrupamentoPagamento { get; set; }
+        public int IdOperadora { get; set; }
+        public int IdVenda { get; set; }
+        public int idMoeda { get; set; }
+        public decimal nCambio { get; set; }
+        public DateTime dDataEmissao { get; set; }
+        public DateTime dPrimeiroVcto { get; set; }
+        public string nNumeroCartao { get; set; }
+        public string dsAutorizacao { get; set; }
+        public string nsu { get; set; }
+        public string dsTipo { get; set; }
+        public int nNumParcelas { get; set; }
+        public decimal nTaxaAntecip { get; set; }
+        public decimal nTaxaCC { get; set; }
+        public decimal nValorCartao { get; set; }
+        public decimal nValorCartaoMO { get; set; }
+        public decimal nValorLiquido { get; set; }
+        public decimal nValorLiquidoMO { get; set; }
+        public string Operacao { get; set; }
+        public int tpConta { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 
@@ -58,5 +59,47 @@ namespace Seguranca
         public string tpPax { get; set; }
         public string flPrincipal { get; set; }
         public string dsTelefone { get; set; }
+
+        /// <summary>
+        /// The last quantidade travellers of the type tpPax put in the sale, oldest first: those an
+        /// import has just inserted for one item.
+        /// </summary>
+        public List<Dictionary<string, dynamic>> BuscarPaxReceptivoPorQuantidadeETipo(int idVenda, string tpPax, int quantidade, bool fechaConexao)
+        {
+            string sql = @"
+                SELECT  p.idPaxReceptivo, p.nmPax, p.tpPax
+                FROM    (
+                            SELECT  TOP (@quantidade) idPaxReceptivo, nmPax, tpPax
+                            FROM    paxreceptivo
+                            WHERE   idVenda = @idVenda AND tpPax = @tpPax
+                            ORDER BY idPaxReceptivo DESC
+                        ) p
+                ORDER BY p.idPaxReceptivo";
+            addParametro("idVenda", idVenda);
+            addParametro("tpPax", tpPax);
+            addParametro("quantidade", quantidade);
+            return executaQuerySqlListDynamic(sql, fechaConexao);
+        }
+
+        /// <summary>
+        /// How many travellers of the type tpPax the sale has.
+        /// </summary>
+        public int BuscarQuantidadePax(int idVenda, string tpPax, bool fechaConexao)
+        {
+            addParametro("idVenda", idVenda);
+            addParametro("tpPax", tpPax);
+            return Convert.ToInt32(executaEscalar("SELECT COUNT(*) FROM paxreceptivo WHERE idVenda = @idVenda AND tpPax = @tpPax", fechaConexao));
+        }
+
+        /// <summary>
+        /// The travellers of the sale named nmPax (the main traveller of a Portal booking), in the
+        /// order they were put in.
+        /// </summary>
+        public List<Dictionary<string, dynamic>> buscaIdPaxReceptivoPaxPrincipalPortal(int idVenda, string nmPax)
+        {
+            addParametro("idVenda", idVenda);
+            addParametro("nmPax", nmPax);
+            return executaQuerySqlListDynamic("SELECT idPaxReceptivo, nmPax FROM paxreceptivo WHERE idVenda = @idVenda AND nmPax = @nmPax ORDER BY idPaxReceptivo", false);
+        }
     }
 }

@@ -455,5 +455,41 @@ namespace Seguranca
         {
             throw new NotImplementedException();
         }
+
+        /// <summary>
+        /// Travel Compositor bookings against the sales. "Importação Automática" takes a batch that
+        /// fills #temp_reservas_TC (reserva) and gives the bookings no item holds yet (situacao and
+        /// venda empty); any other type takes the locator and gives the sales not cancelled whose
+        /// items hold it (reserva, venda, situacao), or the locator alone when none does.
+        /// </summary>
+        public List<Dictionary<string, object>> SelecionarReservasNaoImportadas(string localizador, string tipoImportacao, bool fechaConexao)
+        {
+            if (tipoImportacao == "Importação Automática")
+            {
+                executaNaoQuery("CREATE TABLE #temp_reservas_TC (reserva varchar(50))", false);
+                executaNaoQuery(localizador, false);
+                var reservas = executaQuerySqlListObj(@"
+                    SELECT  t.reserva, NULL situacao, NULL venda
+                    FROM    #temp_reservas_TC t
+                    WHERE   NOT EXISTS (SELECT 1 FROM vendaitens vi WHERE vi.nimportadorvenda = t.reserva)
+                    GROUP BY t.reserva
+                    ORDER BY t.reserva DESC", false);
+                executaNaoQuery("DROP TABLE #temp_reservas_TC", fechaConexao);
+                return reservas;
+            }
+            addParametro("localizador", localizador);
+            var vendas = executaQuerySqlListObj(@"
+                SELECT  vi.nimportadorvenda reserva, vm.idVenda venda, vm.nSituacao situacao
+                FROM    vendaitens vi
+                        JOIN vendames vm ON vm.idVenda = vi.IDVENDA
+                WHERE   vm.nSituacao <> 3 AND vi.nimportadorvenda = @localizador
+                GROUP BY vi.nimportadorvenda, vm.idVenda, vm.nSituacao
+                ORDER BY vm.idVenda", fechaConexao);
+            if (vendas.Count == 0)
+            {
+                vendas.Add(new Dictionary<string, object> { { "reserva", localizador }, { "situacao", null }, { "venda", null } });
+            }
+            return vendas;
+        }
     }
 }

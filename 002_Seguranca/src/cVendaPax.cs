@@ -83,5 +83,18 @@ namespace Seguranca
             addParametro("idSeqItens", idSeqItens);
             return executaQuerySql("SELECT idVendaPax, nStatusFornecedor, nStatusFornecedorComissao FROM vendapax WHERE idVenda = @idVenda AND idSeqItens = @idSeqItens", false);
         }
+
+        public int idVenda { get; set; }
+        public int IDITEM { get; set; }
+        public int idSeqItens { get; set; }
+        public int idSeqPax { get; set; }
+        public int idPaxReceptivo { get; set; }
+        public string dsNome { get; set; }
+        public string dsSobrenome { get; set; }
+        public string dsTipoPax { get; set; }
+        public string dsBilheteLocInicial { get; set; }
+        public string nimportadorvenda { get; set; }
+        public string EntradaEvento { get; set; }
+        public string tipoPaxAnterior { get; set; }
     }
 }
