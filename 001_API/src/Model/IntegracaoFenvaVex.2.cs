@@ -1,3 +1,4 @@
+using API.util;
 using System;
 using System.Collections.Generic;
 using System.Linq;

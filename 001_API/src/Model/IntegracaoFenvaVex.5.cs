@@ -1,3 +1,4 @@
+using API.util;
 using Newtonsoft.Json;
 using RestSharp;
 using Seguranca;

@@ -1,3 +1,4 @@
+using API.util;
 using Seguranca;
 using System;
 using System.Collections.Generic;
@@ -71,8 +72,8 @@ namespace API.Model
                         vendasMes.dsIncluiu = venda.dsIncluiu;
                         vendasMes.dsSolicitante = venda.dsSolicitante;
                         vendasMes.nPagoCreditoLoja = venda.nPagoCreditoLoja;
-                        vendasMes.dVencimentoUnico = venda.dVencimentoUnico;
-                        vendasMes.dVencimentoRepasse = venda.dVencimentoRepasse;
+                        vendasMes.dVencimentoUnico = venda.dVencimentoUnico.GetValueOrDefault();
+                        vendasMes.dVencimentoRepasse = venda.dVencimentoRepasse.GetValueOrDefault();
                         // This runs after line 51, so the stored dsObservacoes1 ends up holding
                         // the requester, not venda.dsObservacoes1.
                         vendasMes.dsObservacoes1 = venda.dsSolicitante;
@@ -402,8 +403,8 @@ namespace API.Model
                     vendaItensMes.IDUNIDADE = idUnidade;
                     vendaItensMes.IDSEQITENS = itensAereo.IDSEQITENS;
                     vendaItensMes.DSLOCALIZADORHOTEL = itensAereo.DSLOCALIZADORHOTEL;
-                    vendaItensMes.DDATAEMISSAOITEM = itensAereo.DDATAEMISSAOITEM;
-                    vendaItensMes.DVENCIMENTOFORNECEDOR = itensAereo.DVENCIMENTOFORNECEDOR;
+                    vendaItensMes.DDATAEMISSAOITEM = itensAereo.DDATAEMISSAOITEM.GetValueOrDefault();
+                    vendaItensMes.DVENCIMENTOFORNECEDOR = itensAereo.DVENCIMENTOFORNECEDOR.GetValueOrDefault();
                     vendaItensMes.idEmissorItem = idEmissorItem;
                     vendaItensMes.IDSERVICO = itensAereo.IDSERVICO;
                     vendaItensMes.IDFORNECEDOR = itensAereo.IDFORNECEDOR;
@@ -797,7 +798,7 @@ namespace API.Model
                     if (!isComboReceptivo)
                     {
                         string TipoDeTarifa = "";
-                        tarifaServico = BuscarTarifaPorServico(itensServico.NADT, itensServico.NCHD, 1, itensServico.IDSERVICO, 1, itensServico.DDATAIN.ToString("yyyy-MM-dd"), ref TipoDeTarifa);
+                        tarifaServico = BuscarTarifaPorServico(itensServico.NADT, itensServico.NCHD, 1, itensServico.IDSERVICO, 1, itensServico.DDATAIN?.ToString("yyyy-MM-dd"), ref TipoDeTarifa);
                         // When BuscarTarifaPorServico returns type "I", the item is saved with the
                         // status whose description is "NAO EMITIDO".
                         if(TipoDeTarifa == "I")

@@ -106,5 +106,14 @@ namespace API.Model
         public string NIMPORTADORVENDA { get; set; }
         public decimal NPEROVER { get; set; }
         public string DSORDEMCOMPRA { get; set; }
+        public decimal NPERDESCONTO { get; set; }
+        public decimal NPERPROMOTOR { get; set; }
+        public decimal NCOMISSAOPROMOTOR { get; set; }
+        public decimal NCOMISSAOPROMOTORMO { get; set; }
+        public string DSDESCRICAO2 { get; set; }
+        public string DSHORAIN { get; set; }
+        public string DSHORAOUT { get; set; }
+        public string DSCIAIN { get; set; }
+        public string DSCIAOUT { get; set; }
     }
 }

@@ -10,5 +10,8 @@ namespace API.Model
         public string dsNome { get; set; }
         public string dsSobrenome { get; set; }
         public string dsBilheteLocInicial { get; set; }
+        public int idVenda { get; set; }
+        public string dsTipoPax { get; set; }
+        public string nimportadorvenda { get; set; }
     }
 }

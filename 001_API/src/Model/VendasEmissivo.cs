@@ -57,5 +57,7 @@ namespace API.Model
         public List<VendaItensEmissivo> ItensVenda { get; set; }
         public List<VendaPax> Pax { get; set; }
         public List<CartoesDaVenda> Pagamentos { get; set; }
+        public int idUsuario { get; set; }
+        public int NIMPORTADORVENDA { get; set; }
     }
 }
