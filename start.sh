@@ -1,7 +1,8 @@
 #!/bin/bash
 # Starts the program on loopback: PostgreSQL and the SQL Server stand-in with the schema loaded,
-# the stand-in for PagSeguro's public-key service, the ASP.NET host (fastcgi-mono-server4) with
-# 001_API, and nginx in front of it. Prints the base URL and stops everything on Ctrl-C.
+# the stand-in for PagSeguro's public-key service, the partners' stand-in (Travel Compositor,
+# Portal/FenvaVex, Turpag), the ASP.NET host (fastcgi-mono-server4) with 001_API, and nginx in front
+# of it. Prints the base URL and stops everything on Ctrl-C.
 set -e
 cd "$(dirname "$0")"
 ROOT=$(pwd)
@@ -21,6 +22,10 @@ bash stubs/SqlServer/up.sh "$STATE" 14330 54330
 
 [ -f stubs/PagSeguro/bin/PagSeguro.dll ] || dotnet build stubs/PagSeguro -c Release -o stubs/PagSeguro/bin -v q -nologo
 dotnet stubs/PagSeguro/bin/PagSeguro.dll --urls http://127.0.0.1:8091 --token token-pagseguro-local > "$STATE/pagseguro.log" 2>&1 &
+echo $! >> "$STATE/web.pids"
+
+[ -f stubs/Partners/bin/Partners.dll ] || dotnet build stubs/Partners -c Release -o stubs/Partners/bin -v q -nologo
+dotnet stubs/Partners/bin/Partners.dll --urls http://127.0.0.1:8093 --usuario api --senha senha-local --clientId briverix --hash hash-local > "$STATE/partners.log" 2>&1 &
 echo $! >> "$STATE/web.pids"
 
 MONO_IOMAP=all fastcgi-mono-server4 --applications=/:"$ROOT/001_API" --socket=tcp:127.0.0.1:9000 \
