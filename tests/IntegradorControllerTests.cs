@@ -249,14 +249,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// A sale of the Turpag code given, an operator for VISA with its fee and the Turpag ws row
-        /// of the access code, whose page of payments the partner serves.
+        /// A sale of the Turpag code given, an operator for HIPERCARD with its fee and the Turpag ws
+        /// row of the access code, whose page of payments the partner serves.
         /// </summary>
         private static void Turpag(int idVenda, string codigo, string acesso, params object[] pagamentos)
         {
             Banco.Inserir("vendames", "idVenda", idVenda, "nSituacao", 0, "dDataEmissao", "2026-06-01");
             Banco.Inserir("vendaitens", "IDVENDA", idVenda, "IDSEQITENS", 1, "DSFILECLIENTE", codigo);
-            TipoPagamento("VISA", 4201, 7, 2.5m);
+            TipoPagamento("HIPERCARD", 4201, 7, 2.5m);
             Banco.Executar("DELETE FROM ws WHERE dssigla = 'Turpag'");
             WebService("Turpag", Parceiros + "/turpag/pagamentos?codigo=", null, "Turpag", acesso);
             Servir("turpag", acesso, new { status = "success", total_registers = pagamentos.Length, per_page = 50, pages = 1, data = pagamentos });
@@ -267,23 +267,23 @@ namespace Tests
             return new
             {
                 ped_npedido = "P-" + autorizacao, data = "2026-06-02", ped_situacao_descr = situacao, cod_decolar = codigo,
-                transacoes = new[] { new { data = "2026-06-02T10:30:00", ban_titulo = "VISA", tra_cartao_numero = "4111********1111", tra_valor = valor, tra_parcela = "2", tra_nsu = "NSU-" + autorizacao, tra_autorizacao_arp = autorizacao } }
+                transacoes = new[] { new { data = "2026-06-02T10:30:00", ban_titulo = "HIPERCARD", tra_cartao_numero = "4111********1111", tra_valor = valor, tra_parcela = "2", tra_nsu = "NSU-" + autorizacao, tra_autorizacao_arp = autorizacao } }
             };
         }
 
         [Fact]
         public void ConsultaPagamentosTurpag_grava_os_pagamentos_aprovados_na_venda_uma_vez()
         {
-            Turpag(9301, "DEC-9301", "ACESSO-9301", PagamentoTurpag("DEC-9301", "APROVADO", "A9301", "150.00"), PagamentoTurpag("DEC-9301", "CANCELADO", "B9301", "80.00"));
+            Turpag(9601, "DEC-9601", "ACESSO-9601", PagamentoTurpag("DEC-9601", "APROVADO", "A9601", "150.00"), PagamentoTurpag("DEC-9601", "CANCELADO", "B9601", "80.00"));
             var parametros = new { TipoImportacao = "Importação Automática" };
 
             var primeira = Api.Enviar(HttpMethod.Post, "Integrador/ConsultaPagamentosTurpag/", parametros);
             var segunda = Api.Enviar(HttpMethod.Post, "Integrador/ConsultaPagamentosTurpag/", parametros);
 
-            Assert.Equal("DEC-9301", (string)Api.Json(primeira).Single()["cod_decolar"]);
-            var cartao = Banco.Consultar("SELECT IdOperadora, idAgrupamentoPagamento, nNumParcelas, nValorCartao, nValorLiquido, nTaxaCC, dsAutorizacao, nsu FROM cartoesdavenda WHERE IdVenda = 9301").Single();
-            Assert.Equal(new object[] { 4201, 7, 2, 150m, 146.25m, 2.5m, "A9301", "NSU-A9301" }, cartao.Values.ToArray());
-            var venda = Banco.Consultar("SELECT nSituacao, dsAlterou FROM vendames WHERE idVenda = 9301").Single();
+            Assert.Equal("DEC-9601", (string)Api.Json(primeira).Single()["cod_decolar"]);
+            var cartao = Banco.Consultar("SELECT IdOperadora, idAgrupamentoPagamento, nNumParcelas, nValorCartao, nValorLiquido, nTaxaCC, dsAutorizacao, nsu FROM cartoesdavenda WHERE IdVenda = 9601").Single();
+            Assert.Equal(new object[] { 4201, 7, 2, 150m, 146.25m, 2.5m, "A9601", "NSU-A9601" }, cartao.Values.ToArray());
+            var venda = Banco.Consultar("SELECT nSituacao, dsAlterou FROM vendames WHERE idVenda = 9601").Single();
             Assert.Equal(1, venda["nSituacao"]);
             Assert.EndsWith(" IMP. TURPAG", (string)venda["dsAlterou"]);
             Assert.Equal(HttpStatusCode.BadRequest, segunda.StatusCode);
@@ -299,12 +299,12 @@ namespace Tests
             {
                 File.Delete(arquivo);
             }
-            Turpag(9401, "DEC-9401", "ACESSO-9401", PagamentoTurpag("DEC-SEM-VENDA", "APROVADO", "A9401", "90.00"));
+            Turpag(9602, "DEC-9602", "ACESSO-9602", PagamentoTurpag("DEC-SEM-VENDA", "APROVADO", "A9602", "90.00"));
 
             var resposta = Api.Enviar(HttpMethod.Post, "Integrador/ConsultaPagamentosTurpag/", new { TipoImportacao = "IMP.MANUAL", Localizador = "DEC-SEM-VENDA" });
 
             Assert.Equal(HttpStatusCode.OK, resposta.StatusCode);
-            Assert.Equal(0, Banco.Consultar("SELECT COUNT(*) n FROM cartoesdavenda WHERE dsAutorizacao = 'A9401'")[0]["n"]);
+            Assert.Equal(0, Banco.Consultar("SELECT COUNT(*) n FROM cartoesdavenda WHERE dsAutorizacao = 'A9602'")[0]["n"]);
             string[] email = File.ReadAllText(Directory.GetFiles(pasta).Single()).Split(new[] { "\r\n\r\n" }, 2, StringSplitOptions.None);
             Assert.Contains("To: " + ConfigurationManager.AppSettings["EmailAvisoErros"], email[0]);
             Assert.StartsWith("Cod Decolar: DEC-SEM-VENDA - System.Exception: Venda não localizada. Cod: DEC-SEM-VENDA", Encoding.UTF8.GetString(Convert.FromBase64String(email[1])));
