@@ -36,7 +36,7 @@ BEGIN
            r.dscomplemento,
            CASE WHEN r.vlLancamento > 0 THEN r.vlLancamento ELSE 0 END AS vlDebito,
            CASE WHEN r.vlLancamento < 0 THEN -r.vlLancamento ELSE 0 END AS vlCredito,
-           SUM(r.vlLancamento) OVER (PARTITION BY r.idreduzido ORDER BY r.nOrdem, r.dtLancamento, r.idlancamento ROWS UNBOUNDED PRECEDING) AS vlSaldo
+           SUM(r.vlLancamento) OVER (PARTITION BY r.idreduzido ORDER BY r.nOrdem, r.dtLancamento, r.idlancamento) AS vlSaldo
     FROM (SELECT 0 AS nOrdem, idreduzido, NULL AS idlancamento, @DATAI AS dtLancamento, NULL AS idreduzidocpartida, NULL AS idexterno,
                  NULL AS idvenda, NULL AS idpacote, 'SALDO ANTERIOR' AS dscomplemento, SUM(vlLancamento) AS vlLancamento
           FROM l

@@ -164,10 +164,12 @@ namespace Seguranca
 
         /// <summary>
         /// The third argument is taken for the callers that pass it; every value goes as a
-        /// parameter either way. Without a value the column is set to NULL.
+        /// parameter either way. Without a value the column is set to NULL. A column given again
+        /// takes the later value.
         /// </summary>
         public void addCampo(string campo, object valor = null, bool parametro = false)
         {
+            campos.RemoveAll(c => c.Key.Equals(campo.Trim(), StringComparison.OrdinalIgnoreCase));
             campos.Add(new KeyValuePair<string, object>(campo.Trim(), valor));
         }
 
@@ -241,6 +243,10 @@ namespace Seguranca
 
         private static void AdicionarParametro(SqlCommand comando, string nome, object valor)
         {
+            if (valor is Newtonsoft.Json.Linq.JValue)
+            {
+                valor = ((Newtonsoft.Json.Linq.JValue)valor).Value;
+            }
             if (valor is char || valor is Enum)
             {
                 valor = valor is char ? valor.ToString() : (object)Convert.ToInt32(valor);

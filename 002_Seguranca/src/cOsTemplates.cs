@@ -151,9 +151,7 @@ namespace Seguranca
                                     _movOsSemana.Insert(Convert.ToInt16(_linhas["idusuariocriacao"]));
 
                                     DataTable _dtAnexoSemana = new DataTable();
-                                    // This branch adds a where condition without calling
-                                    // WhereClean first.
-                                    _anexoTpl.addWhere("idos", _linhas["idtemplate"].ToString());
+                                    _anexoTpl.WhereClean(); _anexoTpl.addWhere("idos", _linhas["idtemplate"].ToString());
                                     _dtAnexoSemana = _anexoTpl.getTodosRegistros();
                                     foreach (DataRow _linhasAnexo in _dtAnexoSemana.Rows)
                                     {
@@ -199,7 +197,7 @@ namespace Seguranca
                                     _movOsMensal.Insert(Convert.ToInt16(_linhas["idusuariocriacao"]));
 
                                     DataTable _dtAnexoMensal = new DataTable();
-                                    _anexoTpl.addWhere("idos", _linhas["idtemplate"].ToString());
+                                    _anexoTpl.WhereClean(); _anexoTpl.addWhere("idos", _linhas["idtemplate"].ToString());
                                     _dtAnexoMensal = _anexoTpl.getTodosRegistros();
                                     foreach (DataRow _linhasAnexo in _dtAnexoMensal.Rows)
                                     {
@@ -241,7 +239,7 @@ namespace Seguranca
                                     _movOsAnual.Insert(Convert.ToInt16(_linhas["idusuariocriacao"]));
 
                                     DataTable _dtAnexoAnual = new DataTable();
-                                    _anexoTpl.addWhere("idos", _linhas["idtemplate"].ToString());
+                                    _anexoTpl.WhereClean(); _anexoTpl.addWhere("idos", _linhas["idtemplate"].ToString());
                                     _dtAnexoAnual = _anexoTpl.getTodosRegistros();
                                     foreach (DataRow _linhasAnexo in _dtAnexoAnual.Rows)
                                     {
