@@ -441,9 +441,18 @@ namespace Seguranca
             return moeda;
         }
 
+        /// <summary>
+        /// The whole profit of an item in local currency, as the outbound sale computes it: the
+        /// company commission less the pass-throughs (the normal one net of the CF card fee), the
+        /// promoter, the discount and the card, advance and credit fees, times the quantity, plus the
+        /// extra profit and exchange difference, less guide, parking and the stored provision.
+        /// </summary>
         public decimal CalculaLucroVendaItem(cVendaItensEmissivo item)
         {
-            throw new NotImplementedException();
+            decimal repasseNormal = item.NCOMISSAONORMALREPASSE != 0 ? item.NCOMISSAONORMALREPASSE - item.NTAXACCCF : 0;
+            return (item.NCOMISSAOEMPRESA - (repasseNormal + item.NCOMISSAOOVERREPASSE + item.NCOMISSAOPROMOTOR + item.NVALORDESCONTO
+                    + item.NTAXACCEMPRESA + item.NTAXAANTECCCEMPRESA + item.NTAXACREDITOS)) * item.NQUANTIDADE
+                + item.NADICLUCRO + item.NDIFERENCACAMBIO - item.VLGUIA - item.VLESTACIONAMENTO + item.NADICEXTRASLUCRO - item.NTAXAPROVISAO;
         }
 
         public decimal calcularReservaProvisaoEmissivo(decimal p1, decimal p2, DateTime dtEmissao, string p4)
@@ -455,5 +464,12 @@ namespace Seguranca
         {
             throw new NotImplementedException();
         }
+
+        public decimal NCOMISSAONORMALREPASSE { get; set; }
+        public decimal NCOMISSAOOVERREPASSE { get; set; }
+        public decimal NTAXACREDITOS { get; set; }
+        public decimal NADICLUCRO { get; set; }
+        public decimal NDIFERENCACAMBIO { get; set; }
+        public decimal NADICEXTRASLUCRO { get; set; }
     }
 }
