@@ -316,10 +316,9 @@ namespace Seguranca
                             if (NTARIFA == 0 && NQTDITEM > 0)
                             {
                                    
-                                    // The division is by quantity times the share, not a
-                                    // multiplication. For example, a total of 600, quantity 3 and
-                                    // share 0.035 give 5714.29.
-                                    NTAXACREDITOS = decimal.Round((NTOTALITEM_F / (NQTDITEM * percTaxaCC)), 2);
+                                    // The unit price (total over quantity) times the share. For
+                                    // example, a total of 600, quantity 3 and share 0.035 give 7.00.
+                                    NTAXACREDITOS = decimal.Round((NTOTALITEM_F / NQTDITEM * percTaxaCC), 2);
                             }
                             else
                             {
