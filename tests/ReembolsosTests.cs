@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
 using Seguranca;
 using Xunit;
 using static Tests.ConsultasCadastrosTests;
@@ -93,6 +95,94 @@ namespace Tests
             Assert.Equal(new[] { 2 }, rr.getPaxesParaReembolso(12321, false, false, original.ToString()).Select(i => (int)i["IDSEQITENS"]));
             Assert.Equal(new[] { "1:", "2:REEMBOLSADO" }, rr.buscarVendaItensTodosStatus(12321, false, true).Select(i => $"{i["IDSEQITENS"]}:{i["nStatus"]}").OrderBy(s => s));
             rr.fechaTransacao();
+        }
+
+        [Fact]
+        public void salvarPagamentos_grava_cada_devolucao_do_json_e_segue_ate_o_titulo_do_cliente_que_o_issue_7_escreve()
+        {
+            int cliente = Banco.Inserir("pessoas", "dsrazao", "CLIENTE DEVOLUCAO", "idCategoria", "CLI");
+            int reembolso = Banco.Inserir("reembolsosemissivo", "idpessoa", 0);
+            string json = "[{\"idReembolsosEmissivoPagto\": 0, \"flBaixaContasAberto\": \"0\", \"formaPagto\": \"4\", \"idpessoa\": \"" + cliente + "\", " +
+                "\"dsTitularContaDeposito\": \"MARIA\", \"dsDocumentoContaDeposito\": \"123\", \"dsBancoDeposito\": \"341\", \"nBancoDepositoDig\": \"7\", " +
+                "\"dsAgenciaDeposito\": \"0001\", \"dsContaDeposito\": \"9988\", \"vlDevolverReembolso\": 1000.5, \"totalTaxasRCC_ant\": 3.5, \"totalTaxasRCC\": 35, " +
+                "\"totalTaxasRCCAntec_ant\": 0, \"totalTaxasRCCAntec\": 0, \"ID\": 44, \"tipo\": \"DEPOSITO\", \"idContaCliente\": 0}]";
+
+            using (var banco = new Banco("reembolsos_emissivo_pagamentos"))
+            {
+                var t = banco.trasacao;
+                var pagamentos = new cReembolsosEmissivoPagamentos(t);
+                Assert.Throws<NotImplementedException>(() => pagamentos.salvarPagamentos(new cVendaPax(t), pagamentos, new cReembolsosEmissivo(t), new cPessoas(t), new cContas(t),
+                    new cParametros(t), json, reembolso, "R", "1", "1", "PAX", 12401, "1000,50", "2032-11-10", 0, "MARIA", "JOSE", 1));
+                var gravado = banco.executaQuerySqlListObj("SELECT * FROM reembolsos_emissivo_pagamentos WHERE idReembolsosEmissivo = " + reembolso, false).Single();
+                Assert.Equal(new object[] { cliente, "MARIA", "9988", 1000.5m, 3.5m, 35m, 44, "DEPOSITO", 4, 0 },
+                    Campos(gravado, "idpessoa", "titularConta", "contaDeposito", "vldevolver", "nTaxaCC", "vltaxacc", "idCartoesVenda", "tipoPagto", "nFormaPagamento", "flBaixaContasAberto"));
+                banco.cancelaTransacao();
+            }
+        }
+
+        [Fact]
+        public void Pagar_as_contas_do_reembolso_baixa_cada_uma_pelo_saldo_com_o_lancamento_e_o_espelho_do_cartao()
+        {
+            int baixa = Banco.Inserir("contascontabeis", "dscodcontabil", "11010100099", "nmcontacontabil", "BANCO REEMBOLSO");
+            int partida = Banco.Inserir("contascontabeis", "dscodcontabil", "11020100099", "nmcontacontabil", "CLIENTES REEMBOLSO");
+            Banco.Inserir("parametro", "nmparametro", "contabaixareembolsopagto", "vlparametro", baixa.ToString(), "nCliente", partida, "nclienteantec", partida + 100);
+            int cliente = Banco.Inserir("pessoas", "dsrazao", "CLIENTE BAIXA");
+            Banco.Inserir("vendames", "idVenda", 12411, "IdPacote", 9);
+            int receber = Banco.Inserir("contas", "tpconta", 1, "idtitulo", 12411, "idparcela", 1, "vltitulo", 500m, "vltitulomo", 100m, "idmoeda", 2, "idcreddev", cliente,
+                "idpartida", partida, "idempresa", 3, "idcentrocusto", 4, "idvenda", 12411, "naberfech", 0);
+            Banco.Inserir("pagamentos", "idconta", receber, "nvalor", 200m, "nvalormo", 40m);
+            int pagar = Banco.Inserir("contas", "tpconta", 2, "idtitulo", 12412, "idparcela", 2, "vltitulo", 80m, "vltitulomo", 80m, "idmoeda", 1, "idcreddev", cliente,
+                "idpartida", partida, "naberfech", 0);
+            int semPlano = Banco.Inserir("contas", "tpconta", 1, "idtitulo", 12413, "vltitulo", 10m, "idmoeda", 1, "idcreddev", cliente, "idpartida", 999999, "naberfech", 0);
+            MethodInfo pagarContas = typeof(cReembolsosEmissivoPagamentos).GetMethod("gerarPagamentosDasContas", BindingFlags.NonPublic | BindingFlags.Instance);
+            JObject Linha(params object[] contas) => JObject.Parse("{\"listaContasPagamentos\": \"" + string.Join(",", contas.Select(c => "{'idconta': '" + c + "', 'idMoeda': 1}")).Insert(0, "[") + "]\"}");
+
+            using (var banco = new Banco("pagamentos"))
+            {
+                var t = banco.trasacao;
+                pagarContas.Invoke(new cReembolsosEmissivoPagamentos(t), new object[] { new cVendaPax(t), new cPessoas(t), new cContas(t), new cParametros(t),
+                    Linha(receber, "", pagar), 12401, 1, "2032-11-12", 1, 77 });
+                var erro = Assert.Throws<TargetInvocationException>(() => pagarContas.Invoke(new cReembolsosEmissivoPagamentos(t), new object[] { new cVendaPax(t),
+                    new cPessoas(t), new cContas(t), new cParametros(t), Linha(semPlano), 12401, 1, "2032-11-12", 1, 77 }));
+                Assert.Equal("Conta da pessoa localizada no plano de contas ", erro.InnerException.Message);
+                banco.cancelaTransacao();
+            }
+            using (var banco = new Banco("pagamentos"))
+            {
+                pagarContas.Invoke(new cReembolsosEmissivoPagamentos(banco.trasacao), new object[] { new cVendaPax(banco.trasacao), new cPessoas(banco.trasacao),
+                    new cContas(banco.trasacao), new cParametros(banco.trasacao), Linha(receber, "", pagar), 12401, 1, "2032-11-12", 1, 77 });
+                banco.fechaTransacao();
+            }
+
+            Assert.Equal(new object[] { 1, 1, 0 }, Banco.Consultar($"SELECT naberfech FROM contas WHERE idconta IN ({receber}, {pagar}, {semPlano}) ORDER BY idconta").Select(c => c["naberfech"]));
+            var pagos = Banco.Consultar("SELECT * FROM pagamentos WHERE idReembolsoEmissivoPagamento = 77 ORDER BY idconta");
+            Assert.Equal(new[] { $"{receber} 300,00 60,00 {baixa} T", $"{pagar} 80,00 80,00 {baixa} T" }, pagos.Select(p => $"{p["idconta"]} {p["nvalor"]} {p["nvalormo"]} {p["nconta"]} {p["dsbaixapartot"]}"));
+            Assert.Equal(new DateTime(2032, 11, 12), pagos[0]["ddata"]);
+            var lancamentos = Banco.Consultar("SELECT * FROM lancamentos WHERE idReembolsoEmissivoPagamento = 77 ORDER BY idlancamento");
+            Assert.Equal(new[] {
+                    $"{receber} {baixa} D 300,00 2 {partida} 9 12411 12401  0",
+                    $"{receber} {partida} C 300,00 2 {baixa} 9 12411 12401 11020100099 {cliente}",
+                    $"{pagar} {baixa} C 80,00 1 {partida}  12412 12401  0",
+                    $"{pagar} {partida} D 80,00 1 {baixa}  12412 12401 11020100099 {cliente}" },
+                lancamentos.Select(l => $"{l["idconta"]} {l["idreduzido"]} {l["dsoperacao"]} {l["vlvalor"]} {l["idmoeda"]} {l["idreduzidocpartida"]} {l["idpacote"]} {l["idtitulo"]} {l["idreembolsopago"]} {l["idcontacontabil"]} {l["idexterno"]}"));
+            Assert.Equal(new[] { pagos[0]["idpagamento"], pagos[0]["idpagamento"] }, lancamentos.Take(2).Select(l => l["idpagamento"]));
+        }
+
+        [Fact]
+        public void getListaReembolsos_filtra_por_fornecedor_fatura_e_datas()
+        {
+            int fornecedor = Banco.Inserir("pessoas", "dsrazao", "FORNECEDOR OUTROS");
+            int conta = Banco.Inserir("contascontabeis", "nmcontacontabil", "DEVOLUCOES");
+            int unidade = Banco.Inserir("unidades", "nmunidade", "FILIAL OUTROS");
+            int dentro = Banco.Inserir("reembolsos_outros", "idfornecedor", fornecedor, "idcontacontabil", conta, "idempresa", unidade, "ddata", "2032-12-05", "dsoperacao", "C",
+                "dsfaturaconferencia", "FAT-77/B", "nvalor", 50m, "dsobservacao", "linha 1\r\nlinha 2");
+            Banco.Inserir("reembolsos_outros", "idfornecedor", fornecedor, "ddata", "2032-12-20", "dsfaturaconferencia", "FAT-77/C");
+            Banco.Inserir("reembolsos_outros", "idfornecedor", fornecedor, "ddata", "2032-12-06", "dsfaturaconferencia", "FAT-88");
+
+            var lista = Linhas(new cReembolsosOutros().getListaReembolsos(0, fornecedor, 0, "77", new DateTime(2032, 12, 1), new DateTime(2032, 12, 10), 0));
+            Assert.Equal(new object[] { dentro, $"({fornecedor}) FORNECEDOR OUTROS", "05/12/2032", "Receber", $"({conta}) DEVOLUCOES", "linha 1 linha 2", "FILIAL OUTROS", 0 },
+                new[] { "idoutrosreembolsos", "dsRazao", "ddata", "dsoperacao", "nmcontacontabil", "dsobservacao", "nmunidade", "origem" }.Select(c => lista.Single()[c]));
+            Assert.Equal(2, new cReembolsosOutros().getListaReembolsos(0, fornecedor, 0, "FAT-77", null, null, 0).Rows.Count);
         }
     }
 }
