@@ -178,14 +178,17 @@ SELECT tsql_try('CREATE OPERATOR <> (LEFTARG = boolean, RIGHTARG = integer, FUNC
 SELECT tsql_try('CREATE OPERATOR = (LEFTARG = integer, RIGHTARG = boolean, FUNCTION = tsql_eq)');
 SELECT tsql_try('CREATE OPERATOR <> (LEFTARG = integer, RIGHTARG = boolean, FUNCTION = tsql_ne)');
 
+-- Text turned into int or bigint reads '' as 0, as in SQL Server (into decimal it stays an error).
+CREATE OR REPLACE FUNCTION tsql_text_int(text) RETURNS numeric LANGUAGE sql IMMUTABLE AS $$ SELECT CASE WHEN btrim($1) = '' THEN 0 ELSE $1::numeric END $$;
 DO $$
-DECLARE t text;
+DECLARE t text; n text;
 BEGIN
   FOREACH t IN ARRAY ARRAY['integer', 'bigint', 'numeric'] LOOP
-    EXECUTE format('CREATE OR REPLACE FUNCTION tsql_eq(%s, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS ''SELECT $1 = $2::numeric''', t);
-    EXECUTE format('CREATE OR REPLACE FUNCTION tsql_ne(%s, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS ''SELECT $1 <> $2::numeric''', t);
-    EXECUTE format('CREATE OR REPLACE FUNCTION tsql_eq(text, %s) RETURNS boolean LANGUAGE sql IMMUTABLE AS ''SELECT $1::numeric = $2''', t);
-    EXECUTE format('CREATE OR REPLACE FUNCTION tsql_ne(text, %s) RETURNS boolean LANGUAGE sql IMMUTABLE AS ''SELECT $1::numeric <> $2''', t);
+    n := CASE t WHEN 'numeric' THEN '' ELSE 'tsql_text_int' END;
+    EXECUTE format('CREATE OR REPLACE FUNCTION tsql_eq(%s, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS ''SELECT $1 = %s($2)::numeric''', t, n);
+    EXECUTE format('CREATE OR REPLACE FUNCTION tsql_ne(%s, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS ''SELECT $1 <> %s($2)::numeric''', t, n);
+    EXECUTE format('CREATE OR REPLACE FUNCTION tsql_eq(text, %s) RETURNS boolean LANGUAGE sql IMMUTABLE AS ''SELECT %s($1)::numeric = $2''', t, n);
+    EXECUTE format('CREATE OR REPLACE FUNCTION tsql_ne(text, %s) RETURNS boolean LANGUAGE sql IMMUTABLE AS ''SELECT %s($1)::numeric <> $2''', t, n);
     PERFORM tsql_try(format('CREATE OPERATOR = (LEFTARG = %s, RIGHTARG = text, FUNCTION = tsql_eq)', t));
     PERFORM tsql_try(format('CREATE OPERATOR <> (LEFTARG = %s, RIGHTARG = text, FUNCTION = tsql_ne)', t));
     PERFORM tsql_try(format('CREATE OPERATOR = (LEFTARG = text, RIGHTARG = %s, FUNCTION = tsql_eq)', t));
