@@ -166,6 +166,8 @@ namespace Tests
                     $"{pagar} {partida} D 80,00 1 {baixa}  12412 12401 11020100099 {cliente}" },
                 lancamentos.Select(l => $"{l["idconta"]} {l["idreduzido"]} {l["dsoperacao"]} {l["vlvalor"]} {l["idmoeda"]} {l["idreduzidocpartida"]} {l["idpacote"]} {l["idtitulo"]} {l["idreembolsopago"]} {l["idcontacontabil"]} {l["idexterno"]}"));
             Assert.Equal(new[] { pagos[0]["idpagamento"], pagos[0]["idpagamento"] }, lancamentos.Take(2).Select(l => l["idpagamento"]));
+            Assert.Equal(new[] { receber, pagar }, new cReembolsosEmissivoPagamentos().getIDContasPorIDReembolsoPagamento("77").Split(',').Select(int.Parse).OrderBy(i => i));
+            Assert.Equal("", new cReembolsosEmissivoPagamentos().getIDContasPorIDReembolsoPagamento("77 or 1=1"));
         }
 
         [Fact]
