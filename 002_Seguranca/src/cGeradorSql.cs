@@ -243,6 +243,10 @@ namespace Seguranca
 
         private static void AdicionarParametro(SqlCommand comando, string nome, object valor)
         {
+            if (valor is Newtonsoft.Json.Linq.JValue)
+            {
+                valor = ((Newtonsoft.Json.Linq.JValue)valor).Value;
+            }
             if (valor is char || valor is Enum)
             {
                 valor = valor is char ? valor.ToString() : (object)Convert.ToInt32(valor);
