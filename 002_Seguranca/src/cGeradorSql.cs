@@ -381,13 +381,13 @@ namespace Seguranca
         }
 
         /// <summary>
-        /// Inserts the object's properties that are columns of the table, leaving out the key
-        /// marked IsPk, which receives the new identity. A foreign key (IsFk) of 0 and an unset
-        /// date go as NULL.
+        /// Inserts the object's properties that are columns of the table, and the columns given by
+        /// addCampo, leaving out the key marked IsPk, which receives the new identity. A foreign key
+        /// (IsFk) of 0 and an unset date go as NULL.
         /// </summary>
         public void InsertObj(int? idUsuario = null, bool fechaConexao = false)
         {
-            InserirCampos(CamposDoObjeto());
+            InserirCampos(CamposDoObjeto().Concat(campos).ToList());
             PropertyInfo pk = PropriedadesDaTabela().FirstOrDefault(p => Marcacao(p)?.IsPk == true);
             if (pk != null && chave != 0)
             {
