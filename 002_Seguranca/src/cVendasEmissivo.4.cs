@@ -67,7 +67,7 @@ namespace Seguranca
                 // Items keep their idseqitens so passengers still link to them. Supplier status
                 // and commission status reset to 0, and each item's emission date becomes today.
                 string strSqlItens = string.Format(@"insert into vendaitens
-		                                            (idvenda, idseqitens, IDITEM, idfornecedor, idservico, idprestador, ncotizacao,dsdescricao1,dsdescricao2,dsdescricao3,dsdescricao4,
+		                                            (idvenda, idseqitens, idfornecedor, idservico, idprestador, ncotizacao,dsdescricao1,dsdescricao2,dsdescricao3,dsdescricao4,
 		                                            dsobsinterna,idmoeda,dstaxabrl,ncambiofornecedor,ncambiocliente,
 		                                            npax,nnoites,nquantidade,ntarifamo,ntaxadumo,ntaxaembarquemo,nsegurosmo,
 		                                            noutrastaxasmo,nperdesconto,nvalordescontomo,nadiclucromo,nadicdespesamo,
@@ -97,7 +97,7 @@ namespace Seguranca
 		                                            ncomissaoempresacob,ntotalnetcob,dspessoaconfirmou,ddatareserva,idveiculo,idguia,
 		                                            idmoedacob,nvalorprepagtocob,dsordemcompra,DPRAZOCANCELAMENTO,DSPOLICITACANCELAMENTO)
                                             select 
-		                                            '{0}',idseqitens, IDITEM,idfornecedor,idservico,idprestador,
+		                                            '{0}',idseqitens,idfornecedor,idservico,idprestador,
 		                                            ncotizacao,dsdescricao1,dsdescricao2,dsdescricao3,dsdescricao4,
 		                                            dsobsinterna,idmoeda,dstaxabrl,ncambiofornecedor,ncambiocliente,
 		                                            npax,nnoites,nquantidade,ntarifamo,ntaxadumo,ntaxaembarquemo,nsegurosmo,
@@ -143,7 +143,7 @@ namespace Seguranca
                                                    '{0}',idSeqItens,idSeqPax,dsNome,
 		                                           dsTipoPassagem,dDatain,ddataout,dsBilheteLocInicial,dsBilheteLocFinal,
 		                                           dsDocumento,dNascimento,nControleQuarto,dsTelefone,dsEmail,dsLocalizador,
-		                                           dsSobrenome,0,0,IDITEM,0,
+		                                           dsSobrenome,0,0,(SELECT MIN(IDITEM) FROM vendaitens vi WHERE vi.idvenda = '{0}' AND vi.idseqitens = vendapax.idSeqItens),0,
 		                                           0,dsAcompanhante,dsTipoPax,dDataVencimento,nimportadorvenda,idPaxReceptivo 
                                         FROM vendapax WHERE idvenda = '{1}';", novoIDVenda, idVenda);
 
