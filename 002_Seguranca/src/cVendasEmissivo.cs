@@ -449,7 +449,7 @@ namespace Seguranca
             {
                 string mysql = " select  max(ddataconferencia) from CartoesDaVenda where idvenda = " + this.idVenda;
 
-                dataconferencia = executaEscalar(mysql, false);
+                dataconferencia = executaEscalar(mysql, false) ?? DBNull.Value;
 
                 return dataconferencia;
             }
