@@ -1228,11 +1228,13 @@ CREATE TABLE parametroscontabeis_financeira (
 GO
 
 CREATE TABLE parcelasdavenda (
+    IdLancamento int IDENTITY(1,1) PRIMARY KEY,
     dvencimento datetime,
     idVenda     int,
     nDias       int,
     nValor      decimal(18,2),
-    nValorMoeda decimal(18,2)
+    nValorMoeda decimal(18,2),
+    VlPago      decimal(18,2)
 )
 GO
 
@@ -1250,6 +1252,17 @@ CREATE TABLE paxreceptivo (
     idVenda        int,
     nmPax          varchar(255),
     tpPax          varchar(255)
+)
+GO
+
+CREATE TABLE peremissordife (
+    idperemissordife    int IDENTITY(1,1) PRIMARY KEY,
+    idEmissor           int NOT NULL,
+    idCategoriaComissao int,
+    idFornecedor        int,
+    idServico           int,
+    idTarifaServico     int,
+    nPercentual         decimal(18,4)
 )
 GO
 
