@@ -446,14 +446,41 @@ namespace Seguranca
             throw new NotImplementedException();
         }
 
-        public decimal calcularReservaProvisaoEmissivo(decimal p1, decimal p2, DateTime dtEmissao, string p4)
+        /// <summary>
+        /// The provision of an item of an outbound sale: nTaxaProvisaoEmiss percent of its net fare
+        /// nValorLiquido, for a sale emitted from the date inicioImposto on; 0 for one emitted
+        /// before it.
+        /// </summary>
+        public decimal calcularReservaProvisaoEmissivo(decimal nValorLiquido, decimal nTaxaProvisaoEmiss, DateTime dtEmissao, string inicioImposto)
         {
-            throw new NotImplementedException();
+            DateTime inicio;
+            if (DateTime.TryParse(inicioImposto, out inicio) && dtEmissao < inicio)
+            {
+                return 0;
+            }
+            return Math.Round(nValorLiquido * nTaxaProvisaoEmiss / 100, 2);
         }
 
-        public decimal calcularReservaProvisaoReceptivo(string nIMPORTADORVENDA, decimal p2, DateTime dDATARESERVA, decimal p4, decimal p5, string p6, decimal nTaxaProvisaoRecepTodas)
+        /// <summary>
+        /// The provision of an item of an inbound sale, on its total nTotalItem: the unit's rate
+        /// nTaxaProvisaoRecep for a booking imported from a partner (nIMPORTADORVENDA), plus the
+        /// unit's rate for invoiced sales nAntecVendasFaturadas for an invoiced item (TIPOVENDA
+        /// FAT…), plus, for a booking made from 2025-03-01 on, the rate of every partner
+        /// nTaxaProvisaoRecepTodas, which the ledger posts apart.
+        /// </summary>
+        public decimal calcularReservaProvisaoReceptivo(string nIMPORTADORVENDA, decimal nTotalItem, DateTime dDATARESERVA, decimal nTaxaProvisaoRecep, decimal nAntecVendasFaturadas, string tipoVenda, decimal nTaxaProvisaoRecepTodas)
         {
-            throw new NotImplementedException();
+            decimal taxa = string.IsNullOrEmpty(nIMPORTADORVENDA) ? 0 : nTaxaProvisaoRecep;
+            if ((tipoVenda ?? "").StartsWith("FAT"))
+            {
+                taxa += nAntecVendasFaturadas;
+            }
+            decimal provisao = Math.Round(nTotalItem * taxa / 100, 2);
+            if (nTaxaProvisaoRecepTodas > 0 && dDATARESERVA >= new DateTime(2025, 3, 1))
+            {
+                provisao += Math.Round(nTotalItem * nTaxaProvisaoRecepTodas / 100, 2);
+            }
+            return provisao;
         }
     }
 }
