@@ -624,9 +624,22 @@ WHERE VendaMes.nSistema = 0 and ";
         }
        
 
+        /// <summary>
+        /// Turns the search of the sales list into the clauses of FiltarListagemDeVendas' queries,
+        /// through ObterPesquisasPorTipo: the passenger's name (passageiro), e-ticket (paxTrecho)
+        /// and ticket (localizadorSabre) on VendaPax, the supplier's and the portal's locators on
+        /// VendaItens (datasTrecho), the supplier's or the client's name on pessoas; a search by
+        /// sale number ("numvenda") becomes retornoPadrao, the number itself ("0" when it is not
+        /// one). dtContabil is left as given, and textoPesquisa comes back as the search trimmed it.
+        /// </summary>
         private void filtroSQL(ref string passageiro, ref string paxTrecho, ref string datasTrecho, ref string localizadorSabre, ref string fornecedor, ref string cliente, ref string dtContabil, ref string retornoPadrao, string tipoFiltro, ref string textoPesquisa, int localizadorPortais)
         {
-            throw new NotImplementedException();
+            ParametrosPesquisa pesquisa = new ParametrosPesquisa { tipoFiltro = tipoFiltro, textoPesquisa = textoPesquisa, localizadorPortais = localizadorPortais };
+            string localizador = "";
+            string localizadorPortal = "";
+            ObterPesquisasPorTipo(ref passageiro, ref paxTrecho, ref localizador, ref localizadorSabre, ref fornecedor, ref cliente, ref localizadorPortal, ref retornoPadrao, ref pesquisa);
+            datasTrecho = localizador + localizadorPortal;
+            textoPesquisa = pesquisa.textoPesquisa;
         }
     }
 }
