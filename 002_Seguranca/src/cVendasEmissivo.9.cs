@@ -580,7 +580,7 @@ namespace Seguranca
                            WHERE idvendapax = '{1}'";
             }
             query = string.Format(query, escaparAspasSql(LoteNfe), escaparAspasSql(id));
-            this.executaQuerySql(query, false);
+            if (query != "") this.executaQuerySql(query, false);
         }
 
         public List<Dictionary<string, string>> AutoCompleteVendaFatura(string idVenda)
