@@ -164,10 +164,12 @@ namespace Seguranca
 
         /// <summary>
         /// The third argument is taken for the callers that pass it; every value goes as a
-        /// parameter either way. Without a value the column is set to NULL.
+        /// parameter either way. Without a value the column is set to NULL. A column given again
+        /// takes the last value.
         /// </summary>
         public void addCampo(string campo, object valor = null, bool parametro = false)
         {
+            campos.RemoveAll(c => string.Equals(c.Key, campo.Trim(), StringComparison.OrdinalIgnoreCase));
             campos.Add(new KeyValuePair<string, object>(campo.Trim(), valor));
         }
 
