@@ -499,6 +499,7 @@ namespace Seguranca
                     objItensEmissivo.addCampo("NCOMISSAOEMPRESA", objItensEmissivo.NCOMISSAOEMPRESA, true);
                     objItensEmissivo.addCampo("NCOMISSAONORMAL", objItensEmissivo.NCOMISSAONORMAL, true);
                     objItensEmissivo.addCampo("NCOMISSAONORMALMO", objItensEmissivo.NCOMISSAONORMALMO, true);
+                    objItensEmissivo.addCampo("NLUCROVENDAMO", objItensEmissivo.NLUCROVENDAMO, true);
                     objItensEmissivo.addCampo("NTAXACCEMPRESAMO", objItensEmissivo.NTAXACCEMPRESAMO, true);
                     objItensEmissivo.addCampo("NTAXAANTECCCEMPRESAMO", objItensEmissivo.NTAXAANTECCCEMPRESAMO, true);
 
