@@ -528,5 +528,43 @@ namespace Tests
             Assert.Equal("NF-10", Linha("SELECT LoteNfe FROM vendaitens WHERE IDITEM = " + item)["LoteNfe"]);
             Assert.Equal("NF-11", Linha("SELECT LoteNfe FROM vendapax WHERE idVendaPax = " + pax)["LoteNfe"]);
         }
+
+        [Fact]
+        public void processarPagamentosVenda_processa_a_venda_receptiva_com_provisao_e_comissao_do_tarifario()
+        {
+            int empresa = Unidade("FILIAL RECEPTIVO");
+            Banco.Executar("UPDATE parametroscontabeis SET nTaxaProvisaoRecep = 2 WHERE IdUnidade = " + empresa);
+            Banco.Executar("IF NOT EXISTS (SELECT 1 FROM parametro WHERE nmparametro = 'nTaxaProvisaoRecepTodas') INSERT INTO parametro (nmparametro, vlparametro) VALUES ('nTaxaProvisaoRecepTodas', '1')");
+            int cliente = Pessoa("AGENCIA RECEPTIVO");
+            int fornecedor = Pessoa("GUIA RECEPTIVO", "ndiasPrazo", 3, "nDiaVencimento", 14);
+            int vendedor = Pessoa("VENDEDOR RECEPTIVO", "IDUNIDADE", empresa);
+            int usuario = Banco.Inserir("usuarios", "idpessoa", vendedor, "mnusuario", "vendedor", "nmusuario", "Vendedor");
+            Banco.Inserir("peremissordife", "idEmissor", vendedor, "idCategoriaComissao", 3, "nPercentual", 5m);
+            int receita = Banco.Inserir("contascontabeis", "nmcontacontabil", "RECEITA PASSEIOS", "dscodcontabil", "3.1.2");
+            int servico = Banco.Inserir("servicos", "dsNome", "CITY TOUR", "dsCateg", "P", "ncontacon", receita);
+            int caixa = Banco.Inserir("contascontabeis", "nmcontacontabil", "CAIXA RECEPTIVO", "dscodcontabil", "1.1.2");
+            Categorias(caixa);
+            Banco.Executar("IF NOT EXISTS (SELECT 1 FROM tipocategoria WHERE siglatpcategoria = 'USUVI') INSERT INTO tipocategoria (siglatpcategoria, idcontacontabil) VALUES ('USUVI', " + caixa + ")");
+            Banco.Inserir("vendames", "idVenda", 9641, "nSistema", 1, "nSituacao", 1, "idCliente", cliente, "idEmpresa", empresa,
+                "dDataEmissao", "2026-03-02", "dVencimentoRepasse", "2026-03-20", "idMoeda", 1);
+            Banco.Inserir("vendaitens", "IDVENDA", 9641, "IDSEQITENS", 1, "IDFORNECEDOR", fornecedor, "IDSERVICO", servico, "IDMOEDA", 1,
+                "IDUNIDADE", empresa, "idEmissorItem", vendedor, "IDCATEGORIACOMISSAO", 3, "NQUANTIDADE", 1, "NPAX", 2, "NADT", 2, "NCHD", 0, "NCOLO", 0,
+                "NMIDADE", 0, "FREE", 0, "RED", 0, "NNOITES", 1,
+                "NTOTALITEM", 300m, "NTOTALITEMMO", 300m, "NTOTALNET", 200m, "NTOTALNETMO", 200m, "NTARIFANETADTBASE", 100m, "NCOMISSAOEMPRESA", 100m,
+                "NCAMBIOFORNECEDOR", 1m, "NCAMBIOCLIENTE", 1m, "NIMPORTADORVENDA", "AF123", "DDATARESERVA", "2026-03-01",
+                "DATAAPRESENTACAO", "2026-03-10", "DDATAEMISSAOITEM", "2026-03-02");
+            Banco.Inserir("cartoesdavenda", "IdVenda", 9641, "tpConta", 1, "nValorCartao", 300m, "nNumParcelas", 1, "idcontacontabil", caixa,
+                "idMoeda", 1, "nCambio", 1m, "dDataEmissao", "2026-03-02", "dsnome", "ENTRADA");
+            ZerarValores("vendames", "idVenda = 9641");
+            ZerarValores("vendaitens", "IDVENDA = 9641");
+            ZerarValores("cartoesdavenda", "IdVenda = 9641");
+
+            NaVenda(9641, venda => venda.processarPagamentosVenda(usuario, "/tmp"));
+
+            Assert.Equal(0, Linha("SELECT nSituacao FROM vendames WHERE idVenda = 9641")["nSituacao"]);
+            var item = Linha("SELECT * FROM vendaitens WHERE IDVENDA = 9641");
+            Assert.Equal(new object[] { 9m, 5m, 15m, 50m, new DateTime(2026, 3, 13) },
+                new[] { item["NTAXAPROVISAO"], item["NPEREMISSOR"], item["NCOMISSAOEMISSOR"], item["NMARKUP"], item["DVENCIMENTOFORNECEDOR"] });
+        }
     }
 }
