@@ -161,6 +161,7 @@ namespace Tests
             Assert.Equal(6m, venda["nTotalAntecCCEmpresa"]);
             Assert.Equal(new DateTime(2026, 3, 5), venda["dDataContabil"]);
             Assert.Equal(DateTime.Today, venda["dPrimeiroProcessamento"]);
+            Assert.Null(venda["dDataConferenciaFP"]);
             var item = Linha("SELECT * FROM vendaitens WHERE IDVENDA = 9501");
             Assert.Equal(6m, item["NTAXACCEMPRESA"]);
             Assert.Equal(3m, item["NTAXAANTECCCEMPRESA"]);
@@ -181,19 +182,27 @@ namespace Tests
         }
 
         [Fact]
-        public void processarPagamentosVenda_desconto_acima_do_autorizado_aguarda_aprovacao_e_fornecedor_inativo_recusa_a_venda()
+        public void processarPagamentosVenda_confere_os_pagamentos_poe_o_desconto_nao_autorizado_em_aprovacao_e_recusa_fornecedor_inativo()
         {
             var v = VendaEmissiva(9502);
             Banco.Executar("UPDATE vendaitens SET NVALORDESCONTO = 50 WHERE IDVENDA = 9502");
+            Banco.Executar("UPDATE cartoesdavenda SET idcontareembolsos = 1 WHERE IdVenda = 9502");
+            var faturada = VendaEmissiva(9504);
+            Banco.Executar("DELETE FROM cartoesdavenda WHERE IdVenda = 9504; UPDATE vendames SET nPagoCreditoLoja = 1000, nCreditoAutorizado = 1000 WHERE idVenda = 9504; " +
+                "UPDATE parcelasdavenda SET nValor = 1000, nValorMoeda = 1000 WHERE idVenda = 9504");
             var inativo = VendaEmissiva(9503);
             Banco.Executar("UPDATE pessoas SET flativo = '0' WHERE idpessoa = " + inativo.fornecedor);
 
             NaVenda(9502, venda => venda.processarPagamentosVenda(v.usuario, "/tmp"));
+            NaVenda(9504, venda => venda.processarPagamentosVenda(faturada.usuario, "/tmp"));
             string erro = Erro(9503, venda => venda.processarPagamentosVenda(inativo.usuario, "/tmp"));
 
-            var aguardando = Linha("SELECT nSituacao, nDescontoAutorizado FROM vendames WHERE idVenda = 9502");
-            Assert.Equal(2, aguardando["nSituacao"]);
-            Assert.Equal(50m, aguardando["nDescontoAutorizado"]);
+            var aguardando = Linha("SELECT nSituacao, nDescontoAutorizado, dDataConferenciaFP FROM vendames WHERE idVenda = 9502");
+            Assert.Equal(new object[] { 2, 50m, null }, new[] { aguardando["nSituacao"], aguardando["nDescontoAutorizado"], aguardando["dDataConferenciaFP"] });
+            var credito = Linha("SELECT dDataConferencia, dsUsuarioConferiu FROM cartoesdavenda WHERE IdVenda = 9502");
+            Assert.Equal(new object[] { DateTime.Today, "BRIVERIX" }, new[] { credito["dDataConferencia"], credito["dsUsuarioConferiu"] });
+            var conferida = Linha("SELECT nSituacao, dDataConferenciaFP, dsUsuarioConferioFP FROM vendames WHERE idVenda = 9504");
+            Assert.Equal(new object[] { 0, new DateTime(2026, 3, 5), "BRIVERIX" }, new[] { conferida["nSituacao"], conferida["dDataConferenciaFP"], conferida["dsUsuarioConferioFP"] });
             Assert.Equal("#O Fornecedor informado está inativo no cadastro de pessoas.", erro);
             Assert.Equal(1, Linha("SELECT nSituacao FROM vendames WHERE idVenda = 9503")["nSituacao"]);
             Assert.Equal(0, Linha("SELECT COUNT(*) n FROM lancamentos WHERE idlancamentodavenda = 9503")["n"]);
