@@ -1258,6 +1258,17 @@ CREATE TABLE paxreceptivo (
 )
 GO
 
+CREATE TABLE peremissordife (
+    idperemissordife    int IDENTITY(1,1) PRIMARY KEY,
+    idEmissor           int NOT NULL,
+    idCategoriaComissao int,
+    idFornecedor        int,
+    idServico           int,
+    idTarifaServico     int,
+    nPercentual         decimal(18,4)
+)
+GO
+
 CREATE TABLE perempresa (
     IdEmpresa    int,
     IdFornecedor int,

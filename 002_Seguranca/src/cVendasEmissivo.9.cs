@@ -435,7 +435,7 @@ namespace Seguranca
                 "SELECT        SUM(ISNULL(NADICBONUS, 0)) AS vlTotalBonus\r\n" +
                 "FROM            VendaItens\r\n" +
                 "WHERE        IDVENDA = " + this.idVenda.ToString() + "";
-            return (decimal)executaEscalar(query, false);
+            return Convert.ToDecimal(executaEscalar(query, false));
         }
 
         public cMoeda getMoedaVenda()
@@ -580,7 +580,7 @@ namespace Seguranca
                            WHERE idvendapax = '{1}'";
             }
             query = string.Format(query, escaparAspasSql(LoteNfe), escaparAspasSql(id));
-            this.executaQuerySql(query, false);
+            if (query != "") this.executaQuerySql(query, false);
         }
 
         public List<Dictionary<string, string>> AutoCompleteVendaFatura(string idVenda)
