@@ -34,6 +34,17 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The code names the account categories by fixed ids (1 client, 5 prepayment, 6 agency
+        /// commission, 8 supplier, 11 promoter): makes sure the rows up to that id exist and points
+        /// that one at the ledger account.
+        /// </summary>
+        public static void Categoria(int id, int idcontacontabil, string sigla)
+        {
+            Executar("WHILE (SELECT ISNULL(MAX(idtpcategoria), 0) FROM tipocategoria) < " + id + " INSERT INTO tipocategoria (siglatpcategoria) VALUES (NULL)");
+            Executar("UPDATE tipocategoria SET idcontacontabil = " + idcontacontabil + ", siglatpcategoria = '" + sigla + "' WHERE idtpcategoria = " + id);
+        }
+
         public static List<Dictionary<string, object>> Consultar(string sql)
         {
             using (Banco banco = new Banco("vendames"))

@@ -268,7 +268,7 @@ namespace Tests
             Assert.Equal(new[] { quitado }, Ids(totais, "idconta"));
 
             Assert.Equal(new[] { dolar, parcial }, Ids(fat.SP_Contas_SaldoRetroativoPorTitulo("2026-06-30", "1120", 1), "idconta"));
-            Assert.Equal(new[] { quitado, dolar, parcial }, Ids(fat.SP_Contas_SaldoRetroativoPorTitulo("2026-06-11", "0, 1120", 0), "idconta"));
+            Assert.Equal(new[] { quitado, dolar, parcial }, Ids(fat.SP_Contas_SaldoRetroativoPorTitulo("2026-06-11", "1119, 1120", 0), "idconta"));
 
             // 20 paid at 5.5 on a title booked at 5.2: 110 against 104.
             var diferenca = Linhas(fat.DiferencaCambio("2026-06-01", "2026-06-30")).Single(d => (int)d["idconta"] == dolar);

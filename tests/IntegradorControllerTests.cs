@@ -105,8 +105,7 @@ namespace Tests
             WebService("Portal", Parceiros + "/portal/token", Parceiros + "/portal/");
             foreach (var categoria in new[] { (1, 2101, "REP"), (8, 2102, "FOR"), (11, 2103, "PRO") })
             {
-                Banco.Executar("DELETE FROM tipocategoria WHERE idtpcategoria = " + categoria.Item1);
-                Banco.Inserir("tipocategoria", "idtpcategoria", categoria.Item1, "idcontacontabil", categoria.Item2, "siglatpcategoria", categoria.Item3);
+                Banco.Categoria(categoria.Item1, categoria.Item2, categoria.Item3);
             }
             int cliente = Banco.Inserir("pessoas", "dsrazao", "AGENCIA NATAL", "tppessoa", "J");
             int hotel = Banco.Inserir("pessoas", "dsrazao", "HOTEL PONTA NEGRA", "tppessoa", "J");
@@ -274,16 +273,16 @@ namespace Tests
         [Fact]
         public void ConsultaPagamentosTurpag_grava_os_pagamentos_aprovados_na_venda_uma_vez()
         {
-            Turpag(9601, "DEC-9601", "ACESSO-9601", PagamentoTurpag("DEC-9601", "APROVADO", "A9601", "150.00"), PagamentoTurpag("DEC-9601", "CANCELADO", "B9601", "80.00"));
+            Turpag(13601, "DEC-13601", "ACESSO-13601", PagamentoTurpag("DEC-13601", "APROVADO", "A13601", "150.00"), PagamentoTurpag("DEC-13601", "CANCELADO", "B13601", "80.00"));
             var parametros = new { TipoImportacao = "Importação Automática" };
 
             var primeira = Api.Enviar(HttpMethod.Post, "Integrador/ConsultaPagamentosTurpag/", parametros);
             var segunda = Api.Enviar(HttpMethod.Post, "Integrador/ConsultaPagamentosTurpag/", parametros);
 
-            Assert.Equal("DEC-9601", (string)Api.Json(primeira).Single()["cod_decolar"]);
-            var cartao = Banco.Consultar("SELECT IdOperadora, idAgrupamentoPagamento, nNumParcelas, nValorCartao, nValorLiquido, nTaxaCC, dsAutorizacao, nsu FROM cartoesdavenda WHERE IdVenda = 9601").Single();
-            Assert.Equal(new object[] { 4201, 7, 2, 150m, 146.25m, 2.5m, "A9601", "NSU-A9601" }, cartao.Values.ToArray());
-            var venda = Banco.Consultar("SELECT nSituacao, dsAlterou FROM vendames WHERE idVenda = 9601").Single();
+            Assert.Equal("DEC-13601", (string)Api.Json(primeira).Single()["cod_decolar"]);
+            var cartao = Banco.Consultar("SELECT IdOperadora, idAgrupamentoPagamento, nNumParcelas, nValorCartao, nValorLiquido, nTaxaCC, dsAutorizacao, nsu FROM cartoesdavenda WHERE IdVenda = 13601").Single();
+            Assert.Equal(new object[] { 4201, 7, 2, 150m, 146.25m, 2.5m, "A13601", "NSU-A13601" }, cartao.Values.ToArray());
+            var venda = Banco.Consultar("SELECT nSituacao, dsAlterou FROM vendames WHERE idVenda = 13601").Single();
             Assert.Equal(1, venda["nSituacao"]);
             Assert.EndsWith(" IMP. TURPAG", (string)venda["dsAlterou"]);
             Assert.Equal(HttpStatusCode.BadRequest, segunda.StatusCode);
@@ -299,12 +298,12 @@ namespace Tests
             {
                 File.Delete(arquivo);
             }
-            Turpag(9602, "DEC-9602", "ACESSO-9602", PagamentoTurpag("DEC-SEM-VENDA", "APROVADO", "A9602", "90.00"));
+            Turpag(13602, "DEC-13602", "ACESSO-13602", PagamentoTurpag("DEC-SEM-VENDA", "APROVADO", "A13602", "90.00"));
 
             var resposta = Api.Enviar(HttpMethod.Post, "Integrador/ConsultaPagamentosTurpag/", new { TipoImportacao = "IMP.MANUAL", Localizador = "DEC-SEM-VENDA" });
 
             Assert.Equal(HttpStatusCode.OK, resposta.StatusCode);
-            Assert.Equal(0, Banco.Consultar("SELECT COUNT(*) n FROM cartoesdavenda WHERE dsAutorizacao = 'A9602'")[0]["n"]);
+            Assert.Equal(0, Banco.Consultar("SELECT COUNT(*) n FROM cartoesdavenda WHERE dsAutorizacao = 'A13602'")[0]["n"]);
             string[] email = File.ReadAllText(Directory.GetFiles(pasta).Single()).Split(new[] { "\r\n\r\n" }, 2, StringSplitOptions.None);
             Assert.Contains("To: " + ConfigurationManager.AppSettings["EmailAvisoErros"], email[0]);
             Assert.StartsWith("Cod Decolar: DEC-SEM-VENDA - System.Exception: Venda não localizada. Cod: DEC-SEM-VENDA", Encoding.UTF8.GetString(Convert.FromBase64String(email[1])));

@@ -463,21 +463,21 @@ namespace Tests
         {
             Moedas();
             int servico = Servico("VOO PANORAMICO", "R");
-            Venda(11001, "flprospectar", 1, "dsNomePax", "MARIA PROSPECT");
-            Item(11001, 1, servico, "NPAX", 0, "IDMOEDA", Dolar, "NTOTALITEM", 500m, "NTOTALITEMMO", 100m);
-            Item(11001, 2, servico, "TIPOVENDA", "EXTRA", "NTOTALITEM", 500m, "NPAGOCCCREDITO", 200m);
-            Item(11001, 3, servico, "TIPOVENDA", "EXTRA", "NTOTALITEM", 300m);
-            Banco.Inserir("reembolsosreceptivos_paxs", "idvenda", 11001, "iditemoriginal", LinhaDoSeq(11001, 1), "idseqitensoriginal", 1);
-            int conta = Banco.Inserir("contas", "idvenda", 11001, "idseqitens", 3, "dsoperacao", "RECEBEREXTRA");
+            Venda(10911, "flprospectar", 1, "dsNomePax", "MARIA PROSPECT");
+            Item(10911, 1, servico, "NPAX", 0, "IDMOEDA", Dolar, "NTOTALITEM", 500m, "NTOTALITEMMO", 100m);
+            Item(10911, 2, servico, "TIPOVENDA", "EXTRA", "NTOTALITEM", 500m, "NPAGOCCCREDITO", 200m);
+            Item(10911, 3, servico, "TIPOVENDA", "EXTRA", "NTOTALITEM", 300m);
+            Banco.Inserir("reembolsosreceptivos_paxs", "idvenda", 10911, "iditemoriginal", LinhaDoSeq(10911, 1), "idseqitensoriginal", 1);
+            int conta = Banco.Inserir("contas", "idvenda", 10911, "idseqitens", 3, "dsoperacao", "RECEBEREXTRA");
             Banco.Inserir("pagamentos", "idconta", conta, "nvalor", 300m);
 
-            var reembolsados = new cVendaItensReceptivo().consultaItensReceptivoReembolsados(11001);
+            var reembolsados = new cVendaItensReceptivo().consultaItensReceptivoReembolsados(10911);
             var prospectar = new cVendaItensReceptivo().listaVendasProspectar(true, 0, "", 0, "", "", "maria prospect", "nomePax", 1);
-            var extras = new cVendaItensReceptivo().ListaItensExtraSemPagamento(true, 1, 0).Where(e => e["Venda"] == "11001");
+            var extras = new cVendaItensReceptivo().ListaItensExtraSemPagamento(true, 1, 0).Where(e => e["Venda"] == "10911");
 
             Assert.StartsWith("USD 100,00 / ", reembolsados.Single()["TOTALITEM"]);
             Assert.EndsWith(" 500,00", reembolsados.Single()["TOTALITEM"]);
-            Assert.Equal("11001", prospectar.Single()["idVenda"]);
+            Assert.Equal("10911", prospectar.Single()["idVenda"]);
             var extra = extras.Single();
             Assert.Equal("2", extra["IDSEQITENS"]);
             Assert.Equal("300,00", extra["VLEXTRA"]);
@@ -490,11 +490,11 @@ namespace Tests
         public void CalcularRentabilidadeVendaReceptivo_tira_repasse_fornecedor_e_despesas_da_venda()
         {
             Moedas();
-            Venda(11101);
-            Item(11101, 1, Servico("PASSEIO A CAVALO", "R"), "NQUANTIDADE", 2, "NTOTALITEM", 400m, "NTOTALNET", 250m, "NTOTALREPASSE", 20m,
+            Venda(10921);
+            Item(10921, 1, Servico("PASSEIO A CAVALO", "R"), "NQUANTIDADE", 2, "NTOTALITEM", 400m, "NTOTALNET", 250m, "NTOTALREPASSE", 20m,
                 "NLUCROVENDA", 60m, "VLGUIA", 15m, "NCOMISSAOEMISSOR", 5m, "TIPOVENDA", "FATURADO");
 
-            var rentabilidade = new cVendaItensReceptivo().CalcularRentabilidadeVendaReceptivo(11101).Single();
+            var rentabilidade = new cVendaItensReceptivo().CalcularRentabilidadeVendaReceptivo(10921).Single();
 
             Assert.Equal("400,00", rentabilidade["totalvenda"]);
             Assert.Equal("380,00", rentabilidade["totalcliente"]);
@@ -512,22 +512,22 @@ namespace Tests
         {
             Moedas();
             int servico = Servico("TOUR VINICOLA", "R");
-            Venda(11201, "nSituacao", 2, "nPagoCreditoLoja", 300m);
-            Item(11201, 1, servico, "DSDESCRICAO1", "SAIDA 8H");
-            Item(11201, 2, servico, "DSDESCRICAO1", "SAIDA 14H");
-            Item(11201, 3, servico, "DSDESCRICAO1", "SAIDA 8H", "flcancelado", 1);
+            Venda(10931, "nSituacao", 2, "nPagoCreditoLoja", 300m);
+            Item(10931, 1, servico, "DSDESCRICAO1", "SAIDA 8H");
+            Item(10931, 2, servico, "DSDESCRICAO1", "SAIDA 14H");
+            Item(10931, 3, servico, "DSDESCRICAO1", "SAIDA 8H", "flcancelado", 1);
 
             var vendaItens = new cVendaItensReceptivo();
-            var pagina = vendaItens.listaVendaItens("8H", 1, 5, "11201");
+            var pagina = vendaItens.listaVendaItens("8H", 1, 5, "10931");
             Assert.Equal(3, (int)pagina.Rows[0]["IDSEQITENS"]);
-            Assert.Equal(2, vendaItens.countListaVendaItens("8H", "11201"));
-            Assert.Equal(2, vendaItens.getItemVenda(11201, true));
-            Assert.Equal(4, vendaItens.geraSeqItem("11201"));
-            Assert.Contains(11201, vendaItens.getItensAguardandoAprovacaoCredito().Rows.Cast<System.Data.DataRow>().Select(r => (int)r["idVenda"]));
-            vendaItens.aprovarEDesaprovarCredito("11201", "A", "300,00", "GERENTE");
+            Assert.Equal(2, vendaItens.countListaVendaItens("8H", "10931"));
+            Assert.Equal(2, vendaItens.getItemVenda(10931, true));
+            Assert.Equal(4, vendaItens.geraSeqItem("10931"));
+            Assert.Contains(10931, vendaItens.getItensAguardandoAprovacaoCredito().Rows.Cast<System.Data.DataRow>().Select(r => (int)r["idVenda"]));
+            vendaItens.aprovarEDesaprovarCredito("10931", "A", "300,00", "GERENTE");
             vendaItens.fechaTransacao();
 
-            var venda = Banco.Consultar("SELECT nSituacao, nCreditoAutorizado, dsLiberouCredito FROM vendames WHERE idVenda = 11201").Single();
+            var venda = Banco.Consultar("SELECT nSituacao, nCreditoAutorizado, dsLiberouCredito FROM vendames WHERE idVenda = 10931").Single();
             Assert.Equal(1, venda["nSituacao"]);
             Assert.Equal(300m, venda["nCreditoAutorizado"]);
             Assert.Equal("GERENTE", venda["dsLiberouCredito"]);

@@ -846,6 +846,10 @@ CREATE TABLE moedas (
 )
 GO
 
+-- Currency 1 is the local currency: the code converts and checks exchange rates only above it.
+INSERT INTO moedas (dsNome, dssigla, dsSimbolo, dsFatorConversao, dsfatorconversaoinverso, cultureinfo) VALUES ('REAL', 'BRL', 'R$', '*', '/', 'pt-BR')
+GO
+
 CREATE TABLE ocorrencias (
     idocorrencia int IDENTITY(1,1) PRIMARY KEY,
     dsdescricao  varchar(max)
