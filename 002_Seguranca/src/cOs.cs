@@ -5,36 +5,10 @@ namespace Seguranca
     /// <summary>
     /// Service orders (os).
     /// </summary>
-    public class cOs : cGeradorSql
+    public class cOs : cOsRegistro
     {
-        public cOs(SqlTransaction ttransacao) : base("os")
+        public cOs(SqlTransaction ttransacao) : base("os", ttransacao)
         {
-            if (ttransacao != null)
-            {
-                this.trasacao = ttransacao;
-                this.conexao = ttransacao.Connection;
-            }
-            semTransacaoDoChamador = ttransacao == null || ttransacao.Connection == null;
-        }
-
-        private readonly bool semTransacaoDoChamador;
-
-        /// <summary>
-        /// Without a live transaction of the caller (geraOsPeriodicas hands none on) each row is
-        /// saved at once, or undone when its insert fails.
-        /// </summary>
-        public new void Insert(int? idUsuario = null)
-        {
-            try
-            {
-                base.Insert(idUsuario);
-            }
-            catch
-            {
-                if (semTransacaoDoChamador) cancelaTransacao();
-                throw;
-            }
-            if (semTransacaoDoChamador) fechaTransacao();
         }
     }
 }

@@ -5,36 +5,10 @@ namespace Seguranca
     /// <summary>
     /// Movements (history) of the service orders (osmovimentacoes).
     /// </summary>
-    public class cOsMovimentacoes : cGeradorSql
+    public class cOsMovimentacoes : cOsRegistro
     {
-        public cOsMovimentacoes(SqlTransaction ttransacao) : base("osmovimentacoes")
+        public cOsMovimentacoes(SqlTransaction ttransacao) : base("osmovimentacoes", ttransacao)
         {
-            if (ttransacao != null)
-            {
-                this.trasacao = ttransacao;
-                this.conexao = ttransacao.Connection;
-            }
-            semTransacaoDoChamador = ttransacao == null || ttransacao.Connection == null;
-        }
-
-        private readonly bool semTransacaoDoChamador;
-
-        /// <summary>
-        /// Without a live transaction of the caller (geraOsPeriodicas hands none on) each row is
-        /// saved at once, or undone when its insert fails.
-        /// </summary>
-        public new void Insert(int? idUsuario = null)
-        {
-            try
-            {
-                base.Insert(idUsuario);
-            }
-            catch
-            {
-                if (semTransacaoDoChamador) cancelaTransacao();
-                throw;
-            }
-            if (semTransacaoDoChamador) fechaTransacao();
         }
     }
 }
