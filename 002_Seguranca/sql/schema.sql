@@ -137,19 +137,11 @@ CREATE TABLE cartoesdavenda (
 )
 GO
 
-CREATE TABLE cartoesdavendaparcela (
-    idVencimentoCartao int IDENTITY(1,1) PRIMARY KEY,
-    dVencimento        datetime,
-    idLancamento       int,
-    nrcheque           int,
-    nValorParcela      decimal(18,2)
-)
-GO
-
 CREATE TABLE cartoesdavendavencimento (
     idVencimentoCartao int IDENTITY(1,1) PRIMARY KEY,
     dVencimento        datetime,
     idLancamento       int,
+    nrcheque           int,
     nValorParcela      decimal(18,2)
 )
 GO
