@@ -878,22 +878,108 @@ namespace Seguranca
         }
 
         /// <summary>
-        /// The ledger account (partida) of a person's category; 0 when the category has none.
+        /// The ledger account (partida) of a person's categories, given as pessoas.idCategoria
+        /// lists them ("CC-FIN"): that of the first sigla with a category in tipocategoria; 0 when
+        /// none has one.
         /// </summary>
         public int getPartidaContasPessoa(string idCategoria)
         {
-            addParametro("idCategoria", idCategoria);
-            return Convert.ToInt32(executaEscalar("SELECT ISNULL(MAX(idcontacontabil), 0) FROM tipocategoria WHERE CAST(idtpcategoria AS varchar(20)) = @idCategoria", false));
+            addParametro("idCategoria", "-" + idCategoria + "-");
+            return Convert.ToInt32(executaEscalar("SELECT ISNULL((SELECT TOP(1) idcontacontabil FROM tipocategoria WHERE idcontacontabil IS NOT NULL AND CHARINDEX('-' + siglatpcategoria + '-', @idCategoria) > 0 ORDER BY CHARINDEX('-' + siglatpcategoria + '-', @idCategoria)), 0)", false));
         }
 
+        /// <summary>
+        /// The account of what an emissive refund gives back to a person (tipo "CLIENTE"): payable
+        /// to idpessoa (tpconta 2, title type 2, client category 1) on the cancellation date, under
+        /// the person's ledger account (partida), tied to the refund (idReembolsoEmissivo). With
+        /// idContaCliente, the refund's account is rewritten instead, unless it already has a
+        /// payment or an invoice, when it stays as it is. Returns the account's id.
+        /// </summary>
         public int gerarContasReembolsoEmissivo(cVendaPax vendaPax, string tipo, string idpessoa, string nrParcela, string idEmpresa, string dsNomePax, int idVenda, string valor, string dtCancelamento, int p10, string nomepessoareembolso, int idReembolsoGerado, string dsSolicitante, int idContaCliente, int idusuarioSession, int partida)
         {
-            throw new NotImplementedException();
+            if (idContaCliente > 0 && GetPagamentoContasReeembolso(idVenda, 0, idContaCliente) != 0)
+            {
+                return idContaCliente;
+            }
+            decimal vlReembolso = Convert.ToDecimal(valor);
+            cContas conta = new cContas(vendaPax.trasacao);
+            conta.addCampo("idtitulo", idVenda);
+            conta.addCampo("idvenda", idVenda);
+            conta.addCampo("idparcela", nrParcela);
+            conta.addCampo("nrparcelas", nrParcela);
+            conta.addCampo("dsnfautorizacao", String.IsNullOrEmpty(dsSolicitante) || dsSolicitante.Length <= 50 ? dsSolicitante : dsSolicitante.Substring(0, 50));
+            conta.addCampo("dtemissao", Convert.ToDateTime(dtCancelamento).ToString("yyyy-MM-dd"));
+            conta.addCampo("dtvencimento", Convert.ToDateTime(dtCancelamento).ToString("yyyy-MM-dd"));
+            conta.addCampo("idmoeda", 1);
+            conta.addCampo("vltitulo", vlReembolso);
+            conta.addCampo("vltitulomo", vlReembolso);
+            conta.addCampo("vlfatura", vlReembolso);
+            conta.addCampo("vlfaturamo", vlReembolso);
+            conta.addCampo("dsobservacao", "REEMBOLSO " + idReembolsoGerado + " " + nomepessoareembolso);
+            conta.addCampo("PaxPrincipal", dsNomePax);
+            conta.addCampo("idbanco", 1);
+            conta.addCampo("idcreddev", idpessoa);
+            conta.addCampo("idunidade", idEmpresa);
+            conta.addCampo("idempresa", idEmpresa);
+            conta.addCampo("naberfech", 0);
+            conta.addCampo("tpconta", 2);
+            conta.addCampo("idtptitulo", 2);
+            conta.addCampo("idcategoria", 1);
+            conta.addCampo("idPartida", partida);
+            conta.addCampo("dsoperacao", "REEMBOLSO" + tipo);
+            conta.addCampo("idReembolsoEmissivo", idReembolsoGerado);
+            if (idContaCliente > 0)
+            {
+                conta.addWhere("idconta", idContaCliente);
+                conta.Update(idusuarioSession);
+                return idContaCliente;
+            }
+            conta.Insert(idusuarioSession);
+            return conta.chave;
         }
 
+        /// <summary>
+        /// The ledger entries of a fee an emissive refund keeps (tipo "antecipacao": the card
+        /// advance fee) on the cancellation date: a debit on the person's ledger account (the
+        /// partida of its categories, idexterno the person) and a credit on the unit's card fee
+        /// account (parametroscontabeis.nTaxasCC), tied to the refund (idreembolsopago).
+        /// </summary>
         public void gerarReembolsoLanctoTX(cVendaPax vendaPax, int p2, string idpessoa, string idEmpresa, string dsNomePax, int idVenda, string valor, string dtCancelamento, string nomepessoareembolso, int idReembolsoGerado, string tipo, int idusuarioSession)
         {
-            throw new NotImplementedException();
+            cPessoas pessoa = new cPessoas(vendaPax.trasacao);
+            pessoa.addWhere("idPessoa", idpessoa);
+            pessoa.Carregar();
+            cParametrosContabeis parametros = new cParametrosContabeis(vendaPax.trasacao);
+            parametros.carregarParametros(Convert.ToInt32(idEmpresa));
+            int[] contasLancamento = { getPartidaContasPessoa(pessoa.getValorAsString("idCategoria")), parametros.getValorAsInt("nTaxasCC") };
+            cContaContabeis contaContabil = new cContaContabeis(vendaPax.trasacao);
+            cLancamentos lancamento = new cLancamentos(vendaPax.trasacao);
+            string data = Convert.ToDateTime(dtCancelamento).ToString("yyyy-MM-dd");
+            for (int i = 0; i < 2; i++)
+            {
+                contaContabil.AllClean();
+                contaContabil.addWhere("idcontacontabil", contasLancamento[i]);
+                contaContabil.Carregar();
+                lancamento.AllClean();
+                lancamento.addCampo("idunidade", idEmpresa);
+                lancamento.addCampo("idempresa", idEmpresa);
+                lancamento.addCampo("idvenda", idVenda);
+                lancamento.addCampo("dtmovimento", data);
+                lancamento.addCampo("dtCompetencia", data);
+                lancamento.addCampo("dscomplemento", "REEMBOLSO " + idReembolsoGerado + " VENDA Nº " + idVenda + " " + nomepessoareembolso);
+                lancamento.addCampo("dscomplementoII", "TAXA " + tipo.ToUpper() + " " + dsNomePax);
+                lancamento.addCampo("vlvalor", Convert.ToDecimal(valor));
+                lancamento.addCampo("vlvalormo", Convert.ToDecimal(valor));
+                lancamento.addCampo("idmoeda", 1);
+                lancamento.addCampo("idreduzido", contasLancamento[i]);
+                lancamento.addCampo("idcontacontabil", contaContabil.getValorAsString("dscodcontabil"));
+                lancamento.addCampo("idexterno", i == 0 ? idpessoa : "0");
+                lancamento.addCampo("dsoperacao", i == 0 ? "D" : "C");
+                lancamento.addCampo("dssistemagerou", "S");
+                lancamento.addCampo("dsoperacaocontas", "REEMBOLSOTX");
+                lancamento.addCampo("idreembolsopago", idReembolsoGerado);
+                lancamento.Insert(idusuarioSession);
+            }
         }
     }
 }
