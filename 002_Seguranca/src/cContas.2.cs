@@ -86,7 +86,7 @@ namespace Seguranca
                 VendaMes.nsituacao,
                 VendaMes.nSituacaoProcessada,
                 VendaMes.nSistema,
-                contas.vlfaturamo, contas.vlfatura
+                contas.vlfaturamo, contas.vlfatura,
  				vlimpostoIR,vlimpostoPIS,vlimpostoCOFINS,vlimpostoCS,vlimpostoINSS,flprovisao,isnull(contas.flprovisao,2) fltituloprovisionado, dsoperacao
 			FROM
 				contas LEFT OUTER JOIN
@@ -388,7 +388,7 @@ WHERE (c.idtitulo = {0}) ";
                 retorno = (decimal)executaEscalar(mSql, fecharConexao);
                 if (retorno == 0)
                 {
-                    mSql = " SELECT NRFATURA FROM CONTAS c WHERE 0=0 ";
+                    mSql = " SELECT NRFATURA FROM CONTAS c WHERE c.idvenda = {0} AND c.nrfatura > 0 ";
                     if (idOperadora != 0)
                     {
                         mSql += string.Format(" AND (c.idcreddev = {0})", idOperadora);
@@ -398,7 +398,7 @@ WHERE (c.idtitulo = {0}) ";
                         mSql += string.Format(" AND (c.idCartoesDaVenda = {0})", idCartoesDaVenda);
                     }
                     mSql = string.Format(mSql, idVenda);
-                    if ((int)executaEscalar(mSql,fecharConexao) > 0)
+                    if (Convert.ToInt32(executaEscalar(mSql,fecharConexao)) > 0)
                     {
                         retorno = 1;
                     }
