@@ -355,5 +355,105 @@ namespace Tests
             Assert.Equal(80m, contas.getPagamentosCartaoOperadora(70108, operadora, 808, false));
             contas.fechaTransacao();
         }
+
+        [Fact]
+        public void gerarContasVenda_gera_o_prepagamento_convertido_o_irrf_e_o_iof_e_exige_o_tipo_de_titulo_do_iof()
+        {
+            Categorias();
+            int receita = Pessoa("RECEITA FEDERAL", "FOR");
+            Banco.Executar($"IF NOT EXISTS (SELECT 1 FROM parametroscontabeis WHERE IdUnidade = 702) INSERT INTO parametroscontabeis (IdUnidade, nForBonus, nForIRRF) VALUES (702, 0, {receita})");
+            Banco.Executar("IF NOT EXISTS (SELECT 1 FROM moedas WHERE IdMoeda = 7010) BEGIN SET IDENTITY_INSERT moedas ON; INSERT INTO moedas (IdMoeda, dssigla, dsFatorConversao) VALUES (7010, 'USD', '*'); SET IDENTITY_INSERT moedas OFF END");
+            int cliente = Pessoa("CLIENTE INTERNACIONAL");
+            int hotel = Pessoa("HOTEL MIAMI", "FOR");
+            Venda(70110, cliente, "idEmpresa", 702);
+            Item(70110, 1, "NVALORIRRF", 15m, "NVALORIOF", 6.38m, "NVALORPREPAGTO", 100m, "IDMOEDAPREPAGTO", 7010, "NCAMBIOFORNECEDOR", 5.2m, "DDATAPREPAGTO", new DateTime(2026, 5, 8),
+                "IDFORNECEDOR", hotel, "DSNOMEPRESTADOR", "HOTEL MIAMI BEACH");
+
+            var venda = CarregarVenda(70110);
+            var erro = Assert.Throws<Exception>(() => new cContas(venda.trasacao).gerarContasVenda(venda, Usuario));
+            venda.cancelaTransacao();
+            Assert.Equal("Não foi possível encontrar o parametro do tipo de titulo IOF", erro.Message);
+
+            using (new Parametro("tptituloIOF", "12"))
+            {
+                GerarContas(70110);
+            }
+
+            var contas = Contas(70110);
+            Assert.Equal(new object[] { "FATPAGARIRRF", "FATPAGARIOF", "PREPAGAMENTO" }, contas.Select(c => c["dsoperacao"]));
+            Assert.Equal(new object[] { 15m, 6.38m, 520m }, contas.Select(c => c["vltitulo"]));
+            Assert.Equal(new object[] { 15m, 6.38m, 100m }, contas.Select(c => c["vltitulomo"]));
+            Assert.Equal(new object[] { 4, 12, 7 }, contas.Select(c => c["idtptitulo"]));
+            Assert.Equal(new object[] { receita, receita, hotel }, contas.Select(c => c["idcreddev"]));
+            Assert.Equal((7010, 5, new DateTime(2026, 5, 8), "HOTEL MIAMI BEACH"), ((int)contas[2]["idmoeda"], (int)contas[2]["idcategoria"], (DateTime)contas[2]["dtvencimento"], (string)contas[2]["PrestadorServico"]));
+        }
+
+        [Fact]
+        public void gerarContasVenda_receptiva_inteira_gera_a_comissao_do_emissor_e_o_extra_a_receber_do_vendedor()
+        {
+            Categorias();
+            int cliente = Pessoa("CLIENTE BALCAO");
+            int interno = Pessoa("VENDEDOR DA CASA", "USUVI");
+            int externo = Pessoa("VENDEDOR EXTERNO", "USUVE");
+            Venda(70111, cliente, "nSistema", 1);
+            Item(70111, 1, "IDEMISSORITEM", interno, "NCOMISSAOEMISSOR", 8m, "NQUANTIDADE", 2, "DDATARESERVA", new DateTime(2026, 5, 2));
+            Item(70111, 2, "IDEMISSORITEM", externo, "TIPOVENDA", "EXTRA", "NTOTALITEM", 120m, "NPAGOCCCREDITO", 20m, "DATAAPRESENTACAO", new DateTime(2026, 6, 20));
+
+            GerarContas(70111, true);
+
+            var contas = Contas(70111);
+            Assert.Equal(new object[] { "FATPAGAREMISSOR", "RECEBEREXTRA" }, contas.Select(c => c["dsoperacao"]));
+            Assert.Equal(new object[] { 16m, 100m }, contas.Select(c => c["vltitulo"]));
+            Assert.Equal(new object[] { interno, externo }, contas.Select(c => c["idcreddev"]));
+            Assert.Equal(new object[] { 2, 1 }, contas.Select(c => c["tpconta"]));
+            Assert.Equal(new object[] { 16, 16 }, contas.Select(c => c["idtptitulo"]));
+            Assert.Equal(new object[] { new DateTime(2026, 5, 2), new DateTime(2026, 6, 20) }, contas.Select(c => c["dtvencimento"]));
+        }
+
+        [Fact]
+        public void gerarContasRepasseReembolsoReceptivo_refaz_o_repasse_pago_do_item_reembolsado_com_seu_lancamento()
+        {
+            Categorias();
+            int cliente = Pessoa("CLIENTE REEMBOLSO");
+            Banco.Executar("IF NOT EXISTS (SELECT 1 FROM parametroscontabeis WHERE IdUnidade = 703) INSERT INTO parametroscontabeis (IdUnidade, nComRepasse) VALUES (703, 7001)");
+            Venda(70112, cliente, "nSistema", 1, "idEmpresa", 703);
+            int item = Item(70112, 1, "IDUNIDADE", 703, "NTOTALREPASSE", 45m, "NCOMISSAOREPASSE", 45m, "DATAAPRESENTACAO", new DateTime(2026, 6, 1));
+            Item(70112, 2, "IDUNIDADE", 703, "NTOTALREPASSE", 30m);
+            Pagar(Conta(70112, "idseqitens", 1, "dsoperacao", "FATPAGARREPASSE", "tpconta", 2, "vltitulo", 45m), 45m);
+            int reembolso = 7112;
+            Banco.Inserir("reembolsosreceptivos_itens", "iditem", item, "idreembolsosreceptivos", reembolso);
+
+            var venda = CarregarVenda(70112);
+            var contas = new cContas(venda.trasacao);
+            var itens = contas.executaQuerySql("SELECT * FROM vendaitens WHERE IDVENDA = 70112 ORDER BY IDSEQITENS", false);
+            int proxima = contas.gerarContasRepasseReembolsoReceptivo(venda, 1, itens, Usuario, 1, "0", 0, "", "2026-06-05", reembolso);
+            venda.fechaTransacao();
+
+            var estorno = Contas(70112).Single(c => c["idreembolsosreceptivos"] != null);
+            Assert.Equal((1, 45m, new DateTime(2026, 6, 5), 1), ((int)estorno["tpconta"], (decimal)estorno["vltitulo"], (DateTime)estorno["dtvencimento"], (int)estorno["nrparcelas"]));
+            Assert.Equal(2, proxima);
+            var lancamento = Banco.Consultar("SELECT * FROM lancamentos WHERE idreembolsopago = " + reembolso).Single();
+            Assert.Equal(("C", 45m, (int)estorno["idconta"], "FATPAGARREPASSE"), ((string)lancamento["dsoperacao"], (decimal)lancamento["vlvalor"], (int)lancamento["idconta"], (string)lancamento["dsoperacaocontas"]));
+            Assert.Equal(7001, lancamento["idreduzido"]);
+        }
+
+        [Fact]
+        public void gerarUpdateUnidadesItens_leva_a_unidade_do_emissor_aos_itens_suas_contas_e_lancamentos()
+        {
+            int emissor = Banco.Inserir("pessoas", "dsRazao", "EMISSOR FILIAL", "IDUNIDADE", 709);
+            int item = Item(70113, 1, "IDEMISSORITEM", emissor);
+            int conta = Conta(70113, "idseqitens", 1);
+            int outra = Conta(70113, "idseqitens", 2);
+            int lancamento = Banco.Inserir("lancamentos", "idvenda", 70113, "idItem", item, "idunidade", Unidade);
+
+            var contas = new cContas();
+            contas.gerarUpdateUnidadesItens(70113);
+            contas.fechaTransacao();
+
+            Assert.Equal(709, Banco.Consultar("SELECT IDUNIDADE FROM vendaitens WHERE IDITEM = " + item).Single()["IDUNIDADE"]);
+            Assert.Equal((709, 709), ((int)LinhaConta(conta)["idunidade"], (int)LinhaConta(conta)["idempresa"]));
+            Assert.Equal(Unidade, LinhaConta(outra)["idunidade"]);
+            Assert.Equal(709, Banco.Consultar("SELECT idunidade FROM lancamentos WHERE idlancamento = " + lancamento).Single()["idunidade"]);
+        }
     }
 }
