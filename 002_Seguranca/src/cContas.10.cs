@@ -144,7 +144,7 @@ order by lancamentos.idexterno, dtmovimento";
                                     WHEN 1 THEN 'RAS' 
                                     WHEN 2 THEN 'APR' 
                                     WHEN 3 THEN 'CAN' 
-                                    ELE 'X' 
+                                    ELSE 'X' 
                             END AS SituacaodaVenda, 
 				            p.dsfaturaconferencia as dsFaturaConferencia, 
 				            p.dsFaturaFornecedor, 
@@ -181,7 +181,7 @@ order by lancamentos.idexterno, dtmovimento";
 					            where 	co.IdVenda = i.IdVenda)+(m.nTotaldaVenda-m.nPagoCreditoLoja)
 				            ) /i.npax as PgtoCliente,
                             
-				            CAST(CASE i.idmoedacob WHERE 1                                             
+				            CAST(CASE i.idmoedacob WHEN 1                                             
 										    THEN    isnull((NVALORPREPAGTOCOB+isnull((SELECT	sum(nvalor) 
 																						      FROM		PagamentosPax pp 
 																						      WHERE		pp.idvenda      = i.idvenda 	AND
@@ -209,14 +209,14 @@ order by lancamentos.idexterno, dtmovimento";
 				            isnull(ncomissaoempresaCOB,0) as TotalComissao,
 				            isnull(ncomissaoempresa,0) as TotalComissaoOrigem,
 				            cast(isnull(ntotalnetCOB/npax,0) as numeric(18,2)) as  ValorNet,
-				            CAST(CASE i.idmoedacob WHERE 1 
+				            CAST(CASE i.idmoedacob WHEN 1 
 						    THEN	(isnull((ntotalnetCOB-NVALORPREPAGTOCOB-isnull((SELECT	SUM(nvalor) 
 																							      FROM	PagamentosPax pp 
 																							      WHERE	pp.idvenda		= i.idvenda 	AND
 																										    pp.idseqitens	= i.Idseqitens  AND	pp.idseqpax is null),0)) ,0) / npax) -
 									(isnull((SELECT SUM(nvalor) 
 													 FROM	PagamentosPax pp 
-																					pp.idseqitens   = i.Idseqitens	AND
+																					WHERE pp.idvenda = i.idvenda AND pp.idseqitens   = i.Idseqitens	AND
 																					pp.idseqpax 	= p.idseqpax),0)) 
 								    ELSE	((isnull((ntotalnetCOB-NVALORPREPAGTOCOB-isnull((SELECT sum(nvalorMO) 
 									                                     FROM	PagamentosPax pp 
@@ -229,7 +229,7 @@ order by lancamentos.idexterno, dtmovimento";
 										    					pp.idseqitens   = i.Idseqitens	AND		
 																pp.idseqpax 	= p.idseqpax),0)) * i.NCAMBIOFORNECEDOR
 						    end as numeric(18,2))	as ValorNetOrigem,
-				            CASE	p.nstatusfornecedor WHERE 1 THEN	(SELECT	MAX(ddatapagamento) 
+				            CASE	p.nstatusfornecedor WHEN 1 THEN	(SELECT	MAX(ddatapagamento) 
 																						 FROM	PagamentosPax pp 
 																						 WHERE	pp.idvenda		= p.idvenda 	AND 
 																		 				 		pp.idseqitens   = p.Idseqitens 	AND		
@@ -270,9 +270,7 @@ order by lancamentos.idexterno, dtmovimento";
 				                LEFT JOIN Moedas 			Mo on Mo.idmoeda    = i.idmoeda
 				                LEFT JOIN Moedas	 	 	Mc on Mc.idmoeda 	= i.idmoedaCob
                     WHERE	0=0                                     AND
-				            p.dsTipoPassagem = 'T'	                AND
-				            i.ddataemissaoitem >= '+@Datainicial+'  AND 
-                            i.ddataemissaoitem <= '+@DataFinal+'
+				            p.dsTipoPassagem = 'T'
                             " + where + @"
                     ORDER BY	p.dsbilhetelocinicial " + orderby + @"
                 ";
