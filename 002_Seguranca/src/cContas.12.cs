@@ -138,7 +138,7 @@ namespace Seguranca
 						when vi.DVENCIMENTOFORNECEDOR is null
 						then vi.ddataemissaoitem 
 					else vi.DVENCIMENTOFORNECEDOR end dtvencimento,
-					vi.idfornecedor ,
+					vi.idfornecedor , vi.ddataemissaoitem dtemissao,
 					pe.dsrazao,
 					cast((((ntotalnetCOB-NVALORPREPAGTOCOB)/npax)-vlpagocob-vlparcialcob) as numeric(15,2))  as vltitulo
 				from VendaPax vp
@@ -174,7 +174,7 @@ namespace Seguranca
 			ls.idtptitulo,
 			ls.idmoeda,
 			ls.TC,
-		    sum(ls.vlpago) as vlsaldo                
+		    sum(ls.vltitulo-ls.vlpago) as vlsaldo                
             from (
 
 -- fazer separado o que tem a receber e pagar em duas linhas.. --- a receber
