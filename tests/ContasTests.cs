@@ -455,5 +455,240 @@ namespace Tests
             Assert.Equal(Unidade, LinhaConta(outra)["idunidade"]);
             Assert.Equal(709, Banco.Consultar("SELECT idunidade FROM lancamentos WHERE idlancamento = " + lancamento).Single()["idunidade"]);
         }
+
+        [Fact]
+        public void getTituloByIDConta_e_as_buscas_de_titulos_dao_o_pago_o_saldo_a_fatura_e_a_ultima_parcela()
+        {
+            Categorias();
+            int cliente = Pessoa("CLIENTE DO TITULO");
+            int p1 = Conta(70120, "idcreddev", cliente, "idparcela", 1, "vltitulo", 300m, "vlfatura", 500m, "idcontrapartida", 7001, "dsobservacao", "PASSAGEM 70120");
+            int p2 = Conta(70120, "idcreddev", cliente, "idparcela", 2, "vltitulo", 200m, "vlfatura", 500m, "idcontrapartida", 7001, "dsobservacao", "PASSAGEM 70120");
+            Banco.Inserir("impostoscontas", "idtitulo", 70120, "vlimpostoIR", 4.5m);
+            Pagar(p1, 120m);
+            Banco.Inserir("parcelasdavenda", "idVenda", 70121, "dvencimento", new DateTime(2026, 6, 4), "nValor", 250m, "nValorMoeda", 250m, "nDias", 31);
+
+            var titulo = new cContas().getTituloByIDConta(p1.ToString()).Rows.Cast<DataRow>().Single();
+            Assert.Equal(("receber", 120m, 180m, 500m, 4.5m, "CLIENTE DO TITULO"), ((string)titulo["dstpconta"], (decimal)titulo["vlpago"], (decimal)titulo["saldo"], (decimal)titulo["vlfatura"], (decimal)titulo["vlimpostoIR"], (string)titulo["dsRazao"]));
+            Assert.Equal(p2, new cContas().getTituloByIDTitulo("70120").Rows[0]["idconta"]);
+            Assert.Equal(new[] { p1, p2 }, new cContas().listaBuscaConta("PASSAGEM 70120", 1, 10, "", "", "").Rows.Cast<DataRow>().Select(r => (int)r["idconta"]));
+            Assert.Equal(2, new cContas().countContas("PASSAGEM 70120", "", "", ""));
+            var parcelas = new cContas().getListaParcelasePagamento(70121).Rows.Cast<DataRow>().Single();
+            Assert.Equal((250m, 31, 0), ((decimal)parcelas["nValor"], (int)parcelas["nDias"], Convert.ToInt32(parcelas["idconta"])));
+        }
+
+        [Fact]
+        public void UpdateFaturaContasPorParcelamento_fatura_cada_parcela_a_parte_e_RemoveFaturaClienteContas_desfaz()
+        {
+            int cliente = Pessoa("CLIENTE FATURADO");
+            object partida = Banco.Consultar("SELECT TOP(1) ncliente FROM parametroscontabeis").Single()["ncliente"];
+            int a = Conta(70130, "idcreddev", cliente, "idpartida", partida, "faturatemporaria", "T7-1");
+            int dolar = Conta(70130, "idcreddev", cliente, "idpartida", partida, "faturatemporaria", "T7-1", "idmoeda", 7010);
+            int b = Conta(70131, "idcreddev", cliente, "idpartida", partida, "faturatemporaria", "T7-2");
+            var contas = new cContas();
+
+            contas.UpdateFaturaContasPorParcelamento(97001, cliente, "T7-1", "2026-06-10", 1);
+            contas.UpdateFaturaContasPorParcelamento(97002, cliente, "T7-2", "2026-07-10", 1);
+            contas.UpdateFaturaContasPorParcelamento(97003, cliente, "T7-1", "2026-08-10", 1);
+            contas.fechaTransacao();
+
+            Assert.Equal(new object[] { 97001, null, 97002 }, new[] { a, dolar, b }.Select(id => LinhaConta(id)["nrfatura"]));
+            Assert.Equal((new DateTime(2026, 6, 10), 2), ((DateTime)LinhaConta(a)["dtvencimento"], (int)LinhaConta(a)["idbanco"]));
+            Assert.Equal(new DateTime(2026, 7, 10), LinhaConta(b)["dtvencimento"]);
+
+            var remover = new cContas();
+            remover.RemoveFaturaClienteContas(97001);
+            remover.fechaTransacao();
+            Assert.Equal((null, 1), (LinhaConta(a)["nrfatura"], (int)LinhaConta(a)["idbanco"]));
+            Assert.Equal(97002, LinhaConta(b)["nrfatura"]);
+        }
+
+        [Fact]
+        public void as_telas_de_fatura_listam_as_contas_abertas_marcam_conferidas_e_somam_as_marcadas()
+        {
+            int cliente = Pessoa("CLIENTE DAS FATURAS");
+            Venda(70132, cliente);
+            int aberta = Conta(70132, "idcreddev", cliente, "idtptitulo", 1, "vltitulo", 150m);
+            int outroTipo = Conta(70132, "idcreddev", cliente, "idtptitulo", 6);
+            int paga = Conta(70132, "idcreddev", cliente, "idtptitulo", 1, "vltitulo", 80m);
+            Pagar(paga, 30m);
+
+            var emissivo = new cContas().ContasEmissivoFatura("", 0, 1, "", "", "2026-06-01", "2026-06-30", cliente, "", "", "1", 0, 1, "", out string sql);
+            Assert.Equal(new[] { aberta.ToString(), paga.ToString() }, emissivo.Select(l => l["idconta"]).OrderBy(id => int.Parse(id)));
+
+            var conferir = new cContas();
+            conferir.marcarConferidos(97010, aberta + "," + paga, 0, "2026-06-20", "2026-06-01", "FORN-1", "1", 0);
+            conferir.fechaTransacao();
+            Assert.Equal((97010, new DateTime(2026, 6, 20), "FORN-1"), ((int)LinhaConta(aberta)["nrfatura"], (DateTime)LinhaConta(aberta)["dtvencimento"], (string)LinhaConta(aberta)["dsfaturapessoa"]));
+            Assert.Null(LinhaConta(outroTipo)["nrfatura"]);
+
+            var marcadas = new cContas().ContasTitulosMarcados(outroTipo.ToString(), "97010", cliente.ToString());
+            Assert.Equal(new[] { aberta, outroTipo, paga }.Select(id => id.ToString()), marcadas.Select(l => l["idconta"]).OrderBy(id => int.Parse(id)));
+            Assert.Equal("50,00", marcadas.Single(l => l["idconta"] == paga.ToString())["Saldo"]);
+
+            var desfazer = new cContas();
+            desfazer.marcarConferidos(97010, aberta.ToString(), 1, "", "", "", "", 0);
+            desfazer.fechaTransacao();
+            Assert.Null(LinhaConta(aberta)["nrfatura"]);
+            Assert.Equal(97010, LinhaConta(paga)["nrfatura"]);
+        }
+
+        [Fact]
+        public void BuscarFaturasFornecedor_e_RefazValorFaturaFornecedor_dao_por_passageiro_o_net_o_prepago_e_o_pago()
+        {
+            int fornecedor = Pessoa("CIA AEREA", "FOR");
+            Venda(70140, Pessoa("CLIENTE AEREO"), "nTotaldaVenda", 1000m, "nPagoCreditoLoja", 1000m);
+            Item(70140, 1, "IDFORNECEDOR", fornecedor, "NPAX", 2, "NTOTALNETCOB", 800m, "NVALORPREPAGTOCOB", 100m);
+            int conta = Conta(70140, "idseqitens", 1, "tpconta", 2);
+            Banco.Inserir("vendapax", "idVenda", 70140, "idSeqItens", 1, "idSeqPax", 1, "dsNome", "JOSE", "dsSobrenome", "LIMA", "dsTipoPassagem", "T", "dsBilheteLocInicial", "9571",
+                "dsfaturaconferencia", "70140", "idcontafatura", conta, "idcontafaturacomissao", conta);
+            Banco.Inserir("vendapax", "idVenda", 70140, "idSeqItens", 1, "idSeqPax", 2, "dsNome", "EVA", "dsSobrenome", "LIMA", "dsTipoPassagem", "T", "dsBilheteLocInicial", "9572",
+                "dsfaturaconferencia", "70140", "idcontafatura", conta, "idcontafaturacomissao", conta);
+            Banco.Inserir("pagamentospax", "idvenda", 70140, "idseqitens", 1, "idseqpax", 2, "nvalor", 50m);
+
+            var faturas = new cContas().BuscarFaturasFornecedor("", 0, 10, ", i.IDFORNECEDOR idFornecedorItem", " AND m.idVenda = 70140", "");
+            Assert.Equal(new object[] { "JOSE", "EVA" }, faturas.Select(f => ((string)f["NomePax"]).Split('/')[1]));
+            Assert.All(faturas, f => Assert.Equal((50m, 400m, "CIA AEREA", "PRO", fornecedor), ((decimal)f["PrePagto"], (decimal)f["ValorNet"], (string)f["NomeFornecedor"], (string)f["SituacaodaVenda"], (int)f["idFornecedorItem"])));
+            Assert.Equal(new object[] { 350m, 300m }, faturas.Select(f => f["ValorNetOrigem"]));
+            Assert.Equal(new object[] { 50m, 100m }, faturas.Select(f => f["nTotalPago"]));
+
+            var refeito = new cContas().RefazValorFaturaFornecedor("'70140'").Rows.Cast<DataRow>().ToList();
+            Assert.Equal(new object[] { 1, 1 }, refeito.Select(r => r["idparcela"]));
+            Assert.All(refeito, r => Assert.Equal((conta, 350m), ((int)r["idConta"], (decimal)r["Apagar"])));
+        }
+
+        [Fact]
+        public void a_fatura_de_bonus_junta_as_vendas_do_periodo_marca_suas_contas_e_cancelarFatura_desfaz()
+        {
+            int cliente = Pessoa("AGENCIA DO BONUS");
+            int fornecedorBonus = Pessoa("BONUS AGENCIAS", "FOR");
+            Venda(70150, cliente, "dsSolicitante", "PEDRO");
+            Venda(70151, cliente, "dsSolicitante", "PEDRO", "nrfaturabonus", 97600);
+            Item(70150, 1, "NADICBONUS", 25m);
+            Item(70151, 1, "NADICBONUS", 10m);
+            int bonus = Conta(70150, "idcreddev", fornecedorBonus, "idtptitulo", 3, "tpconta", 2, "vltitulo", 25m, "dsoperacao", "FATPAGARBONUS");
+            int faturada = Conta(70151, "idcreddev", fornecedorBonus, "idtptitulo", 3, "tpconta", 2, "vltitulo", 10m, "nrfatura", 97600);
+
+            var vendas = new cContas().getBonus("2026-05-01", "2026-05-31", Unidade, 0, cliente, 0, 0, "PEDRO").Rows.Cast<DataRow>().ToList();
+            Assert.Equal(new object[] { 70150, 70151 }, vendas.Select(v => v["idvenda"]));
+            Assert.Equal(new object[] { 25m, 10m }, vendas.Select(v => v["vlBonus"]));
+
+            new cContas().gerarFaturaBonus("2026-05-01", "2026-05-31", "97701", Unidade.ToString(), cliente.ToString(), "PEDRO");
+            new cContas().updateContasBonus("2026-05-01", "2026-05-31", "97701", fornecedorBonus.ToString(), Unidade.ToString(), cliente.ToString(), "PEDRO", "2026-06-30");
+
+            Assert.Equal(new object[] { 97701, 97600 }, Banco.Consultar("SELECT nrfaturabonus FROM vendames WHERE idVenda IN (70150, 70151) ORDER BY idVenda").Select(v => v["nrfaturabonus"]));
+            Assert.Equal((97701, new DateTime(2026, 6, 30)), ((int)LinhaConta(bonus)["nrfatura"], (DateTime)LinhaConta(bonus)["dtvencimento"]));
+            Assert.Equal(97600, LinhaConta(faturada)["nrfatura"]);
+            var fatura = new cContas().getPesquisarFatura("2026-05-01", "2026-05-31", Unidade, 0, 97701, cliente, "PEDRO").Rows.Cast<DataRow>().Single();
+            Assert.Equal((1, 25m, "30/06/2026"), (Convert.ToInt32(fatura["qtdVendas"]), (decimal)fatura["vlFatura"], (string)fatura["dtvencimento"]));
+
+            new cContas().cancelarFatura("97701");
+            Assert.Null(Banco.Consultar("SELECT nrfaturabonus FROM vendames WHERE idVenda = 70150").Single()["nrfaturabonus"]);
+            Assert.Null(LinhaConta(bonus)["nrfatura"]);
+        }
+
+        [Fact]
+        public void os_saldos_dao_o_adiantado_nao_usado_de_cliente_e_fornecedor_e_o_que_o_cliente_deve()
+        {
+            int cliente = Pessoa("CLIENTE ADIANTADO");
+            int fornecedor = Pessoa("FORNECEDOR ADIANTADO", "FOR");
+            Banco.Executar("IF NOT EXISTS (SELECT 1 FROM parametroscontabeis WHERE IdUnidade = 1) INSERT INTO parametroscontabeis (IdUnidade, nClienteAntec) VALUES (1, 7005)");
+            Banco.Executar("UPDATE parametroscontabeis SET nClienteAntec = 7005 WHERE IdUnidade = 1 AND nClienteAntec IS NULL");
+            int contaAntecCliente = (int)Banco.Consultar("SELECT nClienteAntec FROM parametroscontabeis WHERE IdUnidade = 1").Single()["nClienteAntec"];
+            Categorias();
+            Banco.Executar($"UPDATE parametroscontabeis SET nForneceAntec = 7008 WHERE IdUnidade = {Unidade}");
+            int adiantamento = Banco.Inserir("lancamentos", "idexterno", cliente, "dsoperacao", "C", "idreduzido", contaAntecCliente, "vlvalor", 300m, "dtmovimento", new DateTime(2026, 5, 2), "dscomplemento", "ADIANTAMENTO");
+            Banco.Inserir("recebimentoantecipado", "idLancamentoAntecipado", adiantamento, "nvalor", 120m);
+            Banco.Inserir("lancamentos", "idexterno", fornecedor, "dsoperacao", "D", "idreduzido", 7008, "vlvalor", 500m, "dtmovimento", new DateTime(2026, 5, 2));
+            Venda(70160, cliente);
+            Pagar(Conta(70160, "idcreddev", cliente, "vltitulo", 400m, "dtvencimento", new DateTime(2026, 1, 10)), 150m);
+            Conta(70160, "idcreddev", cliente, "vltitulo", 100m, "dtvencimento", new DateTime(2099, 1, 10));
+
+            Assert.Equal(180d, new cContas().carregaSaldoCliente(cliente.ToString()));
+            Assert.Equal(500d, new cContas().carregaSaldoFornecedor(fornecedor.ToString(), Unidade.ToString()));
+            Assert.Throws<FormatException>(() => new cContas().carregaSaldoCliente("12a"));
+            var antecipado = new cContas().Saldo_antecipados_porvalor(cliente, contaAntecCliente, "C").Rows.Cast<DataRow>().Single();
+            Assert.Equal((120m, 180m, "02/05/2026"), ((decimal)antecipado["ValorComprometido"], (decimal)antecipado["SaldoAntecipado"], (string)antecipado["DataPagamento"]));
+            var devido = new cContas().BuscarSaldoDevido(cliente).Rows.Cast<DataRow>().Single();
+            Assert.Equal((500m, 150m, 350m, 250m), ((decimal)devido["ValorTitulos"], (decimal)devido["ValorPago"], (decimal)devido["SaldoDevedor"], (decimal)devido["SaldoVencido"]));
+        }
+
+        [Fact]
+        public void getExtratosGruposPacotesContas_da_as_contas_a_receber_das_vendas_do_pacote()
+        {
+            int cliente = Pessoa("GRUPO FORMATURA");
+            int pacote = Banco.Inserir("pacotes", "DsNome", "FORMATURA 2026", "nativo", 1);
+            Venda(70165, cliente, "IdPacote", pacote);
+            int conta = Conta(70165, "idcreddev", cliente, "vltitulo", 700m);
+            Conta(70165, "idcreddev", cliente, "tpconta", 2);
+            Pagar(conta, 200m);
+
+            var extrato = new cContas().getExtratosGruposPacotesContas(pacote, 0, 0, 1).Single();
+            Assert.Equal((conta, "FORMATURA 2026", 500m, "Pendente"), ((int)extrato["idconta"], (string)extrato["Pacote"], (decimal)extrato["Saldo"], (string)extrato["Situacao"]));
+            Assert.Empty(new cContas().getExtratosGruposPacotesContas(pacote, 0, 1, 1));
+        }
+
+        [Fact]
+        public void os_custos_da_escala_geram_contas_por_item_somam_por_escala_e_saem_por_tipo_de_fornecedor()
+        {
+            Categorias();
+            int guia = Pessoa("GUIA JOAO", "FOR");
+            int motorista = Pessoa("MOTORISTA ZE", "FOR");
+            int transfer = Pessoa("TRANSFER PADRAO", "FOR");
+            int servico = Banco.Inserir("servicos", "dsNome", "TRANSFER IN AEROPORTO", "dsCateg", "TI");
+            Venda(70170, Pessoa("CLIENTE ESCALA"), "nSistema", 1);
+            int item1 = Item(70170, 1, "IDESCALA", 7170, "IDSERVICO", servico, "IDGUIA", guia, "idMotorista", motorista, "NPAX", 2, "VLGUIA", 60m, "DATAAPRESENTACAO", new DateTime(2026, 6, 10));
+            int item2 = Item(70170, 2, "IDESCALA", 7170, "IDSERVICO", servico, "IDGUIA", guia, "idMotorista", motorista, "NPAX", 3, "VLGUIA", 90m, "DATAAPRESENTACAO", new DateTime(2026, 6, 10));
+            var distribuicao = new cDistribuicao(null) { Observacao = "ESCALA 7170" };
+            var contas = new cContas();
+            foreach (var (item, seq) in new[] { (item1, 1), (item2, 2) })
+            {
+                var linha = new Dictionary<string, dynamic> { { "Venda", 70170 }, { "Sequencia", seq }, { "Escala", 7170 }, { "DataReserva", new DateTime(2026, 6, 10) },
+                    { "Servico", servico }, { "Unidade", Unidade }, { "Localizador", "V" + item }, { "CentroCusto", null } };
+                contas.GerarContasEscala(contas, distribuicao, linha, 30m + seq * 30m, guia, 2, 10, 8, "FATPAGARGUIA", 90 + seq, 7008, Usuario);
+                contas.GerarContasEscala(contas, distribuicao, linha, 100m, motorista, 2, 11, 8, "FATPAGARITEM", 92 + seq, 7008, Usuario);
+                contas.GerarContasEscala(contas, distribuicao, linha, 0m, motorista, 2, 11, 8, "FATPAGARESTACIONAMENTO", 94 + seq, 7008, Usuario);
+            }
+            contas.fechaTransacao();
+
+            var valores = new cContas().BuscarValorEscala(7170).Single();
+            Assert.Equal((150m, 200m, 0m), ((decimal)valores["valorGuiaAtual"], (decimal)valores["valorMotoristaAtual"], (decimal)valores["valorEstacionamentoAtual"]));
+            Assert.Equal(new object[] { 60m, 90m }, new cContas().BuscarListaDistribuida(7170).Select(l => l["valorGuiaAtual"]));
+            Assert.All(Contas(70170), c => Assert.Equal(("ESCALA 7170", 7170), ((string)c["dsobservacao"], (int)c["idescala"])));
+            string itens = new cContas().BuscaItensDasEscalas(7170, 150m, 200m, 0m, out string operacoes);
+            Assert.Equal((item1 + "," + item2, "'FATPAGARGUIA','FATPAGARITEM'"), (itens, operacoes));
+            Assert.Equal(5, new cContas().BuscarQuantidadeTotalPax(7170, "1 = 1"));
+
+            var excluir = new cContas();
+            excluir.DeletarContasMapaPorTipoFornecedor(itens, 7170, guia, "FATPAGARGUIA");
+            Assert.Equal(new object[] { "FATPAGARITEM", "FATPAGARITEM" }, Contas(70170).Select(c => c["dsoperacao"]));
+            Assert.All(Banco.Consultar("SELECT VLGUIA FROM vendaitens WHERE IDESCALA = 7170"), i => Assert.Equal(0m, i["VLGUIA"]));
+
+            var zerar = new cContas();
+            zerar.ZeraPgamentosTransporteComEscala(7170, transfer);
+            zerar.fechaTransacao();
+            Assert.All(Contas(70170), c => Assert.Equal((null, (object)transfer), (c["idescala"], c["idcreddev"])));
+        }
+
+        [Fact]
+        public void grid2_lista_as_contas_da_escala_com_vendas_tipos_e_pago_da_escala()
+        {
+            Categorias();
+            int motorista = Pessoa("MOTORISTA GRID", "FOR");
+            Banco.Executar("IF NOT EXISTS (SELECT 1 FROM tipotitulo WHERE idtipotitulo = 7011) BEGIN SET IDENTITY_INSERT tipotitulo ON; INSERT INTO tipotitulo (idtipotitulo, dstipotitulo) VALUES (7011, 'MOTORISTAS'); SET IDENTITY_INSERT tipotitulo OFF END");
+            int servico = Banco.Inserir("servicos", "dsNome", "CITY TOUR", "dsCateg", "R");
+            foreach (int venda in new[] { 70171, 70172 })
+            {
+                Venda(venda, Pessoa("CLIENTE GRID"), "nSistema", 1);
+                Item(venda, 1, "IDESCALA", 7171, "IDSERVICO", servico, "NPAX", 2, "DATAAPRESENTACAO", new DateTime(2026, 6, 12), "DDATARESERVA", new DateTime(2026, 5, 12));
+                Pagar(Conta(venda, "idseqitens", 1, "idescala", 7171, "idcreddev", motorista, "tpconta", 2, "vltitulo", 80m, "idtptitulo", 7011, "dsoperacao", "FATPAGARITEM"), 30m);
+            }
+
+            var linhas = new cContas().grid2("2026-06-01", "2026-06-30", "7171", motorista, "", "", 0, 1, "", 40, 0, out string sql).Rows.Cast<DataRow>().ToList();
+
+            var linha = linhas.Single();
+            Assert.Equal(("70171, 70172", "MOTORISTAS", 60m, 160m, 4, "CITY TOUR", 7171), ((string)linha["vendasdaescala"], (string)linha["titulosdaescala"], (decimal)linha["vlpagodaescala"],
+                (decimal)linha["total"], Convert.ToInt32(linha["totalPax"]), (string)linha["Servico"], (int)linha["idEscala"]));
+            Assert.Contains("vIt.IDESCALA in(7171)", sql);
+        }
     }
 }
