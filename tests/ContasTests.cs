@@ -689,6 +689,111 @@ namespace Tests
             Assert.Equal(("70171, 70172", "MOTORISTAS", 60m, 160m, 4, "CITY TOUR", 7171), ((string)linha["vendasdaescala"], (string)linha["titulosdaescala"], (decimal)linha["vlpagodaescala"],
                 (decimal)linha["total"], Convert.ToInt32(linha["totalPax"]), (string)linha["Servico"], (int)linha["idEscala"]));
             Assert.Contains("vIt.IDESCALA in(7171)", sql);
+            var provisao = new cContas().provisionarContas("2026-06-01", "2026-06-30", motorista, "", 40, "", 0, 1, "", "7171", 0).Rows.Cast<DataRow>().ToList();
+            Assert.Equal(new object[] { 70171, 70172 }, provisao.Select(p => p["idvenda"]));
+            Assert.All(provisao, p => Assert.Equal((30m, 50m, "MOTORISTAS"), ((decimal)p["VlPago"], (decimal)p["Saldo"], (string)p["TipoTitulo"])));
+        }
+
+        [Fact]
+        public void selectTitulosAbertosFluxoDeCaixaDiario_poe_o_aberto_de_cada_pessoa_na_coluna_do_seu_vencimento()
+        {
+            int cliente = Pessoa("CLIENTE DO FLUXO");
+            int fornecedor = Pessoa("FORNECEDOR DO FLUXO", "FOR");
+            Conta(70180, "idcreddev", cliente, "idtptitulo", 1, "vltitulo", 400m, "vltitulomo", 400m, "dtvencimento", new DateTime(2027, 3, 1));
+            Conta(70180, "idcreddev", cliente, "idtptitulo", 1, "vltitulo", 250m, "vltitulomo", 250m, "dtvencimento", new DateTime(2027, 3, 2));
+            Pagar(Conta(70180, "idcreddev", fornecedor, "idtptitulo", 1, "tpconta", 2, "vltitulo", 300m, "vltitulomo", 300m, "dtvencimento", new DateTime(2027, 3, 2)), 100m);
+
+            var linhas = new cContas().selectTitulosAbertosFluxoDeCaixaDiario("2027-03-01", "2027-03-02", "1", "1", Unidade.ToString(), "[2027-03-01],[2027-03-02]");
+
+            object Dia(int pessoa, int aberfech, string dia) => linhas.Single(l => (int)l["idpessoa"] == pessoa && (int)l["naberfech"] == aberfech)[dia];
+            Assert.Equal((400m, 250m), (Dia(cliente, 0, "2027-03-01"), Dia(cliente, 0, "2027-03-02")));
+            Assert.Equal(("RECEBER", "PAGAR"), (linhas.First(l => (int)l["idpessoa"] == cliente)["TC"], linhas.First(l => (int)l["idpessoa"] == fornecedor)["TC"]));
+            Assert.Equal((-300m, 100m, null), (Dia(fornecedor, 0, "2027-03-02"), Dia(fornecedor, 1, "2027-03-02"), Dia(fornecedor, 0, "2027-03-01")));
+        }
+
+        [Fact]
+        public void gridFechar_Movimento_Contabil_fecha_o_periodo_das_contas_com_movimento_e_o_caixa_passa_a_recusar_a_data()
+        {
+            Categorias();
+            Banco.Inserir("lancamentos", "idunidade", 704, "idreduzido", 7011, "dsoperacao", "D", "vlvalor", 90m, "dtmovimento", new DateTime(2025, 1, 10), "idexterno", 0);
+            Banco.Inserir("lancamentos", "idunidade", 704, "idreduzido", 7011, "dsoperacao", "C", "vlvalor", 30m, "dtmovimento", new DateTime(2025, 1, 20), "idexterno", 0);
+            Banco.Inserir("lancamentos", "idunidade", 704, "idreduzido", 7012, "dsoperacao", "D", "vlvalor", 5m, "dtmovimento", new DateTime(2025, 2, 1), "idexterno", 0);
+
+            var fechar = new cContas();
+            var movimento = fechar.gridFechar_Movimento_Contabil("2025-01-01", "2025-01-31", 704, 0).Rows.Cast<DataRow>().Single();
+            fechar.fechaTransacao();
+
+            Assert.Equal((7011, 90m, 30m, 60m), ((int)movimento["idcontacontabil"], (decimal)movimento["vlDebito"], (decimal)movimento["vlCredito"], (decimal)movimento["vlSaldo"]));
+            var caixa = new cCaixa(null);
+            Assert.Equal((1, 0, 0), (caixa.fncfechaMovimentoContabil(new DateTime(2025, 1, 15), 7011, 704), caixa.fncfechaMovimentoContabil(new DateTime(2025, 2, 15), 7011, 704),
+                caixa.fncfechaMovimentoContabil(new DateTime(2025, 1, 15), 7012, 704)));
+            caixa.fechaTransacao();
+        }
+
+        [Fact]
+        public void consultaContasEmissor_e_getValidaComissaoEmissor_dao_ao_emissor_suas_comissoes_sem_baixa_e_o_tipo_de_venda_permitido()
+        {
+            int emissor = Pessoa("EMISSOR RELATORIO", "USUVE");
+            int usuario = Banco.Inserir("usuarios", "nmusuario", "emissor7", "idpessoa", emissor);
+            Banco.Inserir("usuariospermissoes", "idusuario", usuario, "tipovenda", "RECEPTIVO,EMISSIVO");
+            Venda(70185, Pessoa("CLIENTE DO EMISSOR"), "nSistema", 1);
+            Item(70185, 1, "NTOTALITEM", 300m, "DDATARESERVA", new DateTime(2026, 5, 5), "IDEMISSORITEM", emissor);
+            Item(70185, 2, "NTOTALITEM", 100m, "DDATARESERVA", new DateTime(2026, 5, 6), "IDEMISSORITEM", emissor);
+            int aberta = Conta(70185, "idseqitens", 1, "idcreddev", emissor, "tpconta", 2, "vltitulo", 30m, "dsoperacao", "FATPAGAREMISSOR");
+            Pagar(Conta(70185, "idseqitens", 2, "idcreddev", emissor, "tpconta", 2, "vltitulo", 10m, "dsoperacao", "FATPAGAREMISSOR"), 10m);
+
+            var comissoes = new cContas().consultaContasEmissor("2026-05-01", "2026-05-31", 0, 1, usuario);
+
+            Assert.Equal(aberta.ToString(), comissoes.Single()["idconta"]);
+            Assert.Equal(("-30,00", "300,00", "05/05/2026"), (comissoes[0]["ntotalitem"], comissoes[0]["nValorBase"], comissoes[0]["dtreserva"]));
+            Assert.Empty(new cContas().consultaContasEmissor("2026-05-01", "2026-05-31", 0, 0, usuario));
+            Assert.Equal((1, 0), (new cContas().getValidaComissaoEmissor(emissor.ToString(), "EMISSIVO"), new cContas().getValidaComissaoEmissor(emissor.ToString(), "CORPORATIVO")));
+        }
+
+        [Fact]
+        public void carregarContasCartoes_lista_as_parcelas_abertas_da_operadora_com_o_bruto_e_a_autorizacao_do_layout()
+        {
+            int operadora = Pessoa("CIELO SA", "CC");
+            Venda(70190, Pessoa("CLIENTE CARTAO"));
+            int cartao = Banco.Inserir("cartoesdavenda", "IdVenda", 70190, "IdOperadora", operadora, "dsAutorizacao", "4521", "nTaxaCC", 2m, "dsnome", "ANA", "localizador", "LOC9");
+            int parcela = Banco.Inserir("cartoesdavendavencimento", "idLancamento", cartao, "dVencimento", new DateTime(2026, 6, 4), "nValorParcela", 100m);
+            int conta = Conta(70190, "idcreddev", operadora, "idCartoesDaVenda", cartao, "idVencimentoParcela", parcela, "vltitulo", 98m, "dsnfautorizacao", "4521", "vlliquidoArq", 97.5m, "idsequenciaparcela", 1);
+            Conta(70190, "idcreddev", operadora, "idCartoesDaVenda", cartao, "idVencimentoParcela", parcela, "nrfatura", 97900);
+
+            var linhas = new cContas().carregarContasCartoes("CIELO", operadora, "", "").Rows.Cast<DataRow>().Where(l => (int)l["idvenda"] == 70190).ToList();
+
+            var linha = linhas.Single();
+            Assert.Equal((conta, "004521", 100m, 98m, -0.5m, "LOC9"), ((int)linha["idconta"], (string)linha["dsAutorizacao"], (decimal)linha["vlBruto"], (decimal)linha["vltitulo"], (decimal)linha["vlDiferenca"], (string)linha["nimportadorvenda"]));
+            Assert.Empty(new cContas().carregarContasCartoes("REDE", operadora, "", "").Rows.Cast<DataRow>().Where(l => (int)l["idvenda"] == 70190));
+        }
+
+        [Fact]
+        public void gerarContasReembolsoEmissivo_gera_a_conta_do_reembolso_ao_cliente_e_gerarReembolsoLanctoTX_lanca_a_taxa()
+        {
+            Categorias();
+            int cliente = Pessoa("CLIENTE REEMBOLSADO");
+            var vendaPax = new cVendaPax();
+            var contas = new cContas(vendaPax.trasacao);
+            int partida = contas.getPartidaContasPessoa("NOVA-CLI");
+            int conta = contas.gerarContasReembolsoEmissivo(vendaPax, "CLIENTE", cliente.ToString(), "3", Unidade.ToString(), "ANA/SOUZA", 70195, 965.5m.ToString(), "2026-05-15", 0, "ANA SOUZA", 7195, "MARIA", 0, Usuario, partida);
+            contas.gerarReembolsoLanctoTX(vendaPax, 0, cliente.ToString(), Unidade.ToString(), "ANA/SOUZA", 70195, 12.5m.ToString(), "2026-05-15", "ANA SOUZA", 7195, "antecipacao", Usuario);
+            vendaPax.fechaTransacao();
+
+            Assert.Equal(7001, partida);
+            var linha = LinhaConta(conta);
+            Assert.Equal((2, 965.5m, 3, cliente, 7001, 7195, new DateTime(2026, 5, 15), "REEMBOLSOCLIENTE"), ((int)linha["tpconta"], (decimal)linha["vltitulo"], (int)linha["nrparcelas"], (int)linha["idcreddev"],
+                (int)linha["idpartida"], (int)linha["idReembolsoEmissivo"], (DateTime)linha["dtvencimento"], (string)linha["dsoperacao"]));
+            var taxa = Banco.Consultar("SELECT * FROM lancamentos WHERE idreembolsopago = 7195 ORDER BY idlancamento");
+            Assert.Equal(new object[] { "D", "C" }, taxa.Select(l => l["dsoperacao"]));
+            Assert.Equal(new object[] { 7001, 7012 }, taxa.Select(l => l["idreduzido"]));
+            Assert.Equal(new object[] { "7.1", "7.12" }, taxa.Select(l => l["idcontacontabil"]));
+            Assert.All(taxa, l => Assert.Equal(12.5m, l["vlvalor"]));
+
+            Pagar(conta, 100m);
+            vendaPax = new cVendaPax();
+            Assert.Equal(conta, new cContas(vendaPax.trasacao).gerarContasReembolsoEmissivo(vendaPax, "CLIENTE", cliente.ToString(), "3", Unidade.ToString(), "ANA/SOUZA", 70195, "500", "2026-05-15", 0, "ANA SOUZA", 7195, "MARIA", conta, Usuario, partida));
+            vendaPax.fechaTransacao();
+            Assert.Equal(965.5m, LinhaConta(conta)["vltitulo"]);
         }
     }
 }
