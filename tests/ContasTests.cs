@@ -44,11 +44,11 @@ namespace Tests
             return valores.SelectMany(v => new[] { v.Key, v.Value }).ToArray();
         }
 
-        /// <summary>An emissive sale of the unit issued on 2026-05-04 in reais.</summary>
+        /// <summary>An emissive sale of the unit issued on 2037-05-04 in reais.</summary>
         private static void Venda(int idVenda, int cliente, params object[] colunasEValores)
         {
             Banco.Inserir("vendames", ComPadroes(colunasEValores, "idVenda", idVenda, "idCliente", cliente, "idEmpresa", Unidade, "nSistema", 0, "nSituacao", 0,
-                "dDataEmissao", new DateTime(2026, 5, 4), "dVencimentoUnico", new DateTime(2026, 5, 4), "idMoeda", 1, "idbanco", 1, "nNotaFiscal", idVenda,
+                "dDataEmissao", new DateTime(2037, 5, 4), "dVencimentoUnico", new DateTime(2037, 5, 4), "idMoeda", 1, "idbanco", 1, "nNotaFiscal", idVenda,
                 "nPagoCreditoLoja", 0m, "nValorRepasse", 0m, "DifFaturamento", 0m));
         }
 
@@ -57,7 +57,7 @@ namespace Tests
         {
             var padroes = new List<object> { "IDVENDA", idVenda, "IDSEQITENS", seq, "IDUNIDADE", Unidade, "IDMOEDA", 1, "IDMOEDACOB", 1, "NQUANTIDADE", 1, "NADT", 1, "NCHD", 0, "NCOLO", 0,
                 "NPAX", 1, "NCAMBIOCLIENTE", 1m, "NCAMBIOFORNECEDOR", 1m, "TIPOVENDA", "NORMAL", "PROCESSADA", 0,
-                "DDATAEMISSAOITEM", new DateTime(2026, 5, 4), "DDATARESERVA", new DateTime(2026, 5, 4), "DDATAIN", new DateTime(2026, 6, 10), "DDATAOUT", new DateTime(2026, 6, 15) };
+                "DDATAEMISSAOITEM", new DateTime(2037, 5, 4), "DDATARESERVA", new DateTime(2037, 5, 4), "DDATAIN", new DateTime(2037, 6, 10), "DDATAOUT", new DateTime(2037, 6, 15) };
             foreach (string c in new[] { "NADICBONUS", "NVALORIRRF", "NCOMISSAOPROMOTOR", "NCOMISSAOREPASSE", "NTOTALREPASSE", "NTOTALNET", "NTOTALITEM", "NPAGODIRETO", "NPAGOCCCREDITO",
                 "NCOMISSAOEMISSOR", "NCOMISSAOCOMERCIAL", "NTOTALNETCOB", "NVALORPREPAGTOCOB", "NCOMISSAOEMPRESA", "VLGUIA", "VLESTACIONAMENTO", "VLPARADA", "VLRESGATE" })
             {
@@ -91,7 +91,7 @@ namespace Tests
         }
 
         private static int Pagar(int idconta, decimal valor) =>
-            Banco.Inserir("pagamentos", "idconta", idconta, "nvalor", valor, "nvalormo", valor, "ddata", new DateTime(2026, 5, 20), "idmoeda", 1);
+            Banco.Inserir("pagamentos", "idconta", idconta, "nvalor", valor, "nvalormo", valor, "ddata", new DateTime(2037, 5, 20), "idmoeda", 1);
 
         /// <summary>Sets a program setting for the length of a test (the database is shared by all tests).</summary>
         private sealed class Parametro : IDisposable
@@ -110,7 +110,7 @@ namespace Tests
 
         private static int Conta(int idVenda, params object[] colunasEValores) =>
             Banco.Inserir("contas", ComPadroes(colunasEValores, "idvenda", idVenda, "idtitulo", idVenda, "tpconta", 1, "naberfech", 0, "idmoeda", 1, "idunidade", Unidade, "idempresa", Unidade,
-                "vltitulo", 100m, "vltitulomo", 100m, "vlfatura", 100m, "vlfaturamo", 100m, "dtemissao", new DateTime(2026, 5, 4), "dtvencimento", new DateTime(2026, 6, 4)));
+                "vltitulo", 100m, "vltitulomo", 100m, "vlfatura", 100m, "vlfaturamo", 100m, "dtemissao", new DateTime(2037, 5, 4), "dtvencimento", new DateTime(2037, 6, 4)));
 
         private static Dictionary<string, object> LinhaConta(int idconta) => Banco.Consultar("SELECT * FROM contas WHERE idconta = " + idconta).Single();
 
@@ -125,8 +125,8 @@ namespace Tests
             Venda(70101, cliente, "nPagoCreditoLoja", 1000m, "idPromotor", promotor, "dsSolicitante", "MARIA");
             Item(70101, 1, "NADICBONUS", 30m, "NCOMISSAOPROMOTOR", 10m, "NQUANTIDADE", 2);
             Item(70101, 2, "NADICBONUS", 20m);
-            Banco.Inserir("parcelasdavenda", "idVenda", 70101, "dvencimento", new DateTime(2026, 6, 4), "nValor", 400m, "nValorMoeda", 400m, "VlPago", 0m);
-            Banco.Inserir("parcelasdavenda", "idVenda", 70101, "dvencimento", new DateTime(2026, 7, 4), "nValor", 600m, "nValorMoeda", 600m, "VlPago", 0m);
+            Banco.Inserir("parcelasdavenda", "idVenda", 70101, "dvencimento", new DateTime(2037, 6, 4), "nValor", 400m, "nValorMoeda", 400m, "VlPago", 0m);
+            Banco.Inserir("parcelasdavenda", "idVenda", 70101, "dvencimento", new DateTime(2037, 7, 4), "nValor", 600m, "nValorMoeda", 600m, "VlPago", 0m);
 
             GerarContas(70101);
 
@@ -136,7 +136,7 @@ namespace Tests
             Assert.Equal(new object[] { 400m, 600m, 50m, 20m }, contas.Select(c => c["vltitulo"]));
             Assert.Equal(new object[] { cliente, cliente, bonus, promotor }, contas.Select(c => c["idcreddev"]));
             Assert.Equal(new object[] { 1, 1, 2, 2 }, contas.Select(c => c["tpconta"]));
-            Assert.Equal(new DateTime(2026, 7, 4), contas[1]["dtvencimento"]);
+            Assert.Equal(new DateTime(2037, 7, 4), contas[1]["dtvencimento"]);
             Assert.Equal(1000m, contas[0]["vlfatura"]);
         }
 
@@ -176,7 +176,7 @@ namespace Tests
             int cliente = Pessoa("AGENCIA DIVERGENTE");
             Venda(70102, cliente, "nPagoCreditoLoja", 1000m, "nValorRepasse", 100m);
             Item(70102, 1);
-            Banco.Inserir("parcelasdavenda", "idVenda", 70102, "dvencimento", new DateTime(2026, 6, 4), "nValor", 1000m, "nValorMoeda", 1000m, "VlPago", 0m);
+            Banco.Inserir("parcelasdavenda", "idVenda", 70102, "dvencimento", new DateTime(2037, 6, 4), "nValor", 1000m, "nValorMoeda", 1000m, "VlPago", 0m);
 
             var venda = CarregarVenda(70102);
             var erro = Assert.Throws<Exception>(() => new cContas(venda.trasacao).gerarContasVenda(venda, Usuario));
@@ -197,7 +197,7 @@ namespace Tests
             Venda(70103, cliente, "nSistema", 1);
             Banco.Inserir("paxreceptivo", "idVenda", 70103, "nmPax", "ANA SOUZA", "flPrincipal", "SIM");
             Item(70103, 1, "TIPOVENDA", "FATURADO", "IDSERVICO", servico, "IDFORNECEDOR", fornecedor, "NTOTALITEM", 500m, "NTOTALNET", 300m, "NTOTALREPASSE", 40m,
-                "DATAAPRESENTACAO", new DateTime(2026, 6, 11), "DSLOCALIZADORHOTEL", "LOC1");
+                "DATAAPRESENTACAO", new DateTime(2037, 6, 11), "DSLOCALIZADORHOTEL", "LOC1");
             Item(70103, 2, "TIPOVENDA", "FATURADO", "IDSERVICO", servico, "NTOTALITEM", 90m);
 
             GerarContas(70103, true, 1);
@@ -208,7 +208,7 @@ namespace Tests
             Assert.Equal(new object[] { 2, 2, 1 }, contas.Select(c => c["tpconta"]));
             Assert.Equal(new object[] { cliente, fornecedor, cliente }, contas.Select(c => c["idcreddev"]));
             Assert.Equal(14, contas[1]["idtptitulo"]);
-            Assert.Equal(new DateTime(2026, 6, 11), contas[1]["dtvencimento"]);
+            Assert.Equal(new DateTime(2037, 6, 11), contas[1]["dtvencimento"]);
             Assert.All(contas, c => Assert.Equal("ANA SOUZA", c["dsobservacao"]));
             Assert.All(Banco.Consultar("SELECT PROCESSADA FROM vendaitens WHERE IDVENDA = 70103"), i => Assert.Equal(1, i["PROCESSADA"]));
         }
@@ -218,7 +218,7 @@ namespace Tests
         {
             Categorias();
             int cliente = Pessoa("CLIENTE A VISTA");
-            Venda(70104, cliente, "nPagoDinheiro", 300m, "nPagoChequesPre", 200m, "dVencimentoUnico", new DateTime(2026, 5, 10));
+            Venda(70104, cliente, "nPagoDinheiro", 300m, "nPagoChequesPre", 200m, "dVencimentoUnico", new DateTime(2037, 5, 10));
             var contabeis = new cParametrosContabeis();
             contabeis.carregarParametros(Unidade);
 
@@ -229,7 +229,7 @@ namespace Tests
             Assert.Equal(3, proxima);
             var contas = Contas(70104);
             Assert.Equal(new object[] { 300m, 200m }, contas.Select(c => c["vltitulo"]));
-            Assert.All(contas, c => Assert.Equal((6, 1, 1, new DateTime(2026, 5, 10)), ((int)c["idtptitulo"], (int)c["tpconta"], (int)c["idcategoria"], (DateTime)c["dtvencimento"])));
+            Assert.All(contas, c => Assert.Equal((6, 1, 1, new DateTime(2037, 5, 10)), ((int)c["idtptitulo"], (int)c["tpconta"], (int)c["idcategoria"], (DateTime)c["dtvencimento"])));
 
             Pagar((int)contas[0]["idconta"], 300m);
             venda = CarregarVenda(70104);
@@ -251,9 +251,9 @@ namespace Tests
             Venda(70105, cliente);
             Item(70105, 1);
             int cartao = Banco.Inserir("cartoesdavenda", "IdVenda", 70105, "IdOperadora", operadora, "idAgrupamentoPagamento", agrupamentoCartao, "nNumParcelas", 3, "nValorCartao", 1000m,
-                "nValorLiquido", 965m, "nTaxaCC", 3.5m, "dDataEmissao", new DateTime(2026, 5, 4), "dPrimeiroVcto", new DateTime(2026, 6, 3), "tpConta", 1, "idMoeda", 1, "dsAutorizacao", "AUT1", "nDiaVencimentoCC", 3);
+                "nValorLiquido", 965m, "nTaxaCC", 3.5m, "dDataEmissao", new DateTime(2037, 5, 4), "dPrimeiroVcto", new DateTime(2037, 6, 3), "tpConta", 1, "idMoeda", 1, "dsAutorizacao", "AUT1", "nDiaVencimentoCC", 3);
             int dinheiro = Banco.Inserir("cartoesdavenda", "IdVenda", 70105, "idAgrupamentoPagamento", agrupamentoDinheiro, "nNumParcelas", 1, "nValorCartao", 200m, "nValorLiquido", 200m,
-                "nTaxaCC", 0m, "dDataEmissao", new DateTime(2026, 5, 4), "dPrimeiroVcto", new DateTime(2026, 5, 4), "tpConta", 1, "idMoeda", 1, "dsAutorizacao", "DINHEIRO", "nDiaVencimentoCC", 0);
+                "nTaxaCC", 0m, "dDataEmissao", new DateTime(2037, 5, 4), "dPrimeiroVcto", new DateTime(2037, 5, 4), "tpConta", 1, "idMoeda", 1, "dsAutorizacao", "DINHEIRO", "nDiaVencimentoCC", 0);
 
             GerarContas(70105);
 
@@ -262,7 +262,7 @@ namespace Tests
             Assert.Equal(new object[] { 30, 31, 32, 33 }, contas.Select(c => c["nrparcelas"]));
             // 1000.00 in three, the last with the cent left over, each less the 3.5% fee the operator keeps.
             Assert.Equal(new object[] { 321.66m, 321.66m, 321.67m, 200m }, contas.Select(c => c["vltitulo"]));
-            Assert.Equal(new object[] { new DateTime(2026, 6, 3), new DateTime(2026, 7, 3), new DateTime(2026, 8, 2), new DateTime(2026, 5, 4) }, contas.Select(c => c["dtvencimento"]));
+            Assert.Equal(new object[] { new DateTime(2037, 6, 3), new DateTime(2037, 7, 3), new DateTime(2037, 8, 2), new DateTime(2037, 5, 4) }, contas.Select(c => c["dtvencimento"]));
             Assert.Equal(new object[] { operadora, operadora, operadora, cliente }, contas.Select(c => c["idcreddev"]));
             Assert.Equal(new object[] { 7012, 7012, 7012, 7001 }, contas.Select(c => c["idpartida"]));
             Assert.Equal(new object[] { 15, 15, 15 }, contas.Take(3).Select(c => c["idtptitulo"]));
@@ -290,8 +290,8 @@ namespace Tests
             Banco.Executar($"UPDATE parametroscontabeis SET nForBonus = {bonus} WHERE IdUnidade = {Unidade}");
             Venda(70106, cliente, "nPagoCreditoLoja", 900m, "idPromotor", promotor);
             int item = Item(70106, 1, "NADICBONUS", 40m, "NCOMISSAOPROMOTOR", 15m);
-            int parcela1 = Banco.Inserir("parcelasdavenda", "idVenda", 70106, "dvencimento", new DateTime(2026, 6, 4), "nValor", 300m, "nValorMoeda", 300m, "VlPago", 0m);
-            Banco.Inserir("parcelasdavenda", "idVenda", 70106, "dvencimento", new DateTime(2026, 7, 4), "nValor", 600m, "nValorMoeda", 600m, "VlPago", 0m);
+            int parcela1 = Banco.Inserir("parcelasdavenda", "idVenda", 70106, "dvencimento", new DateTime(2037, 6, 4), "nValor", 300m, "nValorMoeda", 300m, "VlPago", 0m);
+            Banco.Inserir("parcelasdavenda", "idVenda", 70106, "dvencimento", new DateTime(2037, 7, 4), "nValor", 600m, "nValorMoeda", 600m, "VlPago", 0m);
             GerarContas(70106);
             var contas = Contas(70106);
             Pagar((int)contas[0]["idconta"], 300m);
@@ -366,7 +366,7 @@ namespace Tests
             int cliente = Pessoa("CLIENTE INTERNACIONAL");
             int hotel = Pessoa("HOTEL MIAMI", "FOR");
             Venda(70110, cliente, "idEmpresa", 702);
-            Item(70110, 1, "NVALORIRRF", 15m, "NVALORIOF", 6.38m, "NVALORPREPAGTO", 100m, "IDMOEDAPREPAGTO", 7010, "NCAMBIOFORNECEDOR", 5.2m, "DDATAPREPAGTO", new DateTime(2026, 5, 8),
+            Item(70110, 1, "NVALORIRRF", 15m, "NVALORIOF", 6.38m, "NVALORPREPAGTO", 100m, "IDMOEDAPREPAGTO", 7010, "NCAMBIOFORNECEDOR", 5.2m, "DDATAPREPAGTO", new DateTime(2037, 5, 8),
                 "IDFORNECEDOR", hotel, "DSNOMEPRESTADOR", "HOTEL MIAMI BEACH");
 
             var venda = CarregarVenda(70110);
@@ -385,7 +385,7 @@ namespace Tests
             Assert.Equal(new object[] { 15m, 6.38m, 100m }, contas.Select(c => c["vltitulomo"]));
             Assert.Equal(new object[] { 4, 12, 7 }, contas.Select(c => c["idtptitulo"]));
             Assert.Equal(new object[] { receita, receita, hotel }, contas.Select(c => c["idcreddev"]));
-            Assert.Equal((7010, 5, new DateTime(2026, 5, 8), "HOTEL MIAMI BEACH"), ((int)contas[2]["idmoeda"], (int)contas[2]["idcategoria"], (DateTime)contas[2]["dtvencimento"], (string)contas[2]["PrestadorServico"]));
+            Assert.Equal((7010, 5, new DateTime(2037, 5, 8), "HOTEL MIAMI BEACH"), ((int)contas[2]["idmoeda"], (int)contas[2]["idcategoria"], (DateTime)contas[2]["dtvencimento"], (string)contas[2]["PrestadorServico"]));
         }
 
         [Fact]
@@ -396,8 +396,8 @@ namespace Tests
             int interno = Pessoa("VENDEDOR DA CASA", "USUVI");
             int externo = Pessoa("VENDEDOR EXTERNO", "USUVE");
             Venda(70111, cliente, "nSistema", 1);
-            Item(70111, 1, "IDEMISSORITEM", interno, "NCOMISSAOEMISSOR", 8m, "NQUANTIDADE", 2, "DDATARESERVA", new DateTime(2026, 5, 2));
-            Item(70111, 2, "IDEMISSORITEM", externo, "TIPOVENDA", "EXTRA", "NTOTALITEM", 120m, "NPAGOCCCREDITO", 20m, "DATAAPRESENTACAO", new DateTime(2026, 6, 20));
+            Item(70111, 1, "IDEMISSORITEM", interno, "NCOMISSAOEMISSOR", 8m, "NQUANTIDADE", 2, "DDATARESERVA", new DateTime(2037, 5, 2));
+            Item(70111, 2, "IDEMISSORITEM", externo, "TIPOVENDA", "EXTRA", "NTOTALITEM", 120m, "NPAGOCCCREDITO", 20m, "DATAAPRESENTACAO", new DateTime(2037, 6, 20));
 
             GerarContas(70111, true);
 
@@ -407,7 +407,7 @@ namespace Tests
             Assert.Equal(new object[] { interno, externo }, contas.Select(c => c["idcreddev"]));
             Assert.Equal(new object[] { 2, 1 }, contas.Select(c => c["tpconta"]));
             Assert.Equal(new object[] { 16, 16 }, contas.Select(c => c["idtptitulo"]));
-            Assert.Equal(new object[] { new DateTime(2026, 5, 2), new DateTime(2026, 6, 20) }, contas.Select(c => c["dtvencimento"]));
+            Assert.Equal(new object[] { new DateTime(2037, 5, 2), new DateTime(2037, 6, 20) }, contas.Select(c => c["dtvencimento"]));
         }
 
         [Fact]
@@ -417,7 +417,7 @@ namespace Tests
             int cliente = Pessoa("CLIENTE REEMBOLSO");
             Banco.Executar("IF NOT EXISTS (SELECT 1 FROM parametroscontabeis WHERE IdUnidade = 703) INSERT INTO parametroscontabeis (IdUnidade, nComRepasse) VALUES (703, 7001)");
             Venda(70112, cliente, "nSistema", 1, "idEmpresa", 703);
-            int item = Item(70112, 1, "IDUNIDADE", 703, "NTOTALREPASSE", 45m, "NCOMISSAOREPASSE", 45m, "DATAAPRESENTACAO", new DateTime(2026, 6, 1));
+            int item = Item(70112, 1, "IDUNIDADE", 703, "NTOTALREPASSE", 45m, "NCOMISSAOREPASSE", 45m, "DATAAPRESENTACAO", new DateTime(2037, 6, 1));
             Item(70112, 2, "IDUNIDADE", 703, "NTOTALREPASSE", 30m);
             Pagar(Conta(70112, "idseqitens", 1, "dsoperacao", "FATPAGARREPASSE", "tpconta", 2, "vltitulo", 45m), 45m);
             int reembolso = 7112;
@@ -426,11 +426,11 @@ namespace Tests
             var venda = CarregarVenda(70112);
             var contas = new cContas(venda.trasacao);
             var itens = contas.executaQuerySql("SELECT * FROM vendaitens WHERE IDVENDA = 70112 ORDER BY IDSEQITENS", false);
-            int proxima = contas.gerarContasRepasseReembolsoReceptivo(venda, 1, itens, Usuario, 1, "0", 0, "", "2026-06-05", reembolso);
+            int proxima = contas.gerarContasRepasseReembolsoReceptivo(venda, 1, itens, Usuario, 1, "0", 0, "", "2037-06-05", reembolso);
             venda.fechaTransacao();
 
             var estorno = Contas(70112).Single(c => c["idreembolsosreceptivos"] != null);
-            Assert.Equal((1, 45m, new DateTime(2026, 6, 5), 1), ((int)estorno["tpconta"], (decimal)estorno["vltitulo"], (DateTime)estorno["dtvencimento"], (int)estorno["nrparcelas"]));
+            Assert.Equal((1, 45m, new DateTime(2037, 6, 5), 1), ((int)estorno["tpconta"], (decimal)estorno["vltitulo"], (DateTime)estorno["dtvencimento"], (int)estorno["nrparcelas"]));
             Assert.Equal(2, proxima);
             var lancamento = Banco.Consultar("SELECT * FROM lancamentos WHERE idreembolsopago = " + reembolso).Single();
             Assert.Equal(("C", 45m, (int)estorno["idconta"], "FATPAGARREPASSE"), ((string)lancamento["dsoperacao"], (decimal)lancamento["vlvalor"], (int)lancamento["idconta"], (string)lancamento["dsoperacaocontas"]));
@@ -465,7 +465,7 @@ namespace Tests
             int p2 = Conta(70120, "idcreddev", cliente, "idparcela", 2, "vltitulo", 200m, "vlfatura", 500m, "idcontrapartida", 7001, "dsobservacao", "PASSAGEM 70120");
             Banco.Inserir("impostoscontas", "idtitulo", 70120, "vlimpostoIR", 4.5m);
             Pagar(p1, 120m);
-            Banco.Inserir("parcelasdavenda", "idVenda", 70121, "dvencimento", new DateTime(2026, 6, 4), "nValor", 250m, "nValorMoeda", 250m, "nDias", 31);
+            Banco.Inserir("parcelasdavenda", "idVenda", 70121, "dvencimento", new DateTime(2037, 6, 4), "nValor", 250m, "nValorMoeda", 250m, "nDias", 31);
 
             var titulo = new cContas().getTituloByIDConta(p1.ToString()).Rows.Cast<DataRow>().Single();
             Assert.Equal(("receber", 120m, 180m, 500m, 4.5m, "CLIENTE DO TITULO"), ((string)titulo["dstpconta"], (decimal)titulo["vlpago"], (decimal)titulo["saldo"], (decimal)titulo["vlfatura"], (decimal)titulo["vlimpostoIR"], (string)titulo["dsRazao"]));
@@ -486,14 +486,14 @@ namespace Tests
             int b = Conta(70131, "idcreddev", cliente, "idpartida", partida, "faturatemporaria", "T7-2");
             var contas = new cContas();
 
-            contas.UpdateFaturaContasPorParcelamento(97001, cliente, "T7-1", "2026-06-10", 1);
-            contas.UpdateFaturaContasPorParcelamento(97002, cliente, "T7-2", "2026-07-10", 1);
-            contas.UpdateFaturaContasPorParcelamento(97003, cliente, "T7-1", "2026-08-10", 1);
+            contas.UpdateFaturaContasPorParcelamento(97001, cliente, "T7-1", "2037-06-10", 1);
+            contas.UpdateFaturaContasPorParcelamento(97002, cliente, "T7-2", "2037-07-10", 1);
+            contas.UpdateFaturaContasPorParcelamento(97003, cliente, "T7-1", "2037-08-10", 1);
             contas.fechaTransacao();
 
             Assert.Equal(new object[] { 97001, null, 97002 }, new[] { a, dolar, b }.Select(id => LinhaConta(id)["nrfatura"]));
-            Assert.Equal((new DateTime(2026, 6, 10), 2), ((DateTime)LinhaConta(a)["dtvencimento"], (int)LinhaConta(a)["idbanco"]));
-            Assert.Equal(new DateTime(2026, 7, 10), LinhaConta(b)["dtvencimento"]);
+            Assert.Equal((new DateTime(2037, 6, 10), 2), ((DateTime)LinhaConta(a)["dtvencimento"], (int)LinhaConta(a)["idbanco"]));
+            Assert.Equal(new DateTime(2037, 7, 10), LinhaConta(b)["dtvencimento"]);
 
             var remover = new cContas();
             remover.RemoveFaturaClienteContas(97001);
@@ -512,13 +512,13 @@ namespace Tests
             int paga = Conta(70132, "idcreddev", cliente, "idtptitulo", 1, "vltitulo", 80m);
             Pagar(paga, 30m);
 
-            var emissivo = new cContas().ContasEmissivoFatura("", 0, 1, "", "", "2026-06-01", "2026-06-30", cliente, "", "", "1", 0, 1, "", out string sql);
+            var emissivo = new cContas().ContasEmissivoFatura("", 0, 1, "", "", "2037-06-01", "2037-06-30", cliente, "", "", "1", 0, 1, "", out string sql);
             Assert.Equal(new[] { aberta.ToString(), paga.ToString() }, emissivo.Select(l => l["idconta"]).OrderBy(id => int.Parse(id)));
 
             var conferir = new cContas();
-            conferir.marcarConferidos(97010, aberta + "," + paga, 0, "2026-06-20", "2026-06-01", "FORN-1", "1", 0);
+            conferir.marcarConferidos(97010, aberta + "," + paga, 0, "2037-06-20", "2037-06-01", "FORN-1", "1", 0);
             conferir.fechaTransacao();
-            Assert.Equal((97010, new DateTime(2026, 6, 20), "FORN-1"), ((int)LinhaConta(aberta)["nrfatura"], (DateTime)LinhaConta(aberta)["dtvencimento"], (string)LinhaConta(aberta)["dsfaturapessoa"]));
+            Assert.Equal((97010, new DateTime(2037, 6, 20), "FORN-1"), ((int)LinhaConta(aberta)["nrfatura"], (DateTime)LinhaConta(aberta)["dtvencimento"], (string)LinhaConta(aberta)["dsfaturapessoa"]));
             Assert.Null(LinhaConta(outroTipo)["nrfatura"]);
 
             var marcadas = new cContas().ContasTitulosMarcados(outroTipo.ToString(), "97010", cliente.ToString());
@@ -568,18 +568,18 @@ namespace Tests
             int bonus = Conta(70150, "idcreddev", fornecedorBonus, "idtptitulo", 3, "tpconta", 2, "vltitulo", 25m, "dsoperacao", "FATPAGARBONUS");
             int faturada = Conta(70151, "idcreddev", fornecedorBonus, "idtptitulo", 3, "tpconta", 2, "vltitulo", 10m, "nrfatura", 97600);
 
-            var vendas = new cContas().getBonus("2026-05-01", "2026-05-31", Unidade, 0, cliente, 0, 0, "PEDRO").Rows.Cast<DataRow>().ToList();
+            var vendas = new cContas().getBonus("2037-05-01", "2037-05-31", Unidade, 0, cliente, 0, 0, "PEDRO").Rows.Cast<DataRow>().ToList();
             Assert.Equal(new object[] { 70150, 70151 }, vendas.Select(v => v["idvenda"]));
             Assert.Equal(new object[] { 25m, 10m }, vendas.Select(v => v["vlBonus"]));
 
-            new cContas().gerarFaturaBonus("2026-05-01", "2026-05-31", "97701", Unidade.ToString(), cliente.ToString(), "PEDRO");
-            new cContas().updateContasBonus("2026-05-01", "2026-05-31", "97701", fornecedorBonus.ToString(), Unidade.ToString(), cliente.ToString(), "PEDRO", "2026-06-30");
+            new cContas().gerarFaturaBonus("2037-05-01", "2037-05-31", "97701", Unidade.ToString(), cliente.ToString(), "PEDRO");
+            new cContas().updateContasBonus("2037-05-01", "2037-05-31", "97701", fornecedorBonus.ToString(), Unidade.ToString(), cliente.ToString(), "PEDRO", "2037-06-30");
 
             Assert.Equal(new object[] { 97701, 97600 }, Banco.Consultar("SELECT nrfaturabonus FROM vendames WHERE idVenda IN (70150, 70151) ORDER BY idVenda").Select(v => v["nrfaturabonus"]));
-            Assert.Equal((97701, new DateTime(2026, 6, 30)), ((int)LinhaConta(bonus)["nrfatura"], (DateTime)LinhaConta(bonus)["dtvencimento"]));
+            Assert.Equal((97701, new DateTime(2037, 6, 30)), ((int)LinhaConta(bonus)["nrfatura"], (DateTime)LinhaConta(bonus)["dtvencimento"]));
             Assert.Equal(97600, LinhaConta(faturada)["nrfatura"]);
-            var fatura = new cContas().getPesquisarFatura("2026-05-01", "2026-05-31", Unidade, 0, 97701, cliente, "PEDRO").Rows.Cast<DataRow>().Single();
-            Assert.Equal((1, 25m, "30/06/2026"), (Convert.ToInt32(fatura["qtdVendas"]), (decimal)fatura["vlFatura"], (string)fatura["dtvencimento"]));
+            var fatura = new cContas().getPesquisarFatura("2037-05-01", "2037-05-31", Unidade, 0, 97701, cliente, "PEDRO").Rows.Cast<DataRow>().Single();
+            Assert.Equal((1, 25m, "30/06/2037"), (Convert.ToInt32(fatura["qtdVendas"]), (decimal)fatura["vlFatura"], (string)fatura["dtvencimento"]));
 
             new cContas().cancelarFatura("97701");
             Assert.Null(Banco.Consultar("SELECT nrfaturabonus FROM vendames WHERE idVenda = 70150").Single()["nrfaturabonus"]);
@@ -596,18 +596,18 @@ namespace Tests
             int contaAntecCliente = (int)Banco.Consultar("SELECT nClienteAntec FROM parametroscontabeis WHERE IdUnidade = 1").Single()["nClienteAntec"];
             Categorias();
             Banco.Executar($"UPDATE parametroscontabeis SET nForneceAntec = 7008 WHERE IdUnidade = {Unidade}");
-            int adiantamento = Banco.Inserir("lancamentos", "idexterno", cliente, "dsoperacao", "C", "idreduzido", contaAntecCliente, "vlvalor", 300m, "dtmovimento", new DateTime(2026, 5, 2), "dscomplemento", "ADIANTAMENTO");
+            int adiantamento = Banco.Inserir("lancamentos", "idexterno", cliente, "dsoperacao", "C", "idreduzido", contaAntecCliente, "vlvalor", 300m, "dtmovimento", new DateTime(2037, 5, 2), "dscomplemento", "ADIANTAMENTO");
             Banco.Inserir("recebimentoantecipado", "idLancamentoAntecipado", adiantamento, "nvalor", 120m);
-            Banco.Inserir("lancamentos", "idexterno", fornecedor, "dsoperacao", "D", "idreduzido", 7008, "vlvalor", 500m, "dtmovimento", new DateTime(2026, 5, 2));
+            Banco.Inserir("lancamentos", "idexterno", fornecedor, "dsoperacao", "D", "idreduzido", 7008, "vlvalor", 500m, "dtmovimento", new DateTime(2037, 5, 2));
             Venda(70160, cliente);
-            Pagar(Conta(70160, "idcreddev", cliente, "vltitulo", 400m, "dtvencimento", new DateTime(2026, 1, 10)), 150m);
+            Pagar(Conta(70160, "idcreddev", cliente, "vltitulo", 400m, "dtvencimento", new DateTime(2020, 1, 10)), 150m);
             Conta(70160, "idcreddev", cliente, "vltitulo", 100m, "dtvencimento", new DateTime(2099, 1, 10));
 
             Assert.Equal(180d, new cContas().carregaSaldoCliente(cliente.ToString()));
             Assert.Equal(500d, new cContas().carregaSaldoFornecedor(fornecedor.ToString(), Unidade.ToString()));
             Assert.Throws<FormatException>(() => new cContas().carregaSaldoCliente("12a"));
             var antecipado = new cContas().Saldo_antecipados_porvalor(cliente, contaAntecCliente, "C").Rows.Cast<DataRow>().Single();
-            Assert.Equal((120m, 180m, "02/05/2026"), ((decimal)antecipado["ValorComprometido"], (decimal)antecipado["SaldoAntecipado"], (string)antecipado["DataPagamento"]));
+            Assert.Equal((120m, 180m, "02/05/2037"), ((decimal)antecipado["ValorComprometido"], (decimal)antecipado["SaldoAntecipado"], (string)antecipado["DataPagamento"]));
             var devido = new cContas().BuscarSaldoDevido(cliente).Rows.Cast<DataRow>().Single();
             Assert.Equal((500m, 150m, 350m, 250m), ((decimal)devido["ValorTitulos"], (decimal)devido["ValorPago"], (decimal)devido["SaldoDevedor"], (decimal)devido["SaldoVencido"]));
         }
@@ -636,13 +636,13 @@ namespace Tests
             int transfer = Pessoa("TRANSFER PADRAO", "FOR");
             int servico = Banco.Inserir("servicos", "dsNome", "TRANSFER IN AEROPORTO", "dsCateg", "TI");
             Venda(70170, Pessoa("CLIENTE ESCALA"), "nSistema", 1);
-            int item1 = Item(70170, 1, "IDESCALA", 7170, "IDSERVICO", servico, "IDGUIA", guia, "idMotorista", motorista, "NPAX", 2, "VLGUIA", 60m, "DATAAPRESENTACAO", new DateTime(2026, 6, 10));
-            int item2 = Item(70170, 2, "IDESCALA", 7170, "IDSERVICO", servico, "IDGUIA", guia, "idMotorista", motorista, "NPAX", 3, "VLGUIA", 90m, "DATAAPRESENTACAO", new DateTime(2026, 6, 10));
+            int item1 = Item(70170, 1, "IDESCALA", 7170, "IDSERVICO", servico, "IDGUIA", guia, "idMotorista", motorista, "NPAX", 2, "VLGUIA", 60m, "DATAAPRESENTACAO", new DateTime(2037, 6, 10));
+            int item2 = Item(70170, 2, "IDESCALA", 7170, "IDSERVICO", servico, "IDGUIA", guia, "idMotorista", motorista, "NPAX", 3, "VLGUIA", 90m, "DATAAPRESENTACAO", new DateTime(2037, 6, 10));
             var distribuicao = new cDistribuicao(null) { Observacao = "ESCALA 7170" };
             var contas = new cContas();
             foreach (var (item, seq) in new[] { (item1, 1), (item2, 2) })
             {
-                var linha = new Dictionary<string, dynamic> { { "Venda", 70170 }, { "Sequencia", seq }, { "Escala", 7170 }, { "DataReserva", new DateTime(2026, 6, 10) },
+                var linha = new Dictionary<string, dynamic> { { "Venda", 70170 }, { "Sequencia", seq }, { "Escala", 7170 }, { "DataReserva", new DateTime(2037, 6, 10) },
                     { "Servico", servico }, { "Unidade", Unidade }, { "Localizador", "V" + item }, { "CentroCusto", null } };
                 contas.GerarContasEscala(contas, distribuicao, linha, 30m + seq * 30m, guia, 2, 10, 8, "FATPAGARGUIA", 90 + seq, 7008, Usuario);
                 contas.GerarContasEscala(contas, distribuicao, linha, 100m, motorista, 2, 11, 8, "FATPAGARITEM", 92 + seq, 7008, Usuario);
@@ -679,17 +679,17 @@ namespace Tests
             foreach (int venda in new[] { 70171, 70172 })
             {
                 Venda(venda, Pessoa("CLIENTE GRID"), "nSistema", 1);
-                Item(venda, 1, "IDESCALA", 7171, "IDSERVICO", servico, "NPAX", 2, "DATAAPRESENTACAO", new DateTime(2026, 6, 12), "DDATARESERVA", new DateTime(2026, 5, 12));
+                Item(venda, 1, "IDESCALA", 7171, "IDSERVICO", servico, "NPAX", 2, "DATAAPRESENTACAO", new DateTime(2037, 6, 12), "DDATARESERVA", new DateTime(2037, 5, 12));
                 Pagar(Conta(venda, "idseqitens", 1, "idescala", 7171, "idcreddev", motorista, "tpconta", 2, "vltitulo", 80m, "idtptitulo", 7011, "dsoperacao", "FATPAGARITEM"), 30m);
             }
 
-            var linhas = new cContas().grid2("2026-06-01", "2026-06-30", "7171", motorista, "", "", 0, 1, "", 40, 0, out string sql).Rows.Cast<DataRow>().ToList();
+            var linhas = new cContas().grid2("2037-06-01", "2037-06-30", "7171", motorista, "", "", 0, 1, "", 40, 0, out string sql).Rows.Cast<DataRow>().ToList();
 
             var linha = linhas.Single();
             Assert.Equal(("70171, 70172", "MOTORISTAS", 60m, 160m, 4, "CITY TOUR", 7171), ((string)linha["vendasdaescala"], (string)linha["titulosdaescala"], (decimal)linha["vlpagodaescala"],
                 (decimal)linha["total"], Convert.ToInt32(linha["totalPax"]), (string)linha["Servico"], (int)linha["idEscala"]));
             Assert.Contains("vIt.IDESCALA in(7171)", sql);
-            var provisao = new cContas().provisionarContas("2026-06-01", "2026-06-30", motorista, "", 40, "", 0, 1, "", "7171", 0).Rows.Cast<DataRow>().ToList();
+            var provisao = new cContas().provisionarContas("2037-06-01", "2037-06-30", motorista, "", 40, "", 0, 1, "", "7171", 0).Rows.Cast<DataRow>().ToList();
             Assert.Equal(new object[] { 70171, 70172 }, provisao.Select(p => p["idvenda"]));
             Assert.All(provisao, p => Assert.Equal((30m, 50m, "MOTORISTAS"), ((decimal)p["VlPago"], (decimal)p["Saldo"], (string)p["TipoTitulo"])));
         }
@@ -699,34 +699,34 @@ namespace Tests
         {
             int cliente = Pessoa("CLIENTE DO FLUXO");
             int fornecedor = Pessoa("FORNECEDOR DO FLUXO", "FOR");
-            Conta(70180, "idcreddev", cliente, "idtptitulo", 1, "vltitulo", 400m, "vltitulomo", 400m, "dtvencimento", new DateTime(2027, 3, 1));
-            Conta(70180, "idcreddev", cliente, "idtptitulo", 1, "vltitulo", 250m, "vltitulomo", 250m, "dtvencimento", new DateTime(2027, 3, 2));
-            Pagar(Conta(70180, "idcreddev", fornecedor, "idtptitulo", 1, "tpconta", 2, "vltitulo", 300m, "vltitulomo", 300m, "dtvencimento", new DateTime(2027, 3, 2)), 100m);
+            Conta(70180, "idcreddev", cliente, "idtptitulo", 1, "vltitulo", 400m, "vltitulomo", 400m, "dtvencimento", new DateTime(2038, 3, 1));
+            Conta(70180, "idcreddev", cliente, "idtptitulo", 1, "vltitulo", 250m, "vltitulomo", 250m, "dtvencimento", new DateTime(2038, 3, 2));
+            Pagar(Conta(70180, "idcreddev", fornecedor, "idtptitulo", 1, "tpconta", 2, "vltitulo", 300m, "vltitulomo", 300m, "dtvencimento", new DateTime(2038, 3, 2)), 100m);
 
-            var linhas = new cContas().selectTitulosAbertosFluxoDeCaixaDiario("2027-03-01", "2027-03-02", "1", "1", Unidade.ToString(), "[2027-03-01],[2027-03-02]");
+            var linhas = new cContas().selectTitulosAbertosFluxoDeCaixaDiario("2038-03-01", "2038-03-02", "1", "1", Unidade.ToString(), "[2038-03-01],[2038-03-02]");
 
             object Dia(int pessoa, int aberfech, string dia) => linhas.Single(l => (int)l["idpessoa"] == pessoa && (int)l["naberfech"] == aberfech)[dia];
-            Assert.Equal((400m, 250m), (Dia(cliente, 0, "2027-03-01"), Dia(cliente, 0, "2027-03-02")));
+            Assert.Equal((400m, 250m), (Dia(cliente, 0, "2038-03-01"), Dia(cliente, 0, "2038-03-02")));
             Assert.Equal(("RECEBER", "PAGAR"), (linhas.First(l => (int)l["idpessoa"] == cliente)["TC"], linhas.First(l => (int)l["idpessoa"] == fornecedor)["TC"]));
-            Assert.Equal((-300m, 100m, null), (Dia(fornecedor, 0, "2027-03-02"), Dia(fornecedor, 1, "2027-03-02"), Dia(fornecedor, 0, "2027-03-01")));
+            Assert.Equal((-300m, 100m, null), (Dia(fornecedor, 0, "2038-03-02"), Dia(fornecedor, 1, "2038-03-02"), Dia(fornecedor, 0, "2038-03-01")));
         }
 
         [Fact]
         public void gridFechar_Movimento_Contabil_fecha_o_periodo_das_contas_com_movimento_e_o_caixa_passa_a_recusar_a_data()
         {
             Categorias();
-            Banco.Inserir("lancamentos", "idunidade", 704, "idreduzido", 7011, "dsoperacao", "D", "vlvalor", 90m, "dtmovimento", new DateTime(2025, 1, 10), "idexterno", 0);
-            Banco.Inserir("lancamentos", "idunidade", 704, "idreduzido", 7011, "dsoperacao", "C", "vlvalor", 30m, "dtmovimento", new DateTime(2025, 1, 20), "idexterno", 0);
-            Banco.Inserir("lancamentos", "idunidade", 704, "idreduzido", 7012, "dsoperacao", "D", "vlvalor", 5m, "dtmovimento", new DateTime(2025, 2, 1), "idexterno", 0);
+            Banco.Inserir("lancamentos", "idunidade", 704, "idreduzido", 7011, "dsoperacao", "D", "vlvalor", 90m, "dtmovimento", new DateTime(2036, 1, 10), "idexterno", 0);
+            Banco.Inserir("lancamentos", "idunidade", 704, "idreduzido", 7011, "dsoperacao", "C", "vlvalor", 30m, "dtmovimento", new DateTime(2036, 1, 20), "idexterno", 0);
+            Banco.Inserir("lancamentos", "idunidade", 704, "idreduzido", 7012, "dsoperacao", "D", "vlvalor", 5m, "dtmovimento", new DateTime(2036, 2, 1), "idexterno", 0);
 
             var fechar = new cContas();
-            var movimento = fechar.gridFechar_Movimento_Contabil("2025-01-01", "2025-01-31", 704, 0).Rows.Cast<DataRow>().Single();
+            var movimento = fechar.gridFechar_Movimento_Contabil("2036-01-01", "2036-01-31", 704, 0).Rows.Cast<DataRow>().Single();
             fechar.fechaTransacao();
 
             Assert.Equal((7011, 90m, 30m, 60m), ((int)movimento["idcontacontabil"], (decimal)movimento["vlDebito"], (decimal)movimento["vlCredito"], (decimal)movimento["vlSaldo"]));
             var caixa = new cCaixa(null);
-            Assert.Equal((1, 0, 0), (caixa.fncfechaMovimentoContabil(new DateTime(2025, 1, 15), 7011, 704), caixa.fncfechaMovimentoContabil(new DateTime(2025, 2, 15), 7011, 704),
-                caixa.fncfechaMovimentoContabil(new DateTime(2025, 1, 15), 7012, 704)));
+            Assert.Equal((1, 0, 0), (caixa.fncfechaMovimentoContabil(new DateTime(2036, 1, 15), 7011, 704), caixa.fncfechaMovimentoContabil(new DateTime(2036, 2, 15), 7011, 704),
+                caixa.fncfechaMovimentoContabil(new DateTime(2036, 1, 15), 7012, 704)));
             caixa.fechaTransacao();
         }
 
@@ -737,16 +737,16 @@ namespace Tests
             int usuario = Banco.Inserir("usuarios", "nmusuario", "emissor7", "idpessoa", emissor);
             Banco.Inserir("usuariospermissoes", "idusuario", usuario, "tipovenda", "RECEPTIVO,EMISSIVO");
             Venda(70185, Pessoa("CLIENTE DO EMISSOR"), "nSistema", 1);
-            Item(70185, 1, "NTOTALITEM", 300m, "DDATARESERVA", new DateTime(2026, 5, 5), "IDEMISSORITEM", emissor);
-            Item(70185, 2, "NTOTALITEM", 100m, "DDATARESERVA", new DateTime(2026, 5, 6), "IDEMISSORITEM", emissor);
+            Item(70185, 1, "NTOTALITEM", 300m, "DDATARESERVA", new DateTime(2037, 5, 5), "IDEMISSORITEM", emissor);
+            Item(70185, 2, "NTOTALITEM", 100m, "DDATARESERVA", new DateTime(2037, 5, 6), "IDEMISSORITEM", emissor);
             int aberta = Conta(70185, "idseqitens", 1, "idcreddev", emissor, "tpconta", 2, "vltitulo", 30m, "dsoperacao", "FATPAGAREMISSOR");
             Pagar(Conta(70185, "idseqitens", 2, "idcreddev", emissor, "tpconta", 2, "vltitulo", 10m, "dsoperacao", "FATPAGAREMISSOR"), 10m);
 
-            var comissoes = new cContas().consultaContasEmissor("2026-05-01", "2026-05-31", 0, 1, usuario);
+            var comissoes = new cContas().consultaContasEmissor("2037-05-01", "2037-05-31", 0, 1, usuario);
 
             Assert.Equal(aberta.ToString(), comissoes.Single()["idconta"]);
-            Assert.Equal(("-30,00", "300,00", "05/05/2026"), (comissoes[0]["ntotalitem"], comissoes[0]["nValorBase"], comissoes[0]["dtreserva"]));
-            Assert.Empty(new cContas().consultaContasEmissor("2026-05-01", "2026-05-31", 0, 0, usuario));
+            Assert.Equal(("-30,00", "300,00", "05/05/2037"), (comissoes[0]["ntotalitem"], comissoes[0]["nValorBase"], comissoes[0]["dtreserva"]));
+            Assert.Empty(new cContas().consultaContasEmissor("2037-05-01", "2037-05-31", 0, 0, usuario));
             Assert.Equal((1, 0), (new cContas().getValidaComissaoEmissor(emissor.ToString(), "EMISSIVO"), new cContas().getValidaComissaoEmissor(emissor.ToString(), "CORPORATIVO")));
         }
 
@@ -756,7 +756,7 @@ namespace Tests
             int operadora = Pessoa("CIELO SA", "CC");
             Venda(70190, Pessoa("CLIENTE CARTAO"));
             int cartao = Banco.Inserir("cartoesdavenda", "IdVenda", 70190, "IdOperadora", operadora, "dsAutorizacao", "4521", "nTaxaCC", 2m, "dsnome", "ANA", "localizador", "LOC9");
-            int parcela = Banco.Inserir("cartoesdavendavencimento", "idLancamento", cartao, "dVencimento", new DateTime(2026, 6, 4), "nValorParcela", 100m);
+            int parcela = Banco.Inserir("cartoesdavendavencimento", "idLancamento", cartao, "dVencimento", new DateTime(2037, 6, 4), "nValorParcela", 100m);
             int conta = Conta(70190, "idcreddev", operadora, "idCartoesDaVenda", cartao, "idVencimentoParcela", parcela, "vltitulo", 98m, "dsnfautorizacao", "4521", "vlliquidoArq", 97.5m, "idsequenciaparcela", 1);
             Conta(70190, "idcreddev", operadora, "idCartoesDaVenda", cartao, "idVencimentoParcela", parcela, "nrfatura", 97900);
 
@@ -775,13 +775,13 @@ namespace Tests
             var vendaPax = new cVendaPax();
             var contas = new cContas(vendaPax.trasacao);
             int partida = contas.getPartidaContasPessoa("NOVA-CLI");
-            int conta = contas.gerarContasReembolsoEmissivo(vendaPax, "CLIENTE", cliente.ToString(), "3", Unidade.ToString(), "ANA/SOUZA", 70195, 965.5m.ToString(), "2026-05-15", 0, "ANA SOUZA", 7195, "MARIA", 0, Usuario, partida);
-            contas.gerarReembolsoLanctoTX(vendaPax, 0, cliente.ToString(), Unidade.ToString(), "ANA/SOUZA", 70195, 12.5m.ToString(), "2026-05-15", "ANA SOUZA", 7195, "antecipacao", Usuario);
+            int conta = contas.gerarContasReembolsoEmissivo(vendaPax, "CLIENTE", cliente.ToString(), "3", Unidade.ToString(), "ANA/SOUZA", 70195, 965.5m.ToString(), "2037-05-15", 0, "ANA SOUZA", 7195, "MARIA", 0, Usuario, partida);
+            contas.gerarReembolsoLanctoTX(vendaPax, 0, cliente.ToString(), Unidade.ToString(), "ANA/SOUZA", 70195, 12.5m.ToString(), "2037-05-15", "ANA SOUZA", 7195, "antecipacao", Usuario);
             vendaPax.fechaTransacao();
 
             Assert.Equal(7001, partida);
             var linha = LinhaConta(conta);
-            Assert.Equal((2, 965.5m, 3, cliente, 7001, 7195, new DateTime(2026, 5, 15), "REEMBOLSOCLIENTE"), ((int)linha["tpconta"], (decimal)linha["vltitulo"], (int)linha["nrparcelas"], (int)linha["idcreddev"],
+            Assert.Equal((2, 965.5m, 3, cliente, 7001, 7195, new DateTime(2037, 5, 15), "REEMBOLSOCLIENTE"), ((int)linha["tpconta"], (decimal)linha["vltitulo"], (int)linha["nrparcelas"], (int)linha["idcreddev"],
                 (int)linha["idpartida"], (int)linha["idReembolsoEmissivo"], (DateTime)linha["dtvencimento"], (string)linha["dsoperacao"]));
             var taxa = Banco.Consultar("SELECT * FROM lancamentos WHERE idreembolsopago = 7195 ORDER BY idlancamento");
             Assert.Equal(new object[] { "D", "C" }, taxa.Select(l => l["dsoperacao"]));
@@ -791,7 +791,7 @@ namespace Tests
 
             Pagar(conta, 100m);
             vendaPax = new cVendaPax();
-            Assert.Equal(conta, new cContas(vendaPax.trasacao).gerarContasReembolsoEmissivo(vendaPax, "CLIENTE", cliente.ToString(), "3", Unidade.ToString(), "ANA/SOUZA", 70195, "500", "2026-05-15", 0, "ANA SOUZA", 7195, "MARIA", conta, Usuario, partida));
+            Assert.Equal(conta, new cContas(vendaPax.trasacao).gerarContasReembolsoEmissivo(vendaPax, "CLIENTE", cliente.ToString(), "3", Unidade.ToString(), "ANA/SOUZA", 70195, "500", "2037-05-15", 0, "ANA SOUZA", 7195, "MARIA", conta, Usuario, partida));
             vendaPax.fechaTransacao();
             Assert.Equal(965.5m, LinhaConta(conta)["vltitulo"]);
         }
