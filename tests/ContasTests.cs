@@ -357,7 +357,7 @@ namespace Tests
         }
 
         [Fact]
-        public void gerarContasVenda_gera_o_prepagamento_convertido_o_irrf_e_o_iof_e_exige_o_tipo_de_titulo_do_iof()
+        public void gerarContasVenda_gera_o_net_do_fornecedor_o_prepagamento_convertido_o_irrf_e_o_iof_e_exige_o_tipo_de_titulo_do_iof()
         {
             Categorias();
             int receita = Pessoa("RECEITA FEDERAL", "FOR");
@@ -367,7 +367,7 @@ namespace Tests
             int hotel = Pessoa("HOTEL MIAMI", "FOR");
             Venda(70110, cliente, "idEmpresa", 702);
             Item(70110, 1, "NVALORIRRF", 15m, "NVALORIOF", 6.38m, "NVALORPREPAGTO", 100m, "IDMOEDAPREPAGTO", 7010, "NCAMBIOFORNECEDOR", 5.2m, "DDATAPREPAGTO", new DateTime(2037, 5, 8),
-                "IDFORNECEDOR", hotel, "DSNOMEPRESTADOR", "HOTEL MIAMI BEACH");
+                "IDFORNECEDOR", hotel, "DSNOMEPRESTADOR", "HOTEL MIAMI BEACH", "IDMOEDACOB", 7010, "NTOTALNET", 2600m, "NTOTALNETCOB", 500m, "NVALORPREPAGTOCOB", 100m, "DSLOCALIZADORHOTEL", "MIA1");
 
             var venda = CarregarVenda(70110);
             var erro = Assert.Throws<Exception>(() => new cContas(venda.trasacao).gerarContasVenda(venda, Usuario));
@@ -375,17 +375,20 @@ namespace Tests
             Assert.Equal("Não foi possível encontrar o parametro do tipo de titulo IOF", erro.Message);
 
             using (new Parametro("tptituloIOF", "12"))
+            using (new Parametro("gerarcontasvalornetemissivo", "1"))
             {
                 GerarContas(70110);
             }
 
             var contas = Contas(70110);
-            Assert.Equal(new object[] { "FATPAGARIRRF", "FATPAGARIOF", "PREPAGAMENTO" }, contas.Select(c => c["dsoperacao"]));
-            Assert.Equal(new object[] { 15m, 6.38m, 520m }, contas.Select(c => c["vltitulo"]));
-            Assert.Equal(new object[] { 15m, 6.38m, 100m }, contas.Select(c => c["vltitulomo"]));
-            Assert.Equal(new object[] { 4, 12, 7 }, contas.Select(c => c["idtptitulo"]));
-            Assert.Equal(new object[] { receita, receita, hotel }, contas.Select(c => c["idcreddev"]));
-            Assert.Equal((7010, 5, new DateTime(2037, 5, 8), "HOTEL MIAMI BEACH"), ((int)contas[2]["idmoeda"], (int)contas[2]["idcategoria"], (DateTime)contas[2]["dtvencimento"], (string)contas[2]["PrestadorServico"]));
+            Assert.Equal(new object[] { "FATPAGARIRRF", "FATPAGARIOF", "FATPAGARITEM", "PREPAGAMENTO" }, contas.Select(c => c["dsoperacao"]));
+            // The net to pay the hotel is the net less the prepayment: 2600 - 100 in the issue columns, 500 - 100 in the billing currency.
+            Assert.Equal(new object[] { 15m, 6.38m, 2500m, 520m }, contas.Select(c => c["vltitulo"]));
+            Assert.Equal(new object[] { 15m, 6.38m, 400m, 100m }, contas.Select(c => c["vltitulomo"]));
+            Assert.Equal(new object[] { 4, 12, 1, 7 }, contas.Select(c => c["idtptitulo"]));
+            Assert.Equal(new object[] { receita, receita, hotel, hotel }, contas.Select(c => c["idcreddev"]));
+            Assert.Equal((7010, 5, new DateTime(2037, 5, 8), "HOTEL MIAMI BEACH"), ((int)contas[3]["idmoeda"], (int)contas[3]["idcategoria"], (DateTime)contas[3]["dtvencimento"], (string)contas[3]["PrestadorServico"]));
+            Assert.Equal((7010, 8, "MIA1"), ((int)contas[2]["idmoeda"], (int)contas[2]["idcategoria"], (string)contas[2]["dsnfautorizacao"]));
         }
 
         [Fact]
