@@ -45,6 +45,17 @@ namespace Tests
             Executar("UPDATE tipocategoria SET idcontacontabil = " + idcontacontabil + ", siglatpcategoria = '" + sigla + "' WHERE idtpcategoria = " + id);
         }
 
+        /// <summary>
+        /// The code names other categories by sigla (USUVI, USUVE) and finds a person's ledger
+        /// account by the siglas of its categories: makes sure a row of that sigla exists and
+        /// points the rows of that sigla at the ledger account and title type.
+        /// </summary>
+        public static void Categoria(string sigla, int idcontacontabil, int idtipotitulo = 0)
+        {
+            Executar("IF NOT EXISTS (SELECT 1 FROM tipocategoria WHERE siglatpcategoria = '" + sigla + "') INSERT INTO tipocategoria (siglatpcategoria) VALUES ('" + sigla + "')");
+            Executar("UPDATE tipocategoria SET idcontacontabil = " + idcontacontabil + ", idtipotitulo = " + idtipotitulo + " WHERE siglatpcategoria = '" + sigla + "'");
+        }
+
         public static List<Dictionary<string, object>> Consultar(string sql)
         {
             using (Banco banco = new Banco("vendames"))

@@ -14,15 +14,22 @@ namespace Tests
 
         /// <summary>
         /// The account categories the generators look up, each with a ledger account of its own:
-        /// 1 client (CLI), 5 prepayment, 6 agency commission, 8 supplier, 11 promoter, 12 card
-        /// operator (CC), 13 internal seller (USUVI, title type 16).
+        /// 1 client (CLI), 5 prepayment, 6 agency commission, 8 supplier, 11 promoter, and by sigla
+        /// the card operator (CC, account 7012) and the internal seller (USUVI, account 7013, title
+        /// type 16). Other tests point the same rows elsewhere, so each test sets them again.
         /// </summary>
         private static void Categorias()
         {
             foreach (var c in new[] { (1, "CLI", 0), (5, "PRE", 0), (6, "AGE", 0), (8, "FOR", 0), (11, "PRO", 0), (12, "CC", 0), (13, "USUVI", 16) })
             {
-                Banco.Executar($"IF NOT EXISTS (SELECT 1 FROM tipocategoria WHERE idtpcategoria = {c.Item1}) BEGIN SET IDENTITY_INSERT tipocategoria ON; " +
-                    $"INSERT INTO tipocategoria (idtpcategoria, siglatpcategoria, idcontacontabil, idtipotitulo) VALUES ({c.Item1}, '{c.Item2}', {7000 + c.Item1}, {c.Item3}); SET IDENTITY_INSERT tipocategoria OFF END");
+                if (c.Item1 <= 11)
+                {
+                    Banco.Categoria(c.Item1, 7000 + c.Item1, c.Item2);
+                }
+                else
+                {
+                    Banco.Categoria(c.Item2, 7000 + c.Item1, c.Item3);
+                }
                 Banco.Executar($"IF NOT EXISTS (SELECT 1 FROM contascontabeis WHERE idcontacontabil = {7000 + c.Item1}) BEGIN SET IDENTITY_INSERT contascontabeis ON; " +
                     $"INSERT INTO contascontabeis (idcontacontabil, dscodcontabil, nmcontacontabil) VALUES ({7000 + c.Item1}, '7.{c.Item1}', 'CONTA {c.Item2}'); SET IDENTITY_INSERT contascontabeis OFF END");
             }
@@ -319,7 +326,7 @@ namespace Tests
             Item(70107, 2, "IDSERVICO", hotel);
             Conta(70107, "idcategoria", 1, "idseqitens", 1, "nrfatura", 555);
             int repasse = Conta(70107, "idseqitens", 2, "dsoperacao", "FATPAGARREPASSE", "tpconta", 2);
-            Banco.Inserir("vendapax", "idVenda", 70107, "idSeqItens", 1, "dsfaturaconferencia", "FAT-9", "nStatusFornecedor", 2);
+            Banco.Inserir("vendapax", "idVenda", 70107, "idSeqItens", 1, "dsfaturaconferencia", "70107", "nStatusFornecedor", 2);
             Pagar(repasse, 12.5m);
             var contas = new cContas();
 
@@ -483,6 +490,9 @@ namespace Tests
         public void UpdateFaturaContasPorParcelamento_fatura_cada_parcela_a_parte_e_RemoveFaturaClienteContas_desfaz()
         {
             int cliente = Pessoa("CLIENTE FATURADO");
+            // The code takes the client account of whichever unit's parameters come first (TOP(1)
+            // without order): the units other tests set up without one get one while it runs.
+            Banco.Executar("UPDATE parametroscontabeis SET ncliente = 7130 WHERE ncliente IS NULL");
             object partida = Banco.Consultar("SELECT TOP(1) ncliente FROM parametroscontabeis").Single()["ncliente"];
             int a = Conta(70130, "idcreddev", cliente, "idpartida", partida, "faturatemporaria", "T7-1");
             int dolar = Conta(70130, "idcreddev", cliente, "idpartida", partida, "faturatemporaria", "T7-1", "idmoeda", 7010);
@@ -493,6 +503,7 @@ namespace Tests
             contas.UpdateFaturaContasPorParcelamento(97002, cliente, "T7-2", "2037-07-10", 1);
             contas.UpdateFaturaContasPorParcelamento(97003, cliente, "T7-1", "2037-08-10", 1);
             contas.fechaTransacao();
+            Banco.Executar("UPDATE parametroscontabeis SET ncliente = NULL WHERE ncliente = 7130");
 
             Assert.Equal(new object[] { 97001, null, 97002 }, new[] { a, dolar, b }.Select(id => LinhaConta(id)["nrfatura"]));
             Assert.Equal((new DateTime(2037, 6, 10), 2), ((DateTime)LinhaConta(a)["dtvencimento"], (int)LinhaConta(a)["idbanco"]));
@@ -658,7 +669,9 @@ namespace Tests
             Assert.Equal(new object[] { 60m, 90m }, new cContas().BuscarListaDistribuida(7170).Select(l => l["valorGuiaAtual"]));
             Assert.All(Contas(70170), c => Assert.Equal(("ESCALA 7170", 7170), ((string)c["dsobservacao"], (int)c["idescala"])));
             string itens = new cContas().BuscaItensDasEscalas(7170, 150m, 200m, 0m, out string operacoes);
-            Assert.Equal((item1 + "," + item2, "'FATPAGARGUIA','FATPAGARITEM'"), (itens, operacoes));
+            // The items come in no set order.
+            Assert.Equal(new[] { item1, item2 }, itens.Split(',').Select(int.Parse).OrderBy(i => i));
+            Assert.Equal("'FATPAGARGUIA','FATPAGARITEM'", operacoes);
             Assert.Equal(5, new cContas().BuscarQuantidadeTotalPax(7170, "1 = 1"));
 
             var excluir = new cContas();
