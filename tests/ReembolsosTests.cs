@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Seguranca;
 using Xunit;
@@ -97,76 +96,101 @@ namespace Tests
             rr.fechaTransacao();
         }
 
-        [Fact]
-        public void salvarPagamentos_grava_cada_devolucao_do_json_e_segue_ate_o_titulo_do_cliente_que_o_issue_7_escreve()
+        /// <summary>
+        /// One row of the refund screen's JSON: a new repayment to the person by the form given
+        /// (1 card, 4 deposit), less the card fee, with the advance fee, paying off the accounts
+        /// listed when any.
+        /// </summary>
+        private static JObject Devolucao(int pessoa, int forma, decimal devolver, decimal taxaCartao, decimal taxaAntecipacao, params object[] contas) => new JObject
         {
-            int cliente = Banco.Inserir("pessoas", "dsrazao", "CLIENTE DEVOLUCAO", "idCategoria", "CLI");
-            int reembolso = Banco.Inserir("reembolsosemissivo", "idpessoa", 0);
-            string json = "[{\"idReembolsosEmissivoPagto\": 0, \"flBaixaContasAberto\": \"0\", \"formaPagto\": \"4\", \"idpessoa\": \"" + cliente + "\", " +
-                "\"dsTitularContaDeposito\": \"MARIA\", \"dsDocumentoContaDeposito\": \"123\", \"dsBancoDeposito\": \"341\", \"nBancoDepositoDig\": \"7\", " +
-                "\"dsAgenciaDeposito\": \"0001\", \"dsContaDeposito\": \"9988\", \"vlDevolverReembolso\": 1000.5, \"totalTaxasRCC_ant\": 3.5, \"totalTaxasRCC\": 35, " +
-                "\"totalTaxasRCCAntec_ant\": 0, \"totalTaxasRCCAntec\": 0, \"ID\": 44, \"tipo\": \"DEPOSITO\", \"idContaCliente\": 0}]";
+            ["idReembolsosEmissivoPagto"] = 0, ["flBaixaContasAberto"] = contas.Length > 0 ? "1" : "0", ["formaPagto"] = forma.ToString(), ["idpessoa"] = pessoa.ToString(),
+            ["dsTitularContaDeposito"] = "MARIA", ["dsDocumentoContaDeposito"] = "123", ["dsBancoDeposito"] = "341", ["nBancoDepositoDig"] = "7", ["dsAgenciaDeposito"] = "0001",
+            ["dsContaDeposito"] = "9988", ["vlDevolverReembolso"] = devolver, ["totalTaxasRCC_ant"] = 3.5m, ["totalTaxasRCC"] = taxaCartao, ["totalTaxasRCCAntec_ant"] = 0,
+            ["totalTaxasRCCAntec"] = taxaAntecipacao, ["ID"] = 44, ["tipo"] = forma == 1 ? "CARTAO" : "DEPOSITO", ["idContaCliente"] = 0,
+            ["listaContasPagamentos"] = new JArray(contas.Select(c => new JObject { ["idconta"] = c.ToString(), ["idMoeda"] = 1 })).ToString()
+        };
 
-            using (var banco = new Banco("reembolsos_emissivo_pagamentos"))
-            {
-                var t = banco.trasacao;
-                var pagamentos = new cReembolsosEmissivoPagamentos(t);
-                Assert.Throws<NotImplementedException>(() => pagamentos.salvarPagamentos(new cVendaPax(t), pagamentos, new cReembolsosEmissivo(t), new cPessoas(t), new cContas(t),
-                    new cParametros(t), json, reembolso, "R", "1", "1", "PAX", 12401, "1000,50", "2032-11-10", 0, "MARIA", "JOSE", 1));
-                var gravado = banco.executaQuerySqlListObj("SELECT * FROM reembolsos_emissivo_pagamentos WHERE idReembolsosEmissivo = " + reembolso, false).Single();
-                Assert.Equal(new object[] { cliente, "MARIA", "9988", 1000.5m, 3.5m, 35m, 44, "DEPOSITO", 4, 0 },
-                    Campos(gravado, "idpessoa", "titularConta", "contaDeposito", "vldevolver", "nTaxaCC", "vltaxacc", "idCartoesVenda", "tipoPagto", "nFormaPagamento", "flBaixaContasAberto"));
-                banco.cancelaTransacao();
-            }
+        /// <summary>Saves the rows of refund 12401 of unit 1241 cancelled on 2032-11-12, as the refund screen does, on the caller's transaction.</summary>
+        private static void SalvarPagamentos(Banco banco, int reembolso, params JObject[] linhas)
+        {
+            var t = banco.trasacao;
+            var pagamentos = new cReembolsosEmissivoPagamentos(t);
+            pagamentos.salvarPagamentos(new cVendaPax(t), pagamentos, new cReembolsosEmissivo(t), new cPessoas(t), new cContas(t), new cParametros(t), new JArray(linhas).ToString(),
+                reembolso, "R", "1", "1241", "ANA/SOUZA", 12401, "1000,50", "2032-11-12", 0, "MARIA", "JOSE", 1);
         }
 
         [Fact]
-        public void Pagar_as_contas_do_reembolso_baixa_cada_uma_pelo_saldo_com_o_lancamento_e_o_espelho_do_cartao()
+        public void salvarPagamentos_grava_cada_devolucao_o_titulo_do_cliente_a_taxa_e_baixa_as_contas_listadas_com_seus_lancamentos()
         {
             int baixa = Banco.Inserir("contascontabeis", "dscodcontabil", "11010100099", "nmcontacontabil", "BANCO REEMBOLSO");
             int partida = Banco.Inserir("contascontabeis", "dscodcontabil", "11020100099", "nmcontacontabil", "CLIENTES REEMBOLSO");
-            Banco.Inserir("parametro", "nmparametro", "contabaixareembolsopagto", "vlparametro", baixa.ToString(), "nCliente", partida, "nclienteantec", partida + 100);
-            int cliente = Banco.Inserir("pessoas", "dsrazao", "CLIENTE BAIXA");
-            Banco.Inserir("vendames", "idVenda", 12411, "IdPacote", 9);
+            int taxas = Banco.Inserir("contascontabeis", "dscodcontabil", "41020100099", "nmcontacontabil", "TAXAS REEMBOLSO");
+            Banco.Categoria("CLIRE", partida);
+            Banco.Inserir("parametro", "nmparametro", "contabaixareembolsopagto", "vlparametro", baixa.ToString());
+            Banco.Inserir("parametroscontabeis", "IdUnidade", 1241, "nTaxasCC", taxas);
+            int cliente = Banco.Inserir("pessoas", "dsrazao", "CLIENTE BAIXA", "idCategoria", "CLIRE");
+            int outro = Banco.Inserir("pessoas", "dsrazao", "OUTRO CLIENTE", "idCategoria", "VIP-CLIRE");
+            int pacote = Banco.Inserir("pacotes", "DsNome", "GRUPO REEMBOLSO");
+            Banco.Inserir("vendames", "idVenda", 12411, "IdPacote", pacote);
             int receber = Banco.Inserir("contas", "tpconta", 1, "idtitulo", 12411, "idparcela", 1, "vltitulo", 500m, "vltitulomo", 100m, "idmoeda", 2, "idcreddev", cliente,
                 "idpartida", partida, "idempresa", 3, "idcentrocusto", 4, "idvenda", 12411, "naberfech", 0);
             Banco.Inserir("pagamentos", "idconta", receber, "nvalor", 200m, "nvalormo", 40m);
             int pagar = Banco.Inserir("contas", "tpconta", 2, "idtitulo", 12412, "idparcela", 2, "vltitulo", 80m, "vltitulomo", 80m, "idmoeda", 1, "idcreddev", cliente,
                 "idpartida", partida, "naberfech", 0);
-            int semPlano = Banco.Inserir("contas", "tpconta", 1, "idtitulo", 12413, "vltitulo", 10m, "idmoeda", 1, "idcreddev", cliente, "idpartida", 999999, "naberfech", 0);
-            MethodInfo pagarContas = typeof(cReembolsosEmissivoPagamentos).GetMethod("gerarPagamentosDasContas", BindingFlags.NonPublic | BindingFlags.Instance);
-            JObject Linha(params object[] contas) => JObject.Parse("{\"listaContasPagamentos\": \"" + string.Join(",", contas.Select(c => "{'idconta': '" + c + "', 'idMoeda': 1}")).Insert(0, "[") + "]\"}");
+            int reembolso = Banco.Inserir("reembolsosemissivo", "idpessoa", 0);
 
-            using (var banco = new Banco("pagamentos"))
+            using (var banco = new Banco("reembolsos_emissivo_pagamentos"))
             {
-                var t = banco.trasacao;
-                pagarContas.Invoke(new cReembolsosEmissivoPagamentos(t), new object[] { new cVendaPax(t), new cPessoas(t), new cContas(t), new cParametros(t),
-                    Linha(receber, "", pagar), 12401, 1, "2032-11-12", 1, 77 });
-                var erro = Assert.Throws<TargetInvocationException>(() => pagarContas.Invoke(new cReembolsosEmissivoPagamentos(t), new object[] { new cVendaPax(t),
-                    new cPessoas(t), new cContas(t), new cParametros(t), Linha(semPlano), 12401, 1, "2032-11-12", 1, 77 }));
-                Assert.Equal("Conta da pessoa localizada no plano de contas ", erro.InnerException.Message);
-                banco.cancelaTransacao();
-            }
-            using (var banco = new Banco("pagamentos"))
-            {
-                pagarContas.Invoke(new cReembolsosEmissivoPagamentos(banco.trasacao), new object[] { new cVendaPax(banco.trasacao), new cPessoas(banco.trasacao),
-                    new cContas(banco.trasacao), new cParametros(banco.trasacao), Linha(receber, "", pagar), 12401, 1, "2032-11-12", 1, 77 });
+                SalvarPagamentos(banco, reembolso, Devolucao(cliente, 1, 1000.5m, 35m, 12.5m, receber, "", pagar), Devolucao(outro, 4, 200m, 0m, 0m));
                 banco.fechaTransacao();
             }
 
-            Assert.Equal(new object[] { 1, 1, 0 }, Banco.Consultar($"SELECT naberfech FROM contas WHERE idconta IN ({receber}, {pagar}, {semPlano}) ORDER BY idconta").Select(c => c["naberfech"]));
-            var pagos = Banco.Consultar("SELECT * FROM pagamentos WHERE idReembolsoEmissivoPagamento = 77 ORDER BY idconta");
+            // Each row saved with the client's title of what it gives back less the card fee, under the ledger account of the person's categories.
+            var gravados = Banco.Consultar("SELECT * FROM reembolsos_emissivo_pagamentos WHERE idReembolsosEmissivo = " + reembolso + " ORDER BY id_reemb_emissivo_pagamentos");
+            Assert.Equal(new object[] { outro, "MARIA", "9988", 200m, 3.5m, 0m, 44, "DEPOSITO", 4, 0 },
+                Campos(gravados[1], "idpessoa", "titularConta", "contaDeposito", "vldevolver", "nTaxaCC", "vltaxacc", "idCartoesVenda", "tipoPagto", "nFormaPagamento", "flBaixaContasAberto"));
+            var titulos = Banco.Consultar("SELECT * FROM contas WHERE idReembolsoEmissivo = " + reembolso + " ORDER BY idconta");
+            Assert.Equal(gravados.Select(g => g["idContaCliente"]), titulos.Select(c => c["idconta"]));
+            Assert.Equal(new[] { $"{cliente} 965,50 {partida} REEMBOLSOCLIENTE", $"{outro} 200,00 {partida} REEMBOLSOCLIENTE" },
+                titulos.Select(c => $"{c["idcreddev"]} {c["vltitulo"]} {c["idpartida"]} {c["dsoperacao"]}"));
+            Assert.Equal(outro, Banco.Consultar("SELECT idpessoa FROM reembolsosemissivo WHERE idReembolsosEmissivo = " + reembolso).Single()["idpessoa"]);
+            // The advance fee: a debit on the person's account and a credit on the unit's card fee account.
+            Assert.Equal(new[] { $"D {partida} 12,50 {cliente}", $"C {taxas} 12,50 0" }, Banco.Consultar("SELECT * FROM lancamentos WHERE dsoperacaocontas = 'REEMBOLSOTX' AND idreembolsopago = " + reembolso +
+                " ORDER BY idlancamento").Select(l => $"{l["dsoperacao"]} {l["idreduzido"]} {l["vlvalor"]} {l["idexterno"]}"));
+
+            // The card row pays each account listed by its balance, closes it, and posts the payment with the card's mirror entry.
+            int pagamento = (int)gravados[0]["id_reemb_emissivo_pagamentos"];
+            Assert.Equal(new object[] { 1, 1 }, Banco.Consultar($"SELECT naberfech FROM contas WHERE idconta IN ({receber}, {pagar}) ORDER BY idconta").Select(c => c["naberfech"]));
+            var pagos = Banco.Consultar("SELECT * FROM pagamentos WHERE idReembolsoEmissivoPagamento = " + pagamento + " ORDER BY idconta");
             Assert.Equal(new[] { $"{receber} 300,00 60,00 {baixa} T", $"{pagar} 80,00 80,00 {baixa} T" }, pagos.Select(p => $"{p["idconta"]} {p["nvalor"]} {p["nvalormo"]} {p["nconta"]} {p["dsbaixapartot"]}"));
             Assert.Equal(new DateTime(2032, 11, 12), pagos[0]["ddata"]);
-            var lancamentos = Banco.Consultar("SELECT * FROM lancamentos WHERE idReembolsoEmissivoPagamento = 77 ORDER BY idlancamento");
+            var lancamentos = Banco.Consultar("SELECT * FROM lancamentos WHERE idReembolsoEmissivoPagamento = " + pagamento + " ORDER BY idlancamento");
             Assert.Equal(new[] {
-                    $"{receber} {baixa} D 300,00 2 {partida} 9 12411 12401  0",
-                    $"{receber} {partida} C 300,00 2 {baixa} 9 12411 12401 11020100099 {cliente}",
-                    $"{pagar} {baixa} C 80,00 1 {partida}  12412 12401  0",
-                    $"{pagar} {partida} D 80,00 1 {baixa}  12412 12401 11020100099 {cliente}" },
+                    $"{receber} {baixa} D 300,00 2 {partida} {pacote} 12411 {reembolso}  0",
+                    $"{receber} {partida} C 300,00 2 {baixa} {pacote} 12411 {reembolso} 11020100099 {cliente}",
+                    $"{pagar} {baixa} C 80,00 1 {partida}  12412 {reembolso}  0",
+                    $"{pagar} {partida} D 80,00 1 {baixa}  12412 {reembolso} 11020100099 {cliente}" },
                 lancamentos.Select(l => $"{l["idconta"]} {l["idreduzido"]} {l["dsoperacao"]} {l["vlvalor"]} {l["idmoeda"]} {l["idreduzidocpartida"]} {l["idpacote"]} {l["idtitulo"]} {l["idreembolsopago"]} {l["idcontacontabil"]} {l["idexterno"]}"));
             Assert.Equal(new[] { pagos[0]["idpagamento"], pagos[0]["idpagamento"] }, lancamentos.Take(2).Select(l => l["idpagamento"]));
-            Assert.Equal(new[] { receber, pagar }, new cReembolsosEmissivoPagamentos().getIDContasPorIDReembolsoPagamento("77").Split(',').Select(int.Parse).OrderBy(i => i));
+            Assert.Equal(new[] { receber, pagar }, new cReembolsosEmissivoPagamentos().getIDContasPorIDReembolsoPagamento(pagamento.ToString()).Split(',').Select(int.Parse).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void salvarPagamentos_em_cartao_recusa_a_conta_sem_plano_de_contas_e_getIDContasPorIDReembolsoPagamento_so_aceita_numero()
+        {
+            int cliente = Banco.Inserir("pessoas", "dsrazao", "CLIENTE SEM PLANO");
+            int semPlano = Banco.Inserir("contas", "tpconta", 1, "idtitulo", 12413, "vltitulo", 10m, "idmoeda", 1, "idcreddev", cliente, "idpartida", 999999, "naberfech", 0);
+            int reembolso = Banco.Inserir("reembolsosemissivo", "idpessoa", 0);
+
+            using (var banco = new Banco("reembolsos_emissivo_pagamentos"))
+            {
+                var erro = Assert.Throws<Exception>(() => SalvarPagamentos(banco, reembolso, Devolucao(cliente, 1, 10m, 0m, 0m, semPlano)));
+                Assert.Equal("Conta da pessoa localizada no plano de contas ", erro.Message);
+                banco.cancelaTransacao();
+            }
+
+            Assert.Equal(0, Banco.Consultar("SELECT naberfech FROM contas WHERE idconta = " + semPlano).Single()["naberfech"]);
+            Assert.Empty(Banco.Consultar("SELECT * FROM reembolsos_emissivo_pagamentos WHERE idReembolsosEmissivo = " + reembolso));
             Assert.Equal("", new cReembolsosEmissivoPagamentos().getIDContasPorIDReembolsoPagamento("77 or 1=1"));
         }
 
