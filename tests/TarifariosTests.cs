@@ -83,7 +83,9 @@ namespace Tests
             int fornecedor = Banco.Inserir("pessoas", "dsrazao", "RECEPTIVO SA");
             int cidade = Banco.Inserir("cepcidades", "dscidade", "BONITO");
             int servico = Banco.Inserir("servicos", "dsNome", "FLUTUACAO RIO", "dsCateg", "S", "idcidade", cidade);
-            int tipo = Banco.Inserir("tipotarifario", "TipoTarifario", "ALTA TEMPORADA");
+            // A type of its own: the other tariffs of these tests are of type 1, the first id the table gives.
+            int tipo = 8081;
+            Banco.Executar($"SET IDENTITY_INSERT tipotarifario ON; INSERT INTO tipotarifario (Id, TipoTarifario) VALUES ({tipo}, 'ALTA TEMPORADA'); SET IDENTITY_INSERT tipotarifario OFF");
             int atual = Banco.Inserir("tarifario", "idServico", servico, "idForncedor", fornecedor, "TipoTarifario", tipo, "dtDatainicial", DateTime.Today.AddDays(-5),
                 "dtDataFinal", DateTime.Today.AddDays(20), "capacidadeTotal", 1);
             int futuro = Tarifario(servico, fornecedor, DateTime.Today.AddDays(30).ToString("yyyy-MM-dd"), DateTime.Today.AddDays(60).ToString("yyyy-MM-dd"), tipo);
@@ -96,7 +98,7 @@ namespace Tests
             Assert.Equal(new[] { futuro }, tarifas.ListarTarifario(3, futuro).Select(t => (int)t["idTarifario"]));
             Assert.Empty(tarifas.ListarTarifario(1, 0, "x"));
             Assert.Contains(futuro, tarifas.sugestTarifarioServico("flutua").Select(t => (int)t["tarifa"]));
-            Assert.Equal(new[] { "", $"ID: {atual} - Tarifa: FLUTUACAO RIO", $"ID: {futuro} - Tarifa: FLUTUACAO RIO" },
+            Assert.Equal(new[] { "", $"ID: {atual} - Tarifa: FLUTUACAO RIO", $"ID: {futuro} - Tarifa: FLUTUACAO RIO" }.OrderBy(s => s),
                 tarifas.VerfiicarTipoTarifario(tipo).Split(new[] { "<br />" }, StringSplitOptions.None).OrderBy(s => s));
             Assert.Equal(new object[] { "S", "ALTA TEMPORADA" }, new[] { "CategoriaServico", "TipoTarifario" }.Select(c => (object)tarifas.MostrarTarifario(atual).Single()[c]));
 

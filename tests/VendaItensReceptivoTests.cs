@@ -262,11 +262,13 @@ namespace Tests
             var tarifa = new cVendaItensReceptivo().CalcularTarifa(a + "," + b + "," + c).Single();
             var semGuia = new cVendaItensReceptivo().CalcularTarifa(c.ToString()).Single();
 
-            Assert.Equal(a + "," + b, mapa.Single(l => (int)l["Item"] == a)["ItemServico"]);
+            // The items joined by the query come in no set order.
+            int[] Itens(object lista) => ((string)lista).Split(',').Select(int.Parse).OrderBy(i => i).ToArray();
+            Assert.Equal(new[] { a, b }, Itens(mapa.Single(l => (int)l["Item"] == a)["ItemServico"]));
             Assert.Equal(c.ToString(), mapa.Single(l => (int)l["Item"] == c)["ItemServico"]);
             Assert.Equal(new[] { 1, 1, 0 }, mapa.OrderBy(l => (int)l["Item"]).Select(l => (int)l["Nacional"]));
             Assert.Equal(4, (int)mapa[0]["TotalPax"]);
-            Assert.All(escala, l => Assert.Equal(a + "," + b + "," + c, l["ItemServico"]));
+            Assert.All(escala, l => Assert.Equal(new[] { a, b, c }, Itens(l["ItemServico"])));
             // Net 2 x 40 + 40 + 40, and the dearest guide tariff of the languages of the sales with a guide.
             Assert.Equal(160m, tarifa["TotalNet"]);
             Assert.Equal(120m, tarifa["TotalGuia"]);
