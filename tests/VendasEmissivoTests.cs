@@ -299,7 +299,8 @@ namespace Tests
         [Fact]
         public void calculaDataVencimento_segue_a_regra_do_cliente_do_fornecedor_ou_a_informada()
         {
-            int empresa = Banco.Inserir("unidades", "nmunidade", "FILIAL VENCIMENTOS");
+            const int empresa = 1301;
+            Banco.Inserir("unidades", "idunidade", empresa, "nmunidade", "FILIAL VENCIMENTOS");
             Banco.Inserir("parametroscontabeis", "IdUnidade", empresa, "nVcto1Cliente", 20, "nVcto2Cliente", 10, "nVcto3Cliente", 25, "nDiasRepasse", 7);
             int cliente = Pessoa("CLIENTE SEM DIA");
             int fornecedor = Pessoa("CIA AEREA", "ndiasPrazo", 0, "nDiaVencimento", 8);

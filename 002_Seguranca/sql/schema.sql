@@ -1746,6 +1746,10 @@ CREATE TABLE unidades (
 )
 GO
 
+-- Unit 1 is the head office, whose settings the code reads for the whole company in places.
+INSERT INTO unidades (nmunidade) VALUES ('MATRIZ')
+GO
+
 CREATE TABLE usuarios (
     idusuario                int IDENTITY(1,1) PRIMARY KEY,
     dssenha                  varchar(255),
