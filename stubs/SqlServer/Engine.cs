@@ -594,7 +594,7 @@ public class Engine
         using var cmd = new NpgsqlCommand(sql, Pg) { CommandTimeout = 0 };
         try
         {
-            using var r = UnionTextoNumero(cmd, tr, toks);
+            using var r = cmd.ExecuteReader();
             if (r.FieldCount > 0)
             {
                 var rs = ResultSet.Read(r);
@@ -615,27 +615,6 @@ public class Engine
         }
         catch (PostgresException e) { throw Fail(e); }
         if (tr.Declared.Count > 0) Remember(tr.Declared, !tr.DeclaredTemp);
-    }
-
-    // SQL Server converts a varchar branch of a UNION to the numeric type of the others; PostgreSQL refuses to match
-    // text with numeric. Such a statement runs again (back to a savepoint inside a transaction) with its CAST(x AS
-    // varchar) without a length left as x.
-    NpgsqlDataReader UnionTextoNumero(NpgsqlCommand cmd, Translator tr, List<Tok> toks)
-    {
-        if (!tr.CastTexto || Sql.IndexOfWord(toks, "UNION") < 0) return cmd.ExecuteReader();
-        if (InTx) Exec("SAVEPOINT tsql_union");
-        try
-        {
-            return cmd.ExecuteReader();
-        }
-        catch (PostgresException e) when (e.SqlState == "42804" && e.MessageText.StartsWith("UNION types"))
-        {
-            if (InTx) Exec("ROLLBACK TO SAVEPOINT tsql_union");
-            var tr2 = NewTranslator();
-            tr2.TextoComoValor = true;
-            cmd.CommandText = LastSql = tr2.Translate(toks);
-        }
-        return cmd.ExecuteReader();
     }
 
     // Result column names as SQL Server gives them: by the select item at that position, else as declared.

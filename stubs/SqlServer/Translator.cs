@@ -35,8 +35,6 @@ public class Translator
     // Names of the statement's result columns by position ("*" where a star stands, "" for an unnamed expression).
     public List<string> TopNames;
     public bool DeclaredTemp;
-    // CastTexto: the statement has a CAST(x AS varchar) without a length; TextoComoValor leaves such a cast as x.
-    public bool CastTexto, TextoComoValor;
 
     public Translator(Catalog catalog, Func<string, List<string>> columnsOfQuery)
     {
@@ -337,11 +335,6 @@ public class Translator
         {
             case "varchar": case "nvarchar": case "char": case "nchar": case "text": case "ntext": case "sysname":
             {
-                if (targs == null && tn == "varchar" && style == null)
-                {
-                    CastTexto = true;
-                    if (TextoComoValor) return x;
-                }
                 var inner = style != null ? Fn("tsql_convert_str", x, style) : Fn("tsql_str", x);
                 string len = targs != null && targs.Count == 1 ? targs[0].Text : (tn is "text" or "ntext" ? "max" : "30");
                 if (tn == "sysname") len = "128";
