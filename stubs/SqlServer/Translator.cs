@@ -95,10 +95,8 @@ public class Translator
         UnionOrder(o);
         OrderNulls(o);
         Pivot(o);
-        SetOrderBy(o);
         var selects = new List<int>();
         for (int i = 0; i < o.Count; i++) if (o[i].Is("SELECT")) selects.Add(i);
-        if (selects.Count > 1) UnionEmptyStrings(o, selects);
         for (int k = selects.Count - 1; k >= 0; k--) Select(o, selects[k], top);
         return o;
     }
@@ -159,7 +157,8 @@ public class Translator
     }
 
     // SELECT CAST(x AS varchar) … UNION SELECT 0 / a decimal column …: SQL Server converts the string branch to the number
-    // (or date) by type precedence, PostgreSQL refuses; the string items of such a column are cast to numeric (timestamp).
+    // (or date) by type precedence, PostgreSQL refuses; the string items of such a column are cast to numeric (timestamp),
+    // and a '' item becomes 0 (1900-01-01), as SQL Server reads it.
     List<Tok> SetTypes(List<Tok> l)
     {
         if (!l.Any(t => t.Kind == K.Word && SetOps.Contains(t.Text))) return l;
@@ -230,19 +229,6 @@ public class Translator
         else if (x[0].Is("CONVERT")) type = Sql.SplitCommas(kids)[0];
         else if (x[0].Is("ISNULL") || x[0].Is("COALESCE")) return ExprKind(Sql.SplitCommas(kids)[0]);
         return type == null || type.Count == 0 ? null : KindOf(DataType(type, false));
-    }
-
-    // … UNION … ORDER BY c.x: SQL Server matches c.x with the first query's select list; PostgreSQL wants the output name x.
-    static void SetOrderBy(List<Tok> o)
-    {
-        int set = o.FindLastIndex(t => t.Kind == K.Word && SetOps.Contains(t.Text));
-        if (set < 0) return;
-        int ob = -1;
-        for (int i = set + 1; i + 1 < o.Count; i++) if (o[i].Is("ORDER") && o[i + 1].Is("BY")) { ob = i + 2; break; }
-        if (ob < 0) return;
-        for (int i = ob; i + 2 < o.Count; i++)
-            if (o[i].IsIdent && o[i + 1].IsOp(".") && o[i + 2].IsIdent && (i == ob || !o[i - 1].IsOp(".")))
-                o.RemoveRange(i, 2);
     }
 
     static bool IsHints(Tok g) => g.Kids.Count > 0 && g.Kids.All(k => k.IsOp(",") || (k.Kind == K.Word && Hints.Contains(k.Text)));
@@ -437,57 +423,6 @@ public class Translator
             if (k + 1 < o.Count && IsEmpty(o[k + 1]) && k > 0) o[k + 1] = ForKind(ColKind(o, k - 1), o[k + 1]);
             else if (k > 0 && IsEmpty(o[k - 1]) && k + 1 < o.Count) o[k - 1] = ForKind(ColKind(o, k + 1), o[k - 1]);
         }
-    }
-
-    // SELECT col … UNION SELECT '' …: SQL Server reads the '' as the other branch's numeric column type (0).
-    void UnionEmptyStrings(List<Tok> o, List<int> selects)
-    {
-        var branches = selects.Select(s => SelectItems(o, s)).ToList();
-        for (int i = 0; i < branches.Max(b => b.Count); i++)
-        {
-            string kind = branches.Where(b => i < b.Count).Select(b => ColumnRefKind(o, b[i])).FirstOrDefault(k => k != null);
-            if (kind == null) continue;
-            foreach (var b in branches)
-                if (i < b.Count && IsEmpty(o[b[i].Start]) && ItemExprEnd(o, b[i]) == b[i].Start + 1) o[b[i].Start] = ForKind(kind, o[b[i].Start]);
-        }
-    }
-
-    // The select-list items (token ranges) of the SELECT at s.
-    static List<(int Start, int End)> SelectItems(List<Tok> o, int s)
-    {
-        int p = s + 1;
-        if (p < o.Count && (o[p].Is("DISTINCT") || o[p].Is("ALL"))) p++;
-        if (p < o.Count && o[p].Is("TOP")) p += p + 2 < o.Count && o[p + 2].Is("PERCENT") ? 3 : 2;
-        var items = new List<(int, int)>();
-        int start = p;
-        for (; p <= o.Count; p++)
-        {
-            bool stop = p == o.Count || (o[p].Kind == K.Word && Clause.Contains(o[p].Text));
-            if (stop || o[p].IsOp(","))
-            {
-                if (p > start) items.Add((start, p));
-                start = p + 1;
-                if (stop) break;
-            }
-        }
-        return items;
-    }
-
-    // Where an item's expression ends, before a trailing [AS] alias.
-    static int ItemExprEnd(List<Tok> o, (int Start, int End) it)
-    {
-        int c = it.End - it.Start;
-        if (c >= 3 && o[it.End - 2].Is("AS")) return it.End - 2;
-        if (c >= 2 && (o[it.End - 1].IsIdent || o[it.End - 1].Kind == K.Str) && !o[it.End - 2].IsOp(".") && EndsExpr(o[it.End - 2])) return it.End - 1;
-        return it.End;
-    }
-
-    // The catalog kind of an item that is a plain column reference (col or t.col), else null.
-    string ColumnRefKind(List<Tok> o, (int Start, int End) it)
-    {
-        int e = ItemExprEnd(o, it), c = e - it.Start;
-        if (c == 1 || (c == 3 && o[it.Start + 1].IsOp(".") && o[it.Start].IsIdent)) return ColKind(o, e - 1);
-        return null;
     }
 
     static bool IsEmpty(Tok t) => t.Kind == K.Str && t.Text.Trim().Length == 0;
