@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using Seguranca;
 using Xunit;
 
@@ -54,6 +56,22 @@ namespace Tests
         {
             Executar("IF NOT EXISTS (SELECT 1 FROM tipocategoria WHERE siglatpcategoria = '" + sigla + "') INSERT INTO tipocategoria (siglatpcategoria) VALUES ('" + sigla + "')");
             Executar("UPDATE tipocategoria SET idcontacontabil = " + idcontacontabil + ", idtipotitulo = " + idtipotitulo + " WHERE siglatpcategoria = '" + sigla + "'");
+        }
+
+        /// <summary>
+        /// The column, value pairs of padroes with those of colunasEValores put over them.
+        /// </summary>
+        public static object[] ComPadroes(object[] colunasEValores, params object[] padroes)
+        {
+            var valores = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            foreach (var lista in new[] { padroes, colunasEValores })
+            {
+                for (int i = 0; i < lista.Length; i += 2)
+                {
+                    valores[(string)lista[i]] = lista[i + 1];
+                }
+            }
+            return valores.SelectMany(v => new[] { v.Key, v.Value }).ToArray();
         }
 
         public static List<Dictionary<string, object>> Consultar(string sql)

@@ -38,23 +38,10 @@ namespace Tests
 
         private static int Pessoa(string nome, string categoria = "CLI") => Banco.Inserir("pessoas", "dsRazao", nome, "idCategoria", categoria);
 
-        private static object[] ComPadroes(object[] colunasEValores, params object[] padroes)
-        {
-            var valores = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            foreach (var lista in new[] { padroes, colunasEValores })
-            {
-                for (int i = 0; i < lista.Length; i += 2)
-                {
-                    valores[(string)lista[i]] = lista[i + 1];
-                }
-            }
-            return valores.SelectMany(v => new[] { v.Key, v.Value }).ToArray();
-        }
-
         /// <summary>An emissive sale of the unit issued on 2037-05-04 in reais.</summary>
         private static void Venda(int idVenda, int cliente, params object[] colunasEValores)
         {
-            Banco.Inserir("vendames", ComPadroes(colunasEValores, "idVenda", idVenda, "idCliente", cliente, "idEmpresa", Unidade, "nSistema", 0, "nSituacao", 0,
+            Banco.Inserir("vendames", Banco.ComPadroes(colunasEValores, "idVenda", idVenda, "idCliente", cliente, "idEmpresa", Unidade, "nSistema", 0, "nSituacao", 0,
                 "dDataEmissao", new DateTime(2037, 5, 4), "dVencimentoUnico", new DateTime(2037, 5, 4), "idMoeda", 1, "idbanco", 1, "nNotaFiscal", idVenda,
                 "nPagoCreditoLoja", 0m, "nValorRepasse", 0m, "DifFaturamento", 0m));
         }
@@ -75,7 +62,7 @@ namespace Tests
             {
                 padroes.AddRange(new object[] { c, 0m });
             }
-            return Banco.Inserir("vendaitens", ComPadroes(colunasEValores, padroes.ToArray()));
+            return Banco.Inserir("vendaitens", Banco.ComPadroes(colunasEValores, padroes.ToArray()));
         }
 
         private static List<Dictionary<string, object>> Contas(int idVenda) =>
@@ -116,7 +103,7 @@ namespace Tests
         }
 
         private static int Conta(int idVenda, params object[] colunasEValores) =>
-            Banco.Inserir("contas", ComPadroes(colunasEValores, "idvenda", idVenda, "idtitulo", idVenda, "tpconta", 1, "naberfech", 0, "idmoeda", 1, "idunidade", Unidade, "idempresa", Unidade,
+            Banco.Inserir("contas", Banco.ComPadroes(colunasEValores, "idvenda", idVenda, "idtitulo", idVenda, "tpconta", 1, "naberfech", 0, "idmoeda", 1, "idunidade", Unidade, "idempresa", Unidade,
                 "vltitulo", 100m, "vltitulomo", 100m, "vlfatura", 100m, "vlfaturamo", 100m, "dtemissao", new DateTime(2037, 5, 4), "dtvencimento", new DateTime(2037, 6, 4)));
 
         private static Dictionary<string, object> LinhaConta(int idconta) => Banco.Consultar("SELECT * FROM contas WHERE idconta = " + idconta).Single();

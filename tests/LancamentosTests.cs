@@ -4,13 +4,12 @@ using System.Data;
 using System.Linq;
 using Seguranca;
 using Xunit;
+using static Tests.ConsultasCadastrosTests;
 
 namespace Tests
 {
     public class LancamentosTests
     {
-        private static DataRow[] Linhas(DataTable dt) => dt.Rows.Cast<DataRow>().ToArray();
-
         /// <summary>
         /// A unit with its chart of accounts and accounting parameters, a client, a supplier, a
         /// card operator with its financial parameters and a service, all new for each test.

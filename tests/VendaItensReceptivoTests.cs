@@ -22,22 +22,9 @@ namespace Tests
         private static int Servico(string nome, string categoria, int nacInt = 0) =>
             Banco.Inserir("servicos", "dsNome", nome, "dsCateg", categoria, "nNacInt", nacInt, "corservico", "#" + categoria);
 
-        private static object[] ComPadroes(object[] colunasEValores, params object[] padroes)
-        {
-            var valores = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            foreach (var lista in new[] { padroes, colunasEValores })
-            {
-                for (int i = 0; i < lista.Length; i += 2)
-                {
-                    valores[(string)lista[i]] = lista[i + 1];
-                }
-            }
-            return valores.SelectMany(v => new[] { v.Key, v.Value }).ToArray();
-        }
-
         private static void Venda(int idVenda, params object[] colunasEValores)
         {
-            Banco.Inserir("vendames", ComPadroes(colunasEValores, "idVenda", idVenda, "nSistema", 1, "nSituacao", 1, "nSituacaoProcessada", 0, "dDataEmissao", new DateTime(2026, 3, 2)));
+            Banco.Inserir("vendames", Banco.ComPadroes(colunasEValores, "idVenda", idVenda, "nSistema", 1, "nSituacao", 1, "nSituacaoProcessada", 0, "dDataEmissao", new DateTime(2026, 3, 2)));
             Banco.Inserir("paxreceptivo", "idVenda", idVenda, "nmPax", "JOAO SILVA", "flPrincipal", "SIM", "tpPax", "ADT", "dsTelefone", "4899");
         }
 
@@ -64,7 +51,7 @@ namespace Tests
                 padroes.AddRange(new object[] { c, 0m });
             }
             Banco.Inserir("contas", "idvenda", idVenda, "idseqitens", seq, "dsoperacao", "FATPAGAREMISSOR", "nrfatura", 1);
-            return Banco.Inserir("vendaitens", ComPadroes(colunasEValores, padroes.ToArray()));
+            return Banco.Inserir("vendaitens", Banco.ComPadroes(colunasEValores, padroes.ToArray()));
         }
 
         private static Dictionary<string, object> LinhaItem(int item) => Banco.Consultar("SELECT * FROM vendaitens WHERE IDITEM = " + item).Single();
