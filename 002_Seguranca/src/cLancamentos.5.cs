@@ -181,6 +181,7 @@ idservico,idvenda, ";
             lancamento.addCampo("dssistemagerou", "S");
             lancamento.addCampo("idservico", dtr["idpacote"]);
             lancamento.addCampo("vlvalormo", ValorNetReais);
+            lancamento.addCampo("idvenda", dtr["idVenda"]);
             lancamento.addCampo("idfatagrupada", idFatAgrupada);
             if (idPagamento > 0)
                 lancamento.addCampo("idPagamento", idPagamento);
