@@ -79,8 +79,8 @@ namespace Seguranca
 
                  @"select	mc.dsFatorConversao,
 	                                pg.dDataPagamento,
-	                                pg.nvalor ApagarOriginal, 
-	                                pg.nvalormo Apagar,
+	                                nvalor ApagarOriginal, 
+	                                nvalormo Apagar,
 	                                p.idVenda,
 	                                p.idSeqItens, 
 	                                p.idSeqPax,
@@ -111,8 +111,8 @@ namespace Seguranca
 								 pg.idfatagrupada = {0} 
                                 group by mc.dsFatorConversao,
                                     pg.dDataPagamento,
-                                    pg.nvalor , 
-                                    pg.nvalormo ,
+                                    nvalor , 
+                                    nvalormo ,
                                     p.idVenda,
                                     p.idSeqItens, 
                                     p.idSeqPax,
