@@ -2,7 +2,6 @@ using RestSharp;
 using Seguranca;
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Net;
 
@@ -148,9 +147,10 @@ namespace API.Model
                     TaxasJurosOperCC.fechaConexao();
 
                     decimal ValorTaxaCartao = 0;
-                    // The gateway sends the amount with a dot as the decimal separator, so it is
-                    // read with the invariant culture: "150.00" is 150,00, not 15000.
-                    decimal ValorLiquido = Convert.ToDecimal(transacoes.tra_valor, CultureInfo.InvariantCulture);
+                    // The gateway sends the amount with a dot as the decimal separator. Swapping
+                    // it for a comma makes Convert.ToDecimal read it correctly under a culture
+                    // that uses commas, so "150.00" becomes 150,00 instead of 15000.
+                    decimal ValorLiquido = Convert.ToDecimal(transacoes.tra_valor.Replace(".", ","));
                     if (TaxasJurosOperCC.temregistro)
                     {
                         // The fee rate is stored as a percentage. For example, 150,00 at a rate of
@@ -175,7 +175,7 @@ namespace API.Model
                     cCartoesDaVenda.nNumParcelas = Convert.ToInt32(transacoes.tra_parcela);
                     cCartoesDaVenda.nTaxaAntecip = (decimal)Convert.ToDouble(TaxasJurosOperCC.ntaxaantecipacao);
                     cCartoesDaVenda.nTaxaCC = (decimal)Convert.ToDouble(TaxasJurosOperCC.ntaxaoperacao);
-                    cCartoesDaVenda.nValorCartaoMO = (decimal)Convert.ToDouble(transacoes.tra_valor, CultureInfo.InvariantCulture);
+                    cCartoesDaVenda.nValorCartaoMO = (decimal)Convert.ToDouble(transacoes.tra_valor.Replace(".", ","));
                     cCartoesDaVenda.nValorCartao = cCartoesDaVenda.nValorCartaoMO;
                     cCartoesDaVenda.nValorLiquidoMO = (decimal)Convert.ToDouble(ValorLiquido);
                     cCartoesDaVenda.nValorLiquido = cCartoesDaVenda.nValorLiquidoMO;

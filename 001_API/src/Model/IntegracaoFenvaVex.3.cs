@@ -581,10 +581,10 @@ namespace API.Model
                                 string TipoPagamento = reserva.Pagamentos[p].CondicaoPagamento.Descricao.ToUpper();
                                 tipoPagamento = BuscarTipoPagamento("PIX");
 
-                                // ValorOriginal has a dot as the decimal separator and is parsed with
-                                // the invariant culture. When ValorOriginal is empty, the payment
-                                // Valor is used instead.
-                                double valorBoletos = !string.IsNullOrEmpty(pix.ValorOriginal) ? Convert.ToDouble(pix.ValorOriginal, System.Globalization.CultureInfo.InvariantCulture) : reserva.Pagamentos[p].Valor;
+                                // ValorOriginal has its dots replaced by commas and is then parsed
+                                // with the current culture. When ValorOriginal is empty, the
+                                // payment Valor is used instead.
+                                double valorBoletos = !string.IsNullOrEmpty(pix.ValorOriginal) ? Convert.ToDouble(pix.ValorOriginal.Replace(".", ",")) : reserva.Pagamentos[p].Valor;
                                 double SomaBoletos = valorBoletos;
 
                                 var cpfBoleto = !string.IsNullOrEmpty(pix.DevedorCpf) ? pix.DevedorCpf : reserva.Pagamentos[p].PaxPagante.CPF;
