@@ -531,7 +531,7 @@ namespace Seguranca
         }
 
         /// <summary>
-        /// The first column of the first row, or null when there is no row or it is NULL.
+        /// The first column of the first row (DBNull when it is NULL), or null when there is no row.
         /// </summary>
         public object executaEscalar(string sql, bool fecharConexao = true)
         {
@@ -539,7 +539,7 @@ namespace Seguranca
             {
                 object valor = comando.ExecuteScalar();
                 Concluir(fecharConexao);
-                return valor is DBNull ? null : valor;
+                return valor;
             }
         }
 

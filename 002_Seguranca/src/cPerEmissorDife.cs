@@ -95,7 +95,7 @@ namespace Seguranca
                         ISNULL(idFornecedor, 0) IN (0, @idFornecedor) AND
                         ISNULL(idCategoriaComissao, 0) IN (0, @idCategoriaComissao)
                 ORDER BY ISNULL(idTarifaServico, 0) DESC, ISNULL(idServico, 0) DESC, ISNULL(idFornecedor, 0) DESC, ISNULL(idCategoriaComissao, 0) DESC");
-            return percentual == null ? 0 : Convert.ToDecimal(percentual);
+            return percentual is DBNull ? 0 : Convert.ToDecimal(percentual);
         }
     }
 }

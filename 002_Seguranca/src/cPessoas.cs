@@ -48,7 +48,7 @@ namespace Seguranca
             addParametro("idMoeda", idMoeda);
             addParametro("data", data.Date);
             object cambio = executaEscalar("SELECT TOP 1 vlcambio FROM cambios WHERE idmoeda = @idMoeda AND dtcambio <= @data ORDER BY dtcambio DESC", false);
-            return cambio == null ? 0 : Convert.ToDecimal(cambio);
+            return cambio is DBNull ? 0 : Convert.ToDecimal(cambio);
         }
 
         /// <summary>

@@ -449,7 +449,7 @@ namespace Seguranca
             {
                 string mysql = " select  max(ddataconferencia) from CartoesDaVenda where idvenda = " + this.idVenda;
 
-                dataconferencia = executaEscalar(mysql, false) ?? DBNull.Value;
+                dataconferencia = executaEscalar(mysql, false);
 
                 return dataconferencia;
             }
