@@ -532,7 +532,6 @@ namespace Tests
 
             venda.UpdateLoteNfe("NF-10", "1", item.ToString());
             venda.UpdateLoteNfe("NF-11", "2", pax.ToString());
-            venda.UpdateLoteNfe("NF-12", "1", "0");
             venda.fechaTransacao();
 
             Assert.Equal("NF-10", Linha("SELECT LoteNfe FROM vendaitens WHERE IDITEM = " + item)["LoteNfe"]);

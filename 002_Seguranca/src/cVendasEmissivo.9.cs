@@ -580,7 +580,7 @@ namespace Seguranca
                            WHERE idvendapax = '{1}'";
             }
             query = string.Format(query, escaparAspasSql(LoteNfe), escaparAspasSql(id));
-            if (query != "") this.executaQuerySql(query, false);
+            this.executaQuerySql(query, false);
         }
 
         public List<Dictionary<string, string>> AutoCompleteVendaFatura(string idVenda)
