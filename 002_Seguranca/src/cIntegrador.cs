@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Data.SqlClient;
 
 namespace Seguranca
 {
@@ -12,15 +11,6 @@ namespace Seguranca
     {
         public cIntegrador() : base("integrador", null, "")
         {
-        }
-
-        public cIntegrador(SqlTransaction ttransacao) : base("integrador")
-        {
-            if (ttransacao != null)
-            {
-                this.trasacao = ttransacao;
-                this.conexao = ttransacao.Connection;
-            }
         }
 
         /// <summary>

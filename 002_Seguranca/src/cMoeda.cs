@@ -7,10 +7,6 @@ namespace Seguranca
     /// </summary>
     public class cMoeda : cGeradorSql
     {
-        public cMoeda() : base("moedas", null, "")
-        {
-        }
-
         public cMoeda(SqlTransaction ttransacao) : base("moedas")
         {
             if (ttransacao != null)

@@ -41,8 +41,6 @@ namespace API.Model
         public decimal NTARIFANETMO { get; set; }
         public decimal NTAXAEMBARQUE { get; set; }
         public decimal NTAXAEMBARQUEMO { get; set; }
-        public decimal NCOMISSAOOVERREPASSE { get; set; }
-        public decimal NCOMISSAOOVERREPASSEMO { get; set; }
         public decimal NPERCOMISSAOREPASSE { get; set; }
         public decimal NCOMISSAONORMALREPASSE { get; set; }
         public decimal NCOMISSAONORMALREPASSEMO { get; set; }
