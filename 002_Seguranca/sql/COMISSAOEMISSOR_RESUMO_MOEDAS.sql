@@ -23,52 +23,15 @@ AS
 BEGIN
     SET NOCOUNT ON
     SELECT x.idPessoa, p.dsrazao AS Nome, x.idMoeda, mo.dsSimbolo, COUNT(DISTINCT x.idvenda) AS nVendas,
-           SUM(x.vlVendido) AS vlTotalVendido,
-           SUM(x.vlLucro) AS vlTotalLucro, SUM(x.vlComissao) AS vlComissao
-    FROM (SELECT vi.IDVENDA AS idvenda, vi.IDMOEDA AS idMoeda,
-                 CASE @QualPessoa WHEN 1 THEN vi.IDPROMOTORITEM WHEN 2 THEN vi.IDCOMERCIALITEM ELSE ISNULL(vi.idEmissorItem, vm.idEmissor) END AS idPessoa,
-                 ISNULL(vi.NTOTALITEMMO, 0) AS vlVendido,
-                 ISNULL(vi.NLUCROVENDAMO, 0) * ISNULL(vi.NQUANTIDADE, 1) AS vlLucro,
-                 ISNULL(CASE @QualPessoa WHEN 1 THEN vi.NCOMISSAOPROMOTORMO WHEN 2 THEN vi.NCOMISSAOCOMERCIALMO ELSE vi.NCOMISSAOEMISSORMO END, 0)
-                     * ISNULL(vi.NQUANTIDADE, 1) AS vlComissao
-          FROM vendaitens vi
-          JOIN vendames vm ON vm.idVenda = vi.IDVENDA
-          LEFT JOIN pessoas f ON f.idpessoa = vi.IDFORNECEDOR
-          LEFT JOIN pessoas cli ON cli.idpessoa = vm.idCliente
-          LEFT JOIN cepcidades cid ON cid.idcepcidade = cli.idCidade
-          LEFT JOIN estados est ON est.idestado = cid.IdEstado
-          WHERE vm.nSituacao <> 3
-            AND CASE @Qperiodo WHEN 2 THEN vi.DDATAIN WHEN 3 THEN vi.DDATAOUT ELSE vm.dDataEmissao END >= @DataInicial
-            AND CASE @Qperiodo WHEN 2 THEN vi.DDATAIN WHEN 3 THEN vi.DDATAOUT ELSE vm.dDataEmissao END < DATEADD(day, 1, @DataFinal)
-            AND (@Filial = 0 OR vm.idEmpresa = @Filial)
-            -- cost centre of the sale, or with @QLugarCentroCusto = 2 of the sale's ledger entries
-            AND (@CentroCusto = 0
-                 OR (@QLugarCentroCusto <> 2 AND vm.idCentroCusto = @CentroCusto)
-                 OR (@QLugarCentroCusto = 2 AND EXISTS (SELECT 1 FROM lancamentos l WHERE l.idvenda = vm.idVenda AND l.idcentrocusto = @CentroCusto)))
-            AND (@Servico = 0 OR vi.IDSERVICO = @Servico)
-            AND (@Pacote = 0 OR vm.IdPacote = @Pacote)
-            AND (@Fornecedor = 0 OR vi.IDFORNECEDOR = @Fornecedor)
-            AND (@Agrupamento = 0 OR f.idagrupador = @Agrupamento)
-            -- 0 sales typed in, 1 sales imported from a portal
-            AND (@VendasPortal NOT IN (0, 1)
-                 OR (@VendasPortal = 0 AND ISNULL(vi.NIMPORTADORVENDA, '') IN ('', '0'))
-                 OR (@VendasPortal = 1 AND ISNULL(vi.NIMPORTADORVENDA, '') NOT IN ('', '0')))
-            -- 1 sales posted to the ledger, 2 sales not posted
-            AND (@FilContabilizadas NOT IN (1, 2)
-                 OR (@FilContabilizadas = 1 AND EXISTS (SELECT 1 FROM lancamentos l WHERE l.idvenda = vm.idVenda))
-                 OR (@FilContabilizadas = 2 AND NOT EXISTS (SELECT 1 FROM lancamentos l WHERE l.idvenda = vm.idVenda)))
-            -- 1 group (package) sales, 2 other sales
-            AND (@FilGrupos NOT IN (1, 2)
-                 OR (@FilGrupos = 1 AND ISNULL(vm.IdPacote, 0) > 0)
-                 OR (@FilGrupos = 2 AND ISNULL(vm.IdPacote, 0) = 0))
-            -- the client's city region and the country region of its state
-            AND (@RegiaoEstado = 0 OR cid.idregiaoestado = @RegiaoEstado)
-            AND (@RegiaoPais = 0 OR est.IdRegiaoBrasil = @RegiaoPais)) x
+           SUM(x.vlVendidoMO) AS vlTotalVendido,
+           SUM(x.vlLucroMO) AS vlTotalLucro, SUM(x.vlComissaoMO) AS vlComissao
+    FROM dbo.COMISSAOEMISSOR_ITENS(@DataInicial, @DataFinal, @Filial, @CentroCusto, @Qperiodo, @QLugarCentroCusto, @Servico, @Pacote,
+                                   @Fornecedor, @Agrupamento, @VendasPortal, @QualPessoa, @FilContabilizadas, @FilGrupos, @RegiaoEstado, @RegiaoPais) x
     LEFT JOIN pessoas p ON p.idpessoa = x.idPessoa
     LEFT JOIN moedas mo ON mo.IdMoeda = x.idMoeda
     WHERE ISNULL(x.idPessoa, 0) > 0 AND (@Emissor = 0 OR x.idPessoa = @Emissor)
     GROUP BY x.idPessoa, p.dsrazao, x.idMoeda, mo.dsSimbolo
     -- 1 by amount sold, 2 by commission, otherwise by name
-    ORDER BY CASE @Ordenacao WHEN 1 THEN SUM(x.vlVendido) WHEN 2 THEN SUM(x.vlComissao) ELSE 0 END DESC, p.dsrazao, x.idMoeda
+    ORDER BY CASE @Ordenacao WHEN 1 THEN SUM(x.vlVendidoMO) WHEN 2 THEN SUM(x.vlComissaoMO) ELSE 0 END DESC, p.dsrazao, x.idMoeda
 END
 GO
