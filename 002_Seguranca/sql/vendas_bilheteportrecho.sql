@@ -1,12 +1,13 @@
 -- Air tickets issued in the period counted per flight segment (outbound DSORIGEM-DSDESTINOS on DSCIAIN, return the other
 -- way on DSCIAOUT): airline, origin, destination and tickets. @idUnidade and @IdFornecedor 0 take all; @IncluirTam 0 leaves
--- the TAM/LATAM segments (JJ, LA) out.
+-- the TAM/LATAM segments (JJ, LA) out; @SoGol 1 keeps only the GOL (G3) ones.
 CREATE PROCEDURE dbo.vendas_bilheteportrecho
     @PeridoInicial datetime,
     @PeriodoFinal  datetime,
     @idUnidade     int,
     @IdFornecedor  int,
-    @IncluirTam    int
+    @IncluirTam    int,
+    @SoGol         int = 0
 AS
 BEGIN
     SET NOCOUNT ON
@@ -28,7 +29,7 @@ BEGIN
             AND vm.dDataEmissao >= @PeridoInicial AND vm.dDataEmissao < DATEADD(day, 1, @PeriodoFinal)
             AND (@idUnidade = 0 OR vm.idEmpresa = @idUnidade)
             AND (@IdFornecedor = 0 OR vi.IDFORNECEDOR = @IdFornecedor)) t
-    WHERE @IncluirTam = 1 OR t.Cia NOT IN ('JJ', 'LA', 'TAM', 'LATAM')
+    WHERE (@IncluirTam = 1 OR t.Cia NOT IN ('JJ', 'LA', 'TAM', 'LATAM')) AND (@SoGol = 0 OR t.Cia IN ('G3', 'GOL'))
     GROUP BY t.Cia, t.Origem, t.Destino
     ORDER BY t.Cia, t.Origem, t.Destino
 END
