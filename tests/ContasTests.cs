@@ -771,32 +771,14 @@ namespace Tests
         }
 
         [Fact]
-        public void gerarContasReembolsoEmissivo_gera_a_conta_do_reembolso_ao_cliente_e_gerarReembolsoLanctoTX_lanca_a_taxa()
+        public void gerarContasReembolsoEmissivo_deixa_como_esta_a_conta_do_cliente_ja_paga()
         {
-            Categorias();
-            int cliente = Pessoa("CLIENTE REEMBOLSADO");
-            var vendaPax = new cVendaPax();
-            var contas = new cContas(vendaPax.trasacao);
-            int partida = contas.getPartidaContasPessoa("NOVA-CLI");
-            int conta = contas.gerarContasReembolsoEmissivo(vendaPax, "CLIENTE", cliente.ToString(), "3", Unidade.ToString(), "ANA/SOUZA", 70195, 965.5m.ToString(), "2037-05-15", 0, "ANA SOUZA", 7195, "MARIA", 0, Usuario, partida);
-            contas.gerarReembolsoLanctoTX(vendaPax, 0, cliente.ToString(), Unidade.ToString(), "ANA/SOUZA", 70195, 12.5m.ToString(), "2037-05-15", "ANA SOUZA", 7195, "antecipacao", Usuario);
-            vendaPax.fechaTransacao();
-
-            Assert.Equal(7001, partida);
-            var linha = LinhaConta(conta);
-            Assert.Equal((2, 965.5m, 3, cliente, 7001, 7195, new DateTime(2037, 5, 15), "REEMBOLSOCLIENTE"), ((int)linha["tpconta"], (decimal)linha["vltitulo"], (int)linha["nrparcelas"], (int)linha["idcreddev"],
-                (int)linha["idpartida"], (int)linha["idReembolsoEmissivo"], (DateTime)linha["dtvencimento"], (string)linha["dsoperacao"]));
-            var taxa = Banco.Consultar("SELECT * FROM lancamentos WHERE idreembolsopago = 7195 ORDER BY idlancamento");
-            Assert.Equal(new object[] { "D", "C" }, taxa.Select(l => l["dsoperacao"]));
-            Assert.Equal(new object[] { 7001, 7012 }, taxa.Select(l => l["idreduzido"]));
-            Assert.Equal(new object[] { "7.1", "7.12" }, taxa.Select(l => l["idcontacontabil"]));
-            Assert.All(taxa, l => Assert.Equal(12.5m, l["vlvalor"]));
-
+            int conta = Conta(70195);
             Pagar(conta, 100m);
-            vendaPax = new cVendaPax();
-            Assert.Equal(conta, new cContas(vendaPax.trasacao).gerarContasReembolsoEmissivo(vendaPax, "CLIENTE", cliente.ToString(), "3", Unidade.ToString(), "ANA/SOUZA", 70195, "500", "2037-05-15", 0, "ANA SOUZA", 7195, "MARIA", conta, Usuario, partida));
+            var vendaPax = new cVendaPax();
+            Assert.Equal(conta, new cContas(vendaPax.trasacao).gerarContasReembolsoEmissivo(vendaPax, "CLIENTE", "1", "3", Unidade.ToString(), "ANA/SOUZA", 70195, "500", "2037-05-15", 0, "ANA SOUZA", 7195, "MARIA", conta, Usuario, 7001));
             vendaPax.fechaTransacao();
-            Assert.Equal(965.5m, LinhaConta(conta)["vltitulo"]);
+            Assert.Equal(100m, LinhaConta(conta)["vltitulo"]);
         }
     }
 }

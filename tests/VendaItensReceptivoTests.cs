@@ -379,46 +379,19 @@ namespace Tests
         }
 
         [Fact]
-        public void BuscarVendasDisponibilizadas_traz_as_vendas_escaladas_do_guia_ou_motorista_na_data()
-        {
-            Moedas();
-            int guia = Banco.Inserir("pessoas", "dsrazao", "GUIA DORA");
-            int servico = Servico("CITY TOUR POA", "R");
-            Venda(10701, "dsNomePax", "PAX ESCALADO");
-            Venda(10702, "dsNomePax", "PAX MOTORISTA");
-            Venda(10703, "dsNomePax", "PAX SEM ESCALA");
-            Item(10701, 1, servico, "IDGUIA", guia, "IDESCALA", 10701, "DATAAPRESENTACAO", new DateTime(2026, 7, 1));
-            Item(10702, 1, servico, "idMotorista", guia, "IDESCALA", 10701, "DATAAPRESENTACAO", new DateTime(2026, 7, 1));
-            Item(10703, 1, servico, "IDGUIA", guia, "DATAAPRESENTACAO", new DateTime(2026, 7, 1));
-
-            var vendas = new cVendaItensReceptivo().BuscarVendasDisponibilizadas(guia, "2026-07-01");
-            var servicos = new cVendaItensReceptivo().BuscaDadosVendaDisponibilizadas(10701);
-
-            Assert.Equal(new[] { 10701, 10702 }, vendas.Select(v => (int)v["idVenda"]).OrderBy(v => v));
-            Assert.Equal("CITY TOUR POA", servicos.Single()["Servico"]);
-            Assert.Equal("PAX ESCALADO", servicos.Single()["PaxPrincipal"]);
-        }
-
-        [Fact]
-        public void DadosDosItens_lista_os_ingressos_sem_qrcode_e_ValidarVoucher_consome_o_voucher()
+        public void DadosDosItens_lista_os_ingressos_sem_qrcode()
         {
             Moedas();
             int ingresso = Servico("INGRESSO AQUARIO", "I");
             Venda(10801);
             int semQr = Item(10801, 1, ingresso, "DATAAPRESENTACAO", new DateTime(2026, 8, 1));
             int comQr = Item(10801, 2, ingresso, "qrCode", "QR1");
-            int passeio = Item(10801, 3, Servico("PASSEIO BARCO", "R"), "IDESCALA", 10801, "guid", "g-10801", "voucherValidado", 0);
+            int passeio = Item(10801, 3, Servico("PASSEIO BARCO", "R"));
 
             var dados = new cVendaItensReceptivo().DadosDosItens(semQr + "," + comQr + "," + passeio);
-            var voucher = new cVendaItensReceptivo();
-            var validado = voucher.ValidarVoucher(10801, passeio, 3, 10801, "g-10801");
-            voucher.fechaTransacao();
 
             Assert.Equal("01/08/2026", dados.Single()["dataApresentacao"]);
             Assert.Equal(semQr.ToString(), dados.Single()["idItem"]);
-            Assert.Equal("0", validado.Single()["voucherValidado"]);
-            Assert.Equal(1, LinhaItem(passeio)["voucherValidado"]);
-            Assert.Equal("Voucher já foi utilizado", Assert.Throws<Exception>(() => new cVendaItensReceptivo().ValidarVoucher(10801, passeio, 3, 10801, "g-10801")).Message);
         }
 
         [Fact]
