@@ -19,7 +19,7 @@ dotnet stubs/PagSeguro/bin/PagSeguro.dll --urls http://127.0.0.1:8092 --token to
 echo $! > "$STATE/pagseguro.pid"
 dotnet stubs/Partners/bin/Partners.dll --urls http://127.0.0.1:8094 --usuario api --senha segredo --clientId api-teste --hash hash-teste > "$STATE/partners.log" 2>&1 &
 echo $! > "$STATE/partners.pid"
-for i in $(seq 1 60); do curl -s -o /dev/null http://127.0.0.1:8094/ && break; sleep 0.5; done
+for i in $(seq 1 60); do curl -s -o /dev/null http://127.0.0.1:8094/ && curl -s -o /dev/null http://127.0.0.1:8092/ && break; sleep 0.5; done
 
 # The program runs under the Brazilian culture (decimal comma, dd/MM/yyyy dates), as on its servers.
 LANG=pt_BR.UTF-8 dotnet test API.sln --no-build -v q -nologo
