@@ -151,7 +151,8 @@ namespace Seguranca
                                     _movOsSemana.Insert(Convert.ToInt16(_linhas["idusuariocriacao"]));
 
                                     DataTable _dtAnexoSemana = new DataTable();
-                                    _anexoTpl.WhereClean(); _anexoTpl.addWhere("idos", _linhas["idtemplate"].ToString());
+                                    _anexoTpl.WhereClean();
+                                    _anexoTpl.addWhere("idos", _linhas["idtemplate"].ToString());
                                     _dtAnexoSemana = _anexoTpl.getTodosRegistros();
                                     foreach (DataRow _linhasAnexo in _dtAnexoSemana.Rows)
                                     {
@@ -197,7 +198,8 @@ namespace Seguranca
                                     _movOsMensal.Insert(Convert.ToInt16(_linhas["idusuariocriacao"]));
 
                                     DataTable _dtAnexoMensal = new DataTable();
-                                    _anexoTpl.WhereClean(); _anexoTpl.addWhere("idos", _linhas["idtemplate"].ToString());
+                                    _anexoTpl.WhereClean();
+                                    _anexoTpl.addWhere("idos", _linhas["idtemplate"].ToString());
                                     _dtAnexoMensal = _anexoTpl.getTodosRegistros();
                                     foreach (DataRow _linhasAnexo in _dtAnexoMensal.Rows)
                                     {
@@ -239,7 +241,8 @@ namespace Seguranca
                                     _movOsAnual.Insert(Convert.ToInt16(_linhas["idusuariocriacao"]));
 
                                     DataTable _dtAnexoAnual = new DataTable();
-                                    _anexoTpl.WhereClean(); _anexoTpl.addWhere("idos", _linhas["idtemplate"].ToString());
+                                    _anexoTpl.WhereClean();
+                                    _anexoTpl.addWhere("idos", _linhas["idtemplate"].ToString());
                                     _dtAnexoAnual = _anexoTpl.getTodosRegistros();
                                     foreach (DataRow _linhasAnexo in _dtAnexoAnual.Rows)
                                     {

@@ -84,7 +84,8 @@ namespace Seguranca
                     pagtos.Insert(idusuarioSession);
                 }
                 //Salvar no contas a receber 
-                pessoa.AllClean(); pessoa.addWhere("idPessoa", idpessoa);
+                pessoa.AllClean();
+                pessoa.addWhere("idPessoa", idpessoa);
                 pessoa.Carregar();
                 string idCategoria = pessoa.getValorAsString("idCategoria");
                 int partida = contas.getPartidaContasPessoa(idCategoria);
