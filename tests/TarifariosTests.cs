@@ -62,14 +62,19 @@ namespace Tests
             int tarifario = Tarifario(servico, fornecedor, "2032-01-01", "2032-12-31");
             Item(tarifario, regular, "ADT", 1, 2, 80m, 100m);
             int ate5 = Item(tarifario, regular, "ADT", 3, 5, 60m, 75m);
-            Dictionary<string, dynamic> Pedido(int item, int servicoPedido, int adt, int chd) => new Dictionary<string, dynamic> {
-                { "Item", item }, { "Categoria", "TI" }, { "Servico", servicoPedido }, { "TipoTransfer", regular }, { "TipoTarifario", 1 }, { "Moeda", 1 }, { "MoedaNet", 1 },
-                { "Apresentacao", new DateTime(2032, 6, 10) }, { "ADT", adt }, { "CHD", chd }, { "INF", 0 }, { "SNR", 0 }, { "RED", 0 }, { "FREE", 0 } };
+            Item(tarifario, regular, "CHD", 1, 5, 40m, 50m);
+            Item(tarifario, regular, "SNR", 1, 5, 60m, 70m);
+            Dictionary<string, dynamic> Pedido(int item, int servicoPedido, int adt, int chd, string categoria = "TI", int snr = 0) => new Dictionary<string, dynamic> {
+                { "Item", item }, { "Categoria", categoria }, { "Servico", servicoPedido }, { "TipoTransfer", regular }, { "TipoTarifario", 1 }, { "Moeda", 1 }, { "MoedaNet", 1 },
+                { "Apresentacao", new DateTime(2032, 6, 10) }, { "ADT", adt }, { "CHD", chd }, { "INF", 0 }, { "SNR", snr }, { "RED", 0 }, { "FREE", 0 } };
 
             var tarifas = new cTarifarios();
             var linhas = tarifas.BuscarTarifarioItensServico(new List<Dictionary<string, dynamic>> { Pedido(1, servico, 2, 1) });
             Assert.Equal(new[] { ate5 }, linhas.Select(l => (int)l["TarifarioItem"]));
             Assert.Equal(new[] { $"7 {tarifario} ADT 100,00" }, tarifas.BuscarTarifarioItem(Pedido(7, servico, 2, 0)).Select(l => $"{l["Item"]} {l["idTarifario"]} {l["TipoPax"]} {l["Tarifa"]}"));
+            // Out of a transfer each type is priced by its own count: 2 ADT + 1 CHD + 1 SNR.
+            Assert.Equal(new[] { "ADT", "CHD", "SNR" }, tarifas.BuscarTarifarioItensServico(new List<Dictionary<string, dynamic>> { Pedido(1, servico, 2, 1, "S", 1) }).Select(l => (string)l["TipoPax"]).OrderBy(p => p));
+            Assert.Equal(new[] { "ADT 100,00", "CHD 50,00" }, tarifas.BuscarTarifarioItem(Pedido(8, servico, 2, 1)).Select(l => $"{l["TipoPax"]} {l["Tarifa"]}").OrderBy(p => p));
             var erro = Assert.Throws<Exception>(() => tarifas.BuscarTarifarioItensServico(new List<Dictionary<string, dynamic>> { Pedido(1, semTarifa, 1, 0) }));
             Assert.Equal("#<br />Não foi encontrado o tarifario para o serviço PASSEIO SEM TARIFA", erro.Message);
             var somas = tarifas.SumAndGroupByTipoPax(new List<Dictionary<string, dynamic>> {

@@ -974,7 +974,7 @@ namespace Seguranca
                     WHERE	tr.IDSERVICO 		= {8}         AND
 				            tri.idmoeda			= {9}           AND
                             tri.idmoedanet	    = {10}        AND
-				            tri.TipoPax		    = 'ADT'	                  AND
+				            tri.TipoPax		    = 'CHD'	                  AND
 				            tri.idTipoTransfer  = {11}    AND
                             tr.TipoTarifario    = {12}   AND
                             '{13}'  BETWEEN tr.dtVendaInicial AND tr.dtVendaFinal	AND
@@ -1003,7 +1003,7 @@ namespace Seguranca
                     WHERE	tr.IDSERVICO 		= {16}         AND
 				            tri.idmoeda			= {17}           AND
                             tri.idmoedanet	    = {18}        AND
-				            tri.TipoPax		    = 'ADT'	                  AND
+				            tri.TipoPax		    = 'INF'	                  AND
 				            tri.idTipoTransfer  = {19}    AND
                             tr.TipoTarifario    = {20}   AND
                             '{21}'  BETWEEN tr.dtVendaInicial AND tr.dtVendaFinal	AND
@@ -1032,7 +1032,7 @@ namespace Seguranca
                     WHERE	tr.IDSERVICO 		= {24}         AND
 				            tri.idmoeda			= {25}           AND
                             tri.idmoedanet	    = {26}        AND
-				            tri.TipoPax		    = 'ADT'	                  AND
+				            tri.TipoPax		    = 'SNR'	                  AND
 				            tri.idTipoTransfer  = {27}    AND
                             tr.TipoTarifario    = {28}   AND
                             '{29}'  BETWEEN tr.dtVendaInicial AND tr.dtVendaFinal	AND
@@ -1061,7 +1061,7 @@ namespace Seguranca
                     WHERE	tr.IDSERVICO 		= {32}         AND
 				            tri.idmoeda			= {33}           AND
                             tri.idmoedanet	    = {34}        AND
-				            tri.TipoPax		    = 'ADT'	                  AND
+				            tri.TipoPax		    = 'RED'	                  AND
 				            tri.idTipoTransfer  = {35}    AND
                             tr.TipoTarifario    = {36}   AND
                             '{37}'  BETWEEN tr.dtVendaInicial AND tr.dtVendaFinal	AND
@@ -1090,7 +1090,7 @@ namespace Seguranca
                     WHERE	tr.IDSERVICO 		= {40}         AND
 				            tri.idmoeda			= {41}           AND
                             tri.idmoedanet	    = {42}        AND
-				            tri.TipoPax		    = 'ADT'	                  AND
+				            tri.TipoPax		    = 'FREE'	                  AND
 				            tri.idTipoTransfer  = {43}    AND
                             tr.TipoTarifario    = {44}   AND
                             '{45}'  BETWEEN tr.dtVendaInicial AND tr.dtVendaFinal	AND
@@ -1200,7 +1200,7 @@ namespace Seguranca
                             JOIN    tipotransfer    tt  ON  tt.idtipotransfer   = tri.idtipotransfer
                     WHERE	tr.IDSERVICO 		= {8}         AND
 				            tri.idmoeda			= {9}           AND
-				            tri.TipoPax		    = 'ADT'	                    AND
+				            tri.TipoPax		    = 'CHD'	                    AND
 				            tri.idTipoTransfer  = {10}    AND
                             '{11}'  BETWEEN tr.dtVendaInicial AND tr.dtVendaFinal	AND
                             '{12}'  BETWEEN tr.dtDataInicial	AND tr.dtDataFinal      AND
@@ -1226,7 +1226,7 @@ namespace Seguranca
                             JOIN    tipotransfer    tt  ON  tt.idtipotransfer   = tri.idtipotransfer
                     WHERE	tr.IDSERVICO 		= {15}         AND
 				            tri.idmoeda			= {16}           AND
-				            tri.TipoPax		    = 'ADT'	                    AND
+				            tri.TipoPax		    = 'INF'	                    AND
 				            tri.idTipoTransfer  = {17}    AND
                             '{18}'  BETWEEN tr.dtVendaInicial AND tr.dtVendaFinal	AND
                             '{19}'  BETWEEN tr.dtDataInicial	AND tr.dtDataFinal      AND
@@ -1252,7 +1252,7 @@ namespace Seguranca
                             JOIN    tipotransfer    tt  ON  tt.idtipotransfer   = tri.idtipotransfer
                     WHERE	tr.IDSERVICO 		= {22}         AND
 				            tri.idmoeda			= {23}           AND
-				            tri.TipoPax		    = 'ADT'	                    AND
+				            tri.TipoPax		    = 'SNR'	                    AND
 				            tri.idTipoTransfer  = {24}    AND
                             '{25}'  BETWEEN tr.dtVendaInicial AND tr.dtVendaFinal	AND
                             '{26}'  BETWEEN tr.dtDataInicial	AND tr.dtDataFinal      AND
@@ -1278,7 +1278,7 @@ namespace Seguranca
                             JOIN    tipotransfer    tt  ON  tt.idtipotransfer   = tri.idtipotransfer
                     WHERE	tr.IDSERVICO 		= {29}         AND
 				            tri.idmoeda			= {30}           AND
-				            tri.TipoPax		    = 'ADT'	                    AND
+				            tri.TipoPax		    = 'RED'	                    AND
 				            tri.idTipoTransfer  = {31}    AND
                             '{32}'  BETWEEN tr.dtVendaInicial AND tr.dtVendaFinal	AND
                             '{33}'  BETWEEN tr.dtDataInicial	AND tr.dtDataFinal      AND
@@ -1304,7 +1304,7 @@ namespace Seguranca
                             JOIN    tipotransfer    tt  ON  tt.idtipotransfer   = tri.idtipotransfer
                     WHERE	tr.IDSERVICO 		= {36}         AND
 				            tri.idmoeda			= {37}           AND
-				            tri.TipoPax		    = 'ADT'	                    AND
+				            tri.TipoPax		    = 'FREE'	                    AND
 				            tri.idTipoTransfer  = {38}    AND
                             '{39}'  BETWEEN tr.dtVendaInicial AND tr.dtVendaFinal	AND
                             '{40}'  BETWEEN tr.dtDataInicial	AND tr.dtDataFinal      AND
