@@ -74,7 +74,7 @@ namespace Tests
 
             var hospedes = Linhas(new cReservasPessoas().dtPessoasReservaHotel(8601)).Select(r => $"{r["nome"]} {r["tipo"]} {r["nridade"]}");
 
-            Assert.Equal(new[] { "LUISLIMA (CHD) 8", "ANALIMA (ADT) 30" }, hospedes);
+            Assert.Equal(new[] { "LUIS LIMA (CHD) 8", "ANA LIMA (ADT) 30" }, hospedes);
         }
 
         [Fact]

@@ -27,13 +27,12 @@ namespace Seguranca
         }
 
         /// <summary>
-        /// The empty string between first name and surname adds nothing, so the names run together
-        /// with no space. A NULL part makes the whole name NULL. The newest guests are listed
-        /// first.
+        /// A space joins first name and surname. A NULL part makes the whole name NULL. The newest
+        /// guests are listed first.
         /// </summary>
         public DataTable dtPessoasReservaHotel(int idreservahotel)
         {
-            string csql = @" select dsnomepessoa + '' + dssobrenome  as nome,
+            string csql = @" select dsnomepessoa + ' ' + dssobrenome  as nome,
                             '(' + dstipo +')' as tipo, 
                             nridade from reservaspessoas  
                             where idreservahotel  = {0}
