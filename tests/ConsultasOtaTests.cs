@@ -88,15 +88,15 @@ namespace Tests
             int sugestao = Banco.Inserir("otacidadehotelariasugestao", "idcidade", comDiaria, "flativo", 1, "nradt", 2);
             Banco.Inserir("otacidadehotelariasugestao", "idcidade", semDiaria, "flativo", 1, "nradt", 2);
             Hotel(comDiaria, sugestao, 9201, "95,00", 2, -1);
-            Hotel(comDiaria, sugestao, 9202, "300,00", 2, 30);
-            Hotel(comDiaria, sugestao, 9203, "250,00", 2, 30);
+            Hotel(comDiaria, sugestao, 9202, "1.250,50", 2, 30);
+            Hotel(comDiaria, sugestao, 9203, "320,00", 2, 30);
             Hotel(semDiaria, null, 9204, "0,00", 2, 30);
             var sugestoes = new cOtaSugestaoHotel();
 
             var cidade = Linhas(sugestoes.getListaSugestaoHotel()).Single(r => (int)r["idcidade"] == comDiaria || (int)r["idcidade"] == semDiaria);
             Assert.Equal($"{comDiaria} PORTO SEGURO BAHIA BRASIL 95,00", string.Join(" ", new[] { "idcidade", "dscidade", "dsestado", "dspais", "vldiaria" }.Select(c => cidade[c])));
             var home = Linhas(sugestoes.getSugestaoHotelHome()).Single();
-            Assert.Equal("9203 250,00", home["idhotel"] + " " + home["vldiaria"]);
+            Assert.Equal("9203 320,00", home["idhotel"] + " " + home["vldiaria"]);
         }
     }
 }

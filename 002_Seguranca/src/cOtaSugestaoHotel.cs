@@ -145,7 +145,7 @@ namespace Seguranca
                                                                                         (SELECT        TOP (1) idhsugestaohotel
                                                                                           FROM            OtaSugestaoHotel AS b
                                                                                           WHERE        (idcidadehotelariasugestao = a.idcidadehotelariasugestao) AND (dtfinal > GETDATE())
-                                                                                          ORDER BY vldiaria) AS vl
+                                                                                          ORDER BY CAST(REPLACE(REPLACE(vldiaria, '.', ''), ',', '.') AS decimal(18,2))) AS vl
                                                           FROM            OtaCidadeHotelariaSugestao AS a
                                                           ORDER BY NEWID()) AS tmp INNER JOIN
                                                          OtaSugestaoHotel ON OtaSugestaoHotel.idhsugestaohotel = tmp.vl INNER JOIN
