@@ -274,6 +274,7 @@ namespace Tests
             Venda(10403);
             int item = Item(10403, 1, servico, "IDESCALA", 10403, "NADT", 2, "NPAX", 2, "NTARIFAADT", 100m, "NTARIFAADTMO", 100m, "NTARIFANETADT", 70m, "NTARIFANETADTMO", 70m);
             int alheio = Item(10403, 2, servico, "IDESCALA", 10403, "IDFORNECEDOR", outra, "NTARIFAADT", 100m, "NTARIFAADTMO", 100m, "NTARIFANETADT", 70m, "NTARIFANETADTMO", 70m);
+            int dolar = Item(10403, 3, servico, "IDESCALA", 10403, "IDMOEDA", Dolar, "IDMOEDANET", Dolar, "NCAMBIOFORNECEDOR", 5m, "NADT", 5, "NPAX", 5);
             decimal transporte = 0, guia = 0, deOutro = 0;
 
             NaTransacao(t =>
@@ -282,6 +283,7 @@ namespace Tests
                 transporte = vendaItens.AtualizarValorDoItem(new cDistribuicao(t) { Origem = "ESCALA" }, "FATPAGARITEM", item, 0m, 45m, 0m, 1, transportadora);
                 guia = vendaItens.AtualizarValorDoItem(new cDistribuicao(t) { Origem = "ESCALA" }, "FATPAGARGUIA", item, 30m, 0m, 5m, 1, transportadora);
                 deOutro = vendaItens.AtualizarValorDoItem(new cDistribuicao(t) { Origem = "MAPA" }, "FATPAGARITEM", alheio, 0m, 45m, 0m, 1, transportadora);
+                vendaItens.AtualizarValorDoItem(new cDistribuicao(t) { Origem = "ESCALA" }, "FATPAGARITEM", dolar, 0m, 100m, 0m, 1, transportadora);
             });
 
             var linha = LinhaItem(item);
@@ -296,6 +298,8 @@ namespace Tests
             // An item of another supplier distributed from the map keeps its net of 70.
             Assert.Equal(70m, LinhaItem(alheio)["NTARIFANETADT"]);
             Assert.Equal(30m, deOutro);
+            // A dollar item at 5.00: 100 reais a pax are 20 dollars a pax, 100 dollars (500 reais) for 5 pax.
+            Assert.Equal(new object[] { 100m, 20m, 20m, 100m, 500m }, new[] { "NTARIFANETADT", "NTARIFANETADTMO", "NTARIFANETREDMO", "NTOTALNETMO", "NTOTALNET" }.Select(c => LinhaItem(dolar)[c]));
         }
 
         [Fact]

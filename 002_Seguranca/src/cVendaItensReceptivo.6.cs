@@ -246,7 +246,7 @@ namespace Seguranca
                     if (distribuicao.Origem == "ESCALA" || objVendaItemReceptivo.IDFORNECEDOR == fornecedor)
                     {
                         cMoeda objMoeda = new cMoeda(distribuicao.trasacao);
-                        objMoeda.addWhere("idmoeda", objVendaItemReceptivo.IDMOEDA);
+                        objMoeda.addWhere("idmoeda", objVendaItemReceptivo.IDMOEDANET);
                         objMoeda.CarregarObj();
 
                         if (distribuicao.Origem == "ESCALA")
@@ -258,9 +258,9 @@ namespace Seguranca
                         }
 
                         // When the net currency id is 1, the per-pax value is stored as it is. Any
-                        // other currency goes through calculacambio, using the item currency's
-                        // conversion factor and the supplier exchange rate.
-                        valorMDAtualizacao = objVendaItemReceptivo.IDMOEDANET == 1 ? valorPorPax : funcoes.calculacambio(objMoeda.dsFatorConversao, valorPorPax, objVendaItemReceptivo.NCAMBIOFORNECEDOR, 3);
+                        // other currency goes through calculacambio, using the inverse of the net
+                        // currency's conversion factor and the supplier exchange rate.
+                        valorMDAtualizacao = objVendaItemReceptivo.IDMOEDANET == 1 ? valorPorPax : funcoes.calculacambio(objMoeda.dsFatorConversao == "/" ? "*" : "/", valorPorPax, objVendaItemReceptivo.NCAMBIOFORNECEDOR, 3);
 
                         objVendaItemReceptivo.addCampo("NTARIFANETADT", valorPorPax);
                         objVendaItemReceptivo.addCampo("NTARIFANETCHD", valorPorPax);
@@ -273,7 +273,7 @@ namespace Seguranca
                         objVendaItemReceptivo.addCampo("NTARIFANETCHDMO", valorMDAtualizacao);
                         objVendaItemReceptivo.addCampo("NTARIFANETCOLOMO", valorMDAtualizacao);
                         objVendaItemReceptivo.addCampo("NTARIFANETMIDADEMO", valorMDAtualizacao);
-                        objVendaItemReceptivo.addCampo("NTARIFANETREDMO", valorPorPax);
+                        objVendaItemReceptivo.addCampo("NTARIFANETREDMO", valorMDAtualizacao);
                         objVendaItemReceptivo.addCampo("NTARIFANETFREEMO", valorMDAtualizacao);
 
 
