@@ -303,6 +303,23 @@ namespace Tests
         }
 
         [Fact]
+        public void Itens_da_escala_trazem_o_guia_e_os_itens_sem_veiculo()
+        {
+            Moedas();
+            int guia = Banco.Inserir("pessoas", "dsrazao", "GUIA EVA");
+            int vans = Banco.Inserir("pessoas", "dsrazao", "VANS LESTE");
+            int van = Banco.Inserir("veiculos", "dsveiculo", "VAN 10", "passageiros", 10);
+            int servico = Servico("CITY TOUR SSA", "R");
+            Venda(10404);
+            int comGuia = Item(10404, 1, servico, "IDESCALA", 10404, "IDFORNECEDOR", vans, "IDGUIA", guia, "IDVEICULO", van);
+            int semVeiculo = Item(10404, 2, servico, "IDESCALA", 10404, "IDFORNECEDOR", vans);
+
+            var escalado = new cVendaItensReceptivo().CarregarItensDaEscala(10404, 0).Single(l => (int)l["Item"] == comGuia);
+            Assert.Equal("VANS LESTE GUIA EVA", escalado["Fornecedor"] + " " + escalado["Guia"]);
+            Assert.Equal(new[] { comGuia, semVeiculo }, new cVendaItensReceptivo().BuscarItensEscala(10404).Select(l => (int)l["Item"]).OrderBy(i => i));
+        }
+
+        [Fact]
         public void BuscarTrasnferIN_e_OUT_trazem_cada_transfer_com_os_demais_servicos_da_venda_no_pacote()
         {
             Moedas();

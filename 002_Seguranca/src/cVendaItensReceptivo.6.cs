@@ -145,7 +145,7 @@ namespace Seguranca
                         vi.idMotorista IdFornecedor,
 				        fn.dsRazao Fornecedor,
                         vi.idguia IdGuia,
-				        fn.dsRazao Guia,
+				        gu.dsRazao Guia,
                         se.corservico Cor,
                         COALESCE((SELECT Itens FROM	distribuicao WHERE	id = {distribuicao}), '') itens
                 FROM	VendaItens	vi

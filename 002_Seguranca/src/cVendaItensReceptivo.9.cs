@@ -37,7 +37,7 @@ namespace Seguranca
                 FROM	VendaItens          vi
 						JOIN	vendames 	vm  ON vm.idvenda 	= vi.idvenda
                         JOIN	Servicos	se	ON se.IdServico	= vi.IDSERVICO
-                        JOIN    veiculos    ve  ON ve.idveiculo = vi.idveiculo    
+                        LEFT JOIN    veiculos    ve  ON ve.idveiculo = vi.idveiculo    
                 WHERE	idescala = {escala}
             ";
             return executaQuerySqlListDynamic(sql, fechaConexao);
