@@ -354,6 +354,27 @@ namespace Tests
         }
 
         [Fact]
+        public void montarSqlMesaMes_agrupa_por_estado_e_regiao_por_agrupador_do_fornecedor_e_por_solicitante()
+        {
+            Moedas();
+            int ce = Banco.Inserir("estados", "dsestado", "CE");
+            int litoral = Banco.Inserir("regioesestado", "dsnome", "LITORAL LESTE");
+            int cliente = Banco.Inserir("pessoas", "dsrazao", "AGENCIA JANGADA", "idCidade", Banco.Inserir("cepcidades", "dscidade", "ARACATI", "IdEstado", ce, "idregiaoestado", litoral));
+            int grupo = Banco.Inserir("pessoas", "dsrazao", "GRUPO MAR");
+            Venda(10504, "idCliente", cliente, "dDataEmissao", new DateTime(2029, 8, 3), "dsSolicitante", "ROSA");
+            Item(10504, 1, Servico("JANGADA", "R"), "NTARIFANET", 40m, "NQUANTIDADE", 2, "IDFORNECEDOR", Banco.Inserir("pessoas", "dsrazao", "BARCOS CE", "idagrupador", grupo));
+            string Mesa(string agrupar)
+            {
+                var l = Banco.Consultar(new cVendaItensReceptivo().montarSqlMesaMes("2029-08-01", "2029-08-31", "0", "0", "0", 0, "0", 1, "0", "0", "2", "", "", "", "", "", "", "", "", agrupar, "")).Single();
+                return $"{l["Campo3"]} {l["Campo4"]} {l["Mes"]} {l["TotalRetorno"]:0.00}";
+            }
+
+            Assert.Equal("CE LITORAL LESTE 8 80,00", Mesa("1"));
+            Assert.Equal($"{grupo} GRUPO MAR 8 80,00", Mesa("11"));
+            Assert.Equal("' ROSA 8 80,00", Mesa("13"));
+        }
+
+        [Fact]
         public void montarSqlMesaMes_soma_o_net_por_cliente_e_mes_dos_maiores_clientes()
         {
             Moedas();

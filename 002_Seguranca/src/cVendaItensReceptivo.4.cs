@@ -243,6 +243,8 @@ namespace Seguranca
                 sqlMesaMes = sqlMesaMes + "  Cast(cep.dsestado as varchar(80)) as Campo3, \r\n                cast(re.dsNome as varchar(80)) as Campo4, \r\n                cast(month(m.ddataemissao) as int) as Mes, \r\n                cast(year(m.ddataemissao) as varchar(4)) as Ano, " + valorTotal + "  ";
                 sqlGroup = sqlGroup + " cep.dsEstado, re.dsNome,  year(m.ddataEmissao),month(m.ddataemissao) ";
                 sqlOrderBy = sqlOrderBy + " cep.dsEstado, re.dsNome,  year(m.ddataEmissao),month(m.ddataemissao) ";
+                topIDS = "select top(" + Quantidade + ") cep.dsestado ids, " + valorTotal + " from vendaitens i join vendames m on \r\n                    m.idvenda = i.idvenda and m.nsituacao <> 3 and m.nsituacaoprocessada = 0 \r\n                    join pessoas cli on cli.idpessoa = m.idcliente join cepcidades cid on cid.idcepcidade = cli.idCidade join Estados cep on cep.idestado = cid.IdEstado \r\n                    where " + filtroPeriodo + " group by cep.dsestado order by 2 desc ";
+                whereIn = " and cep.dsestado in ";
             }
 
             if (agrupar == "15")
@@ -276,9 +278,9 @@ namespace Seguranca
             if (agrupar == "11")
             {
                 sqlMesaMes = sqlMesaMes + "  \r\n                cast(red.idpessoa as varchar(80)) as Campo3,  Cast(red.dsrazao as varchar(80)) as Campo4,\r\n                cast(month(m.ddataemissao) as int) as Mes,  cast(year(m.ddataemissao) as varchar(4)) as Ano, " + valorTotal + "  ";
-                sqlGroup = sqlGroup + " agr.dsRazao,agr.idpessoa, year(m.ddataEmissao),month(m.ddataemissao) ";
-                sqlOrderBy = sqlOrderBy + " agr.dsRazao,agr.idpessoa ,year(m.ddataEmissao),month(m.ddataemissao)  ";
-                topIDS = "select top(" + Quantidade + ") red.idpessoa ids, " + valorTotal + " from vendaitens i join vendames m on \r\n                    m.idvenda = i.idvenda and m.nsituacao <> 3 and m.nsituacaoprocessada = 0 \r\n                    where " + filtroPeriodo + " group by red.idpessoa order by 2 desc ";
+                sqlGroup = sqlGroup + " red.dsRazao,red.idpessoa, year(m.ddataEmissao),month(m.ddataemissao) ";
+                sqlOrderBy = sqlOrderBy + " red.dsRazao,red.idpessoa ,year(m.ddataEmissao),month(m.ddataemissao)  ";
+                topIDS = "select top(" + Quantidade + ") red.idpessoa ids, " + valorTotal + " from vendaitens i join vendames m on \r\n                    m.idvenda = i.idvenda and m.nsituacao <> 3 and m.nsituacaoprocessada = 0 \r\n                    join pessoas f on f.idpessoa = i.idfornecedor join pessoas red on red.idpessoa = f.idagrupador \r\n                    where " + filtroPeriodo + " group by red.idpessoa order by 2 desc ";
                 whereIn = " and red.idpessoa in ";
             }
 
@@ -293,7 +295,7 @@ namespace Seguranca
 
             if (agrupar == "13")
             {
-                sqlMesaMes = sqlMesaMes + "  \r\n                Cast('''' as varchar(80)) as Campo3,  cast(m.dsSolicitante as varchar(80)) as Campo4, \r\n                cast(month(m.ddataemissao) as int) as Mes,  cast(year(m.ddataemissao) as varchar(4)) as Ano ";
+                sqlMesaMes = sqlMesaMes + "  \r\n                Cast('''' as varchar(80)) as Campo3,  cast(m.dsSolicitante as varchar(80)) as Campo4, \r\n                cast(month(m.ddataemissao) as int) as Mes,  cast(year(m.ddataemissao) as varchar(4)) as Ano, " + valorTotal;
                 sqlGroup = sqlGroup + " m.dsSolicitante,  year(m.ddataEmissao),month(m.ddataemissao) ";
                 sqlOrderBy = sqlOrderBy + " m.dsSolicitante,   year(m.ddataEmissao),month(m.ddataemissao) ";
                 topIDS = "select top(" + Quantidade + ") m.dsSolicitante ids, " + valorTotal + " from vendaitens i join vendames m on \r\n                    m.idvenda = i.idvenda and m.nsituacao <> 3 and m.nsituacaoprocessada = 0 \r\n                    where " + filtroPeriodo + " group by m.dsSolicitante  order by 2 desc ";
@@ -327,6 +329,8 @@ left outer join cepcidades cid on cid.idcepcidade= cli.idCidade
 left outer join Estados est on est.idestado = cid.IdEstado
 left outer join Paises pais on pais.IdPais = est.IdPais
 left outer join RegioesBrasil reg on reg.IdRegiaoBrasil = est.IdRegiaoBrasil
+left outer join Estados cep on cep.idestado = cid.IdEstado
+left outer join regioesestado re on re.idregiaoestado = cid.idregiaoestado
 left outer join cepcidades cidPre on ltrim(upper(cidPre.dsCidade)) = ltrim(upper(i.dscidadeprestador))
 left outer join Estados estPre on estPre.idestado = cidPre.IdEstado
 left outer join Paises paisPre on paisPre.IdPais = estPre.IdPais
