@@ -472,12 +472,14 @@ namespace Tests
             Venda(10902, "nSituacao", 3);
             Item(10901, 1, servico, "DSLOCALIZADORHOTEL", "LOC-10901", "DSRESERVA", "RES-10901", "NIMPORTADORVENDA", "AF10901", "DSFILECLIENTE", "FILE-10901");
             Item(10902, 1, servico, "DSLOCALIZADORHOTEL", "LOC-10902", "NIMPORTADORVENDA", "AF10902");
+            Venda(10903);
+            Item(10903, 1, servico, "DSFILECLIENTE", "FILE-10901");
 
             var vendaItens = new cVendaItensReceptivo();
             Assert.Equal(10901, (int)vendaItens.VerificaLocalizador("LOC-10901").Rows[0]["idvenda"]);
             Assert.Equal(0, vendaItens.VerificaLocalizador("LOC-10902").Rows.Count);
             Assert.Equal(1, (int)vendaItens.VerificaReserva(" RES-10901 ").Single()["idseqitens"]);
-            Assert.Equal(10901, (int)vendaItens.BuscaIdVendaDsFileCliente("FILE-10901").Single()["idvenda"]);
+            Assert.Equal(new[] { 10901, 10903 }, vendaItens.BuscaIdVendaDsFileCliente("FILE-10901").Select(l => (int)l["idvenda"]).OrderBy(v => v));
             Assert.Equal("10902", vendaItens.SelecionaReservasNaoImportadas("10902", "Manual").Single()["reserva"]);
             Assert.Equal("#Reserva Importada para venda 10901",
                 Assert.Throws<Exception>(() => vendaItens.SelecionaReservasNaoImportadas("10901", "Manual")).Message);

@@ -184,7 +184,7 @@ namespace Seguranca
                                   vm.idvenda
                                 FROM vendames AS vm
                                 JOIN vendaitens AS vi
-                                  ON (
+                                  ON vi.idvenda = vm.idvenda AND vm.idvenda IN (
                                     SELECT
                                       vit.idvenda
                                     FROM vendaitens AS vit
@@ -194,7 +194,7 @@ namespace Seguranca
                                       dsfilecliente LIKE '" + dsFileClienteSeguro + @"' AND vms.nSituacao <> 3
                                     GROUP BY
                                       vit.idvenda
-                                  ) = vm.idvenda
+                                  )
                                 WHERE
                                   dsfilecliente LIKE '" + dsFileClienteSeguro + @"' AND vm.nSituacao <> 3
                                 GROUP BY
