@@ -274,6 +274,7 @@ namespace Tests
             Venda(10403);
             int item = Item(10403, 1, servico, "IDESCALA", 10403, "NADT", 2, "NPAX", 2, "NTARIFAADT", 100m, "NTARIFAADTMO", 100m, "NTARIFANETADT", 70m, "NTARIFANETADTMO", 70m);
             int alheio = Item(10403, 2, servico, "IDESCALA", 10403, "IDFORNECEDOR", outra, "NTARIFAADT", 100m, "NTARIFAADTMO", 100m, "NTARIFANETADT", 70m, "NTARIFANETADTMO", 70m);
+            int dolar = Item(10403, 3, servico, "IDESCALA", 10403, "IDMOEDA", Dolar, "IDMOEDANET", Dolar, "NCAMBIOFORNECEDOR", 5m, "NADT", 5, "NPAX", 5);
             decimal transporte = 0, guia = 0, deOutro = 0;
 
             NaTransacao(t =>
@@ -282,6 +283,7 @@ namespace Tests
                 transporte = vendaItens.AtualizarValorDoItem(new cDistribuicao(t) { Origem = "ESCALA" }, "FATPAGARITEM", item, 0m, 45m, 0m, 1, transportadora);
                 guia = vendaItens.AtualizarValorDoItem(new cDistribuicao(t) { Origem = "ESCALA" }, "FATPAGARGUIA", item, 30m, 0m, 5m, 1, transportadora);
                 deOutro = vendaItens.AtualizarValorDoItem(new cDistribuicao(t) { Origem = "MAPA" }, "FATPAGARITEM", alheio, 0m, 45m, 0m, 1, transportadora);
+                vendaItens.AtualizarValorDoItem(new cDistribuicao(t) { Origem = "ESCALA" }, "FATPAGARITEM", dolar, 0m, 100m, 0m, 1, transportadora);
             });
 
             var linha = LinhaItem(item);
@@ -296,6 +298,25 @@ namespace Tests
             // An item of another supplier distributed from the map keeps its net of 70.
             Assert.Equal(70m, LinhaItem(alheio)["NTARIFANETADT"]);
             Assert.Equal(30m, deOutro);
+            // A dollar item at 5.00: 100 reais a pax are 20 dollars a pax, 100 dollars (500 reais) for 5 pax.
+            Assert.Equal(new object[] { 100m, 20m, 20m, 100m, 500m }, new[] { "NTARIFANETADT", "NTARIFANETADTMO", "NTARIFANETREDMO", "NTOTALNETMO", "NTOTALNET" }.Select(c => LinhaItem(dolar)[c]));
+        }
+
+        [Fact]
+        public void Itens_da_escala_trazem_o_guia_e_os_itens_sem_veiculo()
+        {
+            Moedas();
+            int guia = Banco.Inserir("pessoas", "dsrazao", "GUIA EVA");
+            int vans = Banco.Inserir("pessoas", "dsrazao", "VANS LESTE");
+            int van = Banco.Inserir("veiculos", "dsveiculo", "VAN 10", "passageiros", 10);
+            int servico = Servico("CITY TOUR SSA", "R");
+            Venda(10404);
+            int comGuia = Item(10404, 1, servico, "IDESCALA", 10404, "IDFORNECEDOR", vans, "IDGUIA", guia, "IDVEICULO", van);
+            int semVeiculo = Item(10404, 2, servico, "IDESCALA", 10404, "IDFORNECEDOR", vans);
+
+            var escalado = new cVendaItensReceptivo().CarregarItensDaEscala(10404, 0).Single(l => (int)l["Item"] == comGuia);
+            Assert.Equal("VANS LESTE GUIA EVA", escalado["Fornecedor"] + " " + escalado["Guia"]);
+            Assert.Equal(new[] { comGuia, semVeiculo }, new cVendaItensReceptivo().BuscarItensEscala(10404).Select(l => (int)l["Item"]).OrderBy(i => i));
         }
 
         [Fact]
@@ -330,6 +351,27 @@ namespace Tests
             Assert.Equal("IN GIG, CORCOVADO, MARACANA", fora["Pacote"]);
             Assert.Equal("DISPONÍVEL", fora["StatusVeiculo"]);
             Assert.Equal(new[] { "CORCOVADO", "PAO DE ACUCAR" }, servicos.Select(s => s["Servico"]));
+        }
+
+        [Fact]
+        public void montarSqlMesaMes_agrupa_por_estado_e_regiao_por_agrupador_do_fornecedor_e_por_solicitante()
+        {
+            Moedas();
+            int ce = Banco.Inserir("estados", "dsestado", "CE");
+            int litoral = Banco.Inserir("regioesestado", "dsnome", "LITORAL LESTE");
+            int cliente = Banco.Inserir("pessoas", "dsrazao", "AGENCIA JANGADA", "idCidade", Banco.Inserir("cepcidades", "dscidade", "ARACATI", "IdEstado", ce, "idregiaoestado", litoral));
+            int grupo = Banco.Inserir("pessoas", "dsrazao", "GRUPO MAR");
+            Venda(10504, "idCliente", cliente, "dDataEmissao", new DateTime(2029, 8, 3), "dsSolicitante", "ROSA");
+            Item(10504, 1, Servico("JANGADA", "R"), "NTARIFANET", 40m, "NQUANTIDADE", 2, "IDFORNECEDOR", Banco.Inserir("pessoas", "dsrazao", "BARCOS CE", "idagrupador", grupo));
+            string Mesa(string agrupar)
+            {
+                var l = Banco.Consultar(new cVendaItensReceptivo().montarSqlMesaMes("2029-08-01", "2029-08-31", "0", "0", "0", 0, "0", 1, "0", "0", "2", "", "", "", "", "", "", "", "", agrupar, "")).Single();
+                return $"{l["Campo3"]} {l["Campo4"]} {l["Mes"]} {l["TotalRetorno"]:0.00}";
+            }
+
+            Assert.Equal("CE LITORAL LESTE 8 80,00", Mesa("1"));
+            Assert.Equal($"{grupo} GRUPO MAR 8 80,00", Mesa("11"));
+            Assert.Equal("' ROSA 8 80,00", Mesa("13"));
         }
 
         [Fact]
@@ -403,12 +445,14 @@ namespace Tests
             Venda(10902, "nSituacao", 3);
             Item(10901, 1, servico, "DSLOCALIZADORHOTEL", "LOC-10901", "DSRESERVA", "RES-10901", "NIMPORTADORVENDA", "AF10901", "DSFILECLIENTE", "FILE-10901");
             Item(10902, 1, servico, "DSLOCALIZADORHOTEL", "LOC-10902", "NIMPORTADORVENDA", "AF10902");
+            Venda(10903);
+            Item(10903, 1, servico, "DSFILECLIENTE", "FILE-10901");
 
             var vendaItens = new cVendaItensReceptivo();
             Assert.Equal(10901, (int)vendaItens.VerificaLocalizador("LOC-10901").Rows[0]["idvenda"]);
             Assert.Equal(0, vendaItens.VerificaLocalizador("LOC-10902").Rows.Count);
             Assert.Equal(1, (int)vendaItens.VerificaReserva(" RES-10901 ").Single()["idseqitens"]);
-            Assert.Equal(10901, (int)vendaItens.BuscaIdVendaDsFileCliente("FILE-10901").Single()["idvenda"]);
+            Assert.Equal(new[] { 10901, 10903 }, vendaItens.BuscaIdVendaDsFileCliente("FILE-10901").Select(l => (int)l["idvenda"]).OrderBy(v => v));
             Assert.Equal("10902", vendaItens.SelecionaReservasNaoImportadas("10902", "Manual").Single()["reserva"]);
             Assert.Equal("#Reserva Importada para venda 10901",
                 Assert.Throws<Exception>(() => vendaItens.SelecionaReservasNaoImportadas("10901", "Manual")).Message);
