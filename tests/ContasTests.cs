@@ -666,10 +666,12 @@ namespace Tests
             Assert.Equal(new object[] { "FATPAGARITEM", "FATPAGARITEM" }, Contas(70170).Select(c => c["dsoperacao"]));
             Assert.All(Banco.Consultar("SELECT VLGUIA FROM vendaitens WHERE IDESCALA = 7170"), i => Assert.Equal(0m, i["VLGUIA"]));
 
+            int outra = Conta(70173, "idcreddev", guia);
             var zerar = new cContas();
             zerar.ZeraPgamentosTransporteComEscala(7170, transfer);
             zerar.fechaTransacao();
             Assert.All(Contas(70170), c => Assert.Equal((null, (object)transfer), (c["idescala"], c["idcreddev"])));
+            Assert.Equal(guia, LinhaConta(outra)["idcreddev"]);
         }
 
         [Fact]

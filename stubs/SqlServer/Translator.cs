@@ -729,6 +729,8 @@ public class Translator
         var items = FromItems(t.GetRange(from + 1, (where >= 0 ? where : end) - from - 1));
         string tgt = target[^1].Lower;
         int m = items.FindIndex(it => AliasOf(it) == tgt);
+        var named = items.FindAll(it => TableOf(it)[^1].Lower == tgt);
+        if (m < 0 && named.Count == 1) { m = items.IndexOf(named[0]); tgt = AliasOf(named[0]); }
         if (m < 0) return t;
         bool inner = items.Skip(1).All(it => it.Join.All(j => j.Is("JOIN") || j.Is("INNER") || j.IsOp(",") || j.Is("CROSS")));
         if (m == 0 && inner)
