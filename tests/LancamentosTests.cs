@@ -308,12 +308,14 @@ namespace Tests
             Banco.Executar("UPDATE parametroscontabeis SET idcancelamento = " + cCancelamento + " WHERE IdUnidade = " + livro.unidade);
             int cBanco = livro.Conta("1110201", "BANCO DO LIVRO", 0);
             int idbanco = Banco.Inserir("bancos", "dsbanco", "BANCO DO LIVRO", "idcontacontabil", cBanco, "idunidade", livro.unidade);
+            int cBanco2 = livro.Conta("1110202", "BANCO DOIS", 0);
+            int idbanco2 = Banco.Inserir("bancos", "dsbanco", "BANCO DOIS", "idcontacontabil", cBanco2, "idunidade", livro.unidade);
             var parcelas = new System.Data.DataTable();
             foreach (var (coluna, tipo) in new[] { ("idunidade", typeof(int)), ("idlancorigem", typeof(int)), ("vlparcela", typeof(decimal)), ("idbanco", typeof(int)), ("idpessoa", typeof(int)) })
             {
                 parcelas.Columns.Add(coluna, tipo);
             }
-            parcelas.Rows.Add(livro.unidade, 9802, 70m, idbanco, livro.cliente);
+            parcelas.Rows.Add(livro.unidade, 9802, 70m, idbanco2, livro.fornecedor);
             parcelas.Rows.Add(livro.unidade, 9801, 100m, idbanco, livro.cliente);
             parcelas.Rows.Add(livro.unidade, DBNull.Value, 999m, idbanco, livro.cliente);
             parcelas.Rows.Add(livro.unidade, 9801, 50m, idbanco, livro.cliente);
@@ -327,10 +329,12 @@ namespace Tests
             // The debit carries the origin; the credit (LancamentoCredito leaves idlancorigem out) is its counter-entry.
             var debitos = Banco.Consultar("SELECT * FROM lancamentos WHERE idlancorigem IN (9801, 9802) AND idunidade = " + livro.unidade + " ORDER BY idlancamento");
             Assert.Equal(new[] { "D9801:150,00", "D9802:70,00" }, debitos.Select(l => l["dsoperacao"] + l["idlancorigem"].ToString() + ":" + ((decimal)l["vlvalor"]).ToString("0.00")));
+            // Each origin is posted on its own parcels' bank and person.
+            Assert.Equal(new object[] { livro.cliente, livro.fornecedor }, debitos.Select(d => d["idexterno"]));
             Assert.All(debitos, d =>
             {
                 var c = Lancamento((int)d["idlancamentocpartida"]);
-                Assert.Equal(new object[] { "C", d["vlvalor"], cBanco, cCancelamento, d["idlancamento"] }, new[] { c["dsoperacao"], c["vlvalor"], c["idreduzido"], c["idreduzidocpartida"], c["idlancamentocpartida"] });
+                Assert.Equal(new object[] { "C", d["vlvalor"], (int)d["idlancorigem"] == 9801 ? cBanco : cBanco2, cCancelamento, d["idlancamento"] }, new[] { c["dsoperacao"], c["vlvalor"], c["idreduzido"], c["idreduzidocpartida"], c["idlancamentocpartida"] });
                 Assert.Equal(cCancelamento, d["idreduzido"]);
             });
         }

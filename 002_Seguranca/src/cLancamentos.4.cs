@@ -240,6 +240,7 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
             if (dtCopy.Rows.Count > 0)
             {
                 string idLanctoOrigem = dtCopy.Rows[0]["idlancorigem"].ToString();
+                DataRow drOrigem = dtCopy.Rows[0];
                 foreach (DataRow dr in dtCopy.Rows)
                 {
                     if (!string.IsNullOrEmpty(dr["idlancorigem"].ToString()))
@@ -251,18 +252,19 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
                         else if (!idLanctoOrigem.Equals(dr["idlancorigem"].ToString()))
                         {
 
-                            DataRow[] bancos = banco.Select("idbanco = " + dr["idbanco"]);
+                            DataRow[] bancos = banco.Select("idbanco = " + drOrigem["idbanco"]);
                             objCC.addWhere("idcontacontabil", bancos[0]["idcontacontabil"]);
                             objCC.Carregar();
                             NparC = objCC.getValor("dscodcontabil").ToString();
                             objCC.camposClean();
                             objCC.WhereClean();
 
-                            objL.LancamentoDebito(objL, paramContabeis.Rows[0]["idcancelamento"], NFpgto, bancos[0]["idcontacontabil"], idempresa, NparC, dtCopy.Rows[0]["idpessoa"], dtCopy.Rows[0]["idunidade"], "CANCELAMENTO DE LANCAMENTO - MANUTENÇÃO DE PARCELA", vlSoma, idusuario,idLanctoOrigem);
-                            objL2.LancamentoCredito(objL2, paramContabeis.Rows[0]["idcancelamento"], NFpgto, bancos[0]["idcontacontabil"], idempresa, NparC, dtCopy.Rows[0]["idpessoa"], dtCopy.Rows[0]["idunidade"], "CANCELAMENTO DE LANCAMENTO - MANUTENÇÃO DE PARCELA", vlSoma, objL.chave, idusuario,idLanctoOrigem);
+                            objL.LancamentoDebito(objL, paramContabeis.Rows[0]["idcancelamento"], NFpgto, bancos[0]["idcontacontabil"], idempresa, NparC, drOrigem["idpessoa"], drOrigem["idunidade"], "CANCELAMENTO DE LANCAMENTO - MANUTENÇÃO DE PARCELA", vlSoma, idusuario,idLanctoOrigem);
+                            objL2.LancamentoCredito(objL2, paramContabeis.Rows[0]["idcancelamento"], NFpgto, bancos[0]["idcontacontabil"], idempresa, NparC, drOrigem["idpessoa"], drOrigem["idunidade"], "CANCELAMENTO DE LANCAMENTO - MANUTENÇÃO DE PARCELA", vlSoma, objL.chave, idusuario,idLanctoOrigem);
                             objL3.LancamentoContraPartida(objL3, objL2.chave, objL.chave, idusuario);
 
                             idLanctoOrigem = dr["idlancorigem"].ToString();
+                            drOrigem = dr;
                             vlSoma = Convert.ToDecimal(dr["vlparcela"]);
                             objL.camposClean();
                             objL2.camposClean();
@@ -278,8 +280,8 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
                 NparC = objCC.getValor("dscodcontabil").ToString();
                 objCC.camposClean();
                 objCC.WhereClean();
-                objL.LancamentoDebito(objL, paramContabeis.Rows[0]["idcancelamento"], NFpgto, _bancos[0]["idcontacontabil"], idempresa, NparC, dtCopy.Rows[0]["idpessoa"], dtCopy.Rows[0]["idunidade"], "CANCELAMENTO DE LANCAMENTO - MANUTENÇÃO DE PARCELA", vlSoma, idusuario, idLanctoOrigem);
-                objL2.LancamentoCredito(objL2, paramContabeis.Rows[0]["idcancelamento"], NFpgto, _bancos[0]["idcontacontabil"], idempresa, NparC, dtCopy.Rows[0]["idpessoa"], dtCopy.Rows[0]["idunidade"], "CANCELAMENTO DE LANCAMENTO - MANUTENÇÃO DE PARCELA", vlSoma, objL.chave, idusuario, idLanctoOrigem);
+                objL.LancamentoDebito(objL, paramContabeis.Rows[0]["idcancelamento"], NFpgto, _bancos[0]["idcontacontabil"], idempresa, NparC, drOrigem["idpessoa"], drOrigem["idunidade"], "CANCELAMENTO DE LANCAMENTO - MANUTENÇÃO DE PARCELA", vlSoma, idusuario, idLanctoOrigem);
+                objL2.LancamentoCredito(objL2, paramContabeis.Rows[0]["idcancelamento"], NFpgto, _bancos[0]["idcontacontabil"], idempresa, NparC, drOrigem["idpessoa"], drOrigem["idunidade"], "CANCELAMENTO DE LANCAMENTO - MANUTENÇÃO DE PARCELA", vlSoma, objL.chave, idusuario, idLanctoOrigem);
                 objL3.LancamentoContraPartida(objL3, objL2.chave, objL.chave, idusuario);
 
                 objL.camposClean();
