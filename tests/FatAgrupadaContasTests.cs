@@ -40,8 +40,8 @@ namespace Tests
 
             var lancamentos = Lancamentos("IdFatAgrupada = " + fatura);
             Assert.Equal(new object[] { "D", 1000m, banco, "1.1.11.01", hotel, "TITULO Nº 11001.1" }, Lancamento(lancamentos[0]));
-            // saldo 1000 less saldomo 200 at 5.2 is -40: posted on the other side, on the exchange difference account.
-            Assert.Equal(new object[] { "C", 40m, difCambio, "1.1.11.01", 0, "TITULO Nº 11001.1,DIFERENCA CAMBIO" }, Lancamento(lancamentos[1]));
+            // saldo 1000 less saldomo 200 at 5.2 is -40: posted on the closing entry's side and account, which then carry the 1040 paid.
+            Assert.Equal(new object[] { "D", 40m, banco, "1.1.11.01", 0, "TITULO Nº 11001.1,DIFERENCA CAMBIO" }, Lancamento(lancamentos[1]));
             Assert.Equal(2, lancamentos.Length);
             Assert.All(lancamentos, l => Assert.Equal(new DateTime(2026, 3, 10), l["dtmovimento"]));
             Assert.All(lancamentos, l => Assert.Equal("DIARIAS", l["dscomplementoII"]));
@@ -80,8 +80,8 @@ namespace Tests
                 new object[] { "C", 400m, fornecedores, "2.1.11.02", guia, "TITULO Nº 11002.2 GUIA SERRA" },
                 // The closing entry takes the account the last split left: the title's own (idpartida).
                 new object[] { "D", 1000m, fornecedores, "2.1.11.02", guia, "TITULO Nº 11002.2" },
-                // The late fee replaces the exchange entry: juros' account code, with the exchange difference account as idreduzido.
-                new object[] { "D", 15m, difCambio, "3.9.11.02", 0, "TITULO Nº 11002.2,JUROS DE MORA" },
+                // The late fee replaces the exchange entry, on the late-fee account.
+                new object[] { "D", 15m, juros, "3.9.11.02", 0, "TITULO Nº 11002.2,JUROS DE MORA" },
             }, lancamentos.Select(Lancamento));
             Assert.Equal(new object[] { 1103, 1103, 1104, 1104, 1102, 1102 }, lancamentos.Select(l => l["idunidade"]));
             Assert.All(lancamentos, l => Assert.Equal(11002, l["idpagamento"]));

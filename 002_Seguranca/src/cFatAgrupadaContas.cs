@@ -434,17 +434,17 @@ namespace Seguranca
                 {
                     dsComplementoII = (dtr["dsobservacao"].ToString().Length > 60) ? dtr["dsobservacao"].ToString().Substring(0, 60) : dtr["dsobservacao"].ToString();
                 }
-                // A positive difference posts on the same side as the main entry (C when tpconta =
-                // 1). A negative one is flipped to a positive amount on the opposite side.
+                // A positive difference posts on the side opposite the main entry (D when tpconta =
+                // 1). A negative one is flipped to a positive amount on the main entry's side.
                 if (Dif > 0)
                 {
                     valor = Dif;
-                    dscOperacao = dtr["tpconta"].ToString() == "1" ? "C" : "D";
+                    dscOperacao = dtr["tpconta"].ToString() == "1" ? "D" : "C";
                 }
                 else if (Dif < 0)
                 {
                     valor = Dif * -1;
-                    dscOperacao = dtr["tpconta"].ToString() == "1" ? "D" : "C";
+                    dscOperacao = dtr["tpconta"].ToString() == "1" ? "C" : "D";
                 }
                 // A late fee overrides the description, amount and side set for the difference
                 // just above. Example: Dif 100 with JurosMora 30 posts a single entry of 30
@@ -462,8 +462,7 @@ namespace Seguranca
                     dscOperacao = dtr["tpconta"].ToString() == "1" ? "D" : "C";
                 }
                 // This entry records both idcontrapartida and idpartida as contra accounts. Its
-                // idreduzido column is filled from nDifeCambio (percAluguel), not from the account
-                // looked up above.
+                // idreduzido column is the account looked up above.
                 Query = "insert into lancamentos \r\n(idreduzidocpartida,idreduzidocpartidaAuxiliar,idvenda,idunidade,idempresa,dtmovimento,dtcompetencia,dscomplemento,dscomplementoII,\r\nvlvalor,vlvalormo,dsoperacao,idcentrocusto,idcontacontabil, idreduzido,idexterno,idmoeda,dssistemagerou,\r\nidservico,idtitulo,nrparcela,idconta, ";
                 if (idFatAgrupada > 0)
                 {
@@ -477,7 +476,7 @@ namespace Seguranca
                 {
                     NumeroSql(idcontrapartida), NumeroSql(dtr["idpartida"]), EscapaSql(dtr["idvenda"]), EscapaSql(dtr["idempresa"]), EscapaSql(dtr["idempresa"]),
                     datMovimento, datMovimento, EscapaSql(dsComplemento), EscapaSql(dsComplementoII), valor.ToString().Replace(".", "").Replace(",", "."),
-                    valor.ToString().Replace(".", "").Replace(",", "."), dscOperacao, EscapaSql(dtr["idcentrocusto"]), EscapaSql(idcontacontabil), NumeroSql(percAluguel), NumeroSql(flexterno),
+                    valor.ToString().Replace(".", "").Replace(",", "."), dscOperacao, EscapaSql(dtr["idcentrocusto"]), EscapaSql(idcontacontabil), NumeroSql(idreduzido), NumeroSql(flexterno),
                     NumeroSql(dtr["idmoeda"]), EscapaSql(dtr["idservico"]), NumeroSql(dtr["idtitulo"]), NumeroSql(dtr["idparcela"]), NumeroSql(dtr["idconta"])
                 });
                 if (idFatAgrupada > 0)
