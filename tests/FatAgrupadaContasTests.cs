@@ -161,11 +161,11 @@ namespace Tests
 
             Assert.Equal(a + "," + b, fat.ListaTitulo(antiga));
             Assert.Equal("", fat.ListaTitulo(999999));
-            // getBaixas passes on none of its arguments: it always lists the grouped settlements of 1999 to 2015.
-            var baixas = new cFatAgrupadaContas().getBaixas("11032", cliente.ToString(), "2026-01-01", "2026-12-31");
+            var baixas = new cFatAgrupadaContas().getBaixas("0", cliente.ToString(), "2014-01-01", "2014-12-31");
             var baixa = Linha(baixas, "IdFatAgrupada", antiga);
             Assert.Equal(new object[] { "11031", cliente, 2, 180m }, new[] { baixa["DSFATURACONFERENCIA"], baixa["idpessoa"], baixa["qtdtitulos"], baixa["vlpago"] });
             Assert.DoesNotContain(nova, Ids(baixas, "IdFatAgrupada"));
+            Assert.Equal(new[] { nova }, Ids(new cFatAgrupadaContas().getBaixas(nova.ToString(), cliente.ToString(), "2014-01-01", "2026-12-31"), "IdFatAgrupada"));
         }
 
         private static int Pax(int idVenda, int idSeqItens, int idSeqPax, params object[] colunasEValores) =>

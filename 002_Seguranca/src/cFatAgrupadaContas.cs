@@ -806,11 +806,11 @@ namespace Seguranca
         }
 
         /// <summary>
-        /// Runs BX_AGRUPADA_CONTAS with fixed arguments. The parameters are not passed on.
+        /// Runs BX_AGRUPADA_CONTAS with the bill, the person (0 for any) and the payment dates given.
         /// </summary>
         public DataTable getBaixas(string fatura, string pessoa, string dtinicial, string dtfinal)
         {
-            String Query = "BX_AGRUPADA_CONTAS 0,0,'1999-01-01','2015-12-31'";
+            String Query = "BX_AGRUPADA_CONTAS " + NumeroSql(fatura) + "," + NumeroSql(pessoa) + ",'" + EscapaSql(dtinicial) + "','" + EscapaSql(dtfinal) + "'";
             return this.executaQuerySql(Query, true);
         }
 
