@@ -376,8 +376,8 @@ namespace Tests
 
             var contas = Contas(70110);
             Assert.Equal(new object[] { "FATPAGARIRRF", "FATPAGARIOF", "FATPAGARITEM", "PREPAGAMENTO" }, contas.Select(c => c["dsoperacao"]));
-            // The net to pay the hotel is the net less the prepayment: 2600 - 100 in the issue columns, 500 - 100 in the billing currency.
-            Assert.Equal(new object[] { 15m, 6.38m, 2500m, 520m }, contas.Select(c => c["vltitulo"]));
+            // The net to pay the hotel is the net less the prepayment: 2600 - 100 at 5.2 in the issue columns, 500 - 100 in the billing currency.
+            Assert.Equal(new object[] { 15m, 6.38m, 2080m, 520m }, contas.Select(c => c["vltitulo"]));
             Assert.Equal(new object[] { 15m, 6.38m, 400m, 100m }, contas.Select(c => c["vltitulomo"]));
             Assert.Equal(new object[] { 4, 12, 1, 7 }, contas.Select(c => c["idtptitulo"]));
             Assert.Equal(new object[] { receita, receita, hotel, hotel }, contas.Select(c => c["idcreddev"]));

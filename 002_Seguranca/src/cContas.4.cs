@@ -246,9 +246,10 @@ namespace Seguranca {
                     servicos.CarregarObj();
 
                     // val is in the billing currency and valor_emis in the issuing currency; both
-                    // are net minus prepayment, for example 500 - 150 = 350.
+                    // are net minus prepayment, for example 500 - 150 = 350; the prepayment, kept in
+                    // its own currency, is converted at the supplier's rate: 2000 - 100 * 5 = 1500.
                     val = (Convert.ToDecimal(r["NTOTALNETCOB"])) - Convert.ToDecimal(r["NVALORPREPAGTOCOB"]);
-                    valor_emis = (Convert.ToDecimal(r["NTOTALNET"])) - Convert.ToDecimal(r["NVALORPREPAGTO"]);
+                    valor_emis = (Convert.ToDecimal(r["NTOTALNET"])) - Convert.ToDecimal(r["NVALORPREPAGTO"]) * Convert.ToDecimal(r["NCAMBIOFORNECEDOR"]);
 
                     if (numconta == 0) {
                         removeContasItensReceptivoFornecedor(venda.idVenda, idseqitemvenda);
