@@ -386,6 +386,19 @@ namespace Tests
         }
 
         [Fact]
+        public void getDataVencimentoRepasse_com_ultimaparcela_da_o_ultimo_vencimento_do_cartao_do_cliente_em_ano_mes_dia()
+        {
+            int grupo = Banco.Inserir("agrupamentopagamento", "dsAgrupamento", "CARTAO DO CLIENTE", "tpCategoria", "CLI");
+            int cartao = Banco.Inserir("cartoesdavenda", "IdVenda", 70199, "idAgrupamentoPagamento", grupo);
+            Banco.Inserir("cartoesdavendavencimento", "idLancamento", cartao, "dVencimento", new DateTime(2037, 6, 8), "nValorParcela", 50m);
+            Banco.Inserir("cartoesdavendavencimento", "idLancamento", cartao, "dVencimento", new DateTime(2037, 7, 8), "nValorParcela", 50m);
+            using (new Parametro("vencimentorepasse", "ultimaparcela"))
+            {
+                Assert.Equal("2037-07-08", new cContas().getDataVencimentoRepasse(70199));
+            }
+        }
+
+        [Fact]
         public void gerarContasVenda_receptiva_inteira_gera_a_comissao_do_emissor_e_o_extra_a_receber_do_vendedor()
         {
             Categorias();

@@ -139,7 +139,7 @@ GO
 
 CREATE TABLE cartoesdavendavencimento (
     idVencimentoCartao int IDENTITY(1,1) PRIMARY KEY,
-    dVencimento        datetime,
+    dVencimento        date,
     idLancamento       int,
     nrcheque           int,
     nValorParcela      decimal(18,2)
