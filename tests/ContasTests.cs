@@ -679,7 +679,7 @@ namespace Tests
             Assert.Equal(new object[] { "FATPAGARITEM", "FATPAGARITEM" }, Contas(70170).Select(c => c["dsoperacao"]));
             Assert.All(Banco.Consultar("SELECT VLGUIA FROM vendaitens WHERE IDESCALA = 7170"), i => Assert.Equal(0m, i["VLGUIA"]));
 
-            int outra = Conta(70173, "idcreddev", guia);
+            int outra = Conta(70198, "idcreddev", guia);
             var zerar = new cContas();
             zerar.ZeraPgamentosTransporteComEscala(7170, transfer);
             zerar.fechaTransacao();
