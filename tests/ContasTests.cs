@@ -376,13 +376,26 @@ namespace Tests
 
             var contas = Contas(70110);
             Assert.Equal(new object[] { "FATPAGARIRRF", "FATPAGARIOF", "FATPAGARITEM", "PREPAGAMENTO" }, contas.Select(c => c["dsoperacao"]));
-            // The net to pay the hotel is the net less the prepayment: 2600 - 100 in the issue columns, 500 - 100 in the billing currency.
-            Assert.Equal(new object[] { 15m, 6.38m, 2500m, 520m }, contas.Select(c => c["vltitulo"]));
+            // The net to pay the hotel is the net less the prepayment: 2600 - 100 at 5.2 in the issue columns, 500 - 100 in the billing currency.
+            Assert.Equal(new object[] { 15m, 6.38m, 2080m, 520m }, contas.Select(c => c["vltitulo"]));
             Assert.Equal(new object[] { 15m, 6.38m, 400m, 100m }, contas.Select(c => c["vltitulomo"]));
             Assert.Equal(new object[] { 4, 12, 1, 7 }, contas.Select(c => c["idtptitulo"]));
             Assert.Equal(new object[] { receita, receita, hotel, hotel }, contas.Select(c => c["idcreddev"]));
             Assert.Equal((7010, 5, new DateTime(2037, 5, 8), "HOTEL MIAMI BEACH"), ((int)contas[3]["idmoeda"], (int)contas[3]["idcategoria"], (DateTime)contas[3]["dtvencimento"], (string)contas[3]["PrestadorServico"]));
             Assert.Equal((7010, 8, "MIA1"), ((int)contas[2]["idmoeda"], (int)contas[2]["idcategoria"], (string)contas[2]["dsnfautorizacao"]));
+        }
+
+        [Fact]
+        public void getDataVencimentoRepasse_com_ultimaparcela_da_o_ultimo_vencimento_do_cartao_do_cliente_em_ano_mes_dia()
+        {
+            int grupo = Banco.Inserir("agrupamentopagamento", "dsAgrupamento", "CARTAO DO CLIENTE", "tpCategoria", "CLI");
+            int cartao = Banco.Inserir("cartoesdavenda", "IdVenda", 70199, "idAgrupamentoPagamento", grupo);
+            Banco.Inserir("cartoesdavendavencimento", "idLancamento", cartao, "dVencimento", new DateTime(2037, 6, 8), "nValorParcela", 50m);
+            Banco.Inserir("cartoesdavendavencimento", "idLancamento", cartao, "dVencimento", new DateTime(2037, 7, 8), "nValorParcela", 50m);
+            using (new Parametro("vencimentorepasse", "ultimaparcela"))
+            {
+                Assert.Equal("2037-07-08", new cContas().getDataVencimentoRepasse(70199));
+            }
         }
 
         [Fact]
@@ -666,10 +679,12 @@ namespace Tests
             Assert.Equal(new object[] { "FATPAGARITEM", "FATPAGARITEM" }, Contas(70170).Select(c => c["dsoperacao"]));
             Assert.All(Banco.Consultar("SELECT VLGUIA FROM vendaitens WHERE IDESCALA = 7170"), i => Assert.Equal(0m, i["VLGUIA"]));
 
+            int outra = Conta(70198, "idcreddev", guia);
             var zerar = new cContas();
             zerar.ZeraPgamentosTransporteComEscala(7170, transfer);
             zerar.fechaTransacao();
             Assert.All(Contas(70170), c => Assert.Equal((null, (object)transfer), (c["idescala"], c["idcreddev"])));
+            Assert.Equal(guia, LinhaConta(outra)["idcreddev"]);
         }
 
         [Fact]
