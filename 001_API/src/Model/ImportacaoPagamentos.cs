@@ -191,7 +191,7 @@ namespace API.Model
                     vendasEmissivo.AllClean();
 
                     cCartoesDaVenda.camposClean();
-                    vendaItensReceptivoSalvar.addWhere("IDITEM", vendaItensReceptivoSalvar.IDITEM);
+                    vendaItensReceptivoSalvar.addWhere("IDVENDA", NumeroVenda);
                     vendaItensReceptivoSalvar.CarregarObj();
                     // The item is tagged with the gateway code. This presumably lets later runs
                     // recognise the payment as already imported.
