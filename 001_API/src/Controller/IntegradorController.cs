@@ -60,9 +60,9 @@ namespace API.Controller
         }
 
         /// <summary>
-        /// Reads the Turpag payments and records each approved one on its sale: with
-        /// "Importação Automática" those whose transactions no sale holds yet, otherwise those of
-        /// the sale's code given as Localizador. Answers the payments handed on to be recorded.
+        /// Reads the Turpag payments and records each approved one whose transactions no sale holds
+        /// yet on its sale: with "Importação Automática" all of them, otherwise those of the sale's
+        /// code given as Localizador. Answers the payments handed on to be recorded.
         /// </summary>
         [Authorize]
         [HttpPost]
@@ -73,7 +73,7 @@ namespace API.Controller
             List<Dictionary<string, string>> naoImportadas;
             try
             {
-                naoImportadas = ImportacaoPagamentos.ConsultaPagamentosTurpag(parametros.TipoImportacao, ref pagamentos);
+                naoImportadas = ImportacaoPagamentos.ConsultaPagamentosTurpag("Importação Automática", ref pagamentos);
             }
             catch (Exception e)
             {
@@ -81,9 +81,8 @@ namespace API.Controller
                 return null;
             }
 
-            var aprovados = pagamentos.Where(p => p.ped_situacao_descr == "APROVADO" && (parametros.TipoImportacao == "Importação Automática"
-                ? p.transacoes.Any(t => naoImportadas.Any(n => n["autorizacao"] == (t.tra_autorizacao_arp ?? "") && n["nsu"] == (t.tra_nsu ?? "")))
-                : p.cod_decolar == parametros.Localizador)).ToList();
+            var aprovados = pagamentos.Where(p => p.ped_situacao_descr == "APROVADO" && (parametros.TipoImportacao == "Importação Automática" || p.cod_decolar == parametros.Localizador)
+                && p.transacoes.Any(t => naoImportadas.Any(n => n["autorizacao"] == (t.tra_autorizacao_arp ?? "") && n["nsu"] == (t.tra_nsu ?? "")))).ToList();
             foreach (var pagamento in aprovados)
             {
                 ImportacaoPagamentos.SalvarPagamentoTurpag(pagamento, pagamento.cod_decolar);
