@@ -40,6 +40,11 @@ namespace API.Model
             {
                 string json = BuscarJsonPortalGenius(new Controller.Parametros { Integrador = param.Integrador, Localizador = param.Reserva.ToString() });
                 reserva = JsonConvert.DeserializeObject<ReservaFenvaVex>(json);
+                // A list the booking omits is read as empty.
+                foreach (var lista in typeof(ReservaFenvaVex).GetProperties().Where(p => typeof(System.Collections.IList).IsAssignableFrom(p.PropertyType) && p.GetValue(reserva) == null))
+                {
+                    lista.SetValue(reserva, Activator.CreateInstance(lista.PropertyType));
+                }
                 IniciarImportacao(reserva, param);
 
                 VendasEmissivo venda = MontarVenda(reserva, param);
