@@ -52,7 +52,9 @@ namespace API.Model
                 List<Pagamentos> pagamentos = GerarPagamento(reserva, venda, ref pgtoCreditoLoja, param, venda.idCliente);
                 venda.nPagoCreditoLoja = pgtoCreditoLoja;
 
-                int sequencia = 0;
+                var itensVenda = new cVendaItensEmissivo();
+                int sequencia = param.Venda > 0 ? itensVenda.BuscarSequenciaDeItens(param.Venda) : 0;
+                itensVenda.fechaTransacao();
                 var hoteis = new List<VendaItensEmissivo>();
                 var paxHoteis = new List<VendaPax>();
                 var aereos = new List<VendaItensEmissivo>();
