@@ -63,6 +63,10 @@ namespace API.Model
                 var paxServicos = new List<VendaPax>();
                 MontarHoteis(reserva, venda, ref sequencia, hoteis, paxHoteis);
                 MontarAereos(reserva, venda, ref sequencia, aereos, paxAereos);
+                // salvarVendaReceptivo finds each of these travellers by its place among all of
+                // them in the rows of its type, so they go as one type, that of the full fare it
+                // gives them.
+                paxAereos.ForEach(p => p.dsTipoPax = "ADT");
                 MontarServicos(reserva, venda, ref sequencia, servicos, paxServicos);
 
                 salvarVendaReceptivo(reserva, venda, pagamentos, hoteis, paxHoteis, aereos, paxAereos, servicos, paxServicos, param, ref idVenda, venda.idCliente);
@@ -234,9 +238,9 @@ namespace API.Model
                 item.NPAX = aereo.Adt + aereo.Chd + aereo.Inf;
                 item.NTAXAEMBARQUE = item.NTAXAEMBARQUEMO = Convert.ToDecimal(aereo.TaxasTotal);
                 itens.Add(item);
-                int totalPax = 0;
                 foreach (string tipo in new[] { "ADT", "CHD", "INF" })
                 {
+                    int totalPax = 0;
                     AdicionarPax(reserva, item, ref paxs, 0, ref totalPax, aereos: true, paxAereo: item.NPAX, TipoPax: tipo, _aereo: aereo);
                 }
             }
