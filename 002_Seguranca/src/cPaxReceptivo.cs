@@ -61,8 +61,8 @@ namespace Seguranca
         public string dsTelefone { get; set; }
 
         /// <summary>
-        /// The last quantidade travellers of the type tpPax put in the sale, oldest first: those an
-        /// import has just inserted for one item.
+        /// Of the last quantidade travellers put in the sale, those of the type tpPax, oldest first:
+        /// those an import has just inserted for one item.
         /// </summary>
         public List<Dictionary<string, dynamic>> BuscarPaxReceptivoPorQuantidadeETipo(int idVenda, string tpPax, int quantidade, bool fechaConexao)
         {
@@ -71,9 +71,10 @@ namespace Seguranca
                 FROM    (
                             SELECT  TOP (@quantidade) idPaxReceptivo, nmPax, tpPax
                             FROM    paxreceptivo
-                            WHERE   idVenda = @idVenda AND tpPax = @tpPax
+                            WHERE   idVenda = @idVenda
                             ORDER BY idPaxReceptivo DESC
                         ) p
+                WHERE   p.tpPax = @tpPax
                 ORDER BY p.idPaxReceptivo";
             addParametro("idVenda", idVenda);
             addParametro("tpPax", tpPax);

@@ -181,33 +181,33 @@ namespace API.Model
         }
 
         /// <summary>
-        /// One item per hotel room (its supplier the hotel's back-office id), with the travellers
-        /// of that room.
+        /// One item per hotel (its supplier the hotel's back-office id), its rooms' values summed,
+        /// with the travellers of each room: salvarVendaReceptivo links the hotels' travellers to
+        /// one item.
         /// </summary>
         private static void MontarHoteis(ReservaFenvaVex reserva, VendasEmissivo venda, ref int sequencia, List<VendaItensEmissivo> itens, List<VendaPax> paxs)
         {
             int totalPax = 0;
             foreach (Hotel hotel in reserva.Hoteis)
             {
-                for (int q = 0; q < hotel.Quartos.Count; q++)
+                VendaItensEmissivo item = NovoItem(reserva, venda, ++sequencia, hotel.Quartos.Sum(q => q.ValorVenda), hotel.Quartos.Sum(q => q.ValorNet), 1);
+                item.IDFORNECEDOR = item.IDPRESTADOR = hotel.ERPId ?? 0;
+                item.DSNOMEPRESTADOR = hotel.Nome;
+                item.DSDESTINOHOTEL = item.DSCIDADEPRESTADOR = hotel.Cidade == null ? "" : hotel.Cidade.Nome;
+                item.DSLOCALIZADORHOTEL = string.Join(" ", hotel.Quartos.Select(q => q.Localizador ?? hotel.CodigoFornecedor));
+                item.DDATAIN = hotel.Checkin;
+                item.DDATAOUT = hotel.Checkout;
+                item.DVENCIMENTOFORNECEDOR = hotel.Checkin;
+                item.NNOITES = (hotel.Checkout.Date - hotel.Checkin.Date).Days;
+                item.DSTIPOAPARTAMENTO = string.Join(" / ", hotel.Quartos.Select(q => q.Descricao));
+                item.DSREGIME = string.Join(" / ", hotel.Quartos.Select(q => q.DescricaoPensao).Distinct());
+                item.NADT = hotel.Quartos.Sum(q => q.Adultos);
+                item.NCHD = hotel.Quartos.Sum(q => q.Criancas);
+                item.NPAX = item.NADT + item.NCHD;
+                itens.Add(item);
+                for (int q = 1; q <= hotel.Quartos.Count; q++)
                 {
-                    Quarto quarto = hotel.Quartos[q];
-                    VendaItensEmissivo item = NovoItem(reserva, venda, ++sequencia, quarto.ValorVenda, quarto.ValorNet, 1);
-                    item.IDFORNECEDOR = item.IDPRESTADOR = hotel.ERPId ?? 0;
-                    item.DSNOMEPRESTADOR = hotel.Nome;
-                    item.DSDESTINOHOTEL = item.DSCIDADEPRESTADOR = hotel.Cidade == null ? "" : hotel.Cidade.Nome;
-                    item.DSLOCALIZADORHOTEL = quarto.Localizador ?? hotel.CodigoFornecedor;
-                    item.DDATAIN = hotel.Checkin;
-                    item.DDATAOUT = hotel.Checkout;
-                    item.DVENCIMENTOFORNECEDOR = hotel.Checkin;
-                    item.NNOITES = (hotel.Checkout.Date - hotel.Checkin.Date).Days;
-                    item.DSTIPOAPARTAMENTO = quarto.Descricao;
-                    item.DSREGIME = quarto.DescricaoPensao;
-                    item.NADT = quarto.Adultos;
-                    item.NCHD = quarto.Criancas;
-                    item.NPAX = quarto.Adultos + quarto.Criancas;
-                    itens.Add(item);
-                    AdicionarPax(reserva, item, ref paxs, q + 1, ref totalPax);
+                    AdicionarPax(reserva, item, ref paxs, q, ref totalPax);
                 }
             }
         }
