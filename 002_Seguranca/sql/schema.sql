@@ -1269,7 +1269,8 @@ CREATE TABLE perempresa (
     IdEmpresa    int,
     IdFornecedor int,
     idPrestador  int,
-    IdServico    int
+    IdServico    int,
+    nPercentual  decimal(18,4)
 )
 GO
 

@@ -27,8 +27,9 @@ namespace API.Model
         /// <summary>
         /// Imports the Portal/FenvaVex booking param.Reserva of the integrator param.Integrador as a
         /// receptive sale of unit param.Unidade issued by param.Emissor (added to sale param.Venda
-        /// when positive): its hotel rooms, flights and services become items with their
-        /// travellers, its payments the sale's payments, all saved by salvarVendaReceptivo. Answers
+        /// when positive): its hotels, flights (its packages' too), insurance, offline products,
+        /// services, transfers and combos become items with their travellers, its payments the
+        /// sale's payments, all saved by salvarVendaReceptivo. Answers
         /// the sale number; any failure ends the request through Utils.OnException with its status
         /// and message.
         /// </summary>
@@ -62,7 +63,13 @@ namespace API.Model
                 var servicos = new List<VendaItensEmissivo>();
                 var paxServicos = new List<VendaPax>();
                 MontarHoteis(reserva, venda, ref sequencia, hoteis, paxHoteis);
-                MontarAereos(reserva, venda, ref sequencia, aereos, paxAereos);
+                MontarAereos(reserva, venda, ref sequencia, reserva.Aereos, false, aereos, paxAereos);
+                foreach (PacoteReserva pacote in reserva.PacoteReservas)
+                {
+                    MontarAereos(reserva, venda, ref sequencia, pacote.Aereos ?? new List<Aereo>(), true, aereos, paxAereos);
+                }
+                MontarSeguros(reserva, venda, ref sequencia, aereos, paxAereos);
+                MontarOffline(reserva, venda, ref sequencia, aereos, paxAereos);
                 // salvarVendaReceptivo finds each of these travellers by its place among all of
                 // them in the rows of its type, so they go as one type, that of the full fare it
                 // gives them.
@@ -90,9 +97,10 @@ namespace API.Model
 
         /// <summary>
         /// Sets the class's shared fields for this booking, so nothing of the previous import
-        /// carries over: the server (param.ambiente), the issuer, the main traveller (the first in
-        /// sequence) and the consultant's e-mail, the first hotel and the arrival and departure
-        /// airports of the flights.
+        /// carries over: the server (param.ambiente), the issuer, the promotional discount (the
+        /// Descontos' share of the total), the combo (the CodigoTarifa of the first PacoteReserva),
+        /// the main traveller (the first in sequence) and the consultant's e-mail, the first hotel
+        /// and the arrival and departure airports of the flights.
         /// </summary>
         private static void IniciarImportacao(ReservaFenvaVex reserva, ParametrosManuais param)
         {
@@ -100,13 +108,13 @@ namespace API.Model
             idEmissorItem = param.Emissor;
             BilheteAereo = new List<string>();
             pagamentoDiretoFornecedor = 0;
-            descontoPromocional = 0;
+            descontoPromocional = reserva.ValorTotal == 0 ? 0 : Convert.ToDecimal(reserva.Descontos.Sum(d => d.ValorDesconto) / reserva.ValorTotal);
             descontoPagamento = 0;
             contratoVenda = 0;
             _pagamentoId = 0;
             statusContrato = "";
-            isComboReceptivo = false;
-            idComboReceptivo = 0;
+            isComboReceptivo = reserva.PacoteReservas.Count > 0;
+            idComboReceptivo = reserva.PacoteReservas.Select(p => p.CodigoTarifa).FirstOrDefault();
 
             Pessoa principal = reserva.Pessoas.OrderBy(p => p.Sequencia).FirstOrDefault();
             nomePaxPrincipal = principal == null ? "" : principal.Nome + " " + principal.Sobrenome;
@@ -144,13 +152,14 @@ namespace API.Model
 
         /// <summary>
         /// An item of the booking with its values in reais: the fare per unit, the totals, the over
-        /// commission of its share of the booking and the payment discount apportioned to it.
+        /// commission of its share of the booking and the payment and promotional discounts
+        /// apportioned to it.
         /// </summary>
         private static VendaItensEmissivo NovoItem(ReservaFenvaVex reserva, VendasEmissivo venda, int sequencia, double valorVenda, double valorNet, int unidades)
         {
             decimal total = Convert.ToDecimal(valorVenda), net = Convert.ToDecimal(valorNet);
             decimal over = CalcularValorTermometro(reserva, total);
-            decimal desconto = CalcularDescontoPagamento(reserva, total);
+            decimal desconto = CalcularDescontoPagamento(reserva, total) + CalcularDescontoPorItem(total, 0, out _);
             unidades = Math.Max(unidades, 1);
             return new VendaItensEmissivo
             {
@@ -213,19 +222,17 @@ namespace API.Model
         }
 
         /// <summary>
-        /// One item per flight booking: its supplier the integrator row of the validating carrier
-        /// (CodigoBriverixInter), its route from the segments, the boarding taxes apart; the adult,
-        /// child and infant travellers with their tickets.
+        /// One item per flight booking of the list (the booking's, or a package's with pacote):
+        /// its supplier the integrator row of the validating carrier, its route from the segments,
+        /// the boarding taxes apart and their markup (ValorMarkupTaxa) as additional profit; the
+        /// adult, child and infant travellers with their tickets.
         /// </summary>
-        private static void MontarAereos(ReservaFenvaVex reserva, VendasEmissivo venda, ref int sequencia, List<VendaItensEmissivo> itens, List<VendaPax> paxs)
+        private static void MontarAereos(ReservaFenvaVex reserva, VendasEmissivo venda, ref int sequencia, List<Aereo> lista, bool pacote, List<VendaItensEmissivo> itens, List<VendaPax> paxs)
         {
-            foreach (Aereo aereo in reserva.Aereos)
+            foreach (Aereo aereo in lista)
             {
                 VendaItensEmissivo item = NovoItem(reserva, venda, ++sequencia, aereo.ValorVenda, aereo.ValorNet, aereo.Adt + aereo.Chd + aereo.Inf);
-                var cia = new cIntegrador();
-                var dadosCia = cia.BuscarDadosIntegrador(aereo.CiaValidadora, emGeral: false);
-                cia.fechaTransacao();
-                item.IDFORNECEDOR = item.IDPRESTADOR = dadosCia.Count > 0 && int.TryParse(dadosCia[0]["CodigoBriverixInter"], out int fornecedor) ? fornecedor : 0;
+                item.IDFORNECEDOR = item.IDPRESTADOR = FornecedorIntegrador(aereo.CiaValidadora);
                 item.DSNOMEPRESTADOR = aereo.CiaValidadora;
                 item.DSLOCALIZADORHOTEL = aereo.LocalizadorAereo;
                 item.DSORIGEM = aereo.Seguimentos.First().AeroportoPartida;
@@ -233,47 +240,173 @@ namespace API.Model
                 item.DDATAIN = aereo.Seguimentos.First().DataPartida;
                 item.DDATAOUT = aereo.Seguimentos.Last().DataChegada;
                 item.DVENCIMENTOFORNECEDOR = venda.dDataEmissao;
+                item.NNOITES = (item.DDATAOUT.Value.Date - item.DDATAIN.Value.Date).Days;
                 item.NADT = aereo.Adt;
                 item.NCHD = aereo.Chd + aereo.Inf;
                 item.NPAX = aereo.Adt + aereo.Chd + aereo.Inf;
                 item.NTAXAEMBARQUE = item.NTAXAEMBARQUEMO = Convert.ToDecimal(aereo.TaxasTotal);
+                item.NADICLUCRO = item.NADICLUCROMO = CalcularMarkupTaxaEmbarque(item, Convert.ToDecimal(aereo.ValorMarkupTaxa));
                 itens.Add(item);
                 foreach (string tipo in new[] { "ADT", "CHD", "INF" })
                 {
                     int totalPax = 0;
-                    AdicionarPax(reserva, item, ref paxs, 0, ref totalPax, aereos: true, paxAereo: item.NPAX, TipoPax: tipo, _aereo: aereo);
+                    AdicionarPax(reserva, item, ref paxs, 0, ref totalPax, aereos: true, paxAereo: item.NPAX, TipoPax: tipo, _aereo: aereo, pacoteAereo: pacote);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The supplier of the integrator row of that name (CodigoBriverixInter), 0 when none.
+        /// </summary>
+        private static int FornecedorIntegrador(string nome)
+        {
+            var integrador = new cIntegrador();
+            var dados = integrador.BuscarDadosIntegrador(nome, emGeral: false);
+            integrador.fechaTransacao();
+            return dados.Count > 0 && int.TryParse(dados[0]["CodigoBriverixInter"], out int fornecedor) ? fornecedor : 0;
+        }
+
+        /// <summary>
+        /// One item per insurance, its supplier the integrator row of its Fornecedor and its
+        /// locator its vouchers (one a traveller, split by spaces), with every traveller of the
+        /// booking and their voucher: it goes with the flights, whose travellers salvarVendaReceptivo
+        /// saves with their ticket.
+        /// </summary>
+        private static void MontarSeguros(ReservaFenvaVex reserva, VendasEmissivo venda, ref int sequencia, List<VendaItensEmissivo> itens, List<VendaPax> paxs)
+        {
+            foreach (Seguro seguro in reserva.Seguros)
+            {
+                VendaItensEmissivo item = NovoItem(reserva, venda, ++sequencia, seguro.ValorVenda, seguro.ValorNet, seguro.Adt + seguro.Chd + seguro.Snr);
+                item.IDFORNECEDOR = item.IDPRESTADOR = FornecedorIntegrador(seguro.Fornecedor);
+                item.DSNOMEPRESTADOR = seguro.Fornecedor;
+                item.DSDESCRICAO1 = seguro.Nome;
+                item.DSLOCALIZADORHOTEL = seguro.Vouchers;
+                item.DDATAIN = seguro.Partida;
+                item.DDATAOUT = seguro.Retorno;
+                item.DVENCIMENTOFORNECEDOR = venda.dDataEmissao;
+                item.NADT = seguro.Adt + seguro.Snr;
+                item.NCHD = seguro.Chd;
+                item.NPAX = item.NADT + item.NCHD;
+                itens.Add(item);
+                int totalPax = 0;
+                AdicionarPax(reserva, item, ref paxs, 0, ref totalPax, outrosServicos: true, seguros: true);
+            }
+        }
+
+        /// <summary>
+        /// One item per offline product, its values the counts of each type times their values, its
+        /// supplier the back-office id of its OfflineProdutoFornecedor, with the flights (whose
+        /// travellers salvarVendaReceptivo links each to its own item): one with a Cia with its
+        /// travellers of each type, any other with those of its room (NumQuarto; all when 0).
+        /// </summary>
+        private static void MontarOffline(ReservaFenvaVex reserva, VendasEmissivo venda, ref int sequencia, List<VendaItensEmissivo> itens, List<VendaPax> paxs)
+        {
+            foreach (OfflineProduto produto in reserva.OfflineProdutos)
+            {
+                VendaItensEmissivo item = NovoItem(reserva, venda, ++sequencia, produto.QtdAdt * produto.ValorVendaAdt + produto.QtdChd * produto.ValorVendaChd + produto.QtdInf * produto.ValorVendaInf,
+                    produto.QtdAdt * produto.ValorNetAdt + produto.QtdChd * produto.ValorNetChd + produto.QtdInf * produto.ValorNetInf, 1);
+                item.IDFORNECEDOR = item.IDPRESTADOR = produto.OfflineProdutoFornecedor == null ? 0 : produto.OfflineProdutoFornecedor.IdErp;
+                item.DSNOMEPRESTADOR = produto.Fornecedor;
+                item.DSDESCRICAO1 = produto.Titulo;
+                item.DSLOCALIZADORHOTEL = produto.Localizador;
+                item.DDATAIN = produto.dtIn;
+                item.DDATAOUT = produto.dtOut;
+                item.DVENCIMENTOFORNECEDOR = produto.dtIn;
+                item.NADT = produto.QtdAdt;
+                item.NCHD = produto.QtdChd + produto.QtdInf;
+                item.NPAX = item.NADT + item.NCHD;
+                itens.Add(item);
+                int totalPax = 0;
+                if (string.IsNullOrEmpty(produto.Cia))
+                {
+                    AdicionarPax(reserva, item, ref paxs, produto.NumQuarto, ref totalPax, servicosOffline: true);
+                    continue;
+                }
+                foreach (string tipo in new[] { "ADT", "CHD", "INF" })
+                {
+                    totalPax = 0;
+                    AdicionarPax(reserva, item, ref paxs, 0, ref totalPax, aereos: true, paxAereo: item.NPAX, TipoPax: tipo, pacoteOffline: true);
                 }
             }
         }
 
         /// <summary>
         /// One item per service (its back-office id in ERPId, its supplier that of the service's
-        /// tariff on its date), with every traveller of the booking.
+        /// tariff on its date) and per transfer (its service the IdERPServico of its
+        /// ExtraIntegracao, its net its value less the commission of the company's rule for its
+        /// supplier and service), with every traveller of the booking; and one per service of each
+        /// combo (CodigoTarifa), its supplier and net those of the combo's tariff. In a combo the
+        /// booking's travellers go once, for salvarVendaReceptivo to link them to each service.
         /// </summary>
         private static void MontarServicos(ReservaFenvaVex reserva, VendasEmissivo venda, ref int sequencia, List<VendaItensEmissivo> itens, List<VendaPax> paxs)
         {
             int totalPax = 0;
+            var avulsos = new List<VendaItensEmissivo>();
             foreach (Servico servico in reserva.Servicos)
             {
-                VendaItensEmissivo item = NovoItem(reserva, venda, ++sequencia, servico.ValorVenda, servico.ValorNet, servico.Adt + servico.Chd);
-                item.IDSERVICO = servico.ERPId ?? 0;
-                item.IDFORNECEDOR = item.IDPRESTADOR = BuscaFornecedorPorIdServico(item.IDSERVICO, servico.De.ToString("yyyy-MM-dd"));
-                item.DSNOMEPRESTADOR = servico.Fornecedor;
-                item.DSDESCRICAO2 = servico.Titulo;
-                item.DSDESTINOHOTEL = NomeHotelTransfer;
-                item.DSCIDADEPRESTADOR = servico.Cidade == null ? "" : servico.Cidade.Nome;
-                item.DSLOCALIZADORHOTEL = servico.Localizador;
-                item.DDATAIN = servico.De;
-                item.DDATAOUT = servico.Ate;
-                item.DSHORAIN = servico.De.ToString("HH:mm");
-                item.DSHORAOUT = servico.Ate.ToString("HH:mm");
-                item.DVENCIMENTOFORNECEDOR = servico.De;
-                item.NADT = servico.Adt;
-                item.NCHD = servico.Chd;
-                item.NPAX = servico.Adt + servico.Chd;
-                itens.Add(item);
+                avulsos.Add(NovoServico(reserva, venda, ref sequencia, itens, servico, servico.ValorNet, BuscaFornecedorPorIdServico(servico.ERPId ?? 0, servico.De.ToString("yyyy-MM-dd"))));
+            }
+            foreach (Transfer transfer in reserva.Transfers)
+            {
+                var servico = new Servico
+                {
+                    Titulo = transfer.Titulo, Fornecedor = transfer.Fornecedor, Cidade = transfer.Cidade, Localizador = transfer.CodigoFornecedor, De = transfer.De, Ate = transfer.Ate,
+                    Adt = transfer.Adt ?? 0, Chd = transfer.Chd ?? 0, ValorVenda = transfer.ValorVenda,
+                    ERPId = Convert.ToInt32(JsonConvert.DeserializeObject<ExtraIntegracao>(transfer.ExtraIntegracao ?? "{}").IdERPServico)
+                };
+                int fornecedor = BuscaFornecedorPorIdServico(servico.ERPId.Value, servico.De.ToString("yyyy-MM-dd"));
+                decimal comissao = BuscarPercentualEmpresa(reserva, venda.idEmpresa, fornecedor, servico.ERPId.Value, fornecedor).getValorAsDecimal("nPercentual");
+                VendaItensEmissivo item = NovoServico(reserva, venda, ref sequencia, itens, servico, servico.ValorVenda * (double)(1 - comissao / 100), fornecedor);
+                item.NPERCOMISSAO = comissao;
+                avulsos.Add(item);
+            }
+            foreach (PacoteReserva pacote in reserva.PacoteReservas)
+            {
+                foreach (Servico servico in pacote.Servicos ?? new List<Servico>())
+                {
+                    string data = servico.De.ToString("yyyy-MM-dd");
+                    var combo = new cTarifariosPacoteServico();
+                    var itemCombo = combo.buscarItensCombo(pacote.CodigoTarifa, data).First(c => Convert.ToInt32(c["idServico"]) == servico.ERPId);
+                    combo.fechaTransacao();
+                    cTarifarios.TarifaItem tarifa = BuscarTarifaComboPorServico(servico.Adt, servico.Chd, 1, Convert.ToInt32(itemCombo["idTarifarioPacoteServico"]), 1, data, Convert.ToString(itemCombo["dsCateg"]));
+                    NovoServico(reserva, venda, ref sequencia, itens, servico, (double)(tarifa.ADT.Net * servico.Adt + tarifa.CHD.Net * servico.Chd), Convert.ToInt32(itemCombo["idFornecedor"]));
+                }
+            }
+            if (isComboReceptivo)
+            {
+                AdicionarPaxComboReceptivo(reserva, ref paxs, ref totalPax);
+                return;
+            }
+            foreach (VendaItensEmissivo item in avulsos)
+            {
                 AdicionarPax(reserva, item, ref paxs, 0, ref totalPax, outrosServicos: true);
             }
+        }
+
+        /// <summary>
+        /// The item of a service of the booking (its back-office id in ERPId) of that net and
+        /// supplier, added to the services.
+        /// </summary>
+        private static VendaItensEmissivo NovoServico(ReservaFenvaVex reserva, VendasEmissivo venda, ref int sequencia, List<VendaItensEmissivo> itens, Servico servico, double valorNet, int fornecedor)
+        {
+            VendaItensEmissivo item = NovoItem(reserva, venda, ++sequencia, servico.ValorVenda, valorNet, servico.Adt + servico.Chd);
+            item.IDSERVICO = servico.ERPId ?? 0;
+            item.IDFORNECEDOR = item.IDPRESTADOR = fornecedor;
+            item.DSNOMEPRESTADOR = servico.Fornecedor;
+            item.DSDESCRICAO2 = servico.Titulo;
+            item.DSDESTINOHOTEL = NomeHotelTransfer;
+            item.DSCIDADEPRESTADOR = servico.Cidade == null ? "" : servico.Cidade.Nome;
+            item.DSLOCALIZADORHOTEL = servico.Localizador;
+            item.DDATAIN = servico.De;
+            item.DDATAOUT = servico.Ate;
+            item.DSHORAIN = servico.De.ToString("HH:mm");
+            item.DSHORAOUT = servico.Ate.ToString("HH:mm");
+            item.DVENCIMENTOFORNECEDOR = servico.De;
+            item.NADT = servico.Adt;
+            item.NCHD = servico.Chd;
+            item.NPAX = servico.Adt + servico.Chd;
+            itens.Add(item);
+            return item;
         }
 
         /// <summary>
