@@ -118,9 +118,14 @@ namespace Tests
             return (cliente, hotel, receptivo, servico);
         }
 
-        private static HttpResponseMessage Importar(int reserva)
+        private static HttpResponseMessage Importar(int reserva, int venda = 0)
         {
-            return Api.Enviar(HttpMethod.Post, "Integrador/ImportarReserva/", new { Reserva = reserva, Venda = 0, Unidade = 1, Emissor = 9, Integrador = "Portal" });
+            return Api.Enviar(HttpMethod.Post, "Integrador/ImportarReserva/", new { Reserva = reserva, Venda = venda, Unidade = 1, Emissor = 9, Integrador = "Portal" });
+        }
+
+        private static string[] Pax(int venda, int item)
+        {
+            return Banco.Consultar("SELECT dsNome, dsBilheteLocInicial FROM vendapax WHERE idVenda = " + venda + " AND idSeqItens = " + item + " ORDER BY idVendaPax").Select(p => p["dsNome"] + " " + p["dsBilheteLocInicial"]).ToArray();
         }
 
         private static int VendaImportada(HttpResponseMessage resposta)
@@ -170,6 +175,77 @@ namespace Tests
                 "1 FATPAGARITEM 500.00 " + cadastros.hotel, "2 FATPAGARITEM 300.00 " + cadastros.receptivo,
                 "1 RECEBERFATURADO 600.00 " + cadastros.cliente, "2 RECEBERFATURADO 400.00 " + cadastros.cliente
             }, contas.Select(c => string.Join(" ", c.Values.Select(v => Convert.ToString(v, CultureInfo.InvariantCulture)))).ToArray());
+        }
+
+        [Fact]
+        public void ImportarReserva_numa_venda_existente_segue_os_itens_e_mantem_as_contas_da_venda()
+        {
+            var cadastros = Cadastros();
+            TipoPagamento("FATURADO | BOLETO", 0, 3);
+            Servir("portal", "5301", Reserva(5301, cadastros, Pagamento(31, "FATURADO", "CONFIRMADO", "Faturado | Boleto", 1000)));
+            Servir("portal", "5302", Reserva(5302, cadastros, Pagamento(32, "FATURADO", "CONFIRMADO", "Faturado | Boleto", 1000)));
+            int venda = VendaImportada(Importar(5301));
+
+            Assert.Equal(venda, VendaImportada(Importar(5302, venda)));
+
+            Assert.Equal(new[] { "1 5301", "2 5301", "3 5302", "4 5302" }, Banco.Consultar("SELECT IDSEQITENS, nimportadorvenda FROM vendaitens WHERE IDVENDA = " + venda + " ORDER BY IDSEQITENS").Select(i => i["IDSEQITENS"] + " " + i["nimportadorvenda"]));
+            Assert.Equal(8, Banco.Consultar("SELECT COUNT(*) n FROM contas WHERE idvenda = " + venda)[0]["n"]);
+        }
+
+        [Fact]
+        public void ImportarReserva_grava_um_pax_por_viajante_no_aereo_com_crianca()
+        {
+            var cadastros = Cadastros();
+            TipoPagamento("FATURADO | BOLETO", 0, 3);
+            Banco.Inserir("integrador", "dsintegrador", "CIA 5401", "CodigoBriverixInter", cadastros.hotel.ToString());
+            var reserva = JObject.FromObject(Reserva(5401, cadastros, Pagamento(41, "FATURADO", "CONFIRMADO", "Faturado | Boleto", 1000)));
+            ((JArray)reserva["Pessoas"]).Add(JObject.FromObject(new { Id = 3, Nome = "LUCAS", Sobrenome = "SILVA", TipoDesc = "CHD", Quarto = 2, Sequencia = 3, Idade = 8, BilheteAereo = "T3" }));
+            reserva["Aereos"] = JArray.FromObject(new[] { new { Adt = 2, Chd = 1, CiaValidadora = "CIA 5401", LocalizadorAereo = "LOC5401", ValorVenda = 3000, ValorNet = 2800,
+                Seguimentos = new[] { new { AeroportoPartida = "GRU", AeroportoChegada = "LIS", DataPartida = "2026-07-01T22:00:00", DataChegada = "2026-07-02T11:00:00" } } } });
+            Servir("portal", "5401", reserva);
+
+            int venda = VendaImportada(Importar(5401));
+
+            Assert.Equal(new[] { "MARIA ", "JOAO ", "LUCAS T3" }, Pax(venda, 2));
+        }
+
+        [Fact]
+        public void ImportarReserva_le_como_vazia_a_lista_que_a_reserva_omite()
+        {
+            var cadastros = Cadastros();
+            TipoPagamento("FATURADO | BOLETO", 0, 3);
+            var reserva = JObject.FromObject(Reserva(5501, cadastros, Pagamento(51, "FATURADO", "CONFIRMADO", "Faturado | Boleto", 1000)));
+            reserva.Remove("Aereos");
+            reserva.Remove("Servicos");
+            Servir("portal", "5501", reserva);
+
+            int venda = VendaImportada(Importar(5501));
+
+            Assert.Equal(1, Banco.Consultar("SELECT COUNT(*) n FROM vendaitens WHERE IDVENDA = " + venda)[0]["n"]);
+        }
+
+        [Fact]
+        public void ImportarReserva_grava_o_seguro_com_seus_vouchers_e_os_servicos_do_combo_com_sua_tarifa()
+        {
+            var cadastros = Cadastros();
+            TipoPagamento("FATURADO | BOLETO", 0, 3);
+            Banco.Inserir("integrador", "dsintegrador", "SEGURADORA 5601", "CodigoBriverixInter", cadastros.receptivo.ToString());
+            int servico = Banco.Inserir("servicos", "dsNome", "PASSEIO COMBO", "dsCateg", "T");
+            int tarifario = Banco.Inserir("tarifario", "idServico", servico, "dtDatainicial", "2026-01-01", "dtDataFinal", "2026-12-31", "dtVendaInicial", "2020-01-01", "dtVendaFinal", "2099-12-31");
+            int combo = Banco.Inserir("tarifariopacote", "dsDescricao", "COMBO 5601");
+            int pacoteServico = Banco.Inserir("tarifariopacoteservico", "idTarifarioPacote", combo, "idTarifario", tarifario, "idServico", servico, "idFornecedor", cadastros.receptivo);
+            Banco.Inserir("tarifariopacoteitem", "idTarifarioPacoteServico", pacoteServico, "idtipotransfer", 1, "TipoPax", "ADT", "QuantidadeMinima", 1, "QuantidadeMax", 9, "ValorNet", 90m, "ValorVenda", 120m, "idmoeda", 1);
+            var reserva = JObject.FromObject(Reserva(5601, cadastros, Pagamento(61, "FATURADO", "CONFIRMADO", "Faturado | Boleto", 1000)));
+            reserva["Seguros"] = JArray.FromObject(new[] { new { Nome = "SEGURO", Fornecedor = "SEGURADORA 5601", Partida = "2026-07-10", Retorno = "2026-07-13", Adt = 2, ValorVenda = 100, ValorNet = 80, Vouchers = "V1 V2" } });
+            reserva["PacoteReservas"] = JArray.FromObject(new[] { new { CodigoTarifa = combo, Servicos = new[] { new { Titulo = "PASSEIO COMBO", ERPId = servico, De = "2026-07-12T08:00:00", Ate = "2026-07-12T17:00:00", Adt = 2, ValorVenda = 250 } } } });
+            Servir("portal", "5601", reserva);
+
+            int venda = VendaImportada(Importar(5601));
+
+            Assert.Equal(new[] { "MARIA V1", "JOAO V2" }, Pax(venda, 2));
+            var itens = Banco.Consultar("SELECT IDSEQITENS, IDFORNECEDOR, NTOTALNET, idPacoteItem FROM vendaitens WHERE IDVENDA = " + venda + " AND IDSEQITENS > 2 ORDER BY IDSEQITENS");
+            Assert.Equal(new[] { $"3 {cadastros.receptivo} 300.00 {combo}", $"4 {cadastros.receptivo} 180.00 {combo}" }, itens.Select(i => string.Join(" ", i.Values.Select(v => Convert.ToString(v, CultureInfo.InvariantCulture)))));
+            Assert.Equal(new[] { "MARIA SILVA ", "JOAO SILVA " }, Pax(venda, 4));
         }
 
         [Fact]
@@ -285,8 +361,21 @@ namespace Tests
             var venda = Banco.Consultar("SELECT nSituacao, dsAlterou FROM vendames WHERE idVenda = 13601").Single();
             Assert.Equal(1, venda["nSituacao"]);
             Assert.EndsWith(" IMP. TURPAG", (string)venda["dsAlterou"]);
+            Assert.Equal("TURPAGDEC-13601", Banco.Consultar("SELECT nImportadorTurpag FROM vendaitens WHERE IDVENDA = 13601").Single()["nImportadorTurpag"]);
             Assert.Equal(HttpStatusCode.BadRequest, segunda.StatusCode);
             Assert.Equal("#Não tem pagamentos Turpag para importar BadRequest", (string)Api.Json(segunda)["error_messages"][0]["description"]);
+        }
+
+        [Fact]
+        public void ConsultaPagamentosTurpag_manual_nao_grava_de_novo_os_pagamentos_da_venda()
+        {
+            Turpag(13603, "DEC-13603", "ACESSO-13603", PagamentoTurpag("DEC-13603", "APROVADO", "A13603", "70.00"));
+            var parametros = new { TipoImportacao = "IMP.MANUAL", Localizador = "DEC-13603" };
+
+            Api.Enviar(HttpMethod.Post, "Integrador/ConsultaPagamentosTurpag/", parametros);
+            Api.Enviar(HttpMethod.Post, "Integrador/ConsultaPagamentosTurpag/", parametros);
+
+            Assert.Equal(1, Banco.Consultar("SELECT COUNT(*) n FROM cartoesdavenda WHERE IdVenda = 13603")[0]["n"]);
         }
 
         [Fact]
