@@ -370,7 +370,7 @@ namespace Tests
             Assert.Equal(0, Linha("SELECT COUNT(*) n FROM contas WHERE idvenda = 9551")["n"]);
             Assert.Equal(0, Linha("SELECT COUNT(*) n FROM lancamentos WHERE idlancamentodavenda = 9551")["n"]);
             Assert.Null(Linha("SELECT idVenda FROM integracao WHERE idintegracao = " + integracao)["idVenda"]);
-            Assert.Equal("#A venda possui pagamentos de Cliente, Operadora", Erro(9552, venda => venda.cancelarVenda(9552, paga.usuario, "", 0, 0)));
+            Assert.Equal("#A venda possui pagamentos de Cliente", Erro(9552, venda => venda.cancelarVenda(9552, paga.usuario, "", 0, 0)));
             Assert.Equal("<b>PROIBIDO CANCELAMENTO! ITEM ESCALADO NA VENDA!</b>", Erro(9553, venda => venda.cancelarVenda(9553, escalada.usuario, "", 0, 0)));
             Assert.Equal(new object[] { 0, 1 }, new[] { Linha("SELECT nSituacao FROM vendames WHERE idVenda = 9552")["nSituacao"], Linha("SELECT nSituacao FROM vendames WHERE idVenda = 9553")["nSituacao"] });
         }

@@ -649,7 +649,7 @@ WHERE        (idvenda = {0}) AND nrfatura is null AND (idCartoesDaVenda = {1}) A
 					Pagamentos AS Pg LEFT OUTER JOIN
 					contas AS c ON c.idconta = Pg.idconta
 				WHERE
-					(c.idvenda = {0}) AND (c.idCartoesDaVenda = {1} or 0 = {1})";
+					(c.idvenda = {0}) AND (c.idCartoesDaVenda = {1} or 0 = {1} and c.idCartoesDaVenda > 0)";
 					strSql = string.Format(strSql, idVenda, idCartoesDaVenda);
 					totalPago = (decimal)executaEscalar(strSql, fecharConexao);
 					if (totalPago == 0)
@@ -657,7 +657,7 @@ WHERE        (idvenda = {0}) AND nrfatura is null AND (idCartoesDaVenda = {1}) A
                         //se o pagamento p esse cartão não foi feito ainda, verifica se houve baixa na conta para esse cartão
 						//recupera o valor das contas com nrfatura
 						strSql = @" SELECT COALESCE(sum(vltitulo), 0) FROM CONTAS as c WHERE c.nrfatura is not null and 
-                    (c.idvenda = {0}) AND(c.idCartoesDaVenda = {1} or 0 = {1})";
+                    (c.idvenda = {0}) AND(c.idCartoesDaVenda = {1} or 0 = {1} and c.idCartoesDaVenda > 0)";
 						strSql = string.Format(strSql, idVenda, idCartoesDaVenda);
 						totalPago = (decimal)executaEscalar(strSql, fecharConexao);
 					}
