@@ -534,6 +534,17 @@ namespace Tests
         }
 
         [Fact]
+        public void buscarFaturasClientes_da_a_fatura_do_cliente_com_o_pago_e_o_saldo()
+        {
+            int cliente = Pessoa("CLIENTE DA FATURA 97960");
+            Pagar(Conta(70260, "idcreddev", cliente, "nrfatura", 97960, "vltitulo", 300m), 100m);
+            Conta(70260, "idcreddev", cliente, "nrfatura", 97960, "vltitulo", 200m);
+
+            var fatura = new cContas().buscarFaturasClientes(cliente, true).Single();
+            Assert.Equal(new object[] { 97960, 500m, 100m, 400m }, new[] { "Fatura", "ValorFatura", "ValorPago", "Saldo" }.Select(c => fatura[c]));
+        }
+
+        [Fact]
         public void BuscarFaturasFornecedor_e_RefazValorFaturaFornecedor_dao_por_passageiro_o_net_o_prepago_e_o_pago()
         {
             int fornecedor = Pessoa("CIA AEREA", "FOR");

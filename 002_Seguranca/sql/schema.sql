@@ -293,7 +293,7 @@ CREATE TABLE contas (
     nrconta                int,
     nrfatura               int,
     nrparcelas             int,
-    nsituacaovenda         int,
+    nsituacaovenda         int DEFAULT 0,
     PaxPrincipal           varchar(255),
     PrestadorServico       varchar(255),
     tpcategoria            varchar(255),
