@@ -344,6 +344,10 @@ namespace Tests
                 Assert.All(Banco.Consultar("SELECT IDITEM FROM vendapax WHERE idVenda = " + id), p => Assert.Equal(item["IDITEM"], p["IDITEM"]));
                 Assert.Equal(2, Banco.Consultar("SELECT IDITEM FROM vendapax WHERE idVenda = " + id).Count);
                 Assert.Equal(600m, Linha("SELECT nValorCartao FROM cartoesdavenda WHERE IdVenda = " + id)["nValorCartao"]);
+                Banco.Executar("UPDATE vendames SET nCreditoAutorizado = 400 WHERE idVenda = " + id);
+                Banco.Inserir("parcelasdavenda", "idVenda", id, "dvencimento", DateTime.Today.AddDays(30), "nValor", 400m, "nValorMoeda", 400m, "VlPago", 0m, "nDias", 30);
+                NaVenda(id, venda => venda.processarPagamentosVenda(v.usuario, "/tmp"));
+                Assert.Equal(0, Linha("SELECT nSituacao FROM vendames WHERE idVenda = " + id)["nSituacao"]);
             }
             Assert.Equal(" - HOTEL 9541 - 10/04/2026 - SILVA - 2 PAX(S)", new cVendasEmissivo().CarregarTabelasVendas("9541").Single()["descricao"]);
         }
