@@ -474,6 +474,19 @@ namespace Tests
         }
 
         [Fact]
+        public void listaContrato_pagina_os_contratos_que_o_texto_acha_com_a_unidade()
+        {
+            int unidade = Banco.Inserir("unidades", "nmunidade", "FILIAL CONTRATOS 70270");
+            int a = Banco.Inserir("contratos", "nrcontrato", "CT-70270", "dsrazao", "TITULAR A", "idunidade", unidade);
+            int b = Banco.Inserir("contratos", "nrcontrato", "CT-70271", "dsrazao", "TITULAR B", "idunidade", unidade);
+            IEnumerable<int> Lista(string texto, int de, int ate) => new cContas().listaContrato(texto, de, ate, "", "", "", "", "", "", null).Rows.Cast<DataRow>().Select(r => (int)r["idcontrato"]);
+
+            Assert.Equal(new[] { a, b }, Lista("CONTRATOS 70270", 1, 10));
+            Assert.Equal(new[] { b }, Lista("CONTRATOS 70270", 2, 2));
+            Assert.Equal(new[] { b }, Lista("CT-70271", 1, 10));
+        }
+
+        [Fact]
         public void UpdateFaturaContasPorParcelamento_fatura_cada_parcela_a_parte_e_RemoveFaturaClienteContas_desfaz()
         {
             int cliente = Pessoa("CLIENTE FATURADO");

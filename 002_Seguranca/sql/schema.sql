@@ -353,6 +353,7 @@ CREATE TABLE contratos (
     dsrazao    varchar(255),
     dsstatus   varchar(255),
     idpessoa   int,
+    idunidade  int,
     idvendedor int,
     nrcontrato varchar(255)
 )

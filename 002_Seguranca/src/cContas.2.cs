@@ -224,6 +224,11 @@ ORDER BY CP.dtemissao, CP.dtvencimento, US.nmusuario";
             string mSql = @"
 					select *
 					from (
+						  SELECT contratos.*, unidades.nmunidade,
+						  ROW_NUMBER() OVER (order by contratos.idcontrato) as RowNumber
+						  FROM contratos
+						  LEFT OUTER JOIN unidades ON contratos.idunidade = unidades.idunidade
+						  WHERE 1=1
 						  ";
             if (dsfiltro != "")
             {
@@ -232,7 +237,7 @@ ORDER BY CP.dtemissao, CP.dtvencimento, US.nmusuario";
                 mSql = mSql + " OR contratos.idcontrato LIKE '%" + dsfiltro + "%'";
                 mSql = mSql + " OR contratos.dsstatus LIKE '%" + dsfiltro + "%'";
                 mSql = mSql + " OR contratos.nrcontrato LIKE '%" + dsfiltro + "%'";
-                mSql = mSql + " OR unidades.nmunidade LIKE '%" + dsfiltro + "%')";
+                mSql = mSql + " OR unidades.nmunidade LIKE '%" + dsfiltro + "%'";
                 mSql = mSql + " OR contratos.idvendedor LIKE '%" + dsfiltro + "%')";
             }
             mSql += ") Derived where RowNumber between {0} and {1}";
