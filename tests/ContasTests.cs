@@ -431,7 +431,13 @@ namespace Tests
             Assert.Equal(2, proxima);
             var lancamento = Banco.Consultar("SELECT * FROM lancamentos WHERE idreembolsopago = " + reembolso).Single();
             Assert.Equal(("C", 45m, (int)estorno["idconta"], "FATPAGARREPASSE"), ((string)lancamento["dsoperacao"], (decimal)lancamento["vlvalor"], (int)lancamento["idconta"], (string)lancamento["dsoperacaocontas"]));
-            Assert.Equal(7001, lancamento["idreduzido"]);
+            Assert.Equal(new object[] { 7001, "7.1" }, new[] { lancamento["idreduzido"], lancamento["idcontacontabil"] });
+            Banco.Executar($"UPDATE vendaitens SET NCOMISSAOEMPRESA = 20, IDSERVICO = {Banco.Inserir("servicos", "dsNome", "HOTEL 70112", "dsCateg", "H", "ncontacon", 7006)} WHERE IDITEM = {item}");
+            venda = CarregarVenda(70112);
+            new cContas(venda.trasacao).gerarLancamentoFornecedorOriginal(reembolso, Usuario, (int)estorno["idconta"], true);
+            venda.fechaTransacao();
+            var comissao = Banco.Consultar("SELECT * FROM lancamentos WHERE dsoperacaocontas = 'FATCOMISSAOITEM' AND idreembolsopago = " + reembolso).Single();
+            Assert.Equal(new object[] { "C", 20m, 7006, "7.6" }, new[] { comissao["dsoperacao"], comissao["vlvalor"], comissao["idreduzido"], comissao["idcontacontabil"] });
         }
 
         [Fact]

@@ -527,7 +527,7 @@ namespace Seguranca
                             i.DDATARESERVA, i.DATAAPRESENTACAO,
                             'VENDA Nº '+CAST(i.idvenda as varchar(10)) +'-'+cast(i.idseqitens as varchar(10))+', COMISSAO REPASSE ' as dsComplemento,
                             CASE WHEN (NCOMISSAOREPASSE*NQUANTIDADE) < 0 THEN (NCOMISSAOREPASSE*NQUANTIDADE) *-1 ELSE (NCOMISSAOREPASSE*NQUANTIDADE)  END vlvalor,
-                            ct.idcontacontabil,
+                            ct.dscodcontabil as idcontacontabil,
                             nComRepasse ,
                             0 as idExterno,
                             CASE WHEN (NCOMISSAOREPASSE*NQUANTIDADE) > 0 then 'D' else 'C' end as dsOperacao ,
@@ -618,7 +618,7 @@ namespace Seguranca
                             CASE WHEN S.dsCateg = 'A' THEN NCOMISSAOEMPRESA *NQUANTIDADE
                             WHEN S.dsCateg ='H' THEN NCOMISSAOEMPRESA *NQUANTIDADE
                             ELSE  I.NTOTALITEM - NTOTALNET - VLGUIA - VLESTACIONAMENTO - VLPARADA - VLRESGATE END vlvalor,
-                            ct.idcontacontabil,
+                            ct.dscodcontabil idcontacontabil,
                             s.ncontacon,
                             0 idpessoa,
                             CASE WHEN (NCOMISSAOREPASSE*NQUANTIDADE) > 0 then 'C' else 'D' end  dsoperacao,
