@@ -88,5 +88,24 @@ namespace Tests
             Assert.Equal(new object[] { 0m, 0m, 29m, 29m }, Valores(tarifado));
             Assert.Equal(new object[] { 0m, 0m, 40m, 40m }, Valores(semTarifa));
         }
+
+        [Fact]
+        public void calculoTaxasCreditosVenda_conta_uma_vez_o_titulo_de_varias_parcelas_da_fatura()
+        {
+            // Fees 1000 x 3% + 500 x 6% = 60 over items of 1000 + 500, a share of 0.04, the second title in 3 instalments.
+            Banco.Inserir("contas", "nrfatura", 12221, "idtitulo", 12221);
+            Banco.Inserir("creditos", "idTitulo", 12221, "vlvalor", 1000m, "nTaxaCC", 3m);
+            int item = Item(12221, 1, "NQUANTIDADE", 1, "NTOTALITEM", 1000m);
+            Banco.Executar("INSERT INTO contas (nrfatura, idtitulo) VALUES (12221, 12222), (12221, 12222), (12221, 12222)");
+            Banco.Inserir("creditos", "idTitulo", 12222, "vlvalor", 500m, "nTaxaCC", 6m);
+            Item(12222, 1, "NQUANTIDADE", 1, "NTOTALITEM", 500m);
+
+            using (var banco = new Banco("vendaitens"))
+            {
+                banco.executaNaoQuery(new cCreditos(banco.trasacao).calculoTaxasCreditosVenda(banco.trasacao, 12221, 0).ToString(), false);
+                banco.fechaTransacao();
+            }
+            Assert.Equal(40m, Valores(item)[0]);
+        }
     }
 }

@@ -101,7 +101,7 @@ namespace Seguranca
             // Total card fee for the invoice: the sum of each credit's vlvalor times its nTaxaCC
             // percent. For example, 1000 at 3.5 gives 35. It returns 0 when nothing matches.
             String sql = String.Format(" SELECT isnull(sum(cc.vlvalor*cc.nTaxaCC/100),0) as ValorTotal\r\n" +
-                          "                          FROM contas c\r\n" +
+                          "                          FROM (select distinct idtitulo, nrfatura from contas) c\r\n" +
                           "                          JOIN Creditos cc on cc.idTitulo = c.idtitulo\r\n" +
                           "                          WHERE c.nrfatura = {0} ", nrFatura);
 
@@ -116,7 +116,7 @@ namespace Seguranca
 		                                "\t\t\t                            then (vi.NTARIFA*vi.NQUANTIDADE) \r\n" +
 		                                "\t\t\t                            else (vi.NTOTALITEM) \r\n" +
 	                                    "\t                               end),0) as TotalItem\r\n" +
-                                        "                            from contas c\r\n" +
+                                        "                            from (select distinct idtitulo, nrfatura from contas) c\r\n" +
                                         "                            join VendaItens vi on vi.IDVENDA = c.idtitulo\r\n" +
                                         "                            where c.nrfatura = {0} ", nrFatura);
 
