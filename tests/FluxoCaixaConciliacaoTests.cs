@@ -65,5 +65,22 @@ namespace Tests
                 emAberto.Select(l => $"{l["nrfatura"]} {l["idtitulo"]} {l["vltitulo"]} {l["vlSaldo"]} {l["status"]}"));
             fluxo.fechaTransacao();
         }
+
+        [Fact]
+        public void getFluxoCaixaContas_conta_o_titulo_uma_vez_por_mais_baixas_que_tenha_e_o_sem_baixa_fica_em_aberto()
+        {
+            int cliente = Banco.Inserir("pessoas", "dsrazao", "CLIENTE FLUXO 12511");
+            int moeda = Banco.Inserir("moedas", "dsNome", "MOEDA FLUXO 12511", "dssigla", "MF");
+            int tipo = Banco.Inserir("tipotitulo", "dstipotitulo", "FATURA FLUXO 12511");
+            object[] Titulo(params object[] c) => Banco.ComPadroes(c, "idcreddev", cliente, "idmoeda", moeda, "idtptitulo", tipo, "naberfech", 0, "dtemissao", "2032-02-05");
+            int fatura = Banco.Inserir("contas", Titulo("nrfatura", 12511, "idtitulo", 511, "tpconta", 1, "vltitulo", 300m, "vltitulomo", 300m));
+            Banco.Inserir("contas", Titulo("idtitulo", 512, "tpconta", 2, "vltitulo", 60m, "vltitulomo", 60m));
+            Banco.Executar($"INSERT INTO pagamentos (idconta, nvalor, nvalormo) VALUES ({fatura}, 150, 150), ({fatura}, 150, 150)");
+
+            var fluxo = new cFluxoCaixaConciliacao();
+            Assert.Equal(new[] { "12511 300,00 0,00", "0 -60,00 -60,00" }, Linhas(fluxo.getFluxoCaixaContas("2032-02-01", "2032-02-28", tipo.ToString(), "0", moeda.ToString(), 0))
+                .Select(l => $"{l["nrfatura"]} {l["vltitulo"]} {l["vlSaldo"]}"));
+            fluxo.fechaTransacao();
+        }
     }
 }

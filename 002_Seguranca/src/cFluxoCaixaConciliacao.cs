@@ -279,7 +279,7 @@ namespace Seguranca
                     JOIN tipotitulo t on t.idtipotitulo = c.idtptitulo
                     LEFT JOIN VendaMes vm on vm.idVenda = c.idvenda 
                     LEFT JOIN Pacotes pac on pac.IdPacote = vm.IdPacote 
-                    LEFT JOIN Pagamentos pgto on pgto.idconta = c.idconta
+                    CROSS APPLY (select isnull(sum(nvalor),0) nvalor, isnull(sum(nvalormo),0) nvalormo from Pagamentos where idconta = c.idconta) pgto
                     LEFT JOIN AdmCC ac on ac.idtipotitulo = t.idtipotitulo
                     WHERE c.nrfatura is not null and c.naberfech = 0 ";
             // Each filter is repeated in the second half of the union, since each half has its own
@@ -325,7 +325,7 @@ namespace Seguranca
                     JOIN tipotitulo t on t.idtipotitulo = c.idtptitulo
                     LEFT JOIN VendaMes vm on vm.idVenda = c.idvenda 
                     LEFT JOIN Pacotes pac on pac.IdPacote = vm.IdPacote 
-                    LEFT JOIN Pagamentos pgto on pgto.idconta = c.idconta
+                    CROSS APPLY (select isnull(sum(nvalor),0) nvalor, isnull(sum(nvalormo),0) nvalormo from Pagamentos where idconta = c.idconta) pgto
                     LEFT JOIN AdmCC ac on ac.idtipotitulo = t.idtipotitulo
                     WHERE c.nrfatura is null and c.naberfech = 0  ";
             if (periodo == "0") {
