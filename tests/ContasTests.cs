@@ -444,7 +444,13 @@ namespace Tests
             Assert.Equal(2, proxima);
             var lancamento = Banco.Consultar("SELECT * FROM lancamentos WHERE idreembolsopago = " + reembolso).Single();
             Assert.Equal(("C", 45m, (int)estorno["idconta"], "FATPAGARREPASSE"), ((string)lancamento["dsoperacao"], (decimal)lancamento["vlvalor"], (int)lancamento["idconta"], (string)lancamento["dsoperacaocontas"]));
-            Assert.Equal(7001, lancamento["idreduzido"]);
+            Assert.Equal(new object[] { 7001, "7.1" }, new[] { lancamento["idreduzido"], lancamento["idcontacontabil"] });
+            Banco.Executar($"UPDATE vendaitens SET NCOMISSAOEMPRESA = 20, IDSERVICO = {Banco.Inserir("servicos", "dsNome", "HOTEL 70112", "dsCateg", "H", "ncontacon", 7006)} WHERE IDITEM = {item}");
+            venda = CarregarVenda(70112);
+            new cContas(venda.trasacao).gerarLancamentoFornecedorOriginal(reembolso, Usuario, (int)estorno["idconta"], true);
+            venda.fechaTransacao();
+            var comissao = Banco.Consultar("SELECT * FROM lancamentos WHERE dsoperacaocontas = 'FATCOMISSAOITEM' AND idreembolsopago = " + reembolso).Single();
+            Assert.Equal(new object[] { "C", 20m, 7006, "7.6" }, new[] { comissao["dsoperacao"], comissao["vlvalor"], comissao["idreduzido"], comissao["idcontacontabil"] });
         }
 
         [Fact]
@@ -484,6 +490,19 @@ namespace Tests
             Assert.Equal(2, new cContas().countContas("PASSAGEM 70120", "", "", ""));
             var parcelas = new cContas().getListaParcelasePagamento(70121).Rows.Cast<DataRow>().Single();
             Assert.Equal((250m, 31, 0), ((decimal)parcelas["nValor"], (int)parcelas["nDias"], Convert.ToInt32(parcelas["idconta"])));
+        }
+
+        [Fact]
+        public void listaContrato_pagina_os_contratos_que_o_texto_acha_com_a_unidade()
+        {
+            int unidade = Banco.Inserir("unidades", "nmunidade", "FILIAL CONTRATOS 70270");
+            int a = Banco.Inserir("contratos", "nrcontrato", "CT-70270", "dsrazao", "TITULAR A", "idunidade", unidade);
+            int b = Banco.Inserir("contratos", "nrcontrato", "CT-70271", "dsrazao", "TITULAR B", "idunidade", unidade);
+            IEnumerable<int> Lista(string texto, int de, int ate) => new cContas().listaContrato(texto, de, ate, "", "", "", "", "", "", null).Rows.Cast<DataRow>().Select(r => (int)r["idcontrato"]);
+
+            Assert.Equal(new[] { a, b }, Lista("CONTRATOS 70270", 1, 10));
+            Assert.Equal(new[] { b }, Lista("CONTRATOS 70270", 2, 2));
+            Assert.Equal(new[] { b }, Lista("CT-70271", 1, 10));
         }
 
         [Fact]
@@ -544,6 +563,17 @@ namespace Tests
             desfazer.fechaTransacao();
             Assert.Null(LinhaConta(aberta)["nrfatura"]);
             Assert.Equal(97010, LinhaConta(paga)["nrfatura"]);
+        }
+
+        [Fact]
+        public void buscarFaturasClientes_da_a_fatura_do_cliente_com_o_pago_e_o_saldo()
+        {
+            int cliente = Pessoa("CLIENTE DA FATURA 97960");
+            Pagar(Conta(70260, "idcreddev", cliente, "nrfatura", 97960, "vltitulo", 300m), 100m);
+            Conta(70260, "idcreddev", cliente, "nrfatura", 97960, "vltitulo", 200m);
+
+            var fatura = new cContas().buscarFaturasClientes(cliente, true).Single();
+            Assert.Equal(new object[] { 97960, 500m, 100m, 400m }, new[] { "Fatura", "ValorFatura", "ValorPago", "Saldo" }.Select(c => fatura[c]));
         }
 
         [Fact]

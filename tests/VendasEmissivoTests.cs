@@ -344,6 +344,10 @@ namespace Tests
                 Assert.All(Banco.Consultar("SELECT IDITEM FROM vendapax WHERE idVenda = " + id), p => Assert.Equal(item["IDITEM"], p["IDITEM"]));
                 Assert.Equal(2, Banco.Consultar("SELECT IDITEM FROM vendapax WHERE idVenda = " + id).Count);
                 Assert.Equal(600m, Linha("SELECT nValorCartao FROM cartoesdavenda WHERE IdVenda = " + id)["nValorCartao"]);
+                Banco.Executar("UPDATE vendames SET nCreditoAutorizado = 400 WHERE idVenda = " + id);
+                Banco.Inserir("parcelasdavenda", "idVenda", id, "dvencimento", DateTime.Today.AddDays(30), "nValor", 400m, "nValorMoeda", 400m, "VlPago", 0m, "nDias", 30);
+                NaVenda(id, venda => venda.processarPagamentosVenda(v.usuario, "/tmp"));
+                Assert.Equal(0, Linha("SELECT nSituacao FROM vendames WHERE idVenda = " + id)["nSituacao"]);
             }
             Assert.Equal(" - HOTEL 9541 - 10/04/2026 - SILVA - 2 PAX(S)", new cVendasEmissivo().CarregarTabelasVendas("9541").Single()["descricao"]);
         }
@@ -370,7 +374,7 @@ namespace Tests
             Assert.Equal(0, Linha("SELECT COUNT(*) n FROM contas WHERE idvenda = 9551")["n"]);
             Assert.Equal(0, Linha("SELECT COUNT(*) n FROM lancamentos WHERE idlancamentodavenda = 9551")["n"]);
             Assert.Null(Linha("SELECT idVenda FROM integracao WHERE idintegracao = " + integracao)["idVenda"]);
-            Assert.Equal("#A venda possui pagamentos de Cliente, Operadora", Erro(9552, venda => venda.cancelarVenda(9552, paga.usuario, "", 0, 0)));
+            Assert.Equal("#A venda possui pagamentos de Cliente", Erro(9552, venda => venda.cancelarVenda(9552, paga.usuario, "", 0, 0)));
             Assert.Equal("<b>PROIBIDO CANCELAMENTO! ITEM ESCALADO NA VENDA!</b>", Erro(9553, venda => venda.cancelarVenda(9553, escalada.usuario, "", 0, 0)));
             Assert.Equal(new object[] { 0, 1 }, new[] { Linha("SELECT nSituacao FROM vendames WHERE idVenda = 9552")["nSituacao"], Linha("SELECT nSituacao FROM vendames WHERE idVenda = 9553")["nSituacao"] });
         }
