@@ -29,9 +29,9 @@ namespace Seguranca
         /// <summary>
         /// A value in local currency turned into the currency at the rate (the inverse operation).
         /// </summary>
-        public decimal calcularCambioInverso(decimal valor, decimal cambio)
+        public decimal calcularCambioInverso(decimal valor, decimal cambio, int casasDecimais = 2)
         {
-            return funcoes.calculacambio(dsFatorConversao == "/" ? "*" : "/", valor, cambio);
+            return funcoes.calculacambio(dsFatorConversao == "/" ? "*" : "/", valor, cambio, casasDecimais);
         }
     }
 }

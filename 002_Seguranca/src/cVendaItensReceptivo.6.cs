@@ -258,9 +258,9 @@ namespace Seguranca
                         }
 
                         // When the net currency id is 1, the per-pax value is stored as it is. Any
-                        // other currency goes through calculacambio, using the inverse of the net
-                        // currency's conversion factor and the supplier exchange rate.
-                        valorMDAtualizacao = objVendaItemReceptivo.IDMOEDANET == 1 ? valorPorPax : funcoes.calculacambio(objMoeda.dsFatorConversao == "/" ? "*" : "/", valorPorPax, objVendaItemReceptivo.NCAMBIOFORNECEDOR, 3);
+                        // other currency is turned into the net currency by its inverse conversion at
+                        // the supplier exchange rate.
+                        valorMDAtualizacao = objVendaItemReceptivo.IDMOEDANET == 1 ? valorPorPax : objMoeda.calcularCambioInverso(valorPorPax, objVendaItemReceptivo.NCAMBIOFORNECEDOR, 3);
 
                         objVendaItemReceptivo.addCampo("NTARIFANETADT", valorPorPax);
                         objVendaItemReceptivo.addCampo("NTARIFANETCHD", valorPorPax);
