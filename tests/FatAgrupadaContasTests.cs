@@ -40,8 +40,8 @@ namespace Tests
 
             var lancamentos = Lancamentos("IdFatAgrupada = " + fatura);
             Assert.Equal(new object[] { "D", 1000m, banco, "1.1.11.01", hotel, "TITULO Nº 11001.1" }, Lancamento(lancamentos[0]));
-            // saldo 1000 less saldomo 200 at 5.2 is -40: posted on the closing entry's side and account, which then carry the 1040 paid.
-            Assert.Equal(new object[] { "D", 40m, banco, "1.1.11.01", 0, "TITULO Nº 11001.1,DIFERENCA CAMBIO" }, Lancamento(lancamentos[1]));
+            // saldo 1000 less saldomo 200 at 5.2 is -40: an exchange loss, debited on the exchange-difference account.
+            Assert.Equal(new object[] { "D", 40m, difCambio, "3.9.11.01", 0, "TITULO Nº 11001.1,DIFERENCA CAMBIO" }, Lancamento(lancamentos[1]));
             Assert.Equal(2, lancamentos.Length);
             Assert.All(lancamentos, l => Assert.Equal(new DateTime(2026, 3, 10), l["dtmovimento"]));
             Assert.All(lancamentos, l => Assert.Equal("DIARIAS", l["dscomplementoII"]));
@@ -91,6 +91,7 @@ namespace Tests
         [Fact]
         public void reContabilizaContasAgrupada_recusa_conta_nao_numerica_sem_devolver_lote()
         {
+            Banco.Inserir("parametroscontabeis", "IdUnidade", 1105, "nDifeCambio", ContaContabil("3.9.11.06"));
             int conta = Banco.Inserir("contas", "idtitulo", 11003, "idparcela", 1, "tpconta", 1, "flprovisao", 0, "idunidade", 1105,
                 "idempresa", 1105, "idmoeda", 2, "vltitulo", 520m, "vltitulomo", 100m, "dtemissao", "2026-04-01");
             var fat = new cFatAgrupadaContas();

@@ -411,14 +411,14 @@ namespace Seguranca
                 //CONTA DIFERENCA CAMBIO
                 percAluguel = dtr["nDifeCambio"].ToString();
                 // When there is a late fee, the account looked up below changes to the row's
-                // late-fee account. Otherwise the lookup keeps the idreduzido already in effect.
+                // late-fee account. Otherwise it is the row's exchange-difference account.
                 if (JurosMora != 0)
                 {
-                    idreduzido = dtr["njurosrec"].ToString();
+                    percAluguel = dtr["njurosrec"].ToString();
                 }
                 #region Recontabiliza
                 cContaContabeis cConta = new cContaContabeis();
-                cConta.addWhere("idcontacontabil", idreduzido);
+                cConta.addWhere("idcontacontabil", percAluguel);
                 cConta.Carregar();
                 flexterno = "0";
                 // idexterno carries the creditor or debtor only for accounts flagged as external.
@@ -462,7 +462,7 @@ namespace Seguranca
                     dscOperacao = dtr["tpconta"].ToString() == "1" ? "D" : "C";
                 }
                 // This entry records both idcontrapartida and idpartida as contra accounts. Its
-                // idreduzido column is the account looked up above.
+                // idreduzido column is percAluguel, the account looked up above.
                 Query = "insert into lancamentos \r\n(idreduzidocpartida,idreduzidocpartidaAuxiliar,idvenda,idunidade,idempresa,dtmovimento,dtcompetencia,dscomplemento,dscomplementoII,\r\nvlvalor,vlvalormo,dsoperacao,idcentrocusto,idcontacontabil, idreduzido,idexterno,idmoeda,dssistemagerou,\r\nidservico,idtitulo,nrparcela,idconta, ";
                 if (idFatAgrupada > 0)
                 {
@@ -476,7 +476,7 @@ namespace Seguranca
                 {
                     NumeroSql(idcontrapartida), NumeroSql(dtr["idpartida"]), EscapaSql(dtr["idvenda"]), EscapaSql(dtr["idempresa"]), EscapaSql(dtr["idempresa"]),
                     datMovimento, datMovimento, EscapaSql(dsComplemento), EscapaSql(dsComplementoII), valor.ToString().Replace(".", "").Replace(",", "."),
-                    valor.ToString().Replace(".", "").Replace(",", "."), dscOperacao, EscapaSql(dtr["idcentrocusto"]), EscapaSql(idcontacontabil), NumeroSql(idreduzido), NumeroSql(flexterno),
+                    valor.ToString().Replace(".", "").Replace(",", "."), dscOperacao, EscapaSql(dtr["idcentrocusto"]), EscapaSql(idcontacontabil), NumeroSql(percAluguel), NumeroSql(flexterno),
                     NumeroSql(dtr["idmoeda"]), EscapaSql(dtr["idservico"]), NumeroSql(dtr["idtitulo"]), NumeroSql(dtr["idparcela"]), NumeroSql(dtr["idconta"])
                 });
                 if (idFatAgrupada > 0)

@@ -435,7 +435,7 @@ namespace Seguranca
                 "SELECT        SUM(ISNULL(NADICBONUS, 0)) AS vlTotalBonus\r\n" +
                 "FROM            VendaItens\r\n" +
                 "WHERE        IDVENDA = " + this.idVenda.ToString() + "";
-            return Convert.ToDecimal(executaEscalar(query, false) as decimal?);
+            return (decimal)executaEscalar(query, false);
         }
 
         public cMoeda getMoedaVenda()
