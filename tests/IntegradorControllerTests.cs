@@ -202,11 +202,15 @@ namespace Tests
             ((JArray)reserva["Pessoas"]).Add(JObject.FromObject(new { Id = 3, Nome = "LUCAS", Sobrenome = "SILVA", TipoDesc = "CHD", Quarto = 2, Sequencia = 3, Idade = 8, BilheteAereo = "T3" }));
             reserva["Aereos"] = JArray.FromObject(new[] { new { Adt = 2, Chd = 1, CiaValidadora = "CIA 5401", LocalizadorAereo = "LOC5401", ValorVenda = 3000, ValorNet = 2800,
                 Seguimentos = new[] { new { AeroportoPartida = "GRU", AeroportoChegada = "LIS", DataPartida = "2026-07-01T22:00:00", DataChegada = "2026-07-02T11:00:00" } } } });
+            reserva["Seguros"] = JArray.FromObject(new[] { new { Nome = "SEGURO", Fornecedor = "CIA 5401", Partida = "2026-07-01", Retorno = "2026-07-13", Adt = 2, Chd = 1, ValorVenda = 90, ValorNet = 60, Vouchers = "V1 V2 V3" } });
             Servir("portal", "5401", reserva);
 
             int venda = VendaImportada(Importar(5401));
 
             Assert.Equal(new[] { "MARIA ", "JOAO ", "LUCAS T3" }, Pax(venda, 2));
+            var ligacoes = Banco.Consultar("SELECT vp.idSeqItens, pr.nmPax, pr.idPaxReceptivo FROM vendapax vp JOIN paxreceptivo pr ON pr.idPaxReceptivo = vp.idPaxReceptivo WHERE vp.idVenda = " + venda + " ORDER BY vp.idVendaPax");
+            Assert.Equal(new[] { "1 MARIA", "1 JOAO", "2 MARIA", "2 JOAO", "2 LUCAS", "3 MARIA", "3 JOAO", "3 LUCAS", "4 MARIA", "4 JOAO", "4 LUCAS" }, ligacoes.Select(p => p["idSeqItens"] + " " + ((string)p["nmPax"]).Split(' ')[0]));
+            Assert.Equal(ligacoes.Count, ligacoes.Select(p => p["idPaxReceptivo"]).Distinct().Count());
         }
 
         [Fact]

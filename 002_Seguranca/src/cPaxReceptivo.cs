@@ -83,16 +83,6 @@ namespace Seguranca
         }
 
         /// <summary>
-        /// How many travellers of the type tpPax the sale has.
-        /// </summary>
-        public int BuscarQuantidadePax(int idVenda, string tpPax, bool fechaConexao)
-        {
-            addParametro("idVenda", idVenda);
-            addParametro("tpPax", tpPax);
-            return Convert.ToInt32(executaEscalar("SELECT COUNT(*) FROM paxreceptivo WHERE idVenda = @idVenda AND tpPax = @tpPax", fechaConexao));
-        }
-
-        /// <summary>
         /// The travellers of the sale named nmPax (the main traveller of a Portal booking), in the
         /// order they were put in.
         /// </summary>

@@ -591,10 +591,9 @@ namespace API.Model
 
                 foreach (VendaPax itensPax in ListaDePaxsAereo)
                 {
-                    // The count and the list are read again for each traveller's type.
-                    // dadosPax[contadorDePax] then assumes the rows for that type are at least as
-                    // many as the travellers already processed.
-                    qtdPaxTotais = vendaPaxOutros.BuscarQuantidadePax(idVenda, itensPax.dsTipoPax, false);
+                    // The rows just stored for the flight travellers are read back, so
+                    // dadosPax[contadorDePax] is the row of this traveller.
+                    qtdPaxTotais = ListaDePaxsAereo.Count;
                     dadosPax = vendaPaxOutros.BuscarPaxReceptivoPorQuantidadeETipo(idVenda, itensPax.dsTipoPax, qtdPaxTotais, false);
                     vendaPax.idVenda = idVenda;
                     vendaPax.idSeqItens = itensPax.idSeqItens;
