@@ -37,7 +37,7 @@ namespace API.Controller
             cVendaPax obj = new cVendaPax();
 
             // An empty qualPeriodo falls back to 0.
-            return obj.apiViajantes (data["periodoInicial"].ToString(),data["periodoFinal"].ToString(),!String.IsNullOrEmpty(data["qualPeriodo"].ToString()) ? Convert.ToInt32(data["qualPeriodo"]) : 0);
+            return obj.apiViajantes (data["periodoInicial"].ToString(),data["periodoFinal"].ToString(),!String.IsNullOrEmpty(data["qualPeriodo"]?.ToString()) ? Convert.ToInt32(data["qualPeriodo"]) : 0);
         }
     }
 
