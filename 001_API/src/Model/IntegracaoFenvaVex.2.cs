@@ -22,8 +22,8 @@ namespace API.Model
             per.addWhere("IdEmpresa", unidade);
             per.addWhere("IdServico", servico);
             per.addWhere("IdFornecedor", fornecedor);
-            // The same supplier code is matched both as supplier and as provider.
-            per.addWhere("idPrestador", fornecedor);
+            // The provider is matched against the supplier's default provider.
+            per.addWhere("idPrestador", fornecedorPadrao);
             per.CarregarObj();
 
             if (!per.temregistro)
