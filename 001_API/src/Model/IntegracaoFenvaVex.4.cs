@@ -18,9 +18,10 @@ namespace API.Model
             {
                 if (reserva.Contratos.Count > 0)
                 {
-                    // The gate checks only the first contract's signatures, not the matched
+                    // The gate checks the first contract's signatures or the matched
                     // contract's, and when it fails nothing is written, so earlier values stay.
-                    if (reserva.Contratos[0].Assinaturas.Count > 0)
+                    if (reserva.Contratos[0].Assinaturas.Count > 0
+                        || reserva.Contratos.Any(cont => cont.ReservaPagamentoId == pagamentoId && cont.Assinaturas.Count > 0))
                     {
                         var asList = new List<Assinatura>();
 
