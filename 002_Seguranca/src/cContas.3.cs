@@ -34,7 +34,7 @@ namespace Seguranca
 						  ";
             if (dsfiltro.ToString() != "")
             {
-                string filtro = dsfiltro?.ToString()?.Replace("'", "''");
+                string filtro = dsfiltro?.ToString()?.Replace("'", "''").Replace("{", "{{").Replace("}", "}}");
                 strsql = strsql + " AND (C.idconta LIKE '%" + filtro + "%'";
                 strsql = strsql + " OR C.idtitulo LIKE '%" + filtro + "%'";
                 strsql = strsql + " OR C.dtemissao LIKE '%" + filtro + "%'";
@@ -666,7 +666,7 @@ WHERE        (idvenda = {0}) AND nrfatura is null AND (idCartoesDaVenda = {1}) A
             }
             catch
             {
-                return totalPago;
+                throw;
             }
         }
 
