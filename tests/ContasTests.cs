@@ -383,6 +383,21 @@ namespace Tests
             Assert.Equal(new object[] { receita, receita, hotel, hotel }, contas.Select(c => c["idcreddev"]));
             Assert.Equal((7010, 5, new DateTime(2037, 5, 8), "HOTEL MIAMI BEACH"), ((int)contas[3]["idmoeda"], (int)contas[3]["idcategoria"], (DateTime)contas[3]["dtvencimento"], (string)contas[3]["PrestadorServico"]));
             Assert.Equal((7010, 8, "MIA1"), ((int)contas[2]["idmoeda"], (int)contas[2]["idcategoria"], (string)contas[2]["dsnfautorizacao"]));
+
+            // An item left out because its net is 0 must not keep its lookup filters: the next item's paid entry is then
+            // found and updated to its net of 300, not left at the 100 stored.
+            Venda(70119, cliente, "idEmpresa", 702);
+            Item(70119, 1, "IDFORNECEDOR", hotel);
+            Item(70119, 2, "IDFORNECEDOR", hotel, "NTOTALNET", 300m, "NTOTALNETCOB", 300m);
+            int paga = Conta(70119, "idseqitens", 2, "dsoperacao", "FATPAGARITEM", "tpconta", 2, "idcreddev", hotel);
+            Pagar(paga, 50m);
+            using (new Parametro("tptituloIOF", "12"))
+            using (new Parametro("gerarcontasvalornetemissivo", "1"))
+            {
+                GerarContas(70119);
+            }
+            Assert.Equal(new object[] { paga }, Contas(70119).Select(c => c["idconta"]));
+            Assert.Equal(300m, LinhaConta(paga)["vltitulo"]);
         }
 
         [Fact]

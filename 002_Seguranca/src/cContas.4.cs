@@ -227,6 +227,7 @@ namespace Seguranca {
                 idseqitemvenda = (int)r["IDSEQITENS"];
 
                 //verifica se já possui um repasse para não inserir em duplicidade
+                contasRepasse.AllClean();
                 contasRepasse.addWhere("idvenda", venda.idVenda);
                 contasRepasse.addWhere("idseqitens", idseqitemvenda);
                 contasRepasse.addWhere("dsoperacao", "FATPAGARITEM");
