@@ -131,7 +131,7 @@ namespace Tests
             Assert.Equal(new object[] { cliente, cliente, bonus, promotor }, contas.Select(c => c["idcreddev"]));
             Assert.Equal(new object[] { 1, 1, 2, 2 }, contas.Select(c => c["tpconta"]));
             Assert.Equal(new DateTime(2037, 7, 4), contas[1]["dtvencimento"]);
-            Assert.Equal(1000m, contas[0]["vlfatura"]);
+            Assert.Equal(400m, contas[0]["vlfatura"]);
         }
 
         [Fact]

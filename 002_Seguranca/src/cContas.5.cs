@@ -255,10 +255,9 @@ namespace Seguranca
                             objContaParcela.addCampo("idtptitulo", 1, true);
                             objContaParcela.addCampo("vltitulo", valor, true);
                             objContaParcela.addCampo("vltitulomo", valorMoeda, true);
-                            // For receivables, the invoice amount is the store-credit payment, not
-                            // the instalment value.
-                            objContaParcela.addCampo("vlfatura", venda.nPagoCreditoLoja, true);
-                            objContaParcela.addCampo("vlfaturamo", venda.nPagoCreditoLoja, true);
+                            // For receivables, the invoice amount is the instalment value.
+                            objContaParcela.addCampo("vlfatura", valor, true);
+                            objContaParcela.addCampo("vlfaturamo", valorMoeda, true);
                         }                       
                         objContaParcela.addCampo("idcategoria", 1, true);
                         // The same objects are reused across rows, so the AllClean calls at the
