@@ -610,7 +610,7 @@ namespace Tests
             Assert.Equal(new object[] { 350m, 300m }, faturas.Select(f => f["ValorNetOrigem"]));
             Assert.Equal(new object[] { 50m, 100m }, faturas.Select(f => f["nTotalPago"]));
 
-            var refeito = new cContas().RefazValorFaturaFornecedor("'70140'").Rows.Cast<DataRow>().ToList();
+            var refeito = new cContas().RefazValorFaturaFornecedor("70140").Rows.Cast<DataRow>().ToList();
             Assert.Equal(new object[] { 1, 1 }, refeito.Select(r => r["idparcela"]));
             Assert.All(refeito, r => Assert.Equal((conta, 350m), ((int)r["idConta"], (decimal)r["Apagar"])));
         }

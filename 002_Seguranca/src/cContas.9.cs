@@ -237,7 +237,7 @@ namespace Seguranca
                     WHERE   
                             dsoperacaocontas = '{0}' 
                             and idvenda     = {1}                                 
-                            and idItem  = {2} ", (dsTipoOperacao ?? "").Replace("'", "''"), idVenda, idItem);
+                            and idItem  = '{2}' ", (dsTipoOperacao ?? "").Replace("'", "''"), idVenda, (idItem ?? "").Replace("'", "''"));
             executaNaoQuery(Sql);
         }
         public void removeContasVendedorExtra(int idVenda, int idseqitens)
@@ -580,7 +580,7 @@ WHERE        (idvenda = " + idVenda.ToString() + @") AND (idcategoria = 1) AND
 	  from vendapax Pax
       left outer join VendaItens I on I.IDVENDA = Pax.idVenda and I.IDSEQITENS = Pax.idSeqItens
 	  join contas con on con.idconta = pax.idContaFatura
-      where  dsfaturaconferencia = " + dsfaturaconferencia + @"
+      where  dsfaturaconferencia = '" + (dsfaturaconferencia ?? "").Replace("'", "''") + @"'
 	  union all
 	  select 2 as idparcela, pax.dsfaturaconferencia,pax.idcontafaturacomissao idConta,
 	  case i.idmoedacob when 1 then
@@ -602,7 +602,7 @@ WHERE        (idvenda = " + idVenda.ToString() + @") AND (idcategoria = 1) AND
 	  from vendapax Pax
       left outer join VendaItens I on I.IDVENDA = Pax.idVenda and I.IDSEQITENS = Pax.idSeqItens
 	  join contas con on con.idconta = pax.idContaFaturaComissao
-      where pax.idcontafaturacomissao <> idContaFatura and dsfaturaconferencia = " + dsfaturaconferencia + " ";
+      where pax.idcontafaturacomissao <> idContaFatura and dsfaturaconferencia = '" + (dsfaturaconferencia ?? "").Replace("'", "''") + "' ";
             return executaQuerySql(Sql);
 
         }
