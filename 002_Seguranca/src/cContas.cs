@@ -23,15 +23,29 @@ namespace Seguranca
             }
         }
 
+        private static string listaNumerica(string valor)
+        {
+            if (valor != null && valor.Any(ch => (ch < '0' || ch > '9') && ch != ',' && ch != ' '))
+            {
+                throw new ArgumentException("Valor inválido.");
+            }
+            return valor;
+        }
+
+        private static string textoSql(string valor)
+        {
+            return valor == null ? valor : valor.Replace("'", "''");
+        }
+
         public static string fecharContaPorIdContas(string idContasSelecionadas, string operador = "")
         {
             if (operador == "IN")
             {
-                return "update contas set naberfech=1 where idconta in (" + idContasSelecionadas + ");";
+                return "update contas set naberfech=1 where idconta in (" + listaNumerica(idContasSelecionadas) + ");";
             }
             else
             {
-                return "update contas set naberfech=1 where idconta = " + idContasSelecionadas + ";";
+                return "update contas set naberfech=1 where idconta = " + listaNumerica(idContasSelecionadas) + ";";
             }
         }
 
@@ -39,11 +53,11 @@ namespace Seguranca
         {
             if (operador == "IN")
             {
-                return "update contas set naberfech=0 where idconta in (" + idContasSelecionadas + ");";
+                return "update contas set naberfech=0 where idconta in (" + listaNumerica(idContasSelecionadas) + ");";
             }
             else
             {
-                return "update contas set naberfech=0 where idconta = " + idContasSelecionadas + ";";
+                return "update contas set naberfech=0 where idconta = " + listaNumerica(idContasSelecionadas) + ";";
             }
         }
 
@@ -62,6 +76,11 @@ namespace Seguranca
         public DataTable marcarConferidos(int fatura, string registros, int conferido, string dtVencimento, string dtConferencia, string faturaPessoa, string usuario, int gerarContasItens)
         {
             string qr = "";
+            registros = listaNumerica(registros);
+            dtVencimento = textoSql(dtVencimento);
+            dtConferencia = textoSql(dtConferencia);
+            faturaPessoa = textoSql(faturaPessoa);
+            usuario = textoSql(usuario);
 
             if (conferido == 0)
             {
@@ -88,6 +107,12 @@ namespace Seguranca
         {
             string qr = "";
             string like = "";
+            DataInicial = textoSql(DataInicial);
+            DataFinal = textoSql(DataFinal);
+            Escala = listaNumerica(Escala);
+            TipoTitulo = listaNumerica(TipoTitulo);
+            Filial = listaNumerica(Filial);
+            Fatura = listaNumerica(Fatura);
             string select = " select dbo.fnc_vendasdaescala(vit.idescala, c.idcreddev, '', '') as vendasdaescala,\r\n            dbo.fnc_vtptitulosdaescala(vit.idescala, c.idcreddev,'','') as titulosdaescala, \r\n\t        dbo.fnc_vlpagodaescala(vit.idescala, c.idcreddev,'','')as vlpagodaescala, ";
             select += " vit.IDESCALA idEscala, s.dsnome as Servico, c.dtconferencia, usu.nmusuario, isNull(sum(vIt.NPAX),0) totalPax, isNull(sum(c.vltitulo),0) total, mo.dsSimbolo, isNull(sum(c.vltitulomo),0) totalMoeda,\r\n            c.dtconferencia dataConferencia, c.nrfatura Fatura, pes.dsRazao, vIt.DATAAPRESENTACAO as dataServico, c.dsobservacao\r\n            from vendaItens as vIt \r\n            LEFT OUTER JOIN contas c on c.idvenda = vIt.IDVENDA and c.idseqitens = vIt.IDSEQITENS \r\n            LEFT OUTER JOIN VendaMes vM on vM.idVenda = vIt.IDVENDA and vm.nsituacao <> 3\r\n            LEFT OUTER JOIN tipotitulo tP on tp.idtipotitulo = c.idtptitulo \r\n            LEFT OUTER JOIN pessoas pes on pes.idPessoa = c.idcreddev  \r\n            LEFT OUTER JOIN servicos s on s.IdServico = vit.idservico \r\n            LEFT OUTER JOIN moedas mo on mo.IdMoeda = c.idmoeda  \r\n            left outer join Pacotes pc on pc.IdPacote = vM.idpacote\r\n            left outer join usuarios usu on usu.idusuario = c.idUsuarioConferiu";
             select += " WHERE (( 0=0 ";
@@ -222,6 +247,12 @@ namespace Seguranca
             {
                 idEscala = "";
             }
+            DataInicial = textoSql(DataInicial);
+            DataFinal = textoSql(DataFinal);
+            TipoTitulo = textoSql(TipoTitulo);
+            Filial = textoSql(Filial);
+            Fatura = textoSql(Fatura);
+            idEscala = textoSql(idEscala);
             string qr = string.Format("SP_Contas_Receptivo_Fatura '{0}', '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}' ", DataInicial, DataFinal, Pessoa, TipoTitulo, Situacao, Filial, Servico, QualPeriodo, Fatura, idEscala, idPacote);
             qr = string.Format(
                 qr,
@@ -242,14 +273,14 @@ namespace Seguranca
 
         public List<Dictionary<string, string>> ContasTitulosMarcados(string idcontas, string nrfatura, string idpessoa)
         {
-            string sql = "sp_contas_titulos_marcados '" + idcontas + "'," + nrfatura + ", " + idpessoa;
+            string sql = "sp_contas_titulos_marcados '" + textoSql(idcontas) + "'," + listaNumerica(nrfatura) + ", " + listaNumerica(idpessoa);
 
             return this.executaQuerySqlList(sql, false);
         }
 
         public string verificaTituloDeFaturaAgrupada(string idtitulo)
         {
-            string sql = "select top(1) c.nrfatura\r\n                                        from contas c  \r\n                                        where c.nrfatura = " + idtitulo + ";";
+            string sql = "select top(1) c.nrfatura\r\n                                        from contas c  \r\n                                        where c.nrfatura = " + listaNumerica(idtitulo) + ";";
 
             object ret = this.executaEscalar(sql, false);
 
@@ -276,7 +307,7 @@ namespace Seguranca
                 }
                 else if (!string.IsNullOrEmpty(idContasSelecionadas))
                 {
-                    return string.Format(" update contas set naberfech = {0} where nrfatura in\r\n(select idtitulo from contas\r\nwhere idconta in ({1})) ", opCaixa, idContasSelecionadas);
+                    return string.Format(" update contas set naberfech = {0} where nrfatura in\r\n(select idtitulo from contas\r\nwhere idconta in ({1})) ", opCaixa, listaNumerica(idContasSelecionadas));
                 }
             }
 
@@ -287,7 +318,7 @@ namespace Seguranca
         {
             string qr = "";
 
-            qr = string.Format($"SP_Contas_Emissivo '{Fatura}', '{idMoeda}', '{qualPeriodo}', '{numTitulo}', '{Autorizacao}', '{dataInicial}', '{dataFinal}', '{Pessoa}', '{Filial}', '{Cliente}', '{TipoTitulo}','{Agrupamento}','{TipoConta}' ", Fatura, idMoeda, qualPeriodo, numTitulo, Autorizacao, dataInicial, dataFinal, Pessoa, Filial, Cliente, TipoTitulo, Agrupamento, TipoConta);
+            qr = string.Format("SP_Contas_Emissivo '{0}', '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}','{11}','{12}' ", textoSql(Fatura), idMoeda, qualPeriodo, textoSql(numTitulo), textoSql(Autorizacao), textoSql(dataInicial), textoSql(dataFinal), Pessoa, textoSql(Filial), textoSql(Cliente), textoSql(TipoTitulo), Agrupamento, TipoConta);
 
             sqlretorno = qr;
 
@@ -299,6 +330,13 @@ namespace Seguranca
         {
             string qr = "";
             string bspsql = "FAB";
+            Fatura = listaNumerica(Fatura);
+            Filial = listaNumerica(Filial);
+            Cliente = listaNumerica(Cliente);
+            TipoTitulo = listaNumerica(TipoTitulo);
+            dataInicial = textoSql(dataInicial);
+            dataFinal = textoSql(dataFinal);
+            Autorizacao = textoSql(Autorizacao);
 
             qr = "select   (select top(1) dsrazao from empresas) as dsrazao,  case vm.nsituacao when 0 then\r\n'PRO' when 1 then 'RAS'  when 2 then 'AA' else 'MAN' end as nsituacao, '0' as NumIntegrador, c.nrfatura, \r\ncase when c.idCartoesDaVenda is null then p.dsrazao else cv.dsnome end as Nomefinanciado,  \r\ncase when cv.idcontacontabil is null then p.dsRazao else ct.nmcontacontabil end as ContaEntrada, \r\ncase when c.idCartoesDaVenda is null then p.dscnpjcpf else cv.dscpfcnpj end as Docfinanciado,  ";
             qr = qr + "c.contabsp,c.idconta, c.tpconta,c.idtitulo,c.idparcela, idsequenciaparcela, c.idvenda, \r\ncase c.dsnfautorizacao when  '' then\r\nc.dsobservacao\r\nelse\r\nc.dsnfautorizacao end as dsnfautorizacao,\r\ncv.nNumeroCartao,\r\n\tconvert(varchar(10),dtemissao,103) as dtemissao,\r\n\tconvert(varchar(10),dtvencimento,103) as dtvencimento,\r\n\tvltitulo,\t\r\nvm.idcliente,\r\n\tc.idmoeda,\r\n\tc.vltitulomo,\t\r\n\tc.dsobservacao,\r\n\tc.nboleto,\r\n\tc.idbanco,\r\n\tc.idtptitulo, dsoperacao,\r\n\tvltaxacobranca,\r\n\tc.idservico,\r\n\tc.idunidade,\r\n\tnaberfech,\r\n\tc.idcentrocusto, \r\n\tcve.dsrazao as NomeClientedaVenda, c.idcreddev,p.dsRazao NomePessoa,  (vm.dssolicitante) as Solicitante, \tp.dsTelefones, p.dscelular,\r\n\tp.dsEmail, t.dstipotitulo TipoTitulo, \tm.dsSimbolo Moeda,\r\n\tcase when a.dsnome is null then at.dsnome\r\n    else a.dsnome end as Banco,\r\n\tcase when a.dsnome is null then at.dsnome else a.dsnome  end as Agrupamento,\r\n\tcase when c.idcartoesdavenda is null then b.dsbanco else ap.dsAgrupamento end as Cobranca,\r\n\ts.DsNome Pacote,\r\n\tu.nmunidade Filial,\r\n\tcc.dsNome CentroCusto,\r\n\tvm.idemissor,\r\n\tusu.nmfantasia as NomeEmissor,";
@@ -384,11 +422,11 @@ left outer join Pessoas p on p.IdPessoa = c.idcreddev";
                     where += string.Format(" and c.idmoeda = '{0}' ", idMoeda);
                 }
 
-                if (qualPeriodo == 0 && numTitulo == "" || numTitulo == "0" && Autorizacao == "")
+                if (qualPeriodo == 0 && (numTitulo == "" || numTitulo == "0") && Autorizacao == "")
                 {
                     where = where + " and (dtemissao >= '" + dataInicial + "' and dtemissao <= '" + dataFinal + "')";
                 }
-                else if (qualPeriodo == 1 && numTitulo == "" || numTitulo == "0" && Autorizacao == "")
+                else if (qualPeriodo == 1 && (numTitulo == "" || numTitulo == "0") && Autorizacao == "")
                 {
                     where = where + " and(dtvencimento >= '" + dataInicial + "' and dtvencimento <= '" + dataFinal + "')";
                 }
@@ -420,7 +458,7 @@ left outer join Pessoas p on p.IdPessoa = c.idcreddev";
                 {
                     where = where + " and (vm.idcliente IN(" + Cliente + ")) ";
                 }
-                if (Fatura == "")
+                if (Fatura == "" && !string.IsNullOrEmpty(TipoTitulo))
                 {
                     where = where + " and (c.idtptitulo IN(" + TipoTitulo + "))";
                 }
@@ -509,7 +547,7 @@ left outer join Pessoas p on p.IdPessoa = c.idcreddev";
 							FROM    contas
 							WHERE   idconta = '{0}'
 						  ";
-            query = string.Format(query, idconta);
+            query = string.Format(query, textoSql(idconta));
             return this.executaQuerySql(query, true);
         }
     }
