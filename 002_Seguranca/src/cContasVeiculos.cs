@@ -20,10 +20,12 @@ namespace Seguranca
 
         /// <summary>
         /// idTitulo may hold a comma list such as "12, 15"; every character other than digits,
-        /// commas and whitespace is removed before it enters the IN-free equality.
+        /// commas and whitespace is removed before it enters the IN list.
         /// </summary>
         public System.Data.DataTable getContasVeiculosByIDTitulo(string idTitulo, bool fechaconexao = true)
         {
+            string ids = Regex.Replace(idTitulo ?? "", @"[^0-9,\s]", "");
+            if (ids.Trim().Length == 0) ids = "null";
             string sql = @" select 
 	                        cv.idContaVeiculo,
 	                        cv.idConta,
@@ -37,7 +39,7 @@ namespace Seguranca
                        -- join contas c on c.idconta = cv.idConta
                         join pessoas p on p.idPessoa = cv.idVeiculoPessoa
                         left join pagamentos pg on pg.idconta = cv.idConta
-                        where cv.idtitulo = " + Regex.Replace(idTitulo ?? "", @"[^0-9,\s]", "");
+                        where cv.idtitulo in (" + ids + ")";
 
             return base.executaQuerySql(sql, fechaconexao);
         }
