@@ -120,7 +120,7 @@ namespace Seguranca
                   SELECT   idlancamento, ROW_NUMBER() OVER (order by  lancamentos.idlancamento) as RowNumber,
                 idservico
                   FROM     lancamentos
-                  WHERE    1=1 and dssistemagerou = 'N'  {0} {1}
+                  WHERE    1=1 and (dssistemagerou = 'N'  or  not idreembolsorecebido is null or not idreembolsopago is null  or not idreembolsolucro is null)  {0} {1}
 ", dtmovimento2, idconta);
             
             if (dsfiltro != (object)"") {
