@@ -64,7 +64,7 @@ idservico,idvenda,";
 {6},
 '{7}','{8}','{9}',{10},{11},{12},
 'S','{13}',{14}, ", dtr["idempresa"], dtr["idempresa"], dtpagametno.ToString("yyyy-MM-dd"), dtpagametno.ToString("yyyy-MM-dd"), sComplemento.Replace("'", "''")
-                                     , vlvalor.ToString().Replace(".", "").Replace(",", "."), vlvalor.ToString().Replace(".", "").Replace(",", "."), dsOperacao, dtr["idcentrocusto"].ToString(), dtr["dsPartida"]
+                                     , vlvalor.ToString(CultureInfo.InvariantCulture), vlvalor.ToString(CultureInfo.InvariantCulture), dsOperacao, dtr["idcentrocusto"].ToString(), dtr["dsPartida"]
                                      , dtr["idcontacontabil"], dtr["idfornecedor"], dtr["MoedaCobranca"], dtr["idpacote"].ToString(), dtr["idVenda"]);
 
             if (idFatAgrupada > 0)
@@ -120,7 +120,7 @@ idservico,idvenda, ";
 {6},
 '{7}','{8}','{9}',{10},0,{11},
 'S','{12}',{13},", dtr["idempresa"], dtr["idempresa"], dtpagametno.ToString("yyyy-MM-dd"), dtpagametno.ToString("yyyy-MM-dd"), sComplemento.Replace("'", "''")
-                                     , vlvalor.ToString().Replace(".", "").Replace(",", "."), vlvalor.ToString().Replace(".", "").Replace(",", "."), dsOperacao, dtr["idcentrocusto"].ToString(), contabil.getValor("dscodcontabil")
+                                     , vlvalor.ToString(CultureInfo.InvariantCulture), vlvalor.ToString(CultureInfo.InvariantCulture), dsOperacao, dtr["idcentrocusto"].ToString(), contabil.getValor("dscodcontabil")
                                      , param.getValor("nDifeCambio"), dtr["MoedaCobranca"], dtr["idpacote"].ToString(), dtr["idVenda"]);
                 if (idFatAgrupada > 0)
                 {
@@ -180,7 +180,7 @@ idservico,idvenda, ";
             lancamento.addCampo("idexterno", dtr["idfornecedor"]);
             lancamento.addCampo("dssistemagerou", "S");
             lancamento.addCampo("idservico", dtr["idpacote"]);
-            lancamento.addCampo("vlvalormo", ValorNetReais);
+            lancamento.addCampo("vlvalormo", ValorNetReais < 0 ? ValorNetReais * -1 : ValorNetReais);
             lancamento.addCampo("idvenda", dtr["idVenda"]);
             lancamento.addCampo("idfatagrupada", idFatAgrupada);
             if (idPagamento > 0)
