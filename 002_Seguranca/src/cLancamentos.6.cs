@@ -261,7 +261,7 @@ namespace Seguranca
                     {
                         _valor = Convert.ToDecimal(_reg["Apagar"]) * _valorCambio;
                     }
-                    else
+                    else if (_valorCambio != decimal.Zero)
                     {
                         _valor = Convert.ToDecimal(_reg["Apagar"]) / _valorCambio;
 
