@@ -159,7 +159,7 @@ namespace Seguranca
 				            pi.nTarifa,
 				            (pi.nTarifa - pi.nTarifaNet) as vlcomissao,	
 				            pi.nTaxasBRL,
-				            cast( case  (pi.nTarifa - pi.nTarifaNet) * 100 / pi.nTarifa  when 0  then 0						 
+				            cast( case  pi.nTarifa  when 0  then 0						 
 						              else
 						                (pi.nTarifa - pi.nTarifaNet) * 100 / pi.nTarifa 
 				            end  as numeric(8,2) )as percomissao, 
