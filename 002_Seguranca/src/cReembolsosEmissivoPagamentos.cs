@@ -268,7 +268,7 @@ namespace Seguranca
 
                         }
                         //não usa o banco configurado em "idconta"
-                        object partidaContasPessoa = dt_contas.Rows[0]["idpartida"];
+                        object partidaContasPessoa = partidapessoa;
                         lancto_recep.addCampo("idreduzido", partidaContasPessoa); //muda o indice de cb
 
                         cContaContabeis conta = new cContaContabeis(pagto_recep.trasacao);
