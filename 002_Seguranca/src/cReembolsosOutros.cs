@@ -92,6 +92,11 @@ namespace Seguranca
                             LEFT OUTER JOIN moedas mo on mo.idmoeda = r.idmoedacob
                         WHERE (1 = 1)";
 
+            if (idUnidade != 0)
+            {
+                csql += " AND (r.idempresa = " + idUnidade + ")";
+            }
+
             if (idFornecedor != 0)
             {
                 csql += " AND (p.idPessoa = " + idFornecedor + ")";
