@@ -88,11 +88,11 @@ namespace Seguranca
             string s_linha_qunato_ocupacao = "";
 
 
-            // dtAlt rows are indexed by the same position i as dtQuartos rows, so dtAlt must hold
-            // one row per room type in the same order, or the lookup reads the wrong room or
-            // throws on a missing row.
+            // Each room type reads the dtAlt row with its own idTipoQuarto; a room type with no
+            // stored row keeps "0" in every input.
             for (int i = 0; i < dtQuartos.Rows.Count; i++)
             {
+                DataRow drAlt = linhaDoQuarto(dtAlt, dtQuartos.Rows[i]["IdTipoQuarto"]);
                 s_linha_qunato_ocupacao += "<div class='col-md-12 row'>";
                 s_linha_qunato_ocupacao += string.Format("<div class=\"col-md-1\" {0} id=\"idQuarto{1}\" >{2}</div>", style_campo, i, dtQuartos.Rows[i]["dsNome"].ToString().ToUpper());
 
@@ -111,23 +111,23 @@ namespace Seguranca
                     string _nValor = "0";
 
                     // Any tipoMoeda other than "VENDA" reads the net columns.
-                    if (o_des == "SINGLE")
-                        _nValor = tipoMoeda == "VENDA" ? dtAlt.Rows[i]["nValorVendaSgl"].ToString() : dtAlt.Rows[i]["nValorNetSgl"].ToString();
+                    if (drAlt != null && o_des == "SINGLE")
+                        _nValor = tipoMoeda == "VENDA" ? drAlt["nValorVendaSgl"].ToString() : drAlt["nValorNetSgl"].ToString();
 
-                    if (o_des == "DUPLO")
-                        _nValor = tipoMoeda == "VENDA" ? dtAlt.Rows[i]["nValorVendaDpl"].ToString() : dtAlt.Rows[i]["nValorNetDpl"].ToString();
+                    if (drAlt != null && o_des == "DUPLO")
+                        _nValor = tipoMoeda == "VENDA" ? drAlt["nValorVendaDpl"].ToString() : drAlt["nValorNetDpl"].ToString();
 
-                    if (o_des == "TRIPLO")
-                        _nValor = tipoMoeda == "VENDA" ? dtAlt.Rows[i]["nValorVendaTpl"].ToString() : dtAlt.Rows[i]["nValorNetTpl"].ToString();
+                    if (drAlt != null && o_des == "TRIPLO")
+                        _nValor = tipoMoeda == "VENDA" ? drAlt["nValorVendaTpl"].ToString() : drAlt["nValorNetTpl"].ToString();
 
-                    if (o_des == "QUADRUPLO")
-                        _nValor = tipoMoeda == "VENDA" ? dtAlt.Rows[i]["nValorVendaQdp"].ToString() : dtAlt.Rows[i]["nValorNetQdp"].ToString();
+                    if (drAlt != null && o_des == "QUADRUPLO")
+                        _nValor = tipoMoeda == "VENDA" ? drAlt["nValorVendaQdp"].ToString() : drAlt["nValorNetQdp"].ToString();
 
-                    if (o_des == "QUINTUPLO")
-                        _nValor = tipoMoeda == "VENDA" ? dtAlt.Rows[i]["nValorVendaQui"].ToString() : dtAlt.Rows[i]["nValorNetQui"].ToString();
+                    if (drAlt != null && o_des == "QUINTUPLO")
+                        _nValor = tipoMoeda == "VENDA" ? drAlt["nValorVendaQui"].ToString() : drAlt["nValorNetQui"].ToString();
 
-                    if (o_des == "SEXTUPLO")
-                        _nValor = tipoMoeda == "VENDA" ? dtAlt.Rows[i]["nValorVendaSex"].ToString() : dtAlt.Rows[i]["nValorNetSex"].ToString();
+                    if (drAlt != null && o_des == "SEXTUPLO")
+                        _nValor = tipoMoeda == "VENDA" ? drAlt["nValorVendaSex"].ToString() : drAlt["nValorNetSex"].ToString();
 
                     // Input id and name join currency type, occupancy and room position, e.g.
                     // "nValor-VENDA-DUPLO2" for the third room's double rate. Renaming an
@@ -235,8 +235,8 @@ namespace Seguranca
             cOcupacaoQuartos _ocupacao = new cOcupacaoQuartos(_quartos.trasacao);            
 
             bool _isEdicao = false;
-            // Edit mode needs only one row, yet dtAlt rows are then read by room position, so
-            // dtAlt must have a row for every room type.
+            // Edit mode needs only one row; each room type then reads the dtAlt row with its own
+            // id, and one without a row shows "0,00".
             if (dtAlt != null && dtAlt.Rows.Count > 0)
             {
                 _isEdicao = true;
@@ -259,6 +259,7 @@ namespace Seguranca
             //create body
             for (int i = 0; i < dtQuartos.Rows.Count; i++)
             {
+                DataRow drAlt = linhaDoQuarto(dtAlt, dtQuartos.Rows[i]["IdTipoQuarto"]);
                 s_linha_qunato_ocupacao += "<div class='col-md-12 row'>";
                 s_linha_qunato_ocupacao += string.Format("<div class=\"col-md-1\" {0} id=\"idQuarto{1}\" >{2}</div>", style_campo, i, dtQuartos.Rows[i]["dsNome"].ToString().ToUpper());
 
@@ -270,33 +271,33 @@ namespace Seguranca
                     string _valor = "0,00";
                     string _valorNet = "0,00";
 
-                    if (_isEdicao)
+                    if (_isEdicao && drAlt != null)
                     {
                         switch (o_des)
                         {
                             case "SINGLE":
-                                _valor = dtAlt.Rows[i]["nValorVendaSgl"].ToString();
-                                _valorNet = dtAlt.Rows[i]["nValorNetSgl"].ToString();
+                                _valor = drAlt["nValorVendaSgl"].ToString();
+                                _valorNet = drAlt["nValorNetSgl"].ToString();
                                 break;
                             case "DUPLO":
-                                _valor = dtAlt.Rows[i]["nValorVendaDpl"].ToString();
-                                _valorNet = dtAlt.Rows[i]["nValorNetDpl"].ToString();
+                                _valor = drAlt["nValorVendaDpl"].ToString();
+                                _valorNet = drAlt["nValorNetDpl"].ToString();
                                 break;
                             case "TRIPLO":
-                                _valor = dtAlt.Rows[i]["nValorVendaTpl"].ToString();
-                                _valorNet = dtAlt.Rows[i]["nValorNetTpl"].ToString();
+                                _valor = drAlt["nValorVendaTpl"].ToString();
+                                _valorNet = drAlt["nValorNetTpl"].ToString();
                                 break;
                             case "QUADRUPLO":
-                                _valor = dtAlt.Rows[i]["nValorVendaQdp"].ToString();
-                                _valorNet = dtAlt.Rows[i]["nValorNetQdp"].ToString();
+                                _valor = drAlt["nValorVendaQdp"].ToString();
+                                _valorNet = drAlt["nValorNetQdp"].ToString();
                                 break;
                             case "QUINTUPLO":
-                                _valor = dtAlt.Rows[i]["nValorVendaQui"].ToString();
-                                _valorNet = dtAlt.Rows[i]["nValorNetQui"].ToString();
+                                _valor = drAlt["nValorVendaQui"].ToString();
+                                _valorNet = drAlt["nValorNetQui"].ToString();
                                 break;
                             case "SEXTUPLO":
-                                _valor = dtAlt.Rows[i]["nValorVendaSex"].ToString();
-                                _valorNet = dtAlt.Rows[i]["nValorNetSex"].ToString();
+                                _valor = drAlt["nValorVendaSex"].ToString();
+                                _valorNet = drAlt["nValorNetSex"].ToString();
                                 break;
                         }
                     }
@@ -485,6 +486,24 @@ namespace Seguranca
         private static long valorInteiro(object valor)
         {
             return Convert.ToInt64(valor, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Returns the first stored row for the given room type id, or null when there is none.
+        /// </summary>
+        private static DataRow linhaDoQuarto(DataTable dtAlt, object idTipoQuarto)
+        {
+            if (dtAlt == null)
+                return null;
+
+            string id = Convert.ToString(idTipoQuarto);
+            foreach (DataRow dr in dtAlt.Rows)
+            {
+                if (Convert.ToString(dr["idTipoQuarto"]) == id)
+                    return dr;
+            }
+
+            return null;
         }
     }
 }
