@@ -195,7 +195,7 @@ namespace Seguranca
 
         /// <summary>
         /// Throws if another item of the same tariff, transfer type, passenger type and currency
-        /// has a quantity range that contains this item's min or max. update is not used here.
+        /// has a quantity range that overlaps this item's range. update is not used here.
         /// </summary>
         public void ValidarTarifarioItens(bool update, bool fechaConexao = false)
         {
@@ -229,6 +229,8 @@ namespace Seguranca
                             {QuantideMinima} BETWEEN tri.QuantideMinima AND tri.QuantidadeMax 
                             OR
                             {QuantidadeMax} BETWEEN tri.QuantideMinima AND tri.QuantidadeMax 
+                            OR
+                            tri.QuantideMinima BETWEEN {QuantideMinima} AND {QuantidadeMax}
                         )
 				        
             ";
