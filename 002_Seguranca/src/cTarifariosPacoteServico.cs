@@ -43,7 +43,7 @@ left outer join pessoas forn on forn.idPessoa = tp.idFornecedor
 where idTarifarioPacote = {idCombo}";
             // An empty string skips the date filter and a null never reaches it, so every service
             // in the package is returned for both.
-            if (DataAtividade != "")
+            if (!string.IsNullOrEmpty(DataAtividade))
             {
                 // The date is written into a quoted SQL literal, so single quotes are doubled
                 // first; a service with no linked tariff is dropped, because its dates are null.
