@@ -426,14 +426,14 @@ namespace Seguranca
             string periodoInicial, string periodoFinal, string txtPesquisa, string tpFiltro, int prospectar)
         {
             string caseIdPdv = "";
-            // "0" selects sales with no PDV. A list containing "0," selects those as well as the
+            // "0" selects sales with no PDV. A list that includes id 0 selects those as well as the
             // listed ids. Any other non-empty value filters by the listed ids only, and an empty
             // string adds no filter.
             if (idLeadsPdv == "0")
             {
                 caseIdPdv = " AND (vm.idLeadsPdvGeral is null or vm.idLeadsPdvGeral = 0)";
             }
-            else if (idLeadsPdv.Contains("0,"))
+            else if (idLeadsPdv.Split(',').Select(v => v.Trim()).Contains("0"))
             {
                 caseIdPdv = " AND ((vm.idLeadsPdvGeral is null or vm.idLeadsPdvGeral = 0) or " +
                     " (vm.idLeadsPdvGeral IN(" + filtrarListaInteiros(idLeadsPdv) + "))) ";
@@ -547,7 +547,7 @@ AND  (vm.flprospectar = {0})
         public List<Dictionary<string, string>> CarregarVendasReceptivo(int idvenda, DateTime dataInicial, DateTime dataFinal)
         {
             string wherePorVenda = $"vm.idvenda = {idvenda}";
-            string wherePorData = "vi.dthora between '" + dataInicial.ToString("yyyy-MM-dd") + "' and '" + dataFinal.ToString("yyyy-MM-dd") + "' ";
+            string wherePorData = "vi.dthora >= '" + dataInicial.ToString("yyyy-MM-dd") + "' and vi.dthora < '" + dataFinal.Date.AddDays(1).ToString("yyyy-MM-dd") + "' ";
             // A positive idvenda selects one sale. Otherwise the date range on vi.dthora applies
             // and the sale id is ignored.
             string whereCondicao = idvenda > 0 ? wherePorVenda : wherePorData;
