@@ -364,13 +364,13 @@ public partial class cVendaItensReceptivo : cGeradorSql
             oup.addCampo("NTARIFANETREDBASEMO", oup.NTARIFANETREDBASEMO);
         }
 
-        // This uses o's BASE fields as loaded. On the first run, when the BASE fields were just
-        // set on oup, the base total is still 0 here, so the markup comes out as 100.
-        decimal ntotallocalbase = o.NTARIFANETADTBASE * o.NADT;
-        ntotallocalbase += o.NTARIFANETCHDBASE * o.NCHD;
-        ntotallocalbase += o.NTARIFANETCOLOBASE * o.NCOLO;
-        ntotallocalbase += o.NTARIFANETMIBASE * o.NMIDADE;
-        ntotallocalbase += o.NTARIFANETREDBASE * o.RED;
+        // This uses o's BASE fields as loaded. A BASE field that is still 0 is replaced by the
+        // current net tariff, the same value just set on oup.
+        decimal ntotallocalbase = (o.NTARIFANETADTBASE == 0 ? o.NTARIFANETADT : o.NTARIFANETADTBASE) * o.NADT;
+        ntotallocalbase += (o.NTARIFANETCHDBASE == 0 ? o.NTARIFANETCHD : o.NTARIFANETCHDBASE) * o.NCHD;
+        ntotallocalbase += (o.NTARIFANETCOLOBASE == 0 ? o.NTARIFANETCOLO : o.NTARIFANETCOLOBASE) * o.NCOLO;
+        ntotallocalbase += (o.NTARIFANETMIBASE == 0 ? o.NTARIFANETMIDADE : o.NTARIFANETMIBASE) * o.NMIDADE;
+        ntotallocalbase += (o.NTARIFANETREDBASE == 0 ? o.NTARIFANETRED : o.NTARIFANETREDBASE) * o.RED;
         ntotallocalbase *= noites;
         //*************************************************************************************************************
 
@@ -486,7 +486,7 @@ public partial class cVendaItensReceptivo : cGeradorSql
         cContas cc = new cContas(o.trasacao);
 
         // Emissor commission is recalculated only while no emissor payment exists, so it is not
-        // changed once a payment has been made. The guard checks npax but divides by NQUANTIDADE.
+        // changed once a payment has been made. The guard checks NQUANTIDADE, the divisor.
         if (cc.GetPagamentoEmissor(o.IDVENDA, o.IDSEQITENS) == 0)
         {
             //coloca percentual emissor
@@ -505,8 +505,8 @@ public partial class cVendaItensReceptivo : cGeradorSql
             decimal nperOriginal = dadosComissaoEmissor.peroriginal;
             decimal nperemissorlocal = dadosComissaoEmissor.percentual;
 
-            decimal cNCOMISSAOEMISSOR = npax > 0 ? (Math.Round(dadosComissaoEmissor.comissao / (o.NQUANTIDADE), 2)) : 0;
-            decimal cNCOMISSAOEMISSORMO = npax > 0 ? (Math.Round(dadosComissaoEmissor.comissaomo / (o.NQUANTIDADE), 2)) : 0;
+            decimal cNCOMISSAOEMISSOR = o.NQUANTIDADE > 0 ? (Math.Round(dadosComissaoEmissor.comissao / (o.NQUANTIDADE), 2)) : 0;
+            decimal cNCOMISSAOEMISSORMO = o.NQUANTIDADE > 0 ? (Math.Round(dadosComissaoEmissor.comissaomo / (o.NQUANTIDADE), 2)) : 0;
 
             oup.addCampo("NPERORIGINAL", nperOriginal);
             oup.addCampo("NPEREMISSOR", nperemissorlocal);
