@@ -138,8 +138,8 @@ namespace Seguranca
             itens.addCampo("ntotaldescontoMO", valorDiferenca);
             itens.addCampo("nperdesconto", dados.percentualDesconto);
 
-            // This reuses the total left by the last loop pass, not a total worked out for this
-            // item.
+            // The item total is its gross total less the adjusted discount.
+            totalItem = calcularDifDesconto.Item2 - valorDiferenca;
             itens.addCampo("NTOTALITEM", totalItem);
             itens.addCampo("NTOTALITEMMO", totalItem);
 
