@@ -257,7 +257,7 @@ WHERE VendaMes.nSistema = 0 and ";
             {
                 FiltrosVendas(idEmissor, idEmpresa, pacote, ref emissor, ref empresa, ref pacote1);
 
-                where = @" WHERE   vm.dDataEmissao BETWEEN '" + EscaparLiteral(dataInicial) + @"' AND '" + EscaparLiteral(dataFinal) + @"'  
+                where = @" WHERE   0=0 " + (situacao == "0" ? @" AND vm.dDataEmissao BETWEEN '" + EscaparLiteral(dataInicial) + @"' AND '" + EscaparLiteral(dataFinal) + @"' " : "") + @"  
                                     " + emissor + @"
                                     " + empresa + @"
                                     " + pacote1 + @"
@@ -279,7 +279,7 @@ WHERE VendaMes.nSistema = 0 and ";
                                 LEFT OUTER JOIN   pessoas     forne   ON vi.IDFORNECEDOR  = forne.idPessoa
                                 LEFT OUTER JOIN   Servicos    serv    ON vi.IDSERVICO     = serv.IdServico 
                                 LEFT OUTER JOIN   pacotes     pac     ON pac.idpacote     = vm.idpacote 
-                        " + where + @"
+                        " + where + @" AND vm.nsistema = 0 
             ";
             return (int)executaEscalar(query, true);
         }
