@@ -123,6 +123,8 @@ CAST(NTOTALITEM + ((VLADTDESCONTO*QTDADTDESCONTO)+
                             break;
                         case "aguardando": dsComando += AGUARDANDO_APROVACAO;
                             break;
+                        default: dsComando += "vm.nSituacao";
+                            break;
                     }
                 }                
             }
