@@ -368,8 +368,8 @@ namespace Seguranca
 
             DataTable dtPgto = new cCartoesDaVenda(trasacao).ValorTotalPgto(idVenda);
 
-            decimal totalPago = Convert.ToDecimal(dtPgto.Rows[0]["totalPgtos"]);
-            decimal diretoCCCF = Convert.ToDecimal(dtPgto.Rows[0]["diretoFornecedor"]);
+            decimal totalPago = dtPgto.Rows[0]["totalPgtos"] == DBNull.Value ? 0 : Convert.ToDecimal(dtPgto.Rows[0]["totalPgtos"]);
+            decimal diretoCCCF = dtPgto.Rows[0]["diretoFornecedor"] == DBNull.Value ? 0 : Convert.ToDecimal(dtPgto.Rows[0]["diretoFornecedor"]);
 
             // Runs only when distributed payments exist, so an empty distribution (zero) skips the
             // check. When it does run, the distributed sum must match the card/deposit total
@@ -560,10 +560,10 @@ namespace Seguranca
 
                 if (Convert.ToDecimal(drItem["NQUANTIDADE"]) > 0)
                 {
-                    // RAV is the extras minus the row's stored extras profit, spread per unit and
+                    // RAV is the extras minus the extras profit computed above, spread per unit and
                     // rounded to two places. Example: (90 - 10) / 4 = 20.00. A quantity of 0
                     // leaves RAV at 0.
-                    campos.NRAVMO = Math.Round((Convert.ToDecimal(drItem["NADICEXTRASMO"]) - Convert.ToDecimal(drItem["NADICEXTRASLUCROMO"])) / Convert.ToInt32(drItem["NQUANTIDADE"]), 2);
+                    campos.NRAVMO = Math.Round((Convert.ToDecimal(drItem["NADICEXTRASMO"]) - campos.NADICEXTRASLUCROMO) / Convert.ToInt32(drItem["NQUANTIDADE"]), 2);
                     if (drItem["NFORMALANCAMENTO"].ToString() == "0")
                     {
                         campos.NRAV = funcoes.calculacambio(drItem["DSFATORCONVERSAO"].ToString(), campos.NRAVMO, Convert.ToDecimal(drItem["NCAMBIOFORNECEDOR"]));
