@@ -179,6 +179,13 @@ namespace Tests
             Assert.Contains(lancamentos, l => (string)l["dsoperacao"] == "D" && (decimal)l["vlvalor"] == 588m && (int)l["idreduzido"] == v.caixa);
             Assert.Contains(lancamentos, l => (string)l["dsoperacao"] == "D" && (decimal)l["vlvalor"] == 400m);
             Assert.Contains(lancamentos, l => (string)l["dsoperacao"] == "C" && (decimal)l["vlvalor"] == 800m);
+
+            // The pass-through commission less the CF card fee goes only into the profit: the stored 20 stays, so a
+            // second processing does not take the fee off again.
+            var repasse = VendaEmissiva(9505);
+            Banco.Executar("UPDATE vendaitens SET NPERCOMISSAOREPASSE = 2, NCOMISSAONORMALREPASSEMO = 20, NTAXACCCFMO = 5 WHERE IDVENDA = 9505");
+            NaVenda(9505, processada => processada.processarPagamentosVenda(repasse.usuario, "/tmp"));
+            Assert.Equal(20m, Linha("SELECT NCOMISSAONORMALREPASSEMO FROM vendaitens WHERE IDVENDA = 9505")["NCOMISSAONORMALREPASSEMO"]);
         }
 
         [Fact]

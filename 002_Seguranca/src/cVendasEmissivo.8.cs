@@ -129,7 +129,7 @@ namespace Seguranca
 
                     // An item with zero fare adds its whole total instead, so packages priced only
                     // by total still share the fees.
-                    if (Convert.ToDecimal(linha1["NTARIFA"].ToString()) == 0)
+                    if (Convert.ToDecimal(linha1["NTARIFA"].ToString() == "" ? 0 : linha1["NTARIFA"]) == 0)
                     {
                         NPAX += Convert.ToDecimal(linha1["NTOTALITEM"].ToString());
                     }
@@ -188,7 +188,7 @@ namespace Seguranca
 
                     // Zero-fare items take the fee on their per-unit total, matching how they were
                     // added to the base. Example: total 600, quantity 3 and share 0.03 give 6.00.
-                    if (Convert.ToDecimal(linha["NTARIFA"].ToString()) == 0 && objItensEmissivo.NQUANTIDADE > 0)
+                    if (Convert.ToDecimal(linha["NTARIFA"].ToString() == "" ? 0 : linha["NTARIFA"]) == 0 && objItensEmissivo.NQUANTIDADE > 0)
                     {
                         objItensEmissivo.NTAXACCEMPRESA = Math.Round((objItensEmissivo.NTOTALITEM / objItensEmissivo.NQUANTIDADE) * percTaxaCCEmpresa, 2);
                         objItensEmissivo.NTAXAANTECCCEMPRESA = Math.Round((objItensEmissivo.NTOTALITEM / objItensEmissivo.NQUANTIDADE) * percTaxaAntecCCEmpresa, 2);
@@ -352,6 +352,8 @@ namespace Seguranca
                         // Local profit starts from the item-currency figure. For foreign items it
                         // is replaced by a conversion with the supplier rate just below.
                         objItensEmissivo.NLUCROVENDA = objItensEmissivo.NLUCROVENDAMO;
+                        if (objItensEmissivo.NQUANTIDADE == 0)
+                            objItensEmissivo.NQUANTIDADE = 1;
                         objItensEmissivo.NLUCROVENDA = objItensEmissivo.NLUCROVENDA / objItensEmissivo.NQUANTIDADE;
                         objItensEmissivo.NLUCROVENDAMO = objItensEmissivo.NLUCROVENDAMO / objItensEmissivo.NQUANTIDADE;
 
@@ -371,7 +373,7 @@ namespace Seguranca
                     if (nSistema != 1 && (objItensEmissivo.IDFATCOMISSAO == 0))
                     {
                         cPerEmissorDife cperemcalc = new cPerEmissorDife();
-                        cPerEmissorDife.DadosComissaoEmissor calculocomissao = cperemcalc.CalcularComissaoEmissivo(idEmissor.ToString(), objItensEmissivo.NLUCROVENDA, objItensEmissivo.IDSERVICO,
+                        cPerEmissorDife.DadosComissaoEmissor calculocomissao = cperemcalc.CalcularComissaoEmissivo(idEmissor.ToString(), objItensEmissivo.NLUCROVENDAMO, objItensEmissivo.IDSERVICO,
                             objItensEmissivo.IDFORNECEDOR, idPacote, flcomissaoporgrupo, nValorComissao, nTipoValorComissao, qtpassageirosgrupo, objItensEmissivo.NQUANTIDADE);
 
                         objItensEmissivo.NPEREMISSOR = calculocomissao.percentual;
@@ -471,9 +473,9 @@ namespace Seguranca
                         objVendaPax.Update(idUsuarioSession);
                     }
 
-                    // The adjusted pass-through commission is saved, not the value originally
-                    // loaded.
-                    objItensEmissivo.addCampo("NCOMISSAONORMALREPASSEMO", NCOMISSAONORMALREPASSEMO, true);
+                    // The pass-through commission is saved as loaded; the reduced value is used
+                    // only for profit.
+                    objItensEmissivo.addCampo("NCOMISSAONORMALREPASSEMO", objItensEmissivo.NCOMISSAONORMALREPASSEMO, true);
                     objItensEmissivo.addCampo("NTAXACCEMPRESA", objItensEmissivo.NTAXACCEMPRESA, true);
                     objItensEmissivo.addCampo("NTAXAANTECCCEMPRESA", objItensEmissivo.NTAXAANTECCCEMPRESA, true);
                     objItensEmissivo.addCampo("NTAXAPROVISAO", objItensEmissivo.NTAXAPROVISAO, true);
