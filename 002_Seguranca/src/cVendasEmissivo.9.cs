@@ -52,7 +52,7 @@ namespace Seguranca
 
                     objParametros.AllClean();
 
-                    peraplicativo = Convert.ToInt32(objParametros.executaEscalar(string.Format("isnull(select count(idpassageirogrupo) from PassageiroGrupo where PassageiroGrupo.idvenda = {0},0)", this.idVenda), false));
+                    peraplicativo = Convert.ToInt32(objParametros.executaEscalar(string.Format("select isnull((select count(idpassageirogrupo) from PassageiroGrupo where PassageiroGrupo.idvenda = {0}),0)", this.idVenda), false));
                 }
 
             }
@@ -130,7 +130,7 @@ namespace Seguranca
             foreach (DataRow dr_Item in dt_TodosItens.Rows)
             {
                 decVlTtotalItens = decVlTtotalItens + (Convert.ToDecimal((dr_Item["NTARIFA"].ToString() == "") ? "0" : dr_Item["NTARIFA"]) * Convert.ToDecimal(dr_Item["NQUANTIDADE"]));
-                if (Convert.ToDecimal(dr_Item["NTARIFA"].ToString()) == 0)
+                if (Convert.ToDecimal((dr_Item["NTARIFA"].ToString() == "") ? "0" : dr_Item["NTARIFA"]) == 0)
                 {
                     decVlTtotalItens = decVlTtotalItens + Convert.ToDecimal(dr_Item["NTOTALITEM"].ToString());
                 }
@@ -301,8 +301,11 @@ namespace Seguranca
                         objItens.NLUCROVENDAMO = objItens.NLUCROVENDAMO - objItens.NTAXAPROVISAOMO;
                     }
                     objItens.NLUCROVENDA = objItens.NLUCROVENDAMO;
-                    objItens.NLUCROVENDA = objItens.NLUCROVENDA / objItens.NQUANTIDADE;
-                    objItens.NLUCROVENDAMO = objItens.NLUCROVENDAMO / objItens.NQUANTIDADE;
+                    if (objItens.NQUANTIDADE != 0)
+                    {
+                        objItens.NLUCROVENDA = objItens.NLUCROVENDA / objItens.NQUANTIDADE;
+                        objItens.NLUCROVENDAMO = objItens.NLUCROVENDAMO / objItens.NQUANTIDADE;
+                    }
 
                     if (objItens.IDMOEDA > 1 && objItens.NFORMALANCAMENTO == 0)
                     {
