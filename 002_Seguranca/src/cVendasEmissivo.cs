@@ -580,17 +580,17 @@ namespace Seguranca
                     from vendaitens vi 
                     join moedas mo on mo.idmoeda = 1
                     where vi.idvenda = {1} and (vi.TIPOVENDA IS null or vi.TIPOVENDA != 'PRODUTO_COMPRA')
-                    group by idvenda,mo.dsNome,mo.IdMoeda,dsfatorconversaoinverso,vi.TIPOVENDA
+                    group by idvenda,mo.dsNome,mo.IdMoeda,dsfatorconversaoinverso
                     -- lendo distruicao comparando com as moedas lancadas
                     union all
                     select dsfatorconversaoinverso,m.idmoeda, m.dsNome moeda, 
                     0 totalvenda, 0 totaldistruido ,
-                    isnull(sum(vi.ntotalitemmo),0) as totalvendamo,
+                    isnull(max(vi.totalvendamo),0) as totalvendamo,
                     isnull(sum(nvalorcartaomo),0) as totaldistribuidomo 
                     from CartoesDaVenda cv 
-                    join vendaitens vi on vi.idvenda = cv.idvenda and vi.idmoeda=cv.idmoeda
+                    join (select idmoeda, sum(ntotalitemmo) totalvendamo from vendaitens where idvenda = {2} and (TIPOVENDA IS null or TIPOVENDA != 'PRODUTO_COMPRA') group by idmoeda) vi on vi.idmoeda=cv.idmoeda
                     join moedas m on m.idmoeda = vi.idMoeda
-                    where cv.idmoeda <> 1 and cv.idvenda = {2}  and (vi.TIPOVENDA IS null or vi.TIPOVENDA != 'PRODUTO_COMPRA') group by m.dsNome, m.IdMoeda,dsfatorconversaoinverso
+                    where cv.idmoeda <> 1 and cv.idvenda = {2} group by m.dsNome, m.IdMoeda,dsfatorconversaoinverso
                     union all
                     -- lendo distruicao de outras moedas
                     select dsfatorconversaoinverso,m.idmoeda, m.dsNome moeda, 
