@@ -264,7 +264,7 @@ SELECT  C.idcontacontabil AS idcontadebito, C.dscodcontabil AS codcontabildebito
                 ";
             
             if (dsfiltro != "") {
-                dsfiltro = (dsfiltro ?? "").Replace("'", "''");
+                dsfiltro = (dsfiltro ?? "").Replace("'", "''").Replace("{", "{{").Replace("}", "}}");
                 sql = sql + " AND (lancamentos.dtmovimento LIKE '%" + dsfiltro + "%'";
                 sql = sql + " OR lancamentos.idunidade LIKE '%" + dsfiltro + "%'";
                 sql = sql + " OR lancamentos.idempresa LIKE '%" + dsfiltro + "%'";
@@ -299,7 +299,7 @@ SELECT  C.idcontacontabil AS idcontadebito, C.dscodcontabil AS codcontabildebito
 ";
             string sql = sql0;
             if (dsfiltro.ToString() != "") {
-                dsfiltro = dsfiltro.ToString().Replace("'", "''");
+                dsfiltro = dsfiltro.ToString().Replace("'", "''").Replace("{", "{{").Replace("}", "}}");
                 sql = sql + " AND (lancamentos.dtmovimento LIKE '%" + dsfiltro + "%'";
                 sql = sql + " OR lancamentos.idunidade LIKE '%" + dsfiltro + "%'";
                 sql = sql + " OR lancamentos.idempresa LIKE '%" + dsfiltro + "%'";
