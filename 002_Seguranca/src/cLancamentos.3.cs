@@ -120,7 +120,7 @@ namespace Seguranca
                   SELECT   idlancamento, ROW_NUMBER() OVER (order by  lancamentos.idlancamento) as RowNumber,
                 idservico
                   FROM     lancamentos
-                  WHERE    1=1 and dssistemagerou = 'N'  {0} {1}
+                  WHERE    1=1 and (dssistemagerou = 'N'  or  not idreembolsorecebido is null or not idreembolsopago is null  or not idreembolsolucro is null)  {0} {1}
 ", dtmovimento2, idconta);
             
             if (dsfiltro != (object)"") {
@@ -264,7 +264,7 @@ SELECT  C.idcontacontabil AS idcontadebito, C.dscodcontabil AS codcontabildebito
                 ";
             
             if (dsfiltro != "") {
-                dsfiltro = (dsfiltro ?? "").Replace("'", "''");
+                dsfiltro = (dsfiltro ?? "").Replace("'", "''").Replace("{", "{{").Replace("}", "}}");
                 sql = sql + " AND (lancamentos.dtmovimento LIKE '%" + dsfiltro + "%'";
                 sql = sql + " OR lancamentos.idunidade LIKE '%" + dsfiltro + "%'";
                 sql = sql + " OR lancamentos.idempresa LIKE '%" + dsfiltro + "%'";
@@ -299,7 +299,7 @@ SELECT  C.idcontacontabil AS idcontadebito, C.dscodcontabil AS codcontabildebito
 ";
             string sql = sql0;
             if (dsfiltro.ToString() != "") {
-                dsfiltro = dsfiltro.ToString().Replace("'", "''");
+                dsfiltro = dsfiltro.ToString().Replace("'", "''").Replace("{", "{{").Replace("}", "}}");
                 sql = sql + " AND (lancamentos.dtmovimento LIKE '%" + dsfiltro + "%'";
                 sql = sql + " OR lancamentos.idunidade LIKE '%" + dsfiltro + "%'";
                 sql = sql + " OR lancamentos.idempresa LIKE '%" + dsfiltro + "%'";
