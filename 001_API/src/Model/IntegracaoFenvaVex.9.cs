@@ -1,6 +1,0 @@
-namespace API.Model
-{
-public static partial class IntegracaoFenvaVex
-        {
-        }
-}
