@@ -1,7 +1,7 @@
 #!/bin/bash
 # Starts the program on loopback: PostgreSQL and the SQL Server stand-in with the schema loaded,
 # the stand-in for PagSeguro's public-key service, the partners' stand-in (Travel Compositor,
-# Portal/FenvaVex, Turpag), the ASP.NET host (fastcgi-mono-server4) with 001_API, and nginx in front
+# Portal/FenvaVex, Turpag), the ASP.NET host (fastcgi-mono-server4) with API, and nginx in front
 # of it. Prints the base URL and stops everything on Ctrl-C.
 set -e
 cd "$(dirname "$0")"
@@ -29,7 +29,7 @@ dotnet stubs/Partners/bin/Partners.dll --urls http://127.0.0.1:8093 --usuario ap
 echo $! >> "$STATE/web.pids"
 
 # The program runs under the Brazilian culture (decimal comma, dd/MM/yyyy dates), as on its servers.
-LANG=pt_BR.UTF-8 MONO_IOMAP=all fastcgi-mono-server4 --applications=/:"$ROOT/001_API" --socket=tcp:127.0.0.1:9000 \
+LANG=pt_BR.UTF-8 MONO_IOMAP=all fastcgi-mono-server4 --applications=/:"$ROOT/API" --socket=tcp:127.0.0.1:9000 \
   --logfile="$STATE/fastcgi.log" --loglevels=Standard > "$STATE/fastcgi.out" 2>&1 &
 echo $! >> "$STATE/web.pids"
 
@@ -48,7 +48,7 @@ http {
   server {
     listen 127.0.0.1:$HTTP_PORT;
     location / {
-      root $ROOT/001_API;
+      root $ROOT/API;
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;

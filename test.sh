@@ -1,6 +1,6 @@
 #!/bin/bash
 # Builds the solution and runs the tests against a fresh database (PostgreSQL behind the SQL
-# Server stand-in, with the schema of 002_Seguranca/sql), the PagSeguro stand-in and the partners'
+# Server stand-in, with the schema of Seguranca/sql), the PagSeguro stand-in and the partners'
 # stand-in.
 set -e
 cd "$(dirname "$0")"

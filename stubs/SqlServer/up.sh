@@ -35,9 +35,9 @@ if [ ! -f "$here/bin/SqlServer.dll" ] || [ -n "$(find "$here" -path "$here/bin" 
   dotnet build "$here" -c Release -o "$here/bin" -nologo -v q > "$state/build.log" 2>&1 || { cat "$state/build.log" >&2; exit 1; }
 fi
 
-# schema.sql first, then every other 002_Seguranca/sql/*.sql in name order
+# schema.sql first, then every other Seguranca/sql/*.sql in name order
 loads=()
-sql="$root/002_Seguranca/sql"
+sql="$root/Seguranca/sql"
 [ -f "$sql/schema.sql" ] && loads+=(--load "$sql/schema.sql")
 if [ -d "$sql" ]; then
   while IFS= read -r f; do
