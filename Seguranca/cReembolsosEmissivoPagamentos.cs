@@ -268,14 +268,13 @@ namespace Seguranca
 
                         }
                         //não usa o banco configurado em "idconta"
-                        object partidaContasPessoa = partidapessoa;
-                        lancto_recep.addCampo("idreduzido", partidaContasPessoa); //muda o indice de cb
+                        lancto_recep.addCampo("idreduzido", partidapessoa); //muda o indice de cb
 
                         cContaContabeis conta = new cContaContabeis(pagto_recep.trasacao);
                         conta.WhereClean();
                         conta.valoresClean();
                         conta.camposClean();
-                        conta.addWhere("idcontacontabil", partidaContasPessoa);
+                        conta.addWhere("idcontacontabil", partidapessoa);
                         conta.Carregar();
 
                         if (conta.temregistro)
