@@ -32,11 +32,6 @@ namespace Seguranca
             return valor;
         }
 
-        private static string textoSql(string valor)
-        {
-            return valor == null ? valor : valor.Replace("'", "''");
-        }
-
         public static string fecharContaPorIdContas(string idContasSelecionadas, string operador = "")
         {
             if (operador == "IN")
@@ -77,10 +72,10 @@ namespace Seguranca
         {
             string qr = "";
             registros = listaNumerica(registros);
-            dtVencimento = textoSql(dtVencimento);
-            dtConferencia = textoSql(dtConferencia);
-            faturaPessoa = textoSql(faturaPessoa);
-            usuario = textoSql(usuario);
+            dtVencimento = escapaSql(dtVencimento);
+            dtConferencia = escapaSql(dtConferencia);
+            faturaPessoa = escapaSql(faturaPessoa);
+            usuario = escapaSql(usuario);
 
             if (conferido == 0)
             {
@@ -107,8 +102,8 @@ namespace Seguranca
         {
             string qr = "";
             string like = "";
-            DataInicial = textoSql(DataInicial);
-            DataFinal = textoSql(DataFinal);
+            DataInicial = escapaSql(DataInicial);
+            DataFinal = escapaSql(DataFinal);
             Escala = listaNumerica(Escala);
             TipoTitulo = listaNumerica(TipoTitulo);
             Filial = listaNumerica(Filial);
@@ -247,12 +242,12 @@ namespace Seguranca
             {
                 idEscala = "";
             }
-            DataInicial = textoSql(DataInicial);
-            DataFinal = textoSql(DataFinal);
-            TipoTitulo = textoSql(TipoTitulo);
-            Filial = textoSql(Filial);
-            Fatura = textoSql(Fatura);
-            idEscala = textoSql(idEscala);
+            DataInicial = escapaSql(DataInicial);
+            DataFinal = escapaSql(DataFinal);
+            TipoTitulo = escapaSql(TipoTitulo);
+            Filial = escapaSql(Filial);
+            Fatura = escapaSql(Fatura);
+            idEscala = escapaSql(idEscala);
             string qr = string.Format("SP_Contas_Receptivo_Fatura '{0}', '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}' ", DataInicial, DataFinal, Pessoa, TipoTitulo, Situacao, Filial, Servico, QualPeriodo, Fatura, idEscala, idPacote);
             qr = string.Format(
                 qr,
@@ -273,7 +268,7 @@ namespace Seguranca
 
         public List<Dictionary<string, string>> ContasTitulosMarcados(string idcontas, string nrfatura, string idpessoa)
         {
-            string sql = "sp_contas_titulos_marcados '" + textoSql(idcontas) + "'," + listaNumerica(nrfatura) + ", " + listaNumerica(idpessoa);
+            string sql = "sp_contas_titulos_marcados '" + escapaSql(idcontas) + "'," + listaNumerica(nrfatura) + ", " + listaNumerica(idpessoa);
 
             return this.executaQuerySqlList(sql, false);
         }
@@ -318,7 +313,7 @@ namespace Seguranca
         {
             string qr = "";
 
-            qr = string.Format("SP_Contas_Emissivo '{0}', '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}','{11}','{12}' ", textoSql(Fatura), idMoeda, qualPeriodo, textoSql(numTitulo), textoSql(Autorizacao), textoSql(dataInicial), textoSql(dataFinal), Pessoa, textoSql(Filial), textoSql(Cliente), textoSql(TipoTitulo), Agrupamento, TipoConta);
+            qr = string.Format("SP_Contas_Emissivo '{0}', '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}','{11}','{12}' ", escapaSql(Fatura), idMoeda, qualPeriodo, escapaSql(numTitulo), escapaSql(Autorizacao), escapaSql(dataInicial), escapaSql(dataFinal), Pessoa, escapaSql(Filial), escapaSql(Cliente), escapaSql(TipoTitulo), Agrupamento, TipoConta);
 
             sqlretorno = qr;
 
@@ -334,9 +329,9 @@ namespace Seguranca
             Filial = listaNumerica(Filial);
             Cliente = listaNumerica(Cliente);
             TipoTitulo = listaNumerica(TipoTitulo);
-            dataInicial = textoSql(dataInicial);
-            dataFinal = textoSql(dataFinal);
-            Autorizacao = textoSql(Autorizacao);
+            dataInicial = escapaSql(dataInicial);
+            dataFinal = escapaSql(dataFinal);
+            Autorizacao = escapaSql(Autorizacao);
 
             qr = "select   (select top(1) dsrazao from empresas) as dsrazao,  case vm.nsituacao when 0 then\r\n'PRO' when 1 then 'RAS'  when 2 then 'AA' else 'MAN' end as nsituacao, '0' as NumIntegrador, c.nrfatura, \r\ncase when c.idCartoesDaVenda is null then p.dsrazao else cv.dsnome end as Nomefinanciado,  \r\ncase when cv.idcontacontabil is null then p.dsRazao else ct.nmcontacontabil end as ContaEntrada, \r\ncase when c.idCartoesDaVenda is null then p.dscnpjcpf else cv.dscpfcnpj end as Docfinanciado,  ";
             qr = qr + "c.contabsp,c.idconta, c.tpconta,c.idtitulo,c.idparcela, idsequenciaparcela, c.idvenda, \r\ncase c.dsnfautorizacao when  '' then\r\nc.dsobservacao\r\nelse\r\nc.dsnfautorizacao end as dsnfautorizacao,\r\ncv.nNumeroCartao,\r\n\tconvert(varchar(10),dtemissao,103) as dtemissao,\r\n\tconvert(varchar(10),dtvencimento,103) as dtvencimento,\r\n\tvltitulo,\t\r\nvm.idcliente,\r\n\tc.idmoeda,\r\n\tc.vltitulomo,\t\r\n\tc.dsobservacao,\r\n\tc.nboleto,\r\n\tc.idbanco,\r\n\tc.idtptitulo, dsoperacao,\r\n\tvltaxacobranca,\r\n\tc.idservico,\r\n\tc.idunidade,\r\n\tnaberfech,\r\n\tc.idcentrocusto, \r\n\tcve.dsrazao as NomeClientedaVenda, c.idcreddev,p.dsRazao NomePessoa,  (vm.dssolicitante) as Solicitante, \tp.dsTelefones, p.dscelular,\r\n\tp.dsEmail, t.dstipotitulo TipoTitulo, \tm.dsSimbolo Moeda,\r\n\tcase when a.dsnome is null then at.dsnome\r\n    else a.dsnome end as Banco,\r\n\tcase when a.dsnome is null then at.dsnome else a.dsnome  end as Agrupamento,\r\n\tcase when c.idcartoesdavenda is null then b.dsbanco else ap.dsAgrupamento end as Cobranca,\r\n\ts.DsNome Pacote,\r\n\tu.nmunidade Filial,\r\n\tcc.dsNome CentroCusto,\r\n\tvm.idemissor,\r\n\tusu.nmfantasia as NomeEmissor,";
@@ -547,7 +542,7 @@ left outer join Pessoas p on p.IdPessoa = c.idcreddev";
 							FROM    contas
 							WHERE   idconta = '{0}'
 						  ";
-            query = string.Format(query, textoSql(idconta));
+            query = string.Format(query, escapaSql(idconta));
             return this.executaQuerySql(query, true);
         }
     }
