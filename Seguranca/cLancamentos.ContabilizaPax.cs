@@ -180,7 +180,7 @@ idservico,idvenda, ";
             lancamento.addCampo("idexterno", dtr["idfornecedor"]);
             lancamento.addCampo("dssistemagerou", "S");
             lancamento.addCampo("idservico", dtr["idpacote"]);
-            lancamento.addCampo("vlvalormo", ValorNetReais < 0 ? ValorNetReais * -1 : ValorNetReais);
+            lancamento.addCampo("vlvalormo", Math.Abs(ValorNetReais));
             lancamento.addCampo("idvenda", dtr["idVenda"]);
             lancamento.addCampo("idfatagrupada", idFatAgrupada);
             if (idPagamento > 0)
