@@ -211,6 +211,7 @@ namespace Tests
             var ligacoes = Banco.Consultar("SELECT vp.idSeqItens, pr.nmPax, pr.idPaxReceptivo FROM vendapax vp JOIN paxreceptivo pr ON pr.idPaxReceptivo = vp.idPaxReceptivo WHERE vp.idVenda = " + venda + " ORDER BY vp.idVendaPax");
             Assert.Equal(new[] { "1 MARIA", "1 JOAO", "2 MARIA", "2 JOAO", "2 LUCAS", "3 MARIA", "3 JOAO", "3 LUCAS", "4 MARIA", "4 JOAO", "4 LUCAS" }, ligacoes.Select(p => p["idSeqItens"] + " " + ((string)p["nmPax"]).Split(' ')[0]));
             Assert.Equal(ligacoes.Count, ligacoes.Select(p => p["idPaxReceptivo"]).Distinct().Count());
+            Assert.Equal(new[] { "ADT", "ADT", "CHD" }, Banco.Consultar("SELECT dsTipoPax FROM vendapax WHERE idVenda = " + venda + " AND idSeqItens = 2 ORDER BY idVendaPax").Select(p => p["dsTipoPax"]));
         }
 
         [Fact]

@@ -70,10 +70,6 @@ namespace API.Model
                 }
                 MontarSeguros(reserva, venda, ref sequencia, aereos, paxAereos);
                 MontarOffline(reserva, venda, ref sequencia, aereos, paxAereos);
-                // salvarVendaReceptivo finds each of these travellers by its place among all of
-                // them in the rows of its type, so they go as one type, that of the full fare it
-                // gives them.
-                paxAereos.ForEach(p => p.dsTipoPax = "ADT");
                 MontarServicos(reserva, venda, ref sequencia, servicos, paxServicos);
 
                 salvarVendaReceptivo(reserva, venda, pagamentos, hoteis, paxHoteis, aereos, paxAereos, servicos, paxServicos, param, ref idVenda, venda.idCliente);

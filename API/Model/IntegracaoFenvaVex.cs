@@ -573,8 +573,8 @@ namespace API.Model
             {
                 var vendaPaxOutros = new cPaxReceptivo(vendasMes.trasacao);
                 List<Dictionary<string, dynamic>> dadosPax = new List<Dictionary<string, dynamic>>();
-                // contadorDePax indexes into dadosPax; it moves forward once per flight traveller,
-                // in list order.
+                // contadorDePax moves forward once per flight traveller, in list order; the
+                // travellers of its type before it give its place in dadosPax.
                 var qtdPaxTotais = 0;
                 var contadorDePax = 0;
                 // All flight travellers are stored first, so the per-type reads in the second loop
@@ -591,8 +591,8 @@ namespace API.Model
 
                 foreach (VendaPax itensPax in ListaDePaxsAereo)
                 {
-                    // The rows just stored for the flight travellers are read back, so
-                    // dadosPax[contadorDePax] is the row of this traveller.
+                    // The rows of this traveller's type just stored for the flight travellers
+                    // are read back.
                     qtdPaxTotais = ListaDePaxsAereo.Count;
                     dadosPax = vendaPaxOutros.BuscarPaxReceptivoPorQuantidadeETipo(idVenda, itensPax.dsTipoPax, qtdPaxTotais, false);
                     vendaPax.idVenda = idVenda;
@@ -612,8 +612,9 @@ namespace API.Model
                     vendaPax.dsSobrenome = itensPax.dsSobrenome;
                     vendaPax.nimportadorvenda = itensPax.nimportadorvenda.ToString();
                     vendaPax.dsBilheteLocInicial = itensPax.dsBilheteLocInicial;
-                    vendaPax.dsTipoPax = dadosPax[contadorDePax]["tpPax"];
-                    vendaPax.idPaxReceptivo = dadosPax[contadorDePax]["idPaxReceptivo"];
+                    var linhaDoPax = dadosPax[ListaDePaxsAereo.Take(contadorDePax).Count(p => p.dsTipoPax == itensPax.dsTipoPax)];
+                    vendaPax.dsTipoPax = linhaDoPax["tpPax"];
+                    vendaPax.idPaxReceptivo = linhaDoPax["idPaxReceptivo"];
                     vendaPax.EntradaEvento = "INTEIRA";
                     vendaPax.tipoPaxAnterior = "INTEIRA";
                     vendaPax.InsertObj();
