@@ -149,6 +149,8 @@ namespace Tests
             Assert.Equal(JTokenType.Null, reserva["venda"].Type);
             Assert.Equal(HttpStatusCode.BadRequest, desconhecida.StatusCode);
             Assert.Equal("#Reserva TC-999 não foi localizada. </br> Booking TC-999 not found", (string)Api.Json(desconhecida)["error_messages"][0]["description"]);
+            var semLocalizador = Api.Enviar(HttpMethod.Post, "Integrador/BuscarReservasTravelCompositor/", new { Integrador = "Travel Compositor", Localizador = "", TipoImportacao = "IMP.MANUAL" });
+            Assert.Equal("#Verifique o status da reserva se está confirmada.", (string)Api.Json(semLocalizador)["error_messages"][0]["description"]);
         }
 
         [Fact]

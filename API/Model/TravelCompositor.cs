@@ -45,16 +45,16 @@ namespace API.Model
                 if (!string.IsNullOrEmpty(parametros.Localizador))
                 {
                     // Builds the URL from dsurl2, codintegrador and the locator, for example base
-                    // + "/booking/getBookings/" + code + "/" + locator. No URL is built when the
-                    // locator is empty.
+                    // + "/booking/getBookings/" + code + "/" + locator. No URL is built, and no
+                    // request is sent, when the locator is empty.
                     vurl = ws.dsurl2 + "/booking/getBookings/" + ws.codintegrador + "/" + parametros.Localizador;
 
                 }
-                var response = Rest.GetRequest(parametros.Integrador,"", vurl, token);
+                var response = vurl == "" ? null : Rest.GetRequest(parametros.Integrador,"", vurl, token);
 
                 // Only a non-OK reply is parsed here, to read status and error from the error
                 // body. A successful body is not kept by this method.
-                if (response.StatusCode != HttpStatusCode.OK)
+                if (response != null && response.StatusCode != HttpStatusCode.OK)
                 {
                     _retornows = JsonConvert.DeserializeObject<TravelCompositorBooking>(response.Content);
 
