@@ -215,7 +215,7 @@ namespace Seguranca
 							    FROM	Tarifario           tr        
 										JOIN	pessoas     pe	ON	pe.idpessoa         = tr.idForncedor        
 							    WHERE	IDSERVICO   = {0} 
-									--	AND '{1}'  BETWEEN tr.dtDatainicial 	AND	dtDataFinal	
+									--	AND data  BETWEEN tr.dtDatainicial 	AND	dtDataFinal	
 										ORDER BY tr.idTarifario desc
 						    ) forn	
                     UNION
