@@ -60,14 +60,13 @@ namespace Seguranca
                     {//possui contas a receber vinculada a conta atual. Nao sera feita alteração, somente no pagamento das contas vinculadas a ela
                         continue;
                     }
-                    // The old entry is left in place when the new bonus is zero, because the
-                    // removal below runs only after this check.
+                    //Se o valor nao possui pagamento vinculado, pode apagar e recriar o bonus.
+                    removeContasBonus(venda.idVenda, idSeqItens);
+                    // A bonus now zero only removes the old entry; nothing new is inserted.
                     if (vlbonusitem == 0)
                     {//valor de bonus esta zerado
                         continue;
                     }
-                    //Se o valor nao possui pagamento vinculado, pode apagar e recriar o bonus.
-                    removeContasBonus(venda.idVenda, idSeqItens);
                     cr.AllClean();
                     cr.addCampo("idtitulo", venda.idVenda, true);
                     cr.addCampo("idvenda", venda.idVenda, true);

@@ -303,6 +303,24 @@ namespace Tests
         }
 
         [Fact]
+        public void gerarContasVenda_com_bonus_por_item_refeita_apaga_o_bonus_que_passou_a_zero()
+        {
+            Categorias();
+            int bonus = Pessoa("BONUS POR ITEM", "FOR");
+            Banco.Executar($"UPDATE parametroscontabeis SET nForBonus = {bonus} WHERE IdUnidade = {Unidade}");
+            Venda(70175, Pessoa("AGENCIA BONUS POR ITEM"));
+            int item = Item(70175, 1, "NADICBONUS", 30m);
+            using (new Parametro("faturadotabelacv", "1"))
+            {
+                GerarContas(70175);
+                Assert.Equal(30m, Contas(70175).Single(c => (string)c["dsoperacao"] == "FATPAGARBONUS")["vltitulo"]);
+                Banco.Executar($"UPDATE vendaitens SET NADICBONUS = 0 WHERE IDITEM = {item}");
+                GerarContas(70175);
+            }
+            Assert.DoesNotContain(Contas(70175), c => (string)c["dsoperacao"] == "FATPAGARBONUS");
+        }
+
+        [Fact]
         public void as_guardas_de_pagamento_contam_o_pago_e_a_fatura_como_pago_e_deletearContas_recusa_item_pago()
         {
             Categorias();
