@@ -414,6 +414,7 @@ where (m.nsistema <> 1 or s.dscateg = 'A' or s.dscateg ='H') ";
             }
             if ((dsPesquisar) != "")
             {
+                string where2SemPesquisa = where2;
                 if (radioPesquisar == "nomepax")
                 {
                     string[] nomesPax = dsPesquisar.Split('/');
@@ -446,7 +447,8 @@ where (m.nsistema <> 1 or s.dscateg = 'A' or s.dscateg ='H') ";
                         where2 = where2 + " and ((p.idvenda = '" + dsPesquisar + "')";
                     }
                 }
-                where2 = where2 + ")";
+                if (where2 != where2SemPesquisa)
+                    where2 = where2 + ")";
             }
 
             // montagem do order by

@@ -88,6 +88,9 @@ namespace Tests
             var aberto = fornecedores.carregarFechamentosporPesquisarTabConferencia_reservar19_04_2025("2026-09-01", "2026-09-30", fornecedor, TipoPassagem: "I")
                 .Single(f => f.idVendaPax == ana);
             Assert.Equal(new object[] { "AAA", 100m, "Não conferido" }, new object[] { aberto.Localizador, aberto.Apagar, aberto.dsStatusFornecedor });
+            // A sale number that is no number filters nothing.
+            Assert.Equal(2, fornecedores.carregarFechamentosporPesquisarTabConferencia_reservar19_04_2025("2026-09-01", "2026-09-30", fornecedor, dsPesquisar: "11203A",
+                radioPesquisar: "idvenda", TipoPassagem: "I").Count);
         }
 
         [Fact]
