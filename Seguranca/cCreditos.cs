@@ -249,9 +249,9 @@ namespace Seguranca
                             NLUCROVENDA = _cVendaItensEmissivo.CalculaLucroVendaItem(corpo);
 
                             NLUCROVENDAMO = NLUCROVENDA;
-                            // Effectively a test for IDMOEDA "0" alone; only then is
-                            // supplier-currency profit converted with the supplier rate.
-                            if (item["IDMOEDA"].ToString() != "1" && item["IDMOEDA"].ToString() == "0")
+                            // An item in another currency entered in the supplier's currency
+                            // (NFORMALANCAMENTO 0) has its profit converted with the supplier rate.
+                            if (item["IDMOEDA"].ToString() != "1" && item["NFORMALANCAMENTO"].ToString() == "0")
                             {
                                 NLUCROVENDAMO = _cMoeda.calcularCambioInverso(NLUCROVENDA, Convert.ToDecimal(item["NCAMBIOFORNECEDOR"]));
                                 NTAXACREDITOSMO = _cMoeda.calcularCambioInverso(NTAXACREDITOS, Convert.ToDecimal(item["NCAMBIOFORNECEDOR"]));
@@ -335,7 +335,7 @@ namespace Seguranca
                             // currency test below converts it.
                             NTAXACREDITOSMO = NTAXACREDITOS;
 
-                            if (item["IDMOEDA"].ToString() != "1" && item["IDMOEDA"].ToString() == "0")
+                            if (item["IDMOEDA"].ToString() != "1" && item["NFORMALANCAMENTO"].ToString() == "0")
                             {
                                 NLUCROVENDAMO = _cMoeda.calcularCambioInverso(NLUCROVENDA, Convert.ToDecimal(item["NCAMBIOFORNECEDOR"]));
                                 NTAXACREDITOSMO = _cMoeda.calcularCambioInverso(NTAXACREDITOS, Convert.ToDecimal(item["NCAMBIOFORNECEDOR"]));

@@ -98,7 +98,7 @@ namespace Tests
             int item = Item(12221, 1, "NQUANTIDADE", 1, "NTOTALITEM", 1000m);
             Banco.Executar("INSERT INTO contas (nrfatura, idtitulo) VALUES (12221, 12222), (12221, 12222), (12221, 12222)");
             Banco.Inserir("creditos", "idTitulo", 12222, "vlvalor", 500m, "nTaxaCC", 6m);
-            Item(12222, 1, "NQUANTIDADE", 1, "NTOTALITEM", 500m);
+            int dolar = Item(12222, 1, "NQUANTIDADE", 1, "NTOTALITEM", 500m, "IDMOEDA", 2, "NCAMBIOFORNECEDOR", 5m);
 
             using (var banco = new Banco("vendaitens"))
             {
@@ -106,6 +106,8 @@ namespace Tests
                 banco.fechaTransacao();
             }
             Assert.Equal(40m, Valores(item)[0]);
+            // The dollar item, entered in the supplier's currency: its fee 500 x 0.04 = 20 is 4 at 5.
+            Assert.Equal(4m, Valores(dolar)[1]);
         }
     }
 }
