@@ -366,11 +366,10 @@ namespace Seguranca
 						nContaContabilSelecionada = nCartaoCC;
 						cHist = "VENDA Nº " + idvenda + " " + drc["dsnome"] + ", ENTRADA";
 						// tpConta "3" redirects the entry to the customer account with the
-						// customer as auxiliary. Note that nContaContabilSelecionada was already
-						// set from the card account before this redirect.
+						// customer as auxiliary.
 						if (drc["tpConta"].ToString() == "3")
 						{
-							nCartaoCC = nCliente;
+							nCartaoCC = nContaContabilSelecionada = nCliente;
 							cHist = "VENDA Nº " + idvenda + " " + drc["dsnome"] + ", PAGTO MAIOR";
 							cclAux = cvendasmes.getValor("idCliente").ToString();
 						}
@@ -1739,8 +1738,9 @@ namespace Seguranca
 				}
 			}
 
-			// Sale-level totals are posted only for nSistema 0, and they use the header dates.
-			if (nSistema == 0)
+			// Sale-level totals are posted only for nSistema 0 on a full posting, and they use the
+			// header dates.
+			if (nSistema == 0 && iditemalterado == 0)
 			{
 				ddataemissao = cvendasmes.getValor("dDataEmissao").ToString();
 				ddatacontabil = cvendasmes.getValor("dDataContabil").ToString();

@@ -131,7 +131,7 @@ namespace Tests
             var livro = new Livro();
             var emissao = new DateTime(2026, 3, 2);
             int venda = livro.Venda(emissao, 0);
-            livro.Item(venda, 1, "NTOTALITEM", 1000m, "NTOTALNET", 800m, "NCOMISSAOEMPRESA", 200m);
+            int item = livro.Item(venda, 1, "NTOTALITEM", 1000m, "NTOTALNET", 800m, "NCOMISSAOEMPRESA", 200m);
             livro.Pagamento(venda, emissao, 1, 600m, "IdOperadora", livro.operadora, "idAgrupamentoPagamento", livro.grupoCartao, "nTaxaCC", 2.5m, "nTaxaAntecip", 2m);
             livro.Pagamento(venda, emissao, 2, 100m, "IdOperadora", livro.operadora, "idAgrupamentoPagamento", livro.grupoCartao, "nTaxaCC", 2.5m, "nTaxaAntecip", 2m);
             livro.Pagamento(venda, emissao, 1, 300m, "idContaContabil", livro.cCaixa, "idAgrupamentoPagamento", livro.grupoDinheiro);
@@ -154,6 +154,17 @@ namespace Tests
             Assert.Equal(200m, Saldo(linhas, livro.cReceita, "C"));
             var receber = linhas.Single(l => (int)l["idreduzido"] == livro.cCliente);
             Assert.Equal(new object[] { "D", 200m, livro.cliente, "RECEBERFATURADO" }, new[] { receber["dsoperacao"], receber["vlvalor"], receber["idexterno"], receber["dsoperacaocontas"] });
+
+            // Reposting the item leaves the sale-level entries alone.
+            Contabilizar(venda, item);
+            Assert.Single(Lancamentos(venda), l => (string)l["dsoperacaocontas"] == "RECEBERFATURADO");
+
+            // A cash payment of tpConta 3 goes to the customer account.
+            int maior = livro.Venda(emissao, 0);
+            livro.Item(maior, 1, "NTOTALITEM", 100m, "NTOTALNET", 100m);
+            livro.Pagamento(maior, emissao, 3, 20m, "idContaContabil", livro.cCaixa, "idAgrupamentoPagamento", livro.grupoDinheiro);
+            Contabilizar(maior);
+            Assert.Equal(livro.cCliente, Lancamentos(maior).Single(l => ((string)l["dscomplemento"]).Contains("PAGTO MAIOR"))["idreduzido"]);
         }
 
         [Fact]
