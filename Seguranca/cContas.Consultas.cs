@@ -240,7 +240,7 @@ ORDER BY CP.dtemissao, CP.dtvencimento, US.nmusuario";
                 mSql = mSql + " OR unidades.nmunidade LIKE '%" + dsfiltro + "%'";
                 mSql = mSql + " OR contratos.idvendedor LIKE '%" + dsfiltro + "%')";
             }
-            mSql += ") Derived where RowNumber between {0} and {1}";
+            mSql += ") Derived where RowNumber between {0} + 1 and {0} + {1}";
             mSql = String.Format(mSql, iDisplayStart, iDisplayLength, nrcontrato, nmtitular, dsendereco, nrcpf, idunidade, fltpcontrato, idvendedor);
             return executaQuerySql(mSql, true);
         }
@@ -555,7 +555,7 @@ WHERE
             }
             mSql = mSql + @"GROUP BY C.idconta, C.idtitulo, C.dtemissao, C.dtvencimento, C.vlfatura,
 						  C.vltitulo, C.dsobservacao, C.idparcela, flbaixaparcela, U.nmusuario, C.dtpagamento, CC.nmcontacontabil, C.idunidade";
-            mSql += ") Derived where RowNumber between {0} and {1}";
+            mSql += ") Derived where RowNumber between {0} + 1 and {0} + {1}";
 
             mSql = String.Format(mSql, iDisplayStart, iDisplayLength ,dtvenclista, flbaixaparcela, idunidadeM);
             return executaQuerySql(mSql, true);

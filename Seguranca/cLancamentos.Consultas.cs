@@ -109,7 +109,7 @@ namespace Seguranca
                     sql += " OR lancamentos.idservico LIKE '%" + dsfiltro + "%'";
                     sql += " OR lancamentos.idcontacontabil LIKE '%" + dsfiltro + "%')"; 
             }
-            sql += string.Format(") Derived where RowNumber between {0} and {1}", iDisplayStart, iDisplayLength);
+            sql += string.Format(") Derived where RowNumber between {0} + 1 and {0} + {1}", iDisplayStart, iDisplayLength);
                
             return executaQuerySql(sql);
         }
@@ -281,7 +281,7 @@ SELECT  C.idcontacontabil AS idcontadebito, C.dscodcontabil AS codcontabildebito
                 sql = sql + " OR lancamentos.vlvalor LIKE '%" + dsfiltro + "%'";
                 sql = sql + " OR lancamentos.idcontacontabil LIKE '%" + dsfiltro + "%')"; 
             }
-            sql += @") Derived where RowNumber between {0} and {1}  order by dtmovimento ";
+            sql += @") Derived where RowNumber between {0} + 1 and {0} + {1}  order by dtmovimento ";
             sql = string.Format(sql,new Object[] { iDisplayStart, iDisplayLength, conta, dscomp, dtmovimento2, valor, idvenda });
             
             return executaQuerySql(sql);

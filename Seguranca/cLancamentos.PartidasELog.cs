@@ -85,7 +85,7 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
                 sql = sql + " OR l.operacao LIKE '%" + dsfiltro + "%'";
                 sql = sql + " OR l.idreduzidocpartida_ant LIKE '%" + dsfiltro + "%')";
             }
-            sql = sql + ") Derived where RowNumber between {0} and {1}";
+            sql = sql + ") Derived where RowNumber between {0} + 1 and {0} + {1}";
             sql += " order by  idlancamento,operacao,dtmovimento asc";
             sql = string.Format(sql, iDisplayStart, iDisplayLength, conta, dscomp, dtmovimento2, operacao);
             return executaQuerySql(sql, true);

@@ -317,8 +317,8 @@ WHERE VendaMes.nSistema = 0 and ";
 
 
             // Rows are numbered after every join, so one sale with several items or passengers
-            // takes several row numbers. The BETWEEN is inclusive and uses iDisplayLength as the
-            // last row number, not as a count, so 11 and 20 return rows 11 to 20. Rows with a null
+            // takes several row numbers. iDisplayStart rows are skipped and iDisplayLength rows
+            // are taken, so 10 and 10 return rows 11 to 20. Rows with a null
             // nsituacaoprocessada sort as 1, then by emission date.
             string query = String.Format(@"
 
@@ -363,7 +363,7 @@ WHERE VendaMes.nSistema = 0 and ";
 									    LEFT OUTER JOIN        Servicos    serv    ON vi.IDSERVICO     = serv.IdServico 
 									    LEFT OUTER JOIN   pacotes     pac     ON pac.idpacote     = vm.idpacote 
 					         {0} AND vm.nsistema = 0 
-				            ) Derived where RowNumber between {1} and {2}  
+				            ) Derived where RowNumber between {1} + 1 and {1} + {2}  
                     
             ", where, iDisplayStart, iDisplayLength);
 

@@ -519,7 +519,7 @@ namespace Tests
             var titulo = new cContas().getTituloByIDConta(p1.ToString()).Rows.Cast<DataRow>().Single();
             Assert.Equal(("receber", 120m, 180m, 500m, 4.5m, "CLIENTE DO TITULO"), ((string)titulo["dstpconta"], (decimal)titulo["vlpago"], (decimal)titulo["saldo"], (decimal)titulo["vlfatura"], (decimal)titulo["vlimpostoIR"], (string)titulo["dsRazao"]));
             Assert.Equal(p2, new cContas().getTituloByIDTitulo("70120").Rows[0]["idconta"]);
-            Assert.Equal(new[] { p1, p2 }, new cContas().listaBuscaConta("PASSAGEM 70120", 1, 10, "", "", "").Rows.Cast<DataRow>().Select(r => (int)r["idconta"]));
+            Assert.Equal(new[] { p1, p2 }, new cContas().listaBuscaConta("PASSAGEM 70120", 0, 10, "", "", "").Rows.Cast<DataRow>().Select(r => (int)r["idconta"]));
             Assert.Equal(2, new cContas().countContas("PASSAGEM 70120", "", "", ""));
             var parcelas = new cContas().getListaParcelasePagamento(70121).Rows.Cast<DataRow>().Single();
             Assert.Equal((250m, 31, 0), ((decimal)parcelas["nValor"], (int)parcelas["nDias"], Convert.ToInt32(parcelas["idconta"])));
@@ -531,11 +531,11 @@ namespace Tests
             int unidade = Banco.Inserir("unidades", "nmunidade", "FILIAL CONTRATOS 70270");
             int a = Banco.Inserir("contratos", "nrcontrato", "CT-70270", "dsrazao", "TITULAR A", "idunidade", unidade);
             int b = Banco.Inserir("contratos", "nrcontrato", "CT-70271", "dsrazao", "TITULAR B", "idunidade", unidade);
-            IEnumerable<int> Lista(string texto, int de, int ate) => new cContas().listaContrato(texto, de, ate, "", "", "", "", "", "", null).Rows.Cast<DataRow>().Select(r => (int)r["idcontrato"]);
+            IEnumerable<int> Lista(string texto, int inicio, int quantidade) => new cContas().listaContrato(texto, inicio, quantidade, "", "", "", "", "", "", null).Rows.Cast<DataRow>().Select(r => (int)r["idcontrato"]);
 
-            Assert.Equal(new[] { a, b }, Lista("CONTRATOS 70270", 1, 10));
-            Assert.Equal(new[] { b }, Lista("CONTRATOS 70270", 2, 2));
-            Assert.Equal(new[] { b }, Lista("CT-70271", 1, 10));
+            Assert.Equal(new[] { a, b }, Lista("CONTRATOS 70270", 0, 10));
+            Assert.Equal(new[] { b }, Lista("CONTRATOS 70270", 1, 1));
+            Assert.Equal(new[] { b }, Lista("CT-70271", 0, 10));
         }
 
         [Fact]

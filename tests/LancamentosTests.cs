@@ -369,15 +369,15 @@ namespace Tests
             var l = new cLancamentos();
 
             // A quote in the search text is doubled and found as typed.
-            Assert.Equal(new[] { debito }, Linhas(l.listaLancamentos(texto, 1, 50, "", "")).Select(r => (int)r["idlancamento"]));
-            Assert.Equal("US$", Linhas(new cLancamentos().listaLancamentos(texto, 1, 50, "", "")).Single()["moeda"]);
+            Assert.Equal(new[] { debito }, Linhas(l.listaLancamentos(texto, 0, 50, "", "")).Select(r => (int)r["idlancamento"]));
+            Assert.Equal("US$", Linhas(new cLancamentos().listaLancamentos(texto, 0, 50, "", "")).Single()["moeda"]);
             Assert.Equal(1, new cLancamentos().countLancamentos(texto, "", ""));
             string daConta = " AND lancamentos.idreduzido = " + livro.cCaixa;
-            Assert.Equal(new[] { debito, outro }, Linhas(new cLancamentos().listaLancamentos("", 1, 50, "", daConta)).Select(r => (int)r["idlancamento"]).OrderBy(id => id));
+            Assert.Equal(new[] { debito, outro }, Linhas(new cLancamentos().listaLancamentos("", 0, 50, "", daConta)).Select(r => (int)r["idlancamento"]).OrderBy(id => id));
             Assert.Equal(2, new cLancamentos().countLancamentos("", "", daConta));
             // The search takes the generated entries too, in date order.
-            Assert.Equal(3, Linhas(new cLancamentos().pesquisaLancamento("", 1, 50, daConta, "", "", "", "")).Length);
-            Assert.Equal(new[] { outro, debito }, Linhas(new cLancamentos().pesquisaLancamento(livro.unidade.ToString(), 1, 50, daConta, " AND dssistemagerou = 'N'", "", "", "")).Select(r => (int)r["idlancamento"]));
+            Assert.Equal(3, Linhas(new cLancamentos().pesquisaLancamento("", 0, 50, daConta, "", "", "", "")).Length);
+            Assert.Equal(new[] { outro, debito }, Linhas(new cLancamentos().pesquisaLancamento(livro.unidade.ToString(), 0, 50, daConta, " AND dssistemagerou = 'N'", "", "", "")).Select(r => (int)r["idlancamento"]));
             Assert.Equal(3, new cLancamentos().countPesquisaLancamento("", daConta, "", "", "", ""));
 
             var detalhe = Linhas(new cLancamentos().getLancamento(debito)).Single();
@@ -411,12 +411,13 @@ namespace Tests
             Banco.Inserir("lancamentohistorico", "idlancamento", 1, "operacao", "EXCLUSAO", "idreduzido_ant", livro.cCaixa, "vlvalor_ant", 80m, "vlvalor", 0m, "idusuario_ant", usuario, "dscomplemento_ant", "APAGADO D'AVILA {1}");
             Banco.Inserir("lancamentohistorico", "idlancamento", 2, "operacao", "ALTERACAO", "idreduzido", livro.cCaixa, "idreduzido_ant", livro.cCaixa, "vlvalor_ant", 10m, "vlvalor", 12m, "idusuario", usuario, "dscomplemento", "ALTERADO");
 
-            var log = Linhas(new cLancamentos().pesquisaLancamentoLog("", 1, 50, conta, "", "", ""));
+            var log = Linhas(new cLancamentos().pesquisaLancamentoLog("", 0, 50, conta, "", "", ""));
             // An exclusion shows the values it had, an alteration the new ones.
             Assert.Equal(new object[] { 80m, 12m }, log.Select(r => r["vlvalor"]));
             Assert.Equal(new object[] { "CONTADOR " + livro.unidade, "CONTADOR " + livro.unidade }, log.Select(r => r["idusuario"]));
+            Assert.Equal(new object[] { 12m }, Linhas(new cLancamentos().pesquisaLancamentoLog("", 1, 1, conta, "", "", "")).Select(r => r["vlvalor"]));
             // Braces and quotes in the search text are taken as typed.
-            Assert.Equal(new object[] { "APAGADO D'AVILA {1}" }, Linhas(new cLancamentos().pesquisaLancamentoLog("D'AVILA {1", 1, 50, conta, "", "", "")).Select(r => r["dscomplemento"]));
+            Assert.Equal(new object[] { "APAGADO D'AVILA {1}" }, Linhas(new cLancamentos().pesquisaLancamentoLog("D'AVILA {1", 0, 50, conta, "", "", "")).Select(r => r["dscomplemento"]));
             Assert.Equal(2, new cLancamentos().countPesquisaLancamentoLog("", conta, "", "", ""));
             Assert.Equal(1, new cLancamentos().countPesquisaLancamentoLog("'AVILA {1}", conta, "", "", ""));
         }

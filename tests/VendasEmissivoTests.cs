@@ -423,7 +423,7 @@ namespace Tests
             Assert.Equal(new[] { "9571", "9571", "9572", "9571", "9572", "0" }, new[] {
                 Filtrar("souza", "nomepax"), Filtrar("SOUZA / MARIA", "nomepax"), Filtrar("LOC9572", "localizadordofornecedor"),
                 Filtrar("CLIENTE LISTAGEM", "nomedocliente"), Filtrar("9572", "numvenda"), Filtrar("95x", "numvenda") });
-            var lista = Linhas(venda.listavendasbyvendedor("souza", 1, 10, 0, "9571"));
+            var lista = Linhas(venda.listavendasbyvendedor("souza", 0, 10, 0, "9571"));
             Assert.Equal("SOUZA/ MARIA", lista.Single()["dsnomepax"]);
             Assert.Equal(1, venda.listavendasbyvendedorcount("souza", vendas: "9571"));
         }
