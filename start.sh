@@ -45,12 +45,15 @@ http {
   proxy_temp_path $STATE/nginx-proxy;
   uwsgi_temp_path $STATE/nginx-uwsgi;
   scgi_temp_path $STATE/nginx-scgi;
+  # A request without a body (a plain GET) is passed on with a length of 0, as IIS does.
+  map \$content_length \$tamanho_do_corpo { "" 0; default \$content_length; }
   server {
     listen 127.0.0.1:$HTTP_PORT;
     location / {
       root $ROOT/API;
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";
+      fastcgi_param CONTENT_LENGTH \$tamanho_do_corpo;
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
       fastcgi_pass 127.0.0.1:9000;
     }

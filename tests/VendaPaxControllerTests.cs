@@ -29,8 +29,10 @@ namespace Tests
 
             var porEmissao = Api.Json(Api.Enviar(new HttpMethod("GET"), "VendaPax/apiViajantes", new { periodoInicial = "2026-06-01", periodoFinal = "2026-06-30", qualPeriodo = "" }));
             var porEntrada = Api.Json(Api.Enviar(new HttpMethod("GET"), "VendaPax/apiViajantes", new { periodoInicial = "2026-06-01", periodoFinal = "2026-06-30", qualPeriodo = "1" }));
+            var semCorpo = Api.Json(Api.Enviar(HttpMethod.Get, "VendaPax/apiViajantes?periodoInicial=2026-06-01&periodoFinal=2026-06-30"));
 
             Assert.Equal("CARLA", (string)porEmissao.Single()["dsNome"]);
+            Assert.Equal("CARLA", (string)semCorpo.Single()["dsNome"]);
             Assert.Empty(porEntrada);
         }
     }

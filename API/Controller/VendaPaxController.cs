@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using Seguranca;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Runtime.Remoting.Messaging;
 using System.Web;
@@ -35,6 +36,8 @@ namespace API.Controller
         public List<Dictionary<string, object>> apiViajantes([FromBody] JObject data)
         {
             cVendaPax obj = new cVendaPax();
+            // A GET without a body gives its values in the query string.
+            data = data ?? new JObject(Request.GetQueryNameValuePairs().Select(p => new JProperty(p.Key, p.Value)));
 
             // An empty qualPeriodo falls back to 0.
             return obj.apiViajantes (data["periodoInicial"].ToString(),data["periodoFinal"].ToString(),!String.IsNullOrEmpty(data["qualPeriodo"]?.ToString()) ? Convert.ToInt32(data["qualPeriodo"]) : 0);
