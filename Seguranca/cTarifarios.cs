@@ -219,7 +219,7 @@ namespace Seguranca
 										ORDER BY tr.idTarifario desc
 						    ) forn	
                     UNION
-                ", servico, data);
+                ", servico);
             }
             // Each block takes five format arguments in the order service, currency, transfer
             // filter, date, and passenger count. For example, the CHD block uses {6} to {10}. The
