@@ -799,8 +799,9 @@ namespace Seguranca
 
         /// <summary>
         /// Throws when another tariff of the same service and tariff type has this tariff's start
-        /// date or end date inside its own period. Example: an existing period of 01/10 to 31/10
-        /// blocks a new one of 15/10 to 15/11, because 15/10 falls inside it. idServico,
+        /// date or end date inside its own period, or starts inside this tariff's period. Example: an
+        /// existing period of 01/10 to 31/10 blocks a new one of 15/10 to 15/11, because 15/10 falls
+        /// inside it, and so does a new one of 01/09 to 30/11. idServico,
         /// TipoTarifario and both dates must be set on this instance before the call.
         /// </summary>
         public void ValidarTarifa(int idTarifario, bool fechaConexao = true)
@@ -823,7 +824,8 @@ namespace Seguranca
 						tr.TipoTarifario    = {2}   AND
                         (
 							        '{3}'    BETWEEN tr.dtDatainicial   AND tr.dtDataFinal     OR
-							        '{4}'      BETWEEN tr.dtDatainicial   AND tr.dtDataFinal
+							        '{4}'      BETWEEN tr.dtDatainicial   AND tr.dtDataFinal     OR
+							        tr.dtDatainicial    BETWEEN '{3}'   AND '{4}'
 				        )           
             ", whereCurrentTarifario, this.idServico, this.TipoTarifario, dtDatainicial.ToString("yyyy-MM-dd"), this.dtDataFinal.ToString("yyyy-MM-dd"));
 

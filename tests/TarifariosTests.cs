@@ -111,6 +111,7 @@ namespace Tests
             var erro = Assert.Throws<Exception>(() => nova.ValidarTarifa(0));
             Assert.Contains($"Serviço FLUTUACAO RIO (ID Tarifario: {futuro}) já está cadastrado", erro.Message);
             nova.ValidarTarifa(futuro);
+            Assert.Throws<Exception>(() => new cTarifarios { idServico = servico, TipoTarifario = tipo, dtDatainicial = DateTime.Today.AddDays(25), dtDataFinal = DateTime.Today.AddDays(65) }.ValidarTarifa(0));
             new cTarifarios { idServico = servico, TipoTarifario = tipo, dtDatainicial = DateTime.Today.AddDays(61), dtDataFinal = DateTime.Today.AddDays(90) }.ValidarTarifa(0);
             new cTarifarios { idServico = servico, TipoTarifario = tipo + 1, dtDatainicial = DateTime.Today.AddDays(50), dtDataFinal = DateTime.Today.AddDays(90) }.ValidarTarifa(0);
         }
