@@ -439,7 +439,7 @@ left outer join servicos s on s.idservico = i.idservico ";
                     idsRecuperadosTopTen += ",";
                 }
             }
-            whereIn = whereIn + "(" + idsRecuperadosTopTen + ")";
+            whereIn = whereIn + "(" + (idsRecuperadosTopTen == "" ? "NULL" : idsRecuperadosTopTen) + ")";
             return sqlMesaMes + whereIn + sqlGroup + sqlOrderBy;
         }
 

@@ -262,6 +262,7 @@ namespace Tests
             Assert.Equal(4, Convert.ToInt32(tarifa["Pax"]));
             Assert.Equal(40m, semGuia["TotalNet"]);
             Assert.Equal(0m, semGuia["TotalGuia"]);
+            Assert.Empty(new cVendaItensReceptivo().BuscarTarifarioGuia(new List<Dictionary<string, object>>(), new List<Dictionary<string, object>>()));
         }
 
         [Fact]
@@ -395,6 +396,7 @@ namespace Tests
             Assert.Equal(new[] { "5:160,00", "6:50,00" }, linhas.Select(l => l["Mes"] + ":" + string.Format("{0:0.00}", l["TotalRetorno"])));
             Assert.All(linhas, l => Assert.Equal("AGENCIA DUNAS", l["Campo4"]));
             Assert.Equal(cliente.ToString(), linhas[0]["Campo3"]);
+            Assert.Empty(Banco.Consultar(new cVendaItensReceptivo().montarSqlMesaMes("2031-07-01", "2031-07-31", "0", "0", "0", 0, "0", 1, "0", "0", "2", "", "", "", "", "", "", "", "", "9", "")));
         }
 
         [Fact]
