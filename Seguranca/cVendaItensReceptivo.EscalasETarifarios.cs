@@ -106,6 +106,11 @@ namespace Seguranca
             });
             itensStr = funcoes.RemoverUltimosCaracteres(itensStr, 1);
 
+            if (string.IsNullOrEmpty(itensStr))
+            {
+                return result;
+            }
+
             var sql = $@"
                 
                 SELECT  STUFF((
@@ -126,11 +131,6 @@ namespace Seguranca
             {
                 sql = $"SELECT ididioma from idiomas where flidioma = 1";
                 idiomas = Convert.ToString(executaEscalar(sql, fechaConexao));
-            }
-
-            if (string.IsNullOrEmpty(itensStr))
-            {
-                return result;
             }
 
             sql = $@"
