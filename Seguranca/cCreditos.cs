@@ -257,10 +257,12 @@ namespace Seguranca
                                 NTAXACREDITOSMO = _cMoeda.calcularCambioInverso(NTAXACREDITOS, Convert.ToDecimal(item["NCAMBIOFORNECEDOR"]));
                             }
 
-                            // Profit is stored per unit. A zero quantity throws
-                            // DivideByZeroException and aborts the whole build.
-                            NLUCROVENDAMO = (NLUCROVENDAMO) / NQUANTIDADE;
-                            NLUCROVENDA = (NLUCROVENDA) / NQUANTIDADE;
+                            // Profit is stored per unit. A zero quantity keeps the total.
+                            if (NQUANTIDADE != 0)
+                            {
+                                NLUCROVENDAMO = (NLUCROVENDAMO) / NQUANTIDADE;
+                                NLUCROVENDA = (NLUCROVENDA) / NQUANTIDADE;
+                            }
 
                             // The comma-to-dot replace keeps decimals valid SQL under cultures
                             // that use a decimal comma.
@@ -341,10 +343,13 @@ namespace Seguranca
                                 NTAXACREDITOSMO = _cMoeda.calcularCambioInverso(NTAXACREDITOS, Convert.ToDecimal(item["NCAMBIOFORNECEDOR"]));
                             }
 
-                            // Per-unit profit, as in the conferido 1 branch. NQTDITEM can't be
-                            // zero unless NTARIFA is non-zero.
-                            NLUCROVENDAMO = (NLUCROVENDAMO) / NQTDITEM;
-                            NLUCROVENDA = (NLUCROVENDA) / NQTDITEM;
+                            // Per-unit profit, as in the conferido 1 branch. NQTDITEM is zero
+                            // only for a tariffed item, which keeps the total.
+                            if (NQTDITEM != 0)
+                            {
+                                NLUCROVENDAMO = (NLUCROVENDAMO) / NQTDITEM;
+                                NLUCROVENDA = (NLUCROVENDA) / NQTDITEM;
+                            }
 
                             sqlinstrucao = String.Format("UPDATE VendaItens SET NTAXACREDITOS = '{0}', \r\n" +
                                                                 "                                                                NTAXACREDITOSMO = '{1}',\r\n" +

@@ -64,6 +64,7 @@ namespace Tests
                 "NCOMISSAOOVERREPASSE", 5m, "NCOMISSAOPROMOTOR", 3m, "NVALORDESCONTO", 1m, "NTAXACCEMPRESA", 4m, "NTAXAANTECCCEMPRESA", 1m, "NADICLUCRO", 6m,
                 "NDIFERENCACAMBIO", 2m, "VLGUIA", 3m, "VLESTACIONAMENTO", 1m, "NADICEXTRASLUCRO", 4m, "NTAXAPROVISAO", 5m);
             int semTarifa = Item(12211, 2, "NQUANTIDADE", 2, "NTOTALITEM", 400m, "NCOMISSAOEMPRESA", 40m);
+            int semQuantidade = Item(12211, 3, "NTARIFA", 100m, "NQUANTIDADE", 0);
             Banco.Inserir("contas", "nrfatura", 12212, "idtitulo", 12212);
             Item(12212, 1, "NTARIFA", 100m, "NQUANTIDADE", 1, "NTOTALITEM", 100m);
 
@@ -79,6 +80,7 @@ namespace Tests
             // fee 400 / 2 x 0.035 = 7 and (40 - 7) x 2 = 66, over 2.
             Assert.Equal(new object[] { 7m, 7m, 22m, 22m }, Valores(tarifado));
             Assert.Equal(new object[] { 7m, 7m, 33m, 33m }, Valores(semTarifa));
+            Assert.Equal(3.5m, Valores(semQuantidade)[0]);
 
             using (var banco = new Banco("vendaitens"))
             {
