@@ -129,7 +129,7 @@ namespace Seguranca
                         @AtualizarValores = 0,
                         @FaturaConferencia = '{13}',
                         @QualOrdem = {14}";
-            query = string.Format(query, escaparSql(dtInicial), escaparSql(dtFinal), idFornecedor, idServico, idVenda, idpac_eve, idFilial, idMoeda, aberFech, qualperiodo, cambio, NdigBilhete, nFormaRecComissao, escaparSql(dsFatura), ordem);
+            query = string.Format(query, escaparSql(dtInicial), escaparSql(dtFinal), idFornecedor, idServico, idVenda, idpac_eve, idFilial, idMoeda, aberFech, qualperiodo, cambio.ToString().Replace(",", "."), NdigBilhete, nFormaRecComissao, escaparSql(dsFatura), ordem);
             var result = executaQuerySql(query, false);
             return montarListaDadosFechamentos(result, leyoutEmpresa, idFornecedor, QualLocalizador, nFormaRecComissao); 
         }
@@ -640,11 +640,11 @@ where 0 = 0 ";
             {
                 var nomesPax = dsPesquisar.Split('/');
                 int indiceBarra = dsPesquisar.ToString().IndexOf("/");
-                var posicao = indiceBarra.ToString();
-                if (Convert.ToInt32(posicao) + 1 < 10)
+                var posicao = (indiceBarra + 1).ToString();
+                if (Convert.ToInt32(posicao) < 10)
                 {
                     var vezes0 = "0";
-                    indiceBarra = Convert.ToInt32(posicao) + 1;
+                    indiceBarra = Convert.ToInt32(posicao);
                     posicao = vezes0 + indiceBarra.ToString();
                 }
                 if (nomesPax.Length > 1)

@@ -37,7 +37,7 @@ namespace Tests
             int[] pax = VendaDoFornecedor(11201, aerea);
 
             var fechamento = new cFornecedor().carregarFechamentos("2026-09-01", "2026-09-30", aerea, 0, aberFech: 5,
-                nFormaRecComissao: 1, leyoutEmpresa: "BSP");
+                nFormaRecComissao: 1, leyoutEmpresa: "BSP", cambio: 5.25m);
 
             Assert.Equal(pax, fechamento.Select(f => f.idVendaPax));
             var aberto = fechamento[0];

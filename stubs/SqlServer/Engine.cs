@@ -759,6 +759,8 @@ public class Engine
                 }
                 else
                 {
+                    if (named.Count > 0)
+                        throw new TsqlException("Must pass parameter number " + (named.Count + positional.Count + 1) + " and subsequent parameters as '@name = value'. After the form '@name = value' has been used, all subsequent parameters must be passed in the form '@name = value'.", 119);
                     if (output && a.Count == 1 && a[0].Kind == K.Var) outPos[positional.Count] = a[0].Text;
                     positional.Add(ArgValue(a, f));
                 }
