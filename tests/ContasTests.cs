@@ -820,13 +820,14 @@ namespace Tests
             Venda(70185, Pessoa("CLIENTE DO EMISSOR"), "nSistema", 1);
             Item(70185, 1, "NTOTALITEM", 300m, "DDATARESERVA", new DateTime(2037, 5, 5), "IDEMISSORITEM", emissor);
             Item(70185, 2, "NTOTALITEM", 100m, "DDATARESERVA", new DateTime(2037, 5, 6), "IDEMISSORITEM", emissor);
-            int aberta = Conta(70185, "idseqitens", 1, "idcreddev", emissor, "tpconta", 2, "vltitulo", 30m, "dsoperacao", "FATPAGAREMISSOR");
+            int dolar = Banco.Inserir("moedas", "dsNome", "DOLAR EMISSOR", "dsSimbolo", "U$E");
+            int aberta = Conta(70185, "idseqitens", 1, "idcreddev", emissor, "tpconta", 2, "vltitulo", 30m, "dsoperacao", "FATPAGAREMISSOR", "idmoeda", dolar);
             Pagar(Conta(70185, "idseqitens", 2, "idcreddev", emissor, "tpconta", 2, "vltitulo", 10m, "dsoperacao", "FATPAGAREMISSOR"), 10m);
 
             var comissoes = new cContas().consultaContasEmissor("2037-05-01", "2037-05-31", 0, 1, usuario);
 
             Assert.Equal(aberta.ToString(), comissoes.Single()["idconta"]);
-            Assert.Equal(("-30,00", "300,00", "05/05/2037"), (comissoes[0]["ntotalitem"], comissoes[0]["nValorBase"], comissoes[0]["dtreserva"]));
+            Assert.Equal(("-30,00", "300,00", "05/05/2037", "U$E"), (comissoes[0]["ntotalitem"], comissoes[0]["nValorBase"], comissoes[0]["dtreserva"], comissoes[0]["Moeda"]));
             Assert.Empty(new cContas().consultaContasEmissor("2037-05-01", "2037-05-31", 0, 0, usuario));
             Assert.Equal((1, 0), (new cContas().getValidaComissaoEmissor(emissor.ToString(), "EMISSIVO"), new cContas().getValidaComissaoEmissor(emissor.ToString(), "CORPORATIVO")));
         }
