@@ -251,7 +251,7 @@ namespace Seguranca
 					// Interest above 1 is taken out of the settled total, so the customer
 					// receivable still carries it. Interest of exactly 0 or 1 does not change the
 					// total.
-					if (Convert.ToDecimal(drc["juros"]) > 1)
+					if (!string.IsNullOrEmpty(drc["juros"].ToString()) && Convert.ToDecimal(drc["juros"]) > 1)
 					{
 						nPagoFatura -= Convert.ToDecimal(drc["juros"]);
 					}
@@ -653,7 +653,7 @@ namespace Seguranca
 
 				// Billed advance is used only with per-currency exchange (solicitarcambio "0") or
 				// when faturadotabelacv is "1". The per-currency query groups by the card
-				// currency. The other query reports every group as currency 1.
+				// currency. The other query reports one row, as currency 1.
 				if (Convert.ToDecimal(cvendasmes.getValor("nPerAntecVenda")) > 0)
 				{
 					if (solicitarcambio == "0" || taedfnv == "1")
@@ -677,7 +677,7 @@ namespace Seguranca
 								+ "from cartoesdavenda c "
 								+ "join agrupamentopagamento ap on ap.idAgrupamentoPagamento = c.idAgrupamentoPagamento "
 								+ "and ap.tpCategoria is null "
-								+ "where idvenda = " + nIdVenda + " group by idmoeda";
+								+ "where idvenda = " + nIdVenda + " having count(*) > 0";
 						}
 
 						DataTable dtantecipacao = cparamtaed.executaQuerySql(sqlAntecipacao, false);
@@ -847,7 +847,7 @@ namespace Seguranca
 						decimal ncomerciorav = Convert.ToDecimal(dr["NCOMISSAOCOMERCIAL"]) * Convert.ToInt16(dr["NQUANTIDADE"].ToString());
 						decimal nadicbonus = Convert.ToDecimal(dr["NADICBONUS"].ToString());
 						// Bonuses accumulate across items and are posted once per sale at the end,
-						// but only when nSistema is 0.
+						// but only when nSistema is 0 and faturadotabelacv is not "1".
 						ndiferenca2 += nadicbonus;
 						decimal nemissor = Convert.ToDecimal(dr["NCOMISSAOEMISSOR"].ToString()) * Convert.ToInt16(dr["NQUANTIDADE"].ToString());
 						decimal ntaxairrf = Convert.ToDecimal(dr["NVALORIRRF"].ToString());
@@ -1251,11 +1251,12 @@ namespace Seguranca
 							{
 								ntpcat = "C";
 								nValor = nTotalNet;
-								// Unlike the nSistema 1 branch, a negative net here flips the side
-								// but keeps the negative value.
+								// As in the nSistema 1 branch, a negative net is posted as a
+								// positive value on the other side.
 								if (nTotalNet < 0)
 								{
 									ntpcat = "D";
+									nValor *= -1;
 								}
 
 								cclAux = dr["IDFORNECEDOR"].ToString();
@@ -1882,12 +1883,29 @@ namespace Seguranca
 						}
 
 						incluilancamento(cvendasmes, "1", ntpcat, cHist, cHistItem, nValor.ToString(), dscodcontabil, nContaContabilSelecionada.ToString(), cclAux.ToString(), nValormoeda.ToString(), dscodcontabilmoeda, Convert.ToInt16(idusuario), cpacote, transacao, ddataemissao, ddatacontabil, cvendasmes.getValorAsInt("idEmpresa"), 0, "FATPAGARREPASSE", null, null, "");
+						nContaContabilSelecionada = repasseForCre;
+						cclAux = "0";
+						ccontacontabil.AllClean();
+						ccontacontabil.addWhere("idcontacontabil", nContaContabilSelecionada);
+						ccontacontabil.Carregar();
+						dscodcontabil = Convert.ToString(ccontacontabil.getValor("dscodcontabil"));
+						if (vmValorPedido > 0)
+						{
+							ntpcat = "D";
+						}
+						else
+						{
+							ntpcat = "C";
+						}
+
+						incluilancamento(cvendasmes, "1", ntpcat, cHist, cHistItem, nValor.ToString(), dscodcontabil, nContaContabilSelecionada.ToString(), cclAux.ToString(), nValormoeda.ToString(), dscodcontabilmoeda, Convert.ToInt16(idusuario), cpacote, transacao, ddataemissao, ddatacontabil, cvendasmes.getValorAsInt("idEmpresa"), 0, "FATPAGARREPASSE", null, null, "");
 					}
 				}
 
 				// The sum of item bonuses credits the supplier (when person-level accounting is
-				// on), debits the bonus account and credits the bonus commission account.
-				if (ndiferenca2 != 0)
+				// on), debits the bonus account and credits the bonus commission account. With
+				// faturadotabelacv "1" the bonuses were already posted per item.
+				if (ndiferenca2 != 0 && taedfnv != "1")
 				{
 					cHist = "VENDA Nº " + idvenda + " " + cvendasmes.getValorAsString("dsSolicitante");
 					nContaContabilSelecionada = nFornecedor;

@@ -88,7 +88,7 @@ namespace Tests
             Banco.Inserir("pagamentos", "idconta", idconta, "nvalor", valor, "nvalormo", valor, "ddata", new DateTime(2037, 5, 20), "idmoeda", 1);
 
         /// <summary>Sets a program setting for the length of a test (the database is shared by all tests).</summary>
-        private sealed class Parametro : IDisposable
+        internal sealed class Parametro : IDisposable
         {
             private readonly string nome;
 

@@ -168,6 +168,47 @@ namespace Tests
         }
 
         [Fact]
+        public void incluiLancamentosVendaMes_fecha_as_partidas_com_rav_net_negativo_e_juros_nulo()
+        {
+            var livro = new Livro();
+            var emissao = new DateTime(2026, 3, 2);
+            int venda = livro.Venda(emissao, 0);
+            livro.Item(venda, 1, "NTOTALITEM", 100m, "NTOTALNET", 80m, "NCOMISSAOEMPRESA", 20m, "NCOMISSAOREPASSE", 10m, "NRAV", 10m);
+            livro.Item(venda, 2, "NTOTALNET", -50m, "NCOMISSAOEMPRESA", 50m);
+            livro.Pagamento(venda, emissao, 1, 100m, "idContaContabil", livro.cCaixa, "idAgrupamentoPagamento", livro.grupoDinheiro, "juros", null);
+
+            Contabilizar(venda);
+
+            var linhas = Lancamentos(venda);
+            // The RAV credited to the customer is debited to the transfer account, and the negative net is a debit of 50 to the supplier.
+            Assert.Equal(new[] { 10m, 50m }, new[] { Saldo(linhas, livro.cRepasse, "D"), Saldo(linhas, livro.cFornecedor, "D") });
+            Assert.Equal(Soma(linhas, "D"), Soma(linhas, "C"));
+        }
+
+        [Fact]
+        public void incluiLancamentosVendaMes_com_faturadotabelacv_lanca_o_bonus_por_item_e_a_antecipacao_faturada_uma_vez()
+        {
+            var livro = new Livro();
+            int cBonus = livro.Conta("4150101", "BONUS", 0, "R");
+            Banco.Executar("UPDATE parametroscontabeis SET nBonus = " + cBonus + " WHERE IdUnidade = " + livro.unidade);
+            var emissao = new DateTime(2026, 3, 2);
+            int venda = livro.Venda(emissao, 0, "nPerAntecVenda", 2m);
+            livro.Item(venda, 1, "NTOTALITEM", 500m, "NTOTALNET", 500m, "NADICBONUS", 30m, "NCOMISSAOREPASSEMO", 10m);
+            livro.Pagamento(venda, emissao, 1, 300m, "idContaContabil", livro.cCaixa, "idAgrupamentoPagamento", livro.grupoDinheiro);
+            livro.Pagamento(venda, emissao, 1, 200m, "idContaContabil", livro.cCaixa, "idAgrupamentoPagamento", livro.grupoDinheiro, "idMoeda", 2);
+
+            using (new ContasTests.Parametro("faturadotabelacv", "1"))
+            {
+                Contabilizar(venda);
+            }
+
+            var linhas = Lancamentos(venda);
+            Assert.Single(linhas, l => (int)l["idreduzido"] == cBonus);
+            // (300 + 200 - 10) x 2 / 100, the transfer taken once.
+            Assert.Equal(9.8m, Saldo(linhas, livro.cAntecDeb, "D"));
+        }
+
+        [Fact]
         public void incluiLancamentosVendaMes_sem_parametros_financeiros_da_operadora_desiste_da_venda()
         {
             var livro = new Livro();
