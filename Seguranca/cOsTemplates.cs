@@ -264,9 +264,10 @@ namespace Seguranca
             }
             catch
             {
-                // An exception escaping a branch cancels the transaction shared by the chain and
-                // stops the whole run. No exception is passed to the caller.
+                // An exception escaping a branch cancels the transaction shared by the chain, stops
+                // the whole run and is passed to the caller.
                 _anexoTpl.cancelaTransacao();
+                throw;
             }
         }
     }

@@ -38,6 +38,11 @@ namespace Tests
                 new[] { "dsos", "dthoraabertura", "idusuarioabertura", "idnivel", "dsmovimentacao", "idetapadestino", "idusuariodestino", "idusuariomovimentacao", "dthoramovimentacaosaida" }
                     .Select(c => diariaAberta[c]));
             Assert.Equal(new[] { "diaria-1.pdf", "diaria-2.pdf", "semanal.pdf" }, Banco.Consultar("SELECT dsarquivo FROM osanexos ORDER BY dsarquivo").Select(a => a["dsarquivo"]));
+
+            // A weekly day that is no number stops the run, and the caller is told.
+            Banco.Executar("UPDATE ostemplates SET flativo = 0");
+            Modelo("OS DIA ERRADO", "S", "X");
+            Assert.ThrowsAny<Exception>(() => new cOsTemplates().geraOsPeriodicas());
         }
     }
 }
