@@ -202,6 +202,9 @@ namespace Tests
             Banco.Inserir("integrador", "dsintegrador", "CIA 5401", "CodigoBriverixInter", cadastros.hotel.ToString());
             var reserva = JObject.FromObject(Reserva(5401, cadastros, Pagamento(41, "FATURADO", "CONFIRMADO", "Faturado | Boleto", 1000)));
             ((JArray)reserva["Pessoas"]).Add(JObject.FromObject(new { Id = 3, Nome = "LUCAS", Sobrenome = "SILVA", TipoDesc = "CHD", Quarto = 2, Sequencia = 3, Idade = 8, BilheteAereo = "T3" }));
+            reserva["Servicos"][0]["Chd"] = 1;
+            Banco.Executar("INSERT INTO tarifarioitem (idTarifario, idTipoTransfer, TipoPax, QuantideMinima, QuantidadeMax, idMoeda, ValorNet, ValorNetBase, valorVenda) " +
+                "SELECT idTarifario, 1, 'CHD', 0, 10, 1, 75, 75, 100 FROM tarifario WHERE idServico = " + cadastros.servico);
             reserva["Aereos"] = JArray.FromObject(new[] { new { Adt = 2, Chd = 1, CiaValidadora = "CIA 5401", LocalizadorAereo = "LOC5401", ValorVenda = 3000, ValorNet = 2800,
                 Seguimentos = new[] { new { AeroportoPartida = "GRU", AeroportoChegada = "LIS", DataPartida = "2026-07-01T22:00:00", DataChegada = "2026-07-02T11:00:00" } } } });
             reserva["Seguros"] = JArray.FromObject(new[] { new { Nome = "SEGURO", Fornecedor = "CIA 5401", Partida = "2026-07-01", Retorno = "2026-07-13", Adt = 2, Chd = 1, ValorVenda = 90, ValorNet = 60, Vouchers = "V1 V2 V3" } });
@@ -214,6 +217,8 @@ namespace Tests
             Assert.Equal(new[] { "1 MARIA", "1 JOAO", "2 MARIA", "2 JOAO", "2 LUCAS", "3 MARIA", "3 JOAO", "3 LUCAS", "4 MARIA", "4 JOAO", "4 LUCAS" }, ligacoes.Select(p => p["idSeqItens"] + " " + ((string)p["nmPax"]).Split(' ')[0]));
             Assert.Equal(ligacoes.Count, ligacoes.Select(p => p["idPaxReceptivo"]).Distinct().Count());
             Assert.Equal(new[] { "ADT", "ADT", "CHD" }, Banco.Consultar("SELECT dsTipoPax FROM vendapax WHERE idVenda = " + venda + " AND idSeqItens = 2 ORDER BY idVendaPax").Select(p => p["dsTipoPax"]));
+            // The city tour's net: 2 adults at 150 and the child at 75.
+            Assert.Equal(375m, Banco.Consultar("SELECT NTOTALNET FROM vendaitens WHERE IDVENDA = " + venda + " AND IDSEQITENS = 4").Single()["NTOTALNET"]);
         }
 
         [Fact]
@@ -224,11 +229,15 @@ namespace Tests
             var reserva = JObject.FromObject(Reserva(5501, cadastros, Pagamento(51, "FATURADO", "CONFIRMADO", "Faturado | Boleto", 1000)));
             reserva.Remove("Aereos");
             reserva.Remove("Servicos");
+            ((JArray)reserva["Hoteis"]).Add(reserva["Hoteis"][0].DeepClone());
             Servir("portal", "5501", reserva);
 
             int venda = VendaImportada(Importar(5501));
 
-            Assert.Equal(1, Banco.Consultar("SELECT COUNT(*) n FROM vendaitens WHERE IDVENDA = " + venda)[0]["n"]);
+            Assert.Equal(2, Banco.Consultar("SELECT COUNT(*) n FROM vendaitens WHERE IDVENDA = " + venda)[0]["n"]);
+            // Each hotel item gets its own travellers.
+            Assert.Equal(Pax(venda, 1), Pax(venda, 2));
+            Assert.Equal(new[] { "MARIA SILVA ", "JOAO SILVA " }, Pax(venda, 1));
         }
 
         [Fact]

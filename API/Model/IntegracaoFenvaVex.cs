@@ -335,8 +335,6 @@ namespace API.Model
                 var idSeqItens2 = 0;
                 foreach (VendaPax itensPax in ListaDePaxsHoteis)
                 {                 
-                    // Only the sequence number of the last traveller in the list is kept. All
-                    // links created below point at that one hotel item.
                     idSeqItens2 = itensPax.idSeqItens;
                     vendaPaxReceptivo.idVenda = idVenda;
                     vendaPaxReceptivo.nmPax = itensPax.dsNome + " " + itensPax.dsSobrenome;
@@ -362,9 +360,12 @@ namespace API.Model
                         // flag is passed unchanged to BuscarPaxReceptivoPorQuantidadeETipo.
                         listaPax = vendaPaxReceptivo.BuscarPaxReceptivoPorQuantidadeETipo(idVenda, chave, ListaDePaxsHoteis.Count, false);
                         var idSeq = 0;
-                        var IdItem2 = vendaItensMes.BuscarIdItem(idVenda, idSeqItens2);
                         for (int i = 0; i < listaPax.Count; i++)
                         {
+                            // The i-th row of this type is the i-th traveller of this type in the
+                            // list, and is linked to that traveller's own hotel item.
+                            idSeqItens2 = ListaDePaxsHoteis.Where(p => p.dsTipoPax == chave).ElementAt(i).idSeqItens;
+                            var IdItem2 = vendaItensMes.BuscarIdItem(idVenda, idSeqItens2);
                             vendaPax.idVenda = idVenda;
                             vendaPax.IDITEM = IdItem2;
                             vendaPax.idSeqItens = idSeqItens2;
@@ -810,11 +811,10 @@ namespace API.Model
                                 vendaItensMes.addCampo("IDSTATUSSERVICO", status.getValorAsInt("idstatusservico"));
                             }
                         }
-                        // The net total is the adult base net times all travellers. For example,
-                        // NetBase 80 with NPAX 3 gives 240, whatever the split between adults and
-                        // children.
-                        vendaItensMes.addCampo("NTOTALNET", tarifaServico.ADT.NetBase * itensServico.NPAX);
-                        vendaItensMes.addCampo("NTOTALNETMO", tarifaServico.ADT.NetBase * itensServico.NPAX);
+                        // The net total is each type's base net times its travellers. For example,
+                        // adult NetBase 80 and child 40 with 2 adults and 1 child give 200.
+                        vendaItensMes.addCampo("NTOTALNET", tarifaServico.ADT.NetBase * itensServico.NADT + tarifaServico.CHD.NetBase * itensServico.NCHD);
+                        vendaItensMes.addCampo("NTOTALNETMO", tarifaServico.ADT.NetBase * itensServico.NADT + tarifaServico.CHD.NetBase * itensServico.NCHD);
                         vendaItensMes.addCampo("NTARIFANET", tarifaServico.ADT.NetBase);
                         vendaItensMes.addCampo("NTARIFANETMO", tarifaServico.ADT.NetBase);
                         vendaItensMes.addCampo("NTARIFANETADT", tarifaServico.ADT.NetBase);
