@@ -7,7 +7,6 @@ using Microsoft.CSharp.RuntimeBinder;
 
 namespace API.Controller
 {
-    [RoutePrefix("Vendas")]
     public partial class VendasController : ApiController
     {
     }
