@@ -343,8 +343,8 @@ namespace Seguranca
                                 NTAXACREDITOSMO = _cMoeda.calcularCambioInverso(NTAXACREDITOS, Convert.ToDecimal(item["NCAMBIOFORNECEDOR"]));
                             }
 
-                            // Per-unit profit, as in the conferido 1 branch. NQTDITEM is zero
-                            // only for a tariffed item, which keeps the total.
+                            // Per-unit profit, as in the conferido 1 branch. A zero quantity
+                            // keeps the total.
                             if (NQTDITEM != 0)
                             {
                                 NLUCROVENDAMO = (NLUCROVENDAMO) / NQTDITEM;
