@@ -335,7 +335,6 @@ namespace API.Model
                 var idSeqItens2 = 0;
                 foreach (VendaPax itensPax in ListaDePaxsHoteis)
                 {                 
-                    idSeqItens2 = itensPax.idSeqItens;
                     vendaPaxReceptivo.idVenda = idVenda;
                     vendaPaxReceptivo.nmPax = itensPax.dsNome + " " + itensPax.dsSobrenome;
                     vendaPaxReceptivo.tpPax = itensPax.dsTipoPax;
